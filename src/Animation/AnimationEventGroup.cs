@@ -1,0 +1,9 @@
+namespace Fenratro.Animation
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class AnimationEventGroup
+    {
+    }
+}

@@ -1,0 +1,60 @@
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace Fenratro.GameInput
+{
+    /// <summary>
+    /// Per-direction targets for keyboard and gamepad focus movement between menu items.
+    /// </summary>
+    [System.Serializable]
+    public class InputNavigation : MonoBehaviour
+    {
+        // Specify the method of navigation.
+        [FormerlySerializedAs("mode")]
+        [SerializeField]
+        public Mode m_Mode ;
+
+        // The selectable object to select when pressing up.
+        [FormerlySerializedAs("selectOnUp")]
+        [SerializeField]
+        public InputNavigation m_SelectOnUp ;
+
+        // The selectable object to select when pressing down.
+        [SerializeField]
+        [FormerlySerializedAs("selectOnDown")]
+        public InputNavigation m_SelectOnDown ;
+
+        // The selectable object to select when pressing left.
+        [FormerlySerializedAs("selectOnLeft")]
+        [SerializeField]
+        public InputNavigation m_SelectOnLeft ;
+
+        // The selectable object to select when pressing right.
+        [FormerlySerializedAs("selectOnRight")]
+        [SerializeField]
+        public InputNavigation m_SelectOnRight ;
+        /// <summary>
+        /// Has no FormerlySerializedAs attribute, unlike the fields above.
+        /// </summary>
+        public UIInputSelectable m_ParentInputSelectable ;
+
+        /// <summary>
+        /// Creating a MonoBehaviour with new does not attach it to a GameObject.
+        /// </summary>
+        public static InputNavigation defaultNavigation => new InputNavigation { m_Mode = Mode.Automatic };
+
+        /// <summary>
+        /// Automatic equals Horizontal | Vertical; Explicit is a separate bit.
+        /// </summary>
+        [System.Flags]
+        public enum Mode
+        {
+            None = 0,
+            Horizontal = 1,
+            Vertical = 2,
+            Automatic = 3,
+            Explicit = 4
+        }
+
+    }
+}

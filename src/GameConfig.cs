@@ -1,15 +1,9 @@
 using System;
 using System.IO;
 using UnityEngine;
-using FullSerializer;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Fenratro.Data;
-using Fenratro.Interface;
-using Fenratro.Controllers;
-using Fenratro.Scene;
-using Fenratro.UI.Window;
-using Fenratro.Model;
 using Fenratro.Data.Converter;
 using Fenratro.Features;
 

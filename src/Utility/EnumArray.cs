@@ -42,9 +42,8 @@ namespace Fenratro.Utility
 
 		public virtual TValue this[int index]
 		{
-			// The index is checked against count with greater-than, so an index equal to count
-			// still reads the array directly.
-			get => index > EnumArray<TEnum, TValue>.count ? array[0] : array[index];
+			// An index past the last member reads the first slot.
+			get => index >= EnumArray<TEnum, TValue>.count ? array[0] : array[index];
 			set => array[index] = value;
 		}
 		public virtual TValue this[TEnum index]

@@ -7,14 +7,15 @@ namespace Fenratro.Utility
 	public class EventBasedDictionary<T, U> : Dictionary<T, U>
 	{
 		/// <summary>
-		/// Setting a missing key throws, because the old value is read first; this setter never
-		/// raises ItemAdded.
+		/// Setting a missing key adds it and raises ItemAdded; setting a present key raises
+		/// ValueChanged.
 		/// </summary>
 		public new U this[T key]
 		{
 			get => base[key];
 			set
 			{
+				if (!ContainsKey(key)) { Add(key, value); return; }
 				var val = base[key];
 				base[key] = value;
 				ValueChanged?.Invoke(key, val, value);

@@ -1,5 +1,11 @@
 using System.IO;
+using Fenratro.Audio;
+using Fenratro.Data;
+using Fenratro.Mod;
+using Fenratro.Platform;
+using Fenratro.Resource;
 using Newtonsoft.Json;
+using Ninject;
 using UnityEngine;
 
 namespace Fenratro
@@ -10,9 +16,23 @@ namespace Fenratro
     /// </summary>
     public class Game : MonoBehaviour
     {
+        public static IKernel Kernel { get; private set; }
+
         public static SystemSetting Setting { get; private set; }
 
         public static GameObject MainObject { get; private set; }
+
+        public static UpdaterManager Updater { get; private set; }
+
+        public static IPlatform Platform { get; private set; }
+
+        public static IModManager Mod { get; private set; }
+
+        public static IResourceProvider Resource { get; private set; }
+
+        public static IDataProvider Data { get; private set; }
+
+        public static IAudioManager Audio { get; private set; }
 
         private void Awake()
         {
@@ -20,6 +40,30 @@ namespace Fenratro
             DontDestroyOnLoad(gameObject);
             LoadConfig();
             Setting = LoadSetting();
+
+            Kernel = new StandardKernel();
+            Kernel.Bind<SystemSetting>().ToConstant(Setting);
+            Updater = gameObject.AddComponent<UpdaterManager>();
+            Kernel.Bind<UpdaterManager, ICoroutineRunner>().ToConstant(Updater);
+
+            // The platform is the root object's own when it has one, else the local build's.
+            var platform = GetComponent<IPlatform>() ?? gameObject.AddComponent<StandalonePlatform>();
+            Kernel.Bind<IPlatform>().ToConstant(platform);
+            Platform = Kernel.Get<IPlatform>();
+            if (!Platform.Initialize())
+            {
+                Logger.LogError("The platform " + Platform.GetType().Name + " refused to start the game.");
+                Application.Quit();
+                return;
+            }
+
+            Kernel.Bind<IModManager>().To<ModManager>().InSingletonScope();
+            Kernel.Bind<IResourceProvider>().To<ResourceManager>().InSingletonScope();
+            Kernel.Bind<IDataProvider>().To<AsyncDataManager>().InSingletonScope();
+            Mod = Kernel.Get<IModManager>();
+            Resource = Kernel.Get<IResourceProvider>();
+            Data = Kernel.Get<IDataProvider>();
+            Logger.Log("Mod " + Mod.GetCurrentModInfo().Id + ", data loaded", Logger.LogLevel.INFO);
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Ninject;
+using Fenratro.Utility;
 using System.Text;
 using System.Collections;
 

@@ -3,9 +3,9 @@ using System;
 namespace Fenratro.Data
 {
     /// <summary>
-    /// Marker for structs only; not inherited, and it carries no data.
+    /// Marks a table whose rows are read in parallel; not inherited, and it carries no data.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Struct, Inherited = false, AllowMultiple = false)]
+    [AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = false)]
     sealed class ParallelReadAttribute : Attribute
     {
         public ParallelReadAttribute()

@@ -1,6 +1,4 @@
 using Fenratro.Platform;
-using Fenratro.Platform.Steam;
-using Fenratro.UI.Display;
 using Fenratro.Utility;
 using Newtonsoft.Json;
 using System;
@@ -42,9 +40,7 @@ namespace Fenratro.Mod
                 var dict = systemSetting.IsRemoteMod ? remoteMods : localMods;
                 if (dict.ContainsKey(systemSetting.CurrentMod))
                 {
-                    // The path is joined with a backslash rather than Path.Combine, so it follows
-                    // Windows separators.
-                    modConfigFilePath = dict[systemSetting.CurrentMod].Item2 + "\\Mod.config";
+                    modConfigFilePath = Path.Combine(dict[systemSetting.CurrentMod].Item2, "Mod.config");
                 }
 
                 if (!string.IsNullOrEmpty(modConfigFilePath) && File.Exists(modConfigFilePath))

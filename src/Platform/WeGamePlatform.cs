@@ -13,7 +13,6 @@ using Ionic.Zip;
 using Ionic.Zlib;
 
 using ModInfo = Fenratro.Mod.ModInfo;
-using AchievementData = Fenratro.Data.AchievementData;
 using TitleSave = Fenratro.Data.TitleSave;
 
 namespace Fenratro.Platform

@@ -4,7 +4,6 @@ using MessagePack;
 using Fenratro.Resources;
 
 using Debug = UnityEngine.Debug;
-using Fenratro.Manager;
 
 namespace Fenratro.Resource
 {

@@ -10,7 +10,6 @@ using System.IO;
 using Fenratro.Resources;
 
 using Debug = UnityEngine.Debug;
-using Fenratro.Manager;
 using UniRx.Async;
 
 namespace Fenratro.Resource

@@ -61,9 +61,7 @@ namespace Fenratro.Resource
 			T asset = null;
 
 			IChainedResourceProvider source = provider;
-			// Stops at the provider whose Successor is null, so the last provider in the chain is
-			// never asked here. LoadBytes, by contrast, walks to the end.
-			while (source.Successor != null)
+			while (source != null)
 			{
 				// 終於爬完整個責任鏈上面的 Handler(Provider) 了... 幹
 				asset = source.Load<T>(path);
@@ -95,7 +93,7 @@ namespace Fenratro.Resource
 			T asset = null;
 
 			IChainedResourceProvider source = provider;
-			while (source.Successor != null)
+			while (source != null)
 			{
 				// 終於爬完整個責任鏈上面的 Handler(Provider) 了... 幹
 				var loading = source.LoadAsync<T>(path);
@@ -124,7 +122,7 @@ namespace Fenratro.Resource
 			// Trimmed once, so every provider sees the same name.
 			path = path.Trim();
 			IChainedResourceProvider source = provider;
-			while (source.Successor != null)
+			while (source != null)
 			{
 				var loading = source.LoadSceneAsync(path);
 				if (loading != null)

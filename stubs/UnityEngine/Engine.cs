@@ -21,6 +21,7 @@ namespace UnityEngine
         private static readonly List<KeyValuePair<float, Object>> destroyQueue = new List<KeyValuePair<float, Object>>();
         private static readonly List<Action> endOfFrame = new List<Action>();
         private static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
+        private static readonly List<Func<bool>> waits = new List<Func<bool>>();
         private static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
         private static int placeholderDepth;
 
@@ -47,6 +48,7 @@ namespace UnityEngine
             destroyQueue.Clear();
             endOfFrame.Clear();
             invokes.Clear();
+            waits.Clear();
             Context.Clear();
         }
 
@@ -146,7 +148,8 @@ namespace UnityEngine
 
         /// <summary>
         /// As the engine does for serialized fields: strings, arrays and lists start empty; a null
-        /// Component or GameObject reference gets a blank placeholder child named after the field.
+        /// Component or GameObject reference gets a blank placeholder child named after the field,
+        /// and a null reference to an asset that can be blank (IBlankAsset) a blank asset.
         /// </summary>
         private static void FillSerializedFields(Component c)
         {
@@ -157,6 +160,7 @@ namespace UnityEngine
                 if (type == typeof(string)) f.SetValue(c, "");
                 else if (type.IsArray) f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0));
                 else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(type));
+                else if (typeof(IBlankAsset).IsAssignableFrom(type)) f.SetValue(c, Activator.CreateInstance(type));
                 else if (placeholderDepth < PlaceholderDepth && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) && !type.IsAbstract)
                 {
                     placeholderDepth++;
@@ -458,6 +462,9 @@ namespace UnityEngine
 
         internal static void AtEndOfFrame(Action action) => endOfFrame.Add(action);
 
+        /// <summary>Asked once a frame, before the posted continuations run, until it answers true.</summary>
+        internal static void EachFrameUntil(Func<bool> done) => waits.Add(done);
+
         internal static void Frame()
         {
             SynchronizationContext.SetSynchronizationContext(Context);
@@ -474,6 +481,7 @@ namespace UnityEngine
             Each("Update");
             RunInvokes();
             RunCoroutines(false);
+            foreach (var wait in waits.ToArray()) if (wait()) waits.Remove(wait);
             Context.Drain();
             Each("LateUpdate");
 
@@ -496,6 +504,9 @@ namespace UnityEngine
                 if (mb.started && mb.isActiveAndEnabled && FindMethod(mb.GetType(), message) != null) Call(mb, message);
         }
     }
+
+    /// <summary>An engine asset whose missing data is replaced by a blank one in serialized fields.</summary>
+    internal interface IBlankAsset { }
 
     /// <summary>The main thread's SynchronizationContext: what is posted runs in the frame loop, as in the engine.</summary>
     internal sealed class MainThreadContext : SynchronizationContext

@@ -45,7 +45,8 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static bool isQuitting { get; internal set; }
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string dataPath => Directory.GetCurrentDirectory();
+        /// <summary>The player's data folder, as in a built game: a folder inside the game folder.</summary>
+        public static string dataPath => Path.Combine(Directory.GetCurrentDirectory(), "Game_Data");
         public static string persistentDataPath => Directory.GetCurrentDirectory();
         public static string streamingAssetsPath => Directory.GetCurrentDirectory();
         public static string version => "1.0";
@@ -120,7 +121,7 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    public static class Resources
+    public static partial class Resources
     {
         private static readonly string[] TextExtensions = { ".txt", ".json", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".fnt" };
 

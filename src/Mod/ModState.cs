@@ -1,0 +1,8 @@
+namespace Fenratro.Mod
+{
+    public enum ModState
+    {
+        Debug,
+        Remote,
+    }
+}

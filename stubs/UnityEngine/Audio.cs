@@ -23,6 +23,7 @@ namespace UnityEngine
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
+        public float maxDistance { get; set; } = 500f;
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool isPlaying { get; private set; }
 
@@ -35,6 +36,8 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip) => OneShots.Add(clip);
         public void PlayOneShot(AudioClip clip, float volumeScale) => OneShots.Add(clip);
     }
+
+    public class AudioListener : Behaviour { }
 }
 
 namespace UnityEngine.Audio

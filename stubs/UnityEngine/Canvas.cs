@@ -10,6 +10,13 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
     }
 
+    /// <summary>Fades and gates the UI under it: Selectable.IsInteractable honours interactable.</summary>
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+    }
+
     public class RectTransform : Transform
     {
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);

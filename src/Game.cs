@@ -1,18 +1,37 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Artemis;
+using Artemis.Blackboard;
+using Fenratro.Animation;
 using Fenratro.Audio;
+using Fenratro.Battle;
+using Fenratro.Controller;
 using Fenratro.Data;
+using Fenratro.Events;
+using Fenratro.Features;
+using Fenratro.FSM.Main;
+using Fenratro.FSM.Player;
+using Fenratro.Map;
 using Fenratro.Mod;
 using Fenratro.Platform;
 using Fenratro.Resource;
+using Fenratro.UI;
+using Fenratro.Utility;
 using Newtonsoft.Json;
 using Ninject;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using CameraController = com.ootii.Cameras.CameraController;
 
 namespace Fenratro
 {
     /// <summary>
     /// The boot: the component on the root object (GameConfig.MainGameObjectName) that starts the
-    /// game, and the service locator whose static members the scripts read.
+    /// game, and the service locator whose static members the scripts read. Awake builds, in code,
+    /// what the first scene held: the kernel and its bindings, the UI root, the camera, the audio
+    /// controller and the main state machine. Update drives what nothing else drives each frame.
     /// </summary>
     public class Game : MonoBehaviour
     {
@@ -32,7 +51,41 @@ namespace Fenratro
 
         public static IDataProvider Data { get; private set; }
 
+        public static GameData PlayData { get; private set; }
+
+        public static EventRouter Event { get; private set; }
+
+        public static BlackBoard Blackboard { get; private set; }
+
+        public static IEntityManager EntityManager { get; private set; }
+
+        public static ITimeSystem Time { get; private set; }
+
+        public static ICullingManager Culler { get; private set; }
+
+        public static IWorldPreLoader WorldPreLoader { get; private set; }
+
+        public static CharacterManager Character { get; private set; }
+
+        public static ITeammate Teammates { get; private set; }
+
+        public static UIManager UI { get; private set; }
+
         public static IAudioManager Audio { get; private set; }
+
+        public static InputManager Input { get; private set; }
+
+        public static CameraController CameraController { get; private set; }
+
+        public static FenratroSceneManager Map { get; private set; }
+
+        public static AchievementManager Achievement { get; private set; }
+
+        public static MainStateMachine FSM { get; private set; }
+
+        public static PlayerStateMachine PlayerFSM { get; set; }
+
+        private static EntityWorld world;
 
         private void Awake()
         {
@@ -63,7 +116,194 @@ namespace Fenratro
             Mod = Kernel.Get<IModManager>();
             Resource = Kernel.Get<IResourceProvider>();
             Data = Kernel.Get<IDataProvider>();
+            MoonSharp.Interpreter.Script.DefaultOptions.ScriptLoader = new LuaScriptLoader(Resource);
             Logger.Log("Mod " + Mod.GetCurrentModInfo().Id + ", data loaded", Logger.LogLevel.INFO);
+
+            PlayData = NewGameData();
+            Kernel.Bind<GameData>().ToMethod(() => PlayData);
+            Kernel.Bind<EventRouter, IEventRouter>().To<EventRouter>().InSingletonScope();
+            Event = Kernel.Get<EventRouter>();
+            Blackboard = new BlackBoard();
+            Kernel.Bind<BlackBoard>().ToConstant(Blackboard);
+
+            world = new EntityWorld();
+            world.InitializeAll(typeof(Game).Assembly);
+            Kernel.Bind<EntityWorld>().ToConstant(world);
+            Kernel.Bind<IEntityManager, Features.EntityManager>().To<Features.EntityManager>().InSingletonScope();
+            Kernel.Bind<ITimeSystem, TimeSystem>().To<TimeSystem>().InSingletonScope();
+            Kernel.Bind<ICullingManager, CullingManager>().To<CullingManager>().InSingletonScope();
+            Kernel.Bind<IWorldPreLoader>().To<WorldPreLoader>().InSingletonScope();
+            Kernel.Bind<CharacterManager>().ToSelf().InSingletonScope();
+            Kernel.Bind<ITeammate, Teammate>().To<Teammate>().InSingletonScope();
+            EntityManager = Kernel.Get<IEntityManager>();
+            Time = Kernel.Get<ITimeSystem>();
+            Time.SetTimeProvider(new TimeProvider());
+            Culler = Kernel.Get<ICullingManager>();
+            WorldPreLoader = Kernel.Get<IWorldPreLoader>();
+            Character = Kernel.Get<CharacterManager>();
+            Teammates = Kernel.Get<ITeammate>();
+
+            Kernel.Bind<UIManager>().ToConstant(CreateUI());
+            UI = Kernel.Get<UIManager>();
+            CameraController = CreateCamera();
+            Kernel.Bind<CameraController>().ToConstant(CameraController);
+
+            var audioController = new GameObject("Audio").AddComponent<AudioController>();
+            audioController.transform.SetParent(transform, false);
+            Kernel.Bind<AudioController>().ToConstant(audioController);
+            Kernel.Bind<IAudioManager, AudioManager>().To<AudioManager>().InSingletonScope();
+            Audio = Kernel.Get<IAudioManager>();
+
+            Kernel.Bind<InputManager>().ToSelf().InSingletonScope();
+            Input = Kernel.Get<InputManager>();
+            Kernel.Bind<FenratroSceneManager>().ToSelf().InSingletonScope();
+            Map = Kernel.Get<FenratroSceneManager>();
+            Kernel.Bind<AchievementManager>().ToSelf().InSingletonScope();
+            Achievement = Kernel.Get<AchievementManager>();
+            Kernel.Bind<NormalEventController>().ToSelf().InSingletonScope();
+            Kernel.Bind<NpcExpEventHandler>().ToSelf().InSingletonScope();
+            Kernel.Bind<IBattleFactory>().To<BattleFactory>().InSingletonScope();
+
+            AnimatorEventPlayer.Initial(Resource);
+
+            FSM = MainStateMachineBuilder.Build(gameObject);
+            Kernel.Bind<MainStateMachine>().ToConstant(FSM);
+            Kernel.Inject(FSM);
+            FSM.gameObject.SetActive(true);
+        }
+
+        private void Update()
+        {
+            if (FSM == null)
+                return;
+            Input.Update();
+            if (FSM.enabledState is InGame)
+                PlayData.TotalTime += TimeSpan.FromSeconds(UnityEngine.Time.unscaledDeltaTime);
+            world.Update();
+            Culler.Update();
+            Time.Update();
+            Map.Update();
+        }
+
+        /// <summary>
+        /// A new game: the player's start from GameConfig, the current mod.
+        /// </summary>
+        private static GameData NewGameData()
+        {
+            var info = Mod.GetCurrentModInfo();
+            return new GameData { ModId = info.Id, ModName = info.Name };
+        }
+
+        /// <summary>
+        /// The UI root: a canvas with the event system, where UIManager puts its forms.
+        /// </summary>
+        private UIManager CreateUI()
+        {
+            var root = new GameObject("UI", typeof(RectTransform));
+            root.AddComponent<Canvas>();
+            root.AddComponent<EventSystem>();
+            root.transform.SetParent(transform, false);
+            return root.AddComponent<UIManager>();
+        }
+
+        /// <summary>
+        /// The main camera with its controller and input source, as the scene held them.
+        /// </summary>
+        private CameraController CreateCamera()
+        {
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+            camera.AddComponent<Camera>();
+            camera.AddComponent<com.ootii.Input.UnityInputSource>();
+            camera.AddComponent<ThreeEyedGames.DecaliciousRenderer>();
+            camera.transform.SetParent(transform, false);
+            return camera.AddComponent<CameraController>();
+        }
+
+        /// <summary>
+        /// Writes the current game into the save slot and gives its header.
+        /// </summary>
+        public static async Task<TitleSave> Save(int number, SaveType type)
+        {
+            CollectPlayData();
+            await Platform.SaveFileAsync(PlayData, GameConfig.GetSaveFilePath(type, number));
+            return new TitleSave(PlayData);
+        }
+
+        /// <summary>
+        /// Saves without a slot choice: a quick save has one slot, auto saves take the first free
+        /// or else the oldest of their slots. notify shows the saving notice.
+        /// </summary>
+        public static async void AutoSave(SaveType type, bool notify, bool screenShot)
+        {
+            if (notify)
+                UI.Open<UINotice>();
+            int slot = 1;
+            if (type == SaveType.Auto)
+            {
+                slot = Enumerable.Range(1, GameConfig.AutoSaveFileMaxCount)
+                    .OrderBy(i => Platform.IsSaveFileExist(GameConfig.GetSaveFilePath(type, i)) ? Platform.GetFileTimeStamp(GameConfig.GetSaveFilePath(type, i)) : DateTime.MinValue)
+                    .First();
+            }
+            if (screenShot)
+                PlayData.ScreenShotSize = new Vector2(Screen.width, Screen.height);
+            await Save(slot, type);
+            Logger.Log("Saved " + GameConfig.GetSaveFilePath(type, slot), Logger.LogLevel.INFO);
+        }
+
+        /// <summary>
+        /// Loads the save of the slot and goes through Loading with it.
+        /// </summary>
+        public static void Load(int number, SaveType type)
+        {
+            var data = Platform.LoadFile(GameConfig.GetSaveFilePath(type, number));
+            if (data == null)
+            {
+                Logger.LogError("No save " + GameConfig.GetSaveFilePath(type, number));
+                return;
+            }
+            PlayerFSM = null;
+            PlayData = data;
+            FSM.SendEvent(MainStateMachine.LOADING);
+        }
+
+        /// <summary>
+        /// Lets go of the resources nothing uses any more.
+        /// </summary>
+        public static void UnloadInternal()
+        {
+            Resource.Unload();
+            UnityEngine.Resources.UnloadUnusedAssets();
+            GC.Collect();
+        }
+
+        /// <summary>
+        /// Puts the world's state into the play data before it is saved.
+        /// </summary>
+        private static void CollectPlayData()
+        {
+            var player = PlayerFSM?.Player;
+            if (player != null)
+            {
+                PlayData.PlayerPostioion = player.transform.position;
+                PlayData.PlayerDirection = player.transform.eulerAngles.y;
+            }
+            PlayData.GameWorldTime = Time.CurrentTime;
+            PlayData.Flag = Blackboard.EntryList().ToDictionary(e => e.Key, e => e.Value);
+            PlayData.Teammates = Teammates.GetAllEntities()?.Select(EntityId).ToList() ?? PlayData.Teammates;
+            PlayData.NpcEntitiesSaveData = EntityManager.GetEntities(EntityType.NPC)
+                .GroupBy(EntityId).ToDictionary(g => g.Key, g => g.Select(e => e.Save(PlayData)).ToList());
+            PlayData.EventCubeEntitiesSaveData = EntityManager.GetEntities(EntityType.EVENT_CUBE)
+                .GroupBy(EntityId).ToDictionary(g => g.Key, g => g.Select(e => e.Save(PlayData)).ToList());
+        }
+
+        /// <summary>
+        /// The id an entity is made and found by: its NPC's or event box's id, or the player's tag.
+        /// </summary>
+        private static string EntityId(Entity entity)
+        {
+            return entity.GetComponent<NpcObjectComponent>()?.Npc.Id
+                ?? entity.GetComponent<EventCubeObjectComponent>()?.EventCube.Id
+                ?? GameConfig.PlayerTag;
         }
 
         /// <summary>

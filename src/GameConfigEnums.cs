@@ -5,6 +5,7 @@ namespace Fenratro
         Male,
         Female,
         Child,
+        無,
     }
 
     /// <summary>

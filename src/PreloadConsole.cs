@@ -1,13 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Enums;
 using System;
 using Fenratro.Resource;
-using Fenratro.Game;
 using Fenratro.Utility;
 using Fenratro.Utility.Pool;
-using Fenratro.Hierarchy;
 
 /// <summary>
 /// Debug overlay drawn with IMGUI. Only the small toggle shows until it is ticked, and then a
@@ -36,7 +33,7 @@ public class PreloadConsole : MonoBehaviour
         // FPS figure is not held by this script's own limit.
         Application.targetFrameRate = -1;
         // Fetched once here. It is read only while the Async Queue section is open.
-        cullingSystem = EntityManager.GetSystem<Fenratro.Features.CullingSystem>();
+        cullingSystem = Fenratro.Game.EntityManager.GetSystem<Fenratro.Features.CullingSystem>();
     }
 
     private void Update()

@@ -279,7 +279,7 @@ public class UIMask : UIForm
 
     private string ReplaceMsg(string message)
     {
-        return message.Replace("<br>", "\n");
+        return message?.Replace("<br>", "\n");
     }
     #endregion
 

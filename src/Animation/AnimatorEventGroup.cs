@@ -1,3 +1,4 @@
+using Fenratro.Data.Converter;
 using Fenratro.Flow;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Newtonsoft.Json;
-using Fenratro.VFX;
 using Fenratro.Flow;
 using Fenratro.Events;
 using Fenratro.FSM.Player;

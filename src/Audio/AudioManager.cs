@@ -125,7 +125,7 @@ namespace Fenratro.Audio
             }
 
 
-            GameTime time = Game.Time.CurrentTime;
+            System.DateTime time = Game.Time.CurrentTime;
             int hour = time.Hour;
 
             // Between 23:00 and 04:59 no new track is chosen, and the music that was playing is

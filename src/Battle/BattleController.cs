@@ -1,5 +1,4 @@
 using Fenratro.Data;
-using Fenratro.Logic.Constant;
 using Fenratro.Resource;
 using Fenratro.Utility;
 using MoreLinq;
@@ -559,11 +558,11 @@ namespace Fenratro.Battle
         {
             if (UseDefaulLose)
             {
-                int aliveEnemy = this[Party.Enemy].Count(item => item.HP > 0);
+                int aliveEnemy = this[Party.Enemy].Count(item => item.HP > 0) + this[Party.Enemy_punitive].Count(item => item.HP > 0);
                 // Companion and Third units count as allies. The battle is decided as soon as
                 // either side has no living unit, and a side with a living ally wins.
                 int aliveAlly = this[Party.Player].Count(item => item.HP > 0) + this[Party.Companion].Count(item => item.HP > 0)
-                    + this[Party.Third].Count(item => item.HP > 0);
+                    + this[Party.Third].Count(item => item.HP > 0) + this[Party.PlayerAssistance].Count(item => item.HP > 0);
                 Logger.Log("測試查詢結束   aliveEnemy  " + aliveEnemy + "aliveAlly " + aliveAlly);
                 if (aliveEnemy == 0 || aliveAlly == 0)
                 {

@@ -1,8 +1,5 @@
-using Enums.NET;
 using Fenratro.Data;
-using Fenratro.Event;
 using Fenratro.Utility;
-using QuickGraph;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using FMODUnity;
 
 using Artemis;
 using UnityEngine;
@@ -14,7 +13,6 @@ using Fenratro.Features;
 using Fenratro.Features.Wearing;
 using Fenratro.Resource;
 using Fenratro.Utility;
-using Fenratro.Logging;
 
 namespace Fenratro.Battle
 {
@@ -229,7 +227,7 @@ namespace Fenratro.Battle
                         continue;
                     }
                     //包含戰鬥中心點半徑外的單位跳過
-                    if (Extensions.HorizontalDistance(info.Position, config.Position) > config.Radius) continue;
+                    if (Utility.Extensions.HorizontalDistance(info.Position, config.Position) > config.Radius) continue;
 
                     // Nearby units default to enemies. Area friendliness can change this only when
                     // the battle lists assisting areas.

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Enums.NET;
 using Fenratro.FSM.Battle;
 using Fenratro.Utility;
 using Fenratro.Data;

@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 
 using Fenratro.Utility;
 
-using LogLevel = Fenratro.Utility.Logger.LogLevel;
 
 namespace Fenratro.Controller
 {

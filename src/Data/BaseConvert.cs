@@ -11,7 +11,6 @@ using FileHelpers;
 using UnityEngine;
 using System.Globalization;
 using UniRx.Async;
-using TriggerHappy;
 using Fenratro.Flow.Battle;
 using Newtonsoft.Json;
 using System.Diagnostics.Contracts;

@@ -176,7 +176,7 @@ namespace Fenratro.Data
         /// </summary>
         [DisplayName("戰鬥數值")]
         [FileHelpers.FieldOrder(50)]
-        [FileHelpers.FieldConverter(typeof(Converter.EnumIntArrayConverter<BattleProperty>))]
+        [FileHelpers.FieldConverter(typeof(EnumIntArrayConverter<BattleProperty>))]
         public EnumArray<BattleProperty, int> Property
         {
             get { return propertyField; }
@@ -362,7 +362,11 @@ namespace Fenratro.Data
         {
             if (Timimg == BufferTimimg.Continued)
             {
-                UnitValueChange(unit, out _);
+                UnitValueChange(unit, out var change);
+                foreach (var pair in change)
+                {
+                    unit[pair.Key] += pair.Value;
+                }
             }
         }
 
@@ -374,7 +378,11 @@ namespace Fenratro.Data
         {
             if (Timimg == BufferTimimg.Continued)
             {
-                UnitValueChange(unit, out _, true);
+                UnitValueChange(unit, out var change, true);
+                foreach (var pair in change)
+                {
+                    unit[pair.Key] += pair.Value;
+                }
             }
         }
 

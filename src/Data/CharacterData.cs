@@ -2,7 +2,6 @@ using MessagePack;
 using Newtonsoft.Json;
 using Fenratro.Data.Converter;
 using UnityEngine;
-using Fenratro.FlowChart;
 using Fenratro.Features;
 using Fenratro.Utility;
 

@@ -1,4 +1,5 @@
 using Fenratro.Data.Converter;
+using Fenratro.Utility;
 using MessagePack;
 using Newtonsoft.Json;
 

@@ -209,7 +209,7 @@ namespace Fenratro.Data
             else if (skillShortcut[character.Id].Length < GameConfig.MaxSkillShortcutCount)
             {
                 string[] newArray = new string[GameConfig.MaxSkillShortcutCount];
-                for (int i = 0; i <= 5; i++)
+                for (int i = 0; i < skillShortcut[character.Id].Length; i++)
                 {
                     newArray[i] = skillShortcut[character.Id][i];
                 }
@@ -242,7 +242,7 @@ namespace Fenratro.Data
 
         /// <summary>
         /// A non-empty id removes the current title's bonuses and equips the new one; an empty id
-        /// only clears the title.
+        /// takes the title and its bonuses off.
         /// </summary>
         internal void OnEquipNickName(Character character, string nicknameId)
         {
@@ -307,6 +307,13 @@ namespace Fenratro.Data
             }
             else
             {
+                if (character.Nickname?.Effect != null)
+                {
+                    for (int i = 0; i < character.Nickname.Effect.Count; i++)
+                    {
+                        character.Data[i].Extra -= character.Nickname.Effect[i];
+                    }
+                }
                 character.Nickname = null;
                 character.NicknameID = string.Empty;
             }

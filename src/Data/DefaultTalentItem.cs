@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FileHelpers;
-using Fenratro.Interface;
 using Fenratro.Resource;
 using System.ComponentModel;
 

@@ -46,7 +46,7 @@ namespace Fenratro.Data
 
         public static byte[] SaveFile(GameData data, IKernel kernel)
         {
-            var title = LZ4MessagePackSerializer.Serialize(new TitleSave(), Resolver);
+            var title = LZ4MessagePackSerializer.Serialize(new TitleSave(data), Resolver);
             var body = LZ4MessagePackSerializer.Serialize(data, Resolver);
             var bytes = new byte[4 + title.Length + body.Length];
             BitConverter.GetBytes(title.Length).CopyTo(bytes, 0);

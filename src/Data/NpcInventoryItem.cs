@@ -1,6 +1,5 @@
 using FileHelpers;
 using Fenratro.Resource;
-using Fenratro.Unity;
 using Fenratro.Utility;
 using System;
 using System.Collections.Generic;

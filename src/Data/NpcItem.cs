@@ -5,8 +5,6 @@ using FileHelpers;
 using UnityEngine.AI;
 using Fenratro.Resource;
 using Fenratro.Data.Converter;
-using Fenratro.Unity;
-using Fenratro.Unity.Pawn;
 using Fenratro.Flow;
 using Fenratro.Utility;
 
@@ -123,7 +121,7 @@ namespace Fenratro.Data
 		[FieldOrder(30)]
 		[DisplayName("出現時間")]
 		[FieldConverter(typeof(TimeRangeListConverter))]
-		public List<ValueTuple<int, int>> AppearTimes;
+		public List<(int begin, int end)> AppearTimes;
 
 		[FieldOrder(35)]
 		[DisplayName("對話要不要轉向")]

@@ -127,7 +127,7 @@ namespace Fenratro.Data
         /// 傷害
         /// </summary>
         [FieldOrder(30)]
-        [FieldConverter(typeof(Converter.EnumIntArrayConverter<HurtType>))]
+        [FieldConverter(typeof(EnumIntArrayConverter<HurtType>))]
         [DisplayName("傷害")]
         public EnumArray<HurtType, int> Hurt
         {

@@ -154,10 +154,9 @@ namespace Fenratro.Data
                     var nextNode = GameBidirectionalTree<TalentNode>.Load(nextPath,
                         nextSerializerSettings).Vertices.Where(n => n.Item.Id == talentNode.Item.OpenNextId).FirstOrDefault();
 
-                    if (nextNode != null)
+                    // A node already learned is not learned (and counted) again.
+                    if (nextNode != null && !this.ClickedNodes.Contains(nextNode.Item.Id))
                     {
-                        // Added without checking ClickedNodes, so it can be recorded twice if
-                        // already learned.
                         this.ClickedNodes.Add(nextNode.Item.Id);
 
                         if (nextNode.Item.Values.HasData())

@@ -5,21 +5,16 @@ using System.ComponentModel;
 using Artemis;
 using DG.Tweening;
 using Fenratro.Data;
-using Fenratro.Extensions;
-using Fenratro.FSM.Dialogue;
-using Fenratro.FSM.Info;
 using Fenratro.FSM.Main;
 using Fenratro.Utility;
 using Fenratro.Flow;
 using Fenratro.Battle;
 using Fenratro.Events;
 using Fenratro.Features;
-using Fenratro.Features.Artemis.Component;
 using Fenratro.Features.Wearing;
 using UniRx;
-using UniRx.Triggers;
 using UnityEngine;
-using Logger = Fenratro.Utility.Logger;
+using Logger = Fenratro.Logger;
 using Object = UnityEngine.Object;
 
 namespace Fenratro.Data
@@ -184,9 +179,9 @@ namespace Fenratro.Data
                             {
                                 var _nodeItem = Game.Data.Get<SkillNodeItem>(_node);
 
-                                // Only learned nodes of the Butterfly skill type fill shortcuts;
+                                // Only learned active skill nodes fill shortcuts;
                                 // ids that do not resolve to a node are skipped.
-                                if ((_nodeItem != null) && (_nodeItem.Type == SkillType.Butterfly))
+                                if ((_nodeItem != null) && (_nodeItem.Type == SkillNodeType.Skill))
                                 {
                                     skillList.Add(_nodeItem);
                                 }

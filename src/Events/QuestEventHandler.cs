@@ -6,8 +6,6 @@ using Fenratro.Data;
 using Fenratro.Features;
 using System;
 using Fenratro.Flow;
-using Fenratro.Logging;
-using Fenratro.Manager;
 using Fenratro.Utility;
 
 namespace Fenratro.Events
@@ -617,8 +615,8 @@ namespace Fenratro.Events
                             prop = val.Key,
                             value = val.Value,
                             method = (val.Value > 0 ?
-                                SetNpcPropertyAction.Method.Add :
-                                SetNpcPropertyAction.Method.Subtract)
+                                SetFlagAction.Method.Add :
+                                SetFlagAction.Method.Sub)
                         };
                         act.Add(propAct);
                     }
@@ -647,11 +645,9 @@ namespace Fenratro.Events
                     blackboard.RemoveEntry(item.Id);
                     if (data.InProgressQuest.Contains(item.Id)){ data.InProgressQuest.Remove(item.Id);}
                     var sideTriggers = blackboard.TriggerList(item.Id);
-                    // The loop ends only if removing the main quest's last trigger also shrinks
-                    // sideTriggers.
                     while(sideTriggers.Count > 0)
                     {
-                        triggers[triggers.Count - 1].RemoveThisTrigger();
+                        sideTriggers[sideTriggers.Count - 1].RemoveThisTrigger();
                     }
                 });
                 blackboard.RemoveEntry(quest.Id);

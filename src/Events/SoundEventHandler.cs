@@ -1,5 +1,4 @@
 using Fenratro.Audio;
-using Fenratro.Logging;
 using Fenratro.Resource;
 using Fenratro.Utility;
 using UnityEngine;
@@ -17,8 +16,7 @@ namespace Fenratro.Events
 
         /// <summary>
         /// Footstep sounds play 2D on the root object, and other sounds play 3D on Parent. The
-        /// source's settings apply only when it is first added. A delayed play starts the source's
-        /// existing clip instead of the loaded one.
+        /// source's settings apply only when it is first added.
         /// </summary>
         public override void OnEvent(SoundEventArgs e)
         {
@@ -38,6 +36,7 @@ namespace Fenratro.Events
 
                 if (e.Delay > 0f)
                 {
+                    audioSource.clip = clip;
                     audioSource.PlayDelayed(e.Delay);
                 }
                 else
@@ -47,7 +46,7 @@ namespace Fenratro.Events
             }
             catch (System.Exception ex)
             {
-                Logging.Logger.LogError(ex);
+                Logger.LogError(ex);
             }
         }
     }

@@ -57,7 +57,7 @@ namespace Fenratro.Events
                         }
                         else
                         {
-                            Logging.Logger.LogError($"找不到 {voicePath} 的語音檔案");
+                            Logger.LogError($"找不到 {voicePath} 的語音檔案");
                         }
                     }
                 }

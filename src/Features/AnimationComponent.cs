@@ -108,7 +108,7 @@ namespace Fenratro.Features
         }
     }
 
-    public class NpcAnimationComponent : OverrideOrignalAnimationComponent
+    public partial class NpcAnimationComponent : OverrideOrignalAnimationComponent
     
     {
         private bool secondCustom = false;

@@ -7,11 +7,8 @@ namespace Fenratro.Features
 	using DG.Tweening;
 	using Fenratro;
 	using Fenratro.Data;
-	using Fenratro.FSM.Gadget;
 	using Fenratro.Flow;
-	using Fenratro.Manager;
 	using Fenratro.Utility;
-	using Fenratro.Hero;
 	using UnityEngine;
 	using Fenratro.FSM.Main;
 	using Fenratro.Utility.Pool;

@@ -4,8 +4,6 @@ namespace Fenratro.Features
 	using System.Collections.Generic;
 	using Artemis;
 	using Artemis.Interface;
-	using Fenratro.Hero;
-	using Fenratro.Manager;
 	using Fenratro.Utility;
 	using System.Linq;
 	using Artemis.System;

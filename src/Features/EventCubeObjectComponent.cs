@@ -7,12 +7,9 @@ namespace Fenratro.Features
 	using Artemis;
 	using Fenratro.Data;
 	using Fenratro.Utility;
-	using Fenratro.Manager;
 	using Fenratro.Flow;
 	using Fenratro.Utility.Pool;
 	using Fenratro.Events;
-	using Fenratro.Components;
-	using Fenratro.FSM.Gadget;
 	using BehaviourMachine;
 	using Fenratro.FSM.Main;
 
@@ -23,7 +20,7 @@ namespace Fenratro.Features
 		InitialSize = 2000 ,
 		ResizeSize = 100 ,
 		IsResizable = true)]
-	public class EventCubeObjectComponent : ObjectComponent
+	public partial class EventCubeObjectComponent : ObjectComponent
 	{
 		public EventCubeItem EventCube { get; set; }
 

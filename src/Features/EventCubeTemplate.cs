@@ -6,7 +6,6 @@ namespace Fenratro.Features
 	using Fenratro;
 	using Fenratro.Utility;
 	using Fenratro.Data;
-	using Fenratro.Manager;
 	using Fenratro.Flow;
 	using UnityEngine;
 

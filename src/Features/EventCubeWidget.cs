@@ -1,7 +1,6 @@
 namespace Fenratro.Features
 {
     using Fenratro.Data;
-    using Fenratro.Manager;
     using System;
     using UnityEngine;
 

@@ -6,7 +6,6 @@ namespace Fenratro.Features
     using Artemis.Attributes;
     using Artemis.Interface;
     using Fenratro.Data;
-    using Fenratro.Data.JsonData;
 
     public class InventoryComponent : IGameComponent
     {

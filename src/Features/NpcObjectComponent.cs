@@ -22,7 +22,7 @@ using Logger = Fenratro.Logger;
 namespace Fenratro.Features
 {
     [ArtemisComponentPool(InitialSize = 5000, ResizeSize = 100, IsResizable = true)]
-    public class NpcObjectComponent : ObjectComponent
+    public partial class NpcObjectComponent : ObjectComponent
     {
         public NPCStateMachine FSM { get; set; }
 
@@ -814,7 +814,7 @@ namespace Fenratro.Features
             if (interactive != null)
             {
                 MouseInteractive mouse = go.AddComponent<MouseInteractive>();
-                if (mouse == null)
+                if (mouse != null)
                 {
                     mouse.Click = new MouseInteractive.MouseEvent();
                     mouse.Click.AddListener(interactive.OnClick);

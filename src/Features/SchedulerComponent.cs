@@ -1,9 +1,7 @@
 using Artemis;
 using Artemis.Interface;
 using FileHelpers.Engines;
-using Fenratro.AStar;
 using Fenratro.Flow;
-using Fenratro.Manager;
 using System.Collections.Generic;
 
 namespace Fenratro.Features

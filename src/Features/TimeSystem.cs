@@ -6,7 +6,6 @@ using Artemis.Attributes;
 using Artemis.System;
 using Fenratro.Flow;
 using Fenratro.Data;
-using Fenratro.Locomotion;
 using Fenratro.Utility;
 using UnityEngine;
 

@@ -191,7 +191,7 @@ namespace Fenratro.Flow
                 return false;
             }
 
-            Animation animation = component.Object.GetComponent<Animation>();
+            UnityEngine.Animation animation = component.Object.GetComponent<UnityEngine.Animation>();
             Animator animator = component.Object.GetComponent<Animator>();
             if (animation == null && animator == null)
             {

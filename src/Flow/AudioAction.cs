@@ -1,6 +1,7 @@
 using UnityEngine;
 using Newtonsoft.Json;
 using System;
+using Fenratro.Features;
 
 namespace Fenratro.Flow
 {
@@ -140,7 +141,7 @@ namespace Fenratro.Flow
                 // s. The null checks cover the object already being destroyed by
                 // StopSoundEffectAction or with its target, since Unity's == reports destroyed
                 // objects as null.
-                new Utility.Timer(clip.length + 1, () =>
+                new Timer(clip.length + 1, () =>
                 {
                     if (audioSource != null)
                     {

@@ -1,7 +1,6 @@
 using Artemis;
 using BehaviourMachine;
 using Fenratro.Battle;
-using Fenratro.Components;
 using Fenratro.Data;
 using Fenratro.Data.Converter;
 using Fenratro.Events;

@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using UnityEngine;
 using Artemis;
 using Fenratro.Features;
+using Fenratro.UI;
 using Fenratro.Utility;
 
 namespace Fenratro.Flow
@@ -336,11 +337,12 @@ namespace Fenratro.Flow
             string direction3 = StringTable["UICompassDirection3"];
             string direction4 = StringTable["UICompassDirection4"];
             string unit = StringTable["DirectionUnit"];
-            // Only the x and y of the offset are used, and zero counts as direction1 or
-            // direction4. For example, an offset of (-5, 3) gives direction2 + direction4.
+            // Only the x and z of the offset (the ground plane) are used, and zero counts as
+            // direction1 or direction4. For example, an offset of (-5, 0, 3) gives direction2 +
+            // direction4.
             Vector3 offset = target - center;
             string horizontal = offset.x >= 0f ? direction1 : direction2;
-            string vertical = offset.y >= 0f ? direction4 : direction3;
+            string vertical = offset.z >= 0f ? direction4 : direction3;
             return horizontal + vertical + unit;
         }
     }

@@ -1,4 +1,3 @@
-using Fenratro.Manager;
 using UnityEngine;
 using UniRx.Async;
 using DG.Tweening;

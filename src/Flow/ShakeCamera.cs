@@ -3,7 +3,6 @@ using DG.Tweening;
 using Fenratro.FSM.Main;
 using UniRx.Async;
 using Fenratro.Utility;
-using Fenratro.Manager;
 using UnityEngine;
 using Fenratro.Data;
 

@@ -12,8 +12,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UniRx.Async;
-using VacuumShaders.CurvedWorld;
-using XNode;
 
 namespace Fenratro.Map
 {
@@ -196,7 +194,7 @@ namespace Fenratro.Map
 
                             mesh.gameObject.AddComponent(typeof(MegaSplatCollisionInfo));
                             Logger.Log("Add MegaSplatCollisionInfo to " + mesh.name);
-                            mesh.GetComponent<MegaSplatCollisionInfo>().textureList = Resources.Load<MegaSplatTextureList>("Scene/J2TA_texlist");
+                            mesh.GetComponent<MegaSplatCollisionInfo>().textureList = UnityEngine.Resources.Load<MegaSplatTextureList>("Scene/J2TA_texlist");
                             break;
                         }
                     }

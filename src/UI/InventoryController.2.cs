@@ -2,27 +2,18 @@ using UnityEngine;
 using System.Linq;
 using Fenratro.Events;
 using Fenratro.Data;
-using Fenratro.Logic;
 using Fenratro.Utility;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using Fenratro.Battle;
-using TriggerHappy;
 using Fenratro;
-using HyperCard;
 using DG.Tweening;
 using Artemis.Attributes;
 using System;
-using LitJson;
-using TxtLoader;
-using AwesomeTechnologies.TouchReactSystem;
 using Fenratro.Flow;
 using Fenratro.Platform;
-using FunctionPanel;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityVector4;
 using Fenratro.Resource;
 using Artemis;
-using Fenratro.Spine;
 
 namespace Fenratro.UI
 {

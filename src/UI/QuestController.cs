@@ -224,9 +224,8 @@ namespace Fenratro.UI
         {
             if (item != null)
             {
-                // Only quests whose current type is Major can be tracked; others just show the
-                // tip.
-                if (item.CurrentType != QuestType.Major)
+                // Only quests in progress can be tracked; others just show the tip.
+                if (item.CurrentType != QuestState.InProgress)
                 {
                     showTip?.Invoke();
                     return;
@@ -285,11 +284,11 @@ namespace Fenratro.UI
             }
             else
             {
-                // Centres on the first side quest of Major current type; if it has no position, no
-                // later side quest is tried.
+                // Centres on the first side quest in progress; if it has no position, no later
+                // side quest is tried.
                 foreach (QuestItem sq in item.SideQuests)
                 {
-                    if (sq.CurrentType == QuestType.Major)
+                    if (sq.CurrentType == QuestState.InProgress)
                     {
                         if (sq.Position == Vector3.zero)
                         {

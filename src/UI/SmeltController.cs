@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Fenratro.Data;
 using Fenratro.Flow;
 using Fenratro.Utility;

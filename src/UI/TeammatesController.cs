@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Fenratro.Data;
-using Fenratro.ECManager;
 using Fenratro.Utility;
 
 namespace Fenratro.UI

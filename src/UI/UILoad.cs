@@ -38,6 +38,7 @@ namespace Fenratro.UI
 		[Inject]
 		public IPlatform Platform { protected get; set; }
 
+		[System.NonSerialized]
 		public BattleStateMachine BattleFSM;
 
 		protected override void Start()

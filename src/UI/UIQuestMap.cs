@@ -2,7 +2,6 @@ using DG.Tweening;
 using Fenratro.Audio;
 using Fenratro.Controller;
 using Fenratro.Data;
-using Fenratro.Data.Repository;
 using Fenratro.Utility;
 using System;
 using System.Collections;
@@ -384,7 +383,7 @@ namespace Fenratro.UI
                     {
                         // A main quest that has side quests gets no icon of its own. A quest at
                         // Vector3.zero is treated as having no map location and is skipped.
-                        if (item.Type == AD3QuestType.Main)
+                        if (item.Type == QuestType.Main)
                         {
                             if (item.SideQuests == null ||item.SideQuests.Count <= 0 )
                             {

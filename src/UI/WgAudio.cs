@@ -112,7 +112,7 @@ namespace Fenratro.UI {
 					wgFootstepToggle.IsOn = on;
 					isFootstepOn = on;
 					InputNavigation.Mode navMode = on ?
-						InputNavigation.Mode.VerticalHorizontal :
+						InputNavigation.Mode.Automatic :
 						InputNavigation.Mode.None;
 					// With mode None, pad navigation skips the slider while footsteps are off.
 					wgFootstep.GetComponent<InputNavigation>().m_Mode = navMode;
@@ -141,10 +141,10 @@ namespace Fenratro.UI {
 
 			// The same greying runs once here so the slider matches the saved state before any
 			// toggle change.
-			InputNavigation.Mode navMode = isFootstepOn ?
-						InputNavigation.Mode.VerticalHorizontal :
+			InputNavigation.Mode navMode2 = isFootstepOn ?
+						InputNavigation.Mode.Automatic :
 						InputNavigation.Mode.None;
-			wgFootstep.GetComponent<InputNavigation>().m_Mode = navMode;
+			wgFootstep.GetComponent<InputNavigation>().m_Mode = navMode2;
 			Color color2 = isFootstepOn ? Color.white : Color.gray;
 			wgFootstep.transform.GetChild(1).GetComponent<Text>().color = color2;
 			wgFootstep.transform.GetChild(2).GetComponent<Text>().color = color2;

@@ -1,8 +1,6 @@
 using Fenratro.Data;
 using Fenratro.Flow;
 using Fenratro.Resource;
-using FenratroCore.Expression.Variable;
-using TriggerHappy;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using Fenratro.Data;
 using Fenratro.Flow;
 using Fenratro.UI;
 using Fenratro.Utility;
-using FenratroCore.Expression.Variable;
 using Logger = Fenratro.Logger;
 using System;
 using System.Linq;

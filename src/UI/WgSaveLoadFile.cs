@@ -7,7 +7,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Ninject;
 using Fenratro.GameInput;
-using Fenratro.Data.TurnBased;
 using System.Collections.Generic;
 
 namespace Fenratro.UI {

@@ -93,7 +93,7 @@ namespace Fenratro.UI
                     // buffer text uses cell 5, so at most three condition rows (2, 3, 4) are
                     // expected. A fourth one would write over the buffer cell.
                     int idx = 2;
-                    for (int i = 0; i < node.Item.LearningCondition.Length; i++)
+                    for (int i = 0; i < node.Item.LearningCondition.Count; i++)
                     {
                         string property = string.Empty;
                         string talent = string.Empty;

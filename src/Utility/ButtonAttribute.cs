@@ -8,5 +8,15 @@ namespace Fenratro.Utility
     [AttributeUsage(AttributeTargets.Method)]
     public class ButtonAttribute : Attribute
     {
+        public string Label { get; private set; }
+
+        public ButtonAttribute()
+        {
+        }
+
+        public ButtonAttribute(string label)
+        {
+            Label = label;
+        }
     }
 }

@@ -1,6 +1,6 @@
 using Fenratro.Features;
+using Fenratro.Events;
 using Fenratro.Utility;
-using Fenratro.Gameplay;
 using UnityEngine;
 
 namespace Fenratro.VisualScripting

@@ -1,4 +1,5 @@
 using System;
+using Fenratro.Events;
 using Fenratro.Utility;
 using UnityEngine;
 

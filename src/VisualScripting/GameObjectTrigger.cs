@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Fenratro.Events;
 using Fenratro.Utility;
 using UnityEngine;
 

@@ -1,4 +1,5 @@
 using Fenratro.Features;
+using Fenratro.Events;
 using Fenratro.Utility;
 using Fenratro.Data;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Fenratro.Utility;
 using UnityEngine;
-using Logger = Fenratro.Utility.Logger;
 
 namespace Fenratro.VisualScripting
 {

@@ -1,4 +1,5 @@
 using DG.Tweening;
+using Fenratro.Events;
 using Fenratro.Utility;
 using UnityEngine;
 

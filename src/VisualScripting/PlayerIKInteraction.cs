@@ -2,8 +2,6 @@ using Fenratro.Features.Wearing;
 using Fenratro.Utility;
 using UnityEngine;
 using RootMotion.FinalIK;
-using Logger = Fenratro.Utility.Logger;
-using Color = Fenratro.Data.Color;
 using Object = UnityEngine.Object;
 
 namespace Fenratro.VisualScripting

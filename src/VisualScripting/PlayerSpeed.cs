@@ -1,5 +1,4 @@
 using Fenratro.Features;
-using Fenratro.Features.InteractiveInventory;
 using Fenratro.Features.Wearing;
 using Fenratro.Utility;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using Fenratro.Events;
 using Fenratro.Utility;
 using UnityEngine;
 

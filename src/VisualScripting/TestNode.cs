@@ -1,7 +1,7 @@
 using Fenratro.Features;
+using Fenratro.Events;
 using Fenratro.Utility;
 using UnityEngine;
-using Logger = Fenratro.Utility.Logger;
 
 namespace Fenratro.VisualScripting
 {

@@ -1,3 +1,4 @@
+using Fenratro.Events;
 using Fenratro.Utility;
 using UnityEngine;
 
@@ -34,7 +35,7 @@ namespace Fenratro.VisualScripting
             // Wind direction flattened onto the ground and normalized, used to scroll the noise.
             var v3 = Vector3.ProjectOnPlane(direction, Vector3.up).normalized;
             var x = transform.position.x + v3.x * windPulse;
-            var z = transform.position.y + v3.y * windPulse;
+            var z = transform.position.z + v3.z * windPulse;
             var value  = Mathf.PerlinNoise(x, z);
             var speedVal = Mathf.Lerp(wind.windMain, wind.windTurbulence, value);
             // value times vectorFactor is clamped to 0..1: 0 points straight up and 1 points along

@@ -19,6 +19,7 @@ namespace RootMotion.FinalIK
     /// <summary>Foot placement on top of the full-body IK. Nothing is solved; only enabled is kept.</summary>
     public class GrounderFBBIK : MonoBehaviour
     {
+        public float weight = 1f;
     }
 
     /// <summary>A target that an effector reaches for.</summary>

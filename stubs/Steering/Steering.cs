@@ -23,6 +23,7 @@ namespace Bnoerj.AI.Steering
     public class SimpleVehicle : IVehicle
     {
         public Vector3 Position { get; set; }
+        public Vector3 Forward { get; set; } = Vector3.forward;
         public float Radius { get; set; }
         public float Speed { get; set; }
         public float MaxSpeed { get; set; }

@@ -71,6 +71,9 @@ namespace UniRx.Async
 
     public static class AsyncOperationExtensions
     {
+        /// <summary>`await PlayerLoopTiming.X` resumes in the next frame.</summary>
+        public static TaskAwaiter GetAwaiter(this PlayerLoopTiming timing) => UniTask.Yield(timing).GetAwaiter();
+
         /// <summary>An engine load is awaited until it is done; the continuation runs in the frame loop.</summary>
         public static TaskAwaiter GetAwaiter(this AsyncOperation operation)
         {

@@ -17,6 +17,8 @@ namespace UnityEngine
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type) => AsyncOperation.Finish(new AssetBundleRequest());
 
+        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object => LoadAssetAsync(name, typeof(T));
+
         public void Unload(bool unloadAllLoadedObjects) => Engine.DestroyNow(this);
     }
 

@@ -31,6 +31,7 @@ namespace UnityEngine
         public List<AudioClip> OneShots { get; } = new List<AudioClip>();
 
         public void Play() => isPlaying = clip != null;
+        public void PlayDelayed(float delay) => Play();
         public void Stop() => isPlaying = false;
         public void Pause() => isPlaying = false;
         public void PlayOneShot(AudioClip clip) => OneShots.Add(clip);

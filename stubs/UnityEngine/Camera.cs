@@ -11,6 +11,8 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
+        public float farClipPlane { get; set; } = 1000f;
+
         /// <summary>The first enabled camera on an active object tagged "MainCamera", or null.</summary>
         public static Camera main
         {
@@ -54,7 +56,11 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
     }
 
-    public class Projector : Behaviour { }
+    public class Projector : Behaviour
+    {
+        public float farClipPlane { get; set; } = 100f;
+        public float orthographicSize { get; set; } = 10f;
+    }
 
     public class WindZone : Component
     {

@@ -147,7 +147,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// As the engine does for serialized fields: strings, arrays and lists start empty; a null
+        /// As the engine does for serialized fields: strings, arrays, lists and UnityEvents start empty; a null
         /// Component or GameObject reference gets a blank placeholder child named after the field,
         /// and a null reference to an asset that can be blank (IBlankAsset) a blank asset.
         /// </summary>
@@ -160,7 +160,8 @@ namespace UnityEngine
                 if (type == typeof(string)) f.SetValue(c, "");
                 else if (type.IsArray) f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0));
                 else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(type));
-                else if (typeof(IBlankAsset).IsAssignableFrom(type)) f.SetValue(c, Activator.CreateInstance(type));
+                else if (typeof(IBlankAsset).IsAssignableFrom(type) || typeof(Events.UnityEventBase).IsAssignableFrom(type) && !type.IsAbstract)
+                    f.SetValue(c, Activator.CreateInstance(type));
                 else if (placeholderDepth < PlaceholderDepth && (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) && !type.IsAbstract)
                 {
                     placeholderDepth++;

@@ -107,6 +107,7 @@ namespace UnityEngine
         public Color GetColor(int nameID) => properties.TryGetValue(nameID, out var v) && v is Color c ? c : default;
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => properties[nameID] = value;
+        public float GetFloat(int nameID) => properties.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
         public void SetTexture(string name, Texture value) => properties[Shader.PropertyToID(name)] = value;
         public void SetTextureOffset(string name, Vector2 value) => properties[Shader.PropertyToID(name + "_ST.offset")] = value;
         public void SetTextureScale(string name, Vector2 value) => properties[Shader.PropertyToID(name + "_ST.scale")] = value;

@@ -1,7 +1,6 @@
 using Artemis;
 using DG.Tweening;
 using EnumsNET;
-using Game;
 using Fenratro.Battle;
 using Fenratro.Data;
 using Fenratro.Events;
@@ -23,7 +22,6 @@ using ExpTuple = System.ValueTuple<int, int>;
 
 namespace Fenratro.FSM.Battle
 {
-    using Fenratro.Defines;
 
     public class EndBattle : BattleStateMachine.BattleState
     {

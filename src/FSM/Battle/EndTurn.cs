@@ -1,4 +1,3 @@
-using Fenratro.Defines;
 using System.Linq;
 
 namespace Fenratro.FSM.Battle

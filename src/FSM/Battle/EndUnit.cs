@@ -1,4 +1,3 @@
-using Fenratro.Defines;
 using System.Linq;
 using UnityEngine;
 
@@ -58,13 +57,13 @@ namespace Fenratro.FSM.Battle
                 // amount is added and the log shows it in full.
                 if (current.HP < current.MaxHP)
                 {
-                    string label = fsm.data.GetString("CharacterProperty" + CharacterProperty.HP);
+                    string label = fsm.data.GetString("CharacterProperty" + (int)CharacterProperty.HP);
                     current.HP += recovery_Hp;
                     fsm.Controller.Print("MsgAddDueTo", current, source, label, recovery_Hp);
                 }
                 if (current.MP < current.MaxMP)
                 {
-                    string label = fsm.data.GetString("CharacterProperty" + CharacterProperty.MP);
+                    string label = fsm.data.GetString("CharacterProperty" + (int)CharacterProperty.MP);
                     current.MP += recovery_Mp;
                     fsm.Controller.Print("MsgAddDueTo", current, source, label, recovery_Mp);
                 }

@@ -5,6 +5,7 @@ using Fenratro.Features;
 using Fenratro.Utility;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using UnityEngine;
 using UnityEngine.AI;

@@ -3,7 +3,6 @@ using BehaviourMachine;
 using Fenratro.Battle;
 using Fenratro.Features;
 using Fenratro.Utility;
-using Fenratro.View;
 using Ninject;
 using System;
 using System.Linq;

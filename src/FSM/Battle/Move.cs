@@ -3,6 +3,7 @@ using Fenratro.Battle;
 using Fenratro.Features;
 using Fenratro.Utility;
 using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using UnityEngine;
 
@@ -22,6 +23,7 @@ namespace Fenratro.FSM.Battle
 		{
 			base.OnEnable();
 			var unit = fsm.Controller.Current;
+			target = path.Count > 0 ? path[path.Count - 1] : unit.Object.transform.position + unit.Object.transform.forward;
 
 			var forward = target - unit.Object.transform.position;
 			forward.y = 0;

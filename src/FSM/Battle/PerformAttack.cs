@@ -4,10 +4,7 @@ using Fenratro.Battle;
 using Fenratro.Features;
 using Fenratro.Utility;
 using Fenratro.Data;
-using Fenratro.Timeline;
 using Fenratro.UI;
-using Fenratro.View;
-using Coroutiner = Fenratro.Utility.Coroutiner;
 using UniRx.Async;
 
 namespace Fenratro.FSM.Battle

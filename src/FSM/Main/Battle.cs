@@ -122,7 +122,7 @@ namespace Fenratro.FSM.Main
                     }
                     // Pathing starts at the enemy, so the spot ends up somewhere that enemy can
                     // walk to.
-                    if (UnityEngine.AI.NavMesh.CalculatePath(start: info.pos, Config.Position, UnityEngine.AI.NavMesh.AllAreas, path))
+                    if (UnityEngine.AI.NavMesh.CalculatePath(info.pos, Config.Position, UnityEngine.AI.NavMesh.AllAreas, path))
                     {
                         // On a partial path the last corner is the closest reachable point, so the
                         // battle is moved there. A complete path leaves the spot unchanged.

@@ -8,7 +8,6 @@ using Artemis.Blackboard;
 using BehaviourMachine;
 using Fenratro.Audio;
 using Fenratro.Battle;
-using Fenratro.Components;
 using Fenratro.Data;
 using Fenratro.Events;
 using Fenratro.Features;
@@ -77,7 +76,7 @@ namespace Fenratro.FSM.Main
 
         private UILoading uiLoading;
 
-        private QuestHandler questHandler;
+        private QuestEventHandler questHandler;
 
         private NpcExpEventHandler npcExpHandler;
 
@@ -223,7 +222,7 @@ namespace Fenratro.FSM.Main
                     {
                         var targer = getTask.Result;
                         var component = new AvatarComponent(targer);
-                        await component.ApplyAsync(item);
+                        await component.ApplyAsync(item, null);
                         targer.name = "Pooled Avatar " + item.Id;
                         targer.SetActive(false);
                     }
@@ -324,7 +323,7 @@ namespace Fenratro.FSM.Main
 
             // 不知道為什麼呼叫會被清掉
             if (questHandler == null)
-                questHandler = new QuestHandler();
+                questHandler = new QuestEventHandler(Event, PlayData.Quest);
 
             Event.AddListener(questHandler);
 

@@ -3,15 +3,12 @@ using System.Linq;
 using UnityEngine;
 using System.Collections.Generic;
 using Fenratro.Utility;
-using Fenratro.Logic;
 using Fenratro.Flow;
 using Fenratro.Data;
 using Fenratro.Events;
 using Fenratro.Features;
-using Fenratro.Components;
 using Fenratro.Resource;
 using Fenratro.UI;
-using Fenratro.UI.Animation;
 using Ninject;
 using DG.Tweening;
 using Fenratro.Animation;
@@ -19,6 +16,7 @@ using Fenratro.Audio;
 using System.Threading.Tasks;
 using Fenratro.Features.Wearing;
 using BehaviourMachine;
+using Artemis;
 
 namespace Fenratro.FSM.Main
 {
@@ -315,8 +313,8 @@ namespace Fenratro.FSM.Main
 
             enumerator.PrallelEvent += (int index) => {
 
-                var movie = new MovieEnumerator(graph, index);
-                AddMovieEnumerator(movie);
+                var next = new MovieEnumerator(graph, index);
+                AddMovieEnumerator(next);
             };
 
             var movie = new SchedulerComponent(Game.Updater.Frame);
@@ -591,7 +589,7 @@ namespace Fenratro.FSM.Main
                 interrupt = false;
                 Logger.LogError("略過TimerAction" + action.ToString());
             }
-            else if (action is ObjectTrnasform ms)
+            else if (action is ObjectTransformAction ms)
             {
                 ms.duration = 0f;
                 ms.Start();

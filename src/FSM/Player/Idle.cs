@@ -4,8 +4,6 @@ using UnityEngine;
 using Fenratro.Data;
 using Fenratro.Controller;
 using Fenratro.UI;
-using Fenratro.Item;
-using Fenratro.Theater;
 
 namespace Fenratro.FSM.Player {
 	public class Idle : PlayerState {

@@ -8,7 +8,6 @@ namespace Fenratro.FSM.Player
     using Fenratro.Events;
     using Fenratro.Features;
     using Fenratro.Features.Wearing;
-    using Fenratro.FSM.Scheduler;
     using Fenratro.UI;
     using Fenratro.Utility;
     using HighlightingSystem;
@@ -21,9 +20,7 @@ namespace Fenratro.FSM.Player
     using System.IO;
     using System.Linq;
     using UnityEngine;
-    using ootii.Input;
     using Object = UnityEngine.Object;
-    using Fenratro.UI.Part;
 
     public class PlayerStateMachine : GameStateMachine, IPlayerInfo, IControllable
     {

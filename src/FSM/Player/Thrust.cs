@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
+using Fenratro.Utility;
 
 namespace Fenratro.FSM.Player {
 	/// <summary>

@@ -147,9 +147,9 @@ namespace Fenratro.UI.Battle
 
                 string TipBan = Data.GetString("TipBan");
                 string pname = Data.GetString("CharacterProperty" + (int)bantype);
-                string TipZero = Data.GetString("TipZero");
+                string tipZero = Data.GetString("TipZero");
 
-                return "\n" + string.Format(TipBan, pname) + "\n" + string.Format(TipZero, pname);
+                return "\n" + string.Format(TipBan, pname) + "\n" + string.Format(tipZero, pname);
             }
 
             string message = string.Empty;

@@ -180,7 +180,7 @@ namespace Fenratro.UI.Skill
             teammateTabController = new TeammatesController(Game.Teammates);
             teammateTabController.OnCharacterChange += OnCharacterChange;
 
-            learnedSkillController = new WgLearnedTreeController();
+            learnedSkillController = new WgLearnedTreeController(null);
             learnedSkillController.UpdataTreeAction = (tree) => Updatetree(tree);
 
             skillTreeController = new WgSkillTreeController();
@@ -191,17 +191,17 @@ namespace Fenratro.UI.Skill
             skillTreeController.AddView(wgSkillTree);
 
             wgChangeBook.OnBookChangeed += (tree) => Updatetree(tree);
-            wgChangeBook.OnBookClicked = OpenBookInventory;
+            wgChangeBook.OnBookClicked += OpenBookInventory;
 
-            wgChangeBook.OnChangeNeigong = () => OpenLearned(WgLearnedSkillController.CellType.NeiGong);
-            wgChangeBook.OnChangeCounterSkill =
+            wgChangeBook.OnChangeNeigong += () => OpenLearned(WgLearnedSkillController.CellType.NeiGong);
+            wgChangeBook.OnChangeCounterSkill +=
                 () => OpenLearned(WgLearnedSkillController.CellType.Martial);
-            wgChangeBook.OnCancelNeigong = () => CancelSkill(WgLearnedSkillController.CellType.NeiGong);
+            wgChangeBook.OnCancelNeigong += () => CancelSkill(WgLearnedSkillController.CellType.NeiGong);
 
-            wgChangeBook.OnCancelCounterSkill = () => CancelSkill(WgLearnedSkillController.CellType.Martial);
+            wgChangeBook.OnCancelCounterSkill += () => CancelSkill(WgLearnedSkillController.CellType.Martial);
 
             // 設定TreeNode被選取時會換的技能數
-            wgLearnTree.OnTreeNodeClicked = (tree) => wgSkillTree.ChangeTree(tree);
+            wgLearnTree.OnTreeNodeClicked += (tree) => wgSkillTree.ChangeTree(tree);
 
         }
 
@@ -315,7 +315,7 @@ namespace Fenratro.UI.Skill
         private void OpenBookInventory()
         {
             SkillBookInventoryController bookController =
-                new SkillBookInventoryController(Game.PlayData.PlayerInventory, characterItem: currentCharacter);
+                new SkillBookInventoryController(Game.PlayData.PlayerInventory, character: currentCharacter);
             
             bookController.UpdateSkillTree = (tree) => wgSkillTree.ChangeTree(tree);
 

@@ -4,7 +4,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using Fenratro.Data;
-using TriggerHappy;
 using System.Collections.Generic;
 
 namespace Fenratro.UI.Skill

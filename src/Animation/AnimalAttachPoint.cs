@@ -1,0 +1,10 @@
+namespace Fenratro.Animation
+{
+    public enum AnimalAttachPoint
+    {
+        Head,
+        Body,
+        Foot,
+        Top,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fenratro.Battle
+{
+    public enum BattleResult
+    {
+        Win,
+        Lose,
+        Draw,
+    }
+}

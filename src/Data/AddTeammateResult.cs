@@ -1,0 +1,10 @@
+namespace Fenratro.Data
+{
+    public enum AddTeammateResult
+    {
+        AlreadyExists,
+        OthersProblem,
+        Full,
+        Success,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fenratro.Data
+{
+    /// <summary>
+    /// No file names a member yet.
+    /// </summary>
+    public enum AreaType
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace Fenratro.Data
+{
+    public enum ConditionType
+    {
+        None,
+        Property,
+        Talent,
+        InventoryItem,
+        TalentType,
+        Ask,
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using UnityEngine.Events;
+
+namespace Fenratro.Events
+{
+    [Serializable]
+    public class IntegerEvent : UnityEvent<int>
+    {
+
+    }
+}

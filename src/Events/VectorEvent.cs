@@ -1,0 +1,12 @@
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Fenratro.Events
+{
+    [Serializable]
+    public class VectorEvent : UnityEvent<Vector3>
+    {
+
+    }
+}

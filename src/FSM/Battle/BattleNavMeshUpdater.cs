@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+using Fenratro.Battle;
+using UnityEngine;
+using UnityEngine.AI;
+
+namespace Fenratro.FSM.Battle
+{
+    /// <summary>
+    /// Keeps a NavMesh for the battlefield: each Build replaces the previous one with a mesh for the
+    /// given volume in which the other units stand as obstacles (a disc of their radius), so the
+    /// unit that moves walks around them.
+    /// </summary>
+    public class BattleNavMeshUpdater : MonoBehaviour
+    {
+        /// <summary> Size of the volume built around a unit when none is given. </summary>
+        [SerializeField]
+        private Vector3 defaultSize = new Vector3(40, 10, 40);
+
+        /// <summary> Draws the built volume and the obstacles. </summary>
+        public bool showDebugMesh;
+
+        private NavMeshDataInstance instance;
+
+        private bool hasInstance;
+
+        private readonly List<(Vector3 position, float radius)> obstacles = new List<(Vector3, float)>();
+
+        /// <summary> The volume of the last build. </summary>
+        public Bounds Bounds { get; private set; }
+
+        /// <summary> The obstacles of the last build: where the other units stand. </summary>
+        public IReadOnlyList<(Vector3 position, float radius)> Obstacles => obstacles;
+
+        /// <summary>
+        /// Builds around the moving unit, big enough for the whole battlefield.
+        /// </summary>
+        public void Build(List<BattleUnit> units, BattleUnit unit)
+        {
+            Build(units, unit, unit.Position, defaultSize);
+        }
+
+        /// <summary>
+        /// Builds the volume (centre, size) with every living unit but the given one as an
+        /// obstacle.
+        /// </summary>
+        public void Build(List<BattleUnit> units, BattleUnit unit, Vector3 center, Vector3 size)
+        {
+            obstacles.Clear();
+            foreach (var other in units)
+            {
+                if (other == unit || other.HP <= 0 || other.IsDead)
+                {
+                    continue;
+                }
+                obstacles.Add((other.Position, other.Radius));
+            }
+            Bake(new Bounds(center, size));
+        }
+
+        /// <summary>
+        /// Builds a volume around the battle's centre with no obstacles; radius is the walking
+        /// agent's radius and keeps the mesh that far from walls.
+        /// </summary>
+        public void Build(Vector3 position, float radius)
+        {
+            obstacles.Clear();
+            var size = defaultSize;
+            size.x += radius * 2;
+            size.z += radius * 2;
+            Bake(new Bounds(position, size));
+        }
+
+        private void Bake(Bounds bounds)
+        {
+            Bounds = bounds;
+            Clear();
+            instance = NavMesh.AddNavMeshData(new NavMeshData());
+            hasInstance = true;
+        }
+
+        private void Clear()
+        {
+            if (hasInstance)
+            {
+                NavMesh.RemoveNavMeshData(instance);
+                hasInstance = false;
+            }
+        }
+
+        private void OnDestroy()
+        {
+            Clear();
+        }
+
+        private void OnDrawGizmos()
+        {
+            if (!showDebugMesh)
+            {
+                return;
+            }
+            Gizmos.color = Color.cyan;
+            var min = Bounds.min;
+            var max = Bounds.max;
+            Gizmos.DrawLine(new Vector3(min.x, min.y, min.z), new Vector3(max.x, min.y, min.z));
+            Gizmos.DrawLine(new Vector3(max.x, min.y, min.z), new Vector3(max.x, min.y, max.z));
+            Gizmos.DrawLine(new Vector3(max.x, min.y, max.z), new Vector3(min.x, min.y, max.z));
+            Gizmos.DrawLine(new Vector3(min.x, min.y, max.z), new Vector3(min.x, min.y, min.z));
+            Gizmos.color = Color.red;
+            foreach (var obstacle in obstacles)
+            {
+                Gizmos.DrawWireSphere(obstacle.position, obstacle.radius);
+            }
+        }
+    }
+}

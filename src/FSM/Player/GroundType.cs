@@ -1,0 +1,11 @@
+namespace Fenratro.FSM.Player
+{
+    /// <summary>
+    /// The ground under the player.
+    /// </summary>
+    public enum GroundType
+    {
+        Normal,
+        Water,
+    }
+}

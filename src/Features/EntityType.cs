@@ -1,0 +1,13 @@
+namespace Fenratro.Features
+{
+    public enum EntityType
+    {
+        PLAYER,
+        NPC,
+        TERRAIN,
+        NAVMESH,
+        DTHING,
+        EVENT_CUBE,
+        BATTLEUNIT,
+    }
+}

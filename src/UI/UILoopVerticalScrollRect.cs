@@ -1,0 +1,9 @@
+namespace Fenratro.UI
+{
+    /// <summary>
+    /// The loop scroll list that runs top to bottom.
+    /// </summary>
+    public class UILoopVerticalScrollRect : UILoopScrollRect
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Fenratro.UI
+{
+    /// <summary>
+    /// Names of string-table entries used by the UI.
+    /// </summary>
+    public enum UIStringKeys
+    {
+        RemoveTeammate,
+    }
+}

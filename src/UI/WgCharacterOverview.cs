@@ -1,0 +1,169 @@
+using System;
+using System.ComponentModel;
+using Fenratro.Data;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Fenratro.UI
+{
+    /// <summary>
+    /// The character shown on the team screen: the name, HP and MP, and a slot for each piece of
+    /// equipment. Selecting a slot shows the worn item's tip, cancel on a slot takes it off.
+    /// </summary>
+    public class WgCharacterOverview : UIBlock
+    {
+        [SerializeField]
+        private Text characterName;
+
+        [SerializeField]
+        private Text hp;
+
+        [SerializeField]
+        private Text mp;
+
+        [SerializeField]
+        private WgEquip majorWeapon;
+
+        [SerializeField]
+        private WgEquip minorWeapon;
+
+        [SerializeField]
+        private WgEquip cloth;
+
+        [SerializeField]
+        private WgEquip jewelry;
+
+        [SerializeField]
+        private WgEquip fashion;
+
+        [SerializeField]
+        private WgEquip book;
+
+        public Action<RectTransform, InventoryEx> OnEquipmentSelect;
+
+        public Action OnEquipmentDeselect;
+
+        public Func<EquipType, bool> OnEquipmentCancel;
+
+        private ICharacter character;
+
+        private WgEquip[] slots = new WgEquip[0];
+
+        protected override void Awake()
+        {
+            base.Awake();
+            slots = new[] { majorWeapon, minorWeapon, cloth, jewelry, fashion, book };
+            var types = new[] { EquipType.MajorWeapon, EquipType.MinorWeapon, EquipType.Cloth, EquipType.Jewelry, EquipType.Fashion, EquipType.Book };
+            for (int i = 0; i < slots.Length; i++)
+            {
+                var slot = slots[i];
+                if (slot == null)
+                {
+                    continue;
+                }
+                slot.equipType = types[i];
+                slot.SelectEvent.AddListener(() =>
+                {
+                    if (slot.Item != null)
+                    {
+                        OnEquipmentSelect?.Invoke(slot.transform as RectTransform, slot.Item);
+                    }
+                });
+                slot.DeselectEvent.AddListener(() => OnEquipmentDeselect?.Invoke());
+                slot.Cancel.DownEvent.AddListener(() =>
+                {
+                    if (slot.Item != null)
+                    {
+                        OnEquipmentCancel?.Invoke(slot.equipType);
+                    }
+                });
+            }
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            Unbind();
+        }
+
+        /// <summary>Shows the character and follows its changes until another is set.</summary>
+        public void SetData(ICharacter character)
+        {
+            Unbind();
+            this.character = character;
+            if (character != null)
+            {
+                character.Equip.ValueChanged += OnEquipChanged;
+                character.Data.ValueChanged += OnPropertyChanged;
+                character.PropertyChanged += OnCharacterChanged;
+            }
+            UpdateView();
+        }
+
+        private void Unbind()
+        {
+            if (character == null)
+            {
+                return;
+            }
+            character.Equip.ValueChanged -= OnEquipChanged;
+            character.Data.ValueChanged -= OnPropertyChanged;
+            character.PropertyChanged -= OnCharacterChanged;
+            character = null;
+        }
+
+        private void UpdateView()
+        {
+            if (characterName != null)
+            {
+                characterName.text = character?.Name ?? string.Empty;
+            }
+            ShowPoints();
+            foreach (var slot in slots)
+            {
+                if (slot != null)
+                {
+                    slot.SetEquip(character?.Equip[slot.equipType]);
+                }
+            }
+        }
+
+        private void ShowPoints()
+        {
+            if (hp != null)
+            {
+                hp.text = character == null ? string.Empty
+                    : character.Data[CharacterProperty.HP].Value + "/" + character.Data[CharacterProperty.MaxHP].Value;
+            }
+            if (mp != null)
+            {
+                mp.text = character == null ? string.Empty
+                    : character.Data[CharacterProperty.MP].Value + "/" + character.Data[CharacterProperty.MaxMP].Value;
+            }
+        }
+
+        private void OnEquipChanged(EquipType type, InventoryEx itemEx)
+        {
+            foreach (var slot in slots)
+            {
+                if (slot != null && slot.equipType == type)
+                {
+                    slot.SetEquip(itemEx);
+                }
+            }
+        }
+
+        private void OnPropertyChanged(CharacterProperty type, Property value)
+        {
+            ShowPoints();
+        }
+
+        private void OnCharacterChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (characterName != null && character != null)
+            {
+                characterName.text = character.Name;
+            }
+        }
+    }
+}

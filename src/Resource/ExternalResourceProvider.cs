@@ -5,7 +5,8 @@ namespace Fenratro.Resource
 {
     /// <summary>
     /// Loads files from disk: the current mod's folder first, then the working folder. Text and
-    /// bytes come as TextAssets; other asset types are left to the next provider.
+    /// bytes come as TextAssets and WAV files as AudioClips; other asset types are left to the
+    /// next provider.
     /// </summary>
     public class ExternalResourceProvider : ObjectResourceProvider
     {
@@ -26,12 +27,29 @@ namespace Fenratro.Resource
 
         public override T Load<T>(string path)
         {
-            if (!typeof(T).IsAssignableFrom(typeof(TextAsset)))
-                return null;
             string file = FindFile(path);
             if (file == null)
                 return null;
+            if (typeof(T) == typeof(AudioClip))
+                return LoadWave(file) as T;
+            if (!typeof(T).IsAssignableFrom(typeof(TextAsset)))
+                return null;
             return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) } as T;
+        }
+
+        /// <summary>
+        /// A clip of the length a PCM WAV file's header gives; null for any other file.
+        /// </summary>
+        private static AudioClip LoadWave(string file)
+        {
+            var bytes = File.ReadAllBytes(file);
+            if (bytes.Length < 44 || System.Text.Encoding.ASCII.GetString(bytes, 0, 4) != "RIFF")
+                return null;
+            int channels = System.BitConverter.ToInt16(bytes, 22);
+            int frequency = System.BitConverter.ToInt32(bytes, 24);
+            int bits = System.BitConverter.ToInt16(bytes, 34);
+            int samples = System.BitConverter.ToInt32(bytes, 40) / (channels * bits / 8);
+            return AudioClip.Create(Path.GetFileNameWithoutExtension(file), samples, channels, frequency, false);
         }
 
         public override byte[] LoadBytes(string path)

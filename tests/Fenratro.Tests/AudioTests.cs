@@ -25,5 +25,28 @@ namespace Fenratro.Tests
                 Assert.Equal(10f, Game.Audio.CalcVolume(100f));
             }
         }
+
+        [Fact]
+        public void SoundEffectPlaysItsClipByIdAndAreaMusicRestsAtNight()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                Host.Step();
+                var effects = GameObject.Find("SoundEffectAudioSource").GetComponent<AudioSource>();
+                var bgm = GameObject.Find("BGM").GetComponent<AudioSource>();
+
+                Game.Audio.PlaySoundEffect("Confirm");
+                Game.Time.SetTime(new System.DateTime(2018, 7, 10, 23, 0, 0));
+                Game.Audio.PlayAreaBGM("ar00001");
+                Assert.False(bgm.isPlaying);
+                Game.Time.SetTime(new System.DateTime(2018, 7, 11, 9, 0, 0));
+                Game.Audio.PlayAreaBGM("ar00001");
+
+                Assert.Equal("Confirm", Assert.Single(effects.OneShots).name);
+                Assert.True(bgm.isPlaying);
+                Assert.StartsWith("J200", bgm.clip.name);
+            }
+        }
     }
 }

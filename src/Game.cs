@@ -261,8 +261,15 @@ namespace Fenratro
                 Logger.LogError("No save " + GameConfig.GetSaveFilePath(type, number));
                 return;
             }
-            PlayerFSM = null;
             PlayData = data;
+            // The states and the party were given the play data when they were made: they get
+            // the loaded one.
+            Teammates = new Teammate(EntityManager, Event, PlayData);
+            Kernel.Unbind<ITeammate>();
+            Kernel.Unbind<Teammate>();
+            Kernel.Bind<ITeammate, Teammate>().ToConstant((Teammate)Teammates);
+            Kernel.Inject(FSM);
+            FSM.ReSetEvent();
             FSM.SendEvent(MainStateMachine.LOADING);
         }
 

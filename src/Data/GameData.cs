@@ -124,6 +124,7 @@ namespace Fenratro.Data
         /// Lua scripts that receive the game's events: the achievement and normal-event scripts and
         /// the nicknames' scripts, each by id.
         /// </summary>
+        [IgnoreMember]
         private readonly Dictionary<string, BattleBuffer> luaEvents = new Dictionary<string, BattleBuffer>();
 
         public void AddLuaEvnet(BattleBuffer buffer)

@@ -1,9 +1,12 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using Fenratro.Data.Converter;
 using MessagePack;
+using MessagePack.Formatters;
 using MessagePack.Resolvers;
 using Ninject;
+using UnityEngine;
 
 namespace Fenratro.Data
 {
@@ -13,7 +16,40 @@ namespace Fenratro.Data
     /// </summary>
     public static class GameDataHepler
     {
-        private static IFormatterResolver Resolver => ContractlessStandardResolverAllowPrivate.Instance;
+        private static IFormatterResolver Resolver => SaveResolver.Instance;
+
+        /// <summary>
+        /// The engine's vectors through the formatters of Fenratro.Data.Converter (the contractless
+        /// resolver would follow their properties, such as normalized, without end), everything
+        /// else as the contractless resolver writes it.
+        /// </summary>
+        private sealed class SaveResolver : IFormatterResolver
+        {
+            public static readonly SaveResolver Instance = new SaveResolver();
+
+            public IMessagePackFormatter<T> GetFormatter<T>()
+            {
+                return Cache<T>.Formatter;
+            }
+
+            private static class Cache<T>
+            {
+                public static readonly IMessagePackFormatter<T> Formatter = Find();
+
+                private static IMessagePackFormatter<T> Find()
+                {
+                    if (typeof(T) == typeof(Vector3))
+                    {
+                        return (IMessagePackFormatter<T>)(object)new Vector3Formatter();
+                    }
+                    if (typeof(T) == typeof(Vector2))
+                    {
+                        return (IMessagePackFormatter<T>)(object)new Vector2Formatter();
+                    }
+                    return ContractlessStandardResolverAllowPrivate.Instance.GetFormatter<T>();
+                }
+            }
+        }
 
         public static TitleSave GetTitleSave(Stream stream)
         {

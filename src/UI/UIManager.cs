@@ -121,12 +121,18 @@ namespace Fenratro.UI
                 go = Instantiate(prefab);
             }
             go.name = name;
+            if (!(go.transform is RectTransform))
+            {
+                // A form is a UI object, whatever blank object stood in for its prefab.
+                go.AddComponent<RectTransform>();
+            }
             go.layer = Canvas.gameObject.layer;
             go.transform.SetParent(Canvas.transform, false);
             go.SetActive(true);
 
             // As with a prefab in the engine, the form wakes first and is injected after.
             var form = go.GetComponent<T>() ?? go.AddComponent<T>();
+            FormPrefabs.Fill(go);
             form.Manager = this;
             Game.Kernel?.Inject(form);
             forms.Add(form);

@@ -148,8 +148,8 @@ namespace UnityEngine
 
         /// <summary>
         /// As the engine does for serialized fields: strings, arrays, lists and UnityEvents start empty; a null
-        /// Component or GameObject reference gets a blank placeholder child named after the field,
-        /// and a null reference to an asset that can be blank (IBlankAsset) a blank asset.
+        /// Component or GameObject reference gets a blank placeholder child named after the field (a UI
+        /// object under a UI object), and a null reference to an asset that can be blank (IBlankAsset) a blank asset.
         /// </summary>
         private static void FillSerializedFields(Component c)
         {
@@ -167,7 +167,8 @@ namespace UnityEngine
                     placeholderDepth++;
                     try
                     {
-                        var child = new GameObject(f.Name);
+                        // Under a UI object, the placeholder is a UI object too.
+                        var child = c.transform is RectTransform ? new GameObject(f.Name, typeof(RectTransform)) : new GameObject(f.Name);
                         child.transform.SetParent(c.transform, false);
                         f.SetValue(c, type == typeof(GameObject) ? (object)child : child.AddComponent(type));
                     }

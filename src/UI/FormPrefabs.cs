@@ -33,7 +33,7 @@ namespace Fenratro.UI
             }
             foreach (var file in form.GetComponentsInChildren<WgSaveLoadFile>(true))
             {
-                Fill(file);
+                Fill(file, saveLoad);
             }
         }
 
@@ -47,8 +47,22 @@ namespace Fenratro.UI
             field.SetValue(owner, null);
         }
 
-        private static void Fill(WgSaveLoadFile file)
+        private static void Fill(WgSaveLoadFile file, UISaveLoad form)
         {
+            // The slot's delete button: its image with an icon, and the click that the form's
+            // OnClickDelete takes.
+            var delete = file.DestoryButtom;
+            if (delete != null && delete.childCount == 0)
+            {
+                delete.gameObject.AddComponent<Image>();
+                var icon = new GameObject("Icon", typeof(RectTransform));
+                icon.transform.SetParent(delete, false);
+                icon.AddComponent<Image>();
+                if (form != null)
+                {
+                    delete.gameObject.AddComponent<Button>().onClick.AddListener(form.OnClickDelete);
+                }
+            }
             var icons = typeof(WgSaveLoadFile).GetField("teammateIcons", Fields);
             if (((Image[])icons.GetValue(file)).Length == 0)
             {

@@ -5,9 +5,11 @@ namespace Fenratro.Battle
 {
     /// <summary>
     /// Everything needed to put one character on the battlefield: who, which side, where and how
-    /// it looks and sounds. The "BattleTemplate" entity template builds the unit from it.
+    /// it looks and sounds. The "BattleTemplate" entity template builds the unit from it. It is no
+    /// table row (no IItem), so its entity is made without a string id and does not clash with the
+    /// world entity of the same character.
     /// </summary>
-    public class BattleCreateInfo : IItem
+    public class BattleCreateInfo
     {
         /// <summary>
         /// The unit's id in this battle; also the name of its object.

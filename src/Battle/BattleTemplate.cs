@@ -54,8 +54,11 @@ namespace Fenratro.Battle
             go = go.Instantiate();
             var battleFsm = args[2] as BattleStateMachine;
 
-            Animator animator = go.GetComponent<Animator>();
-            AnimatorOverrideController control = battleFsm.resource.Load<AnimatorOverrideController>(GameConfig.BattleAnimatorPath);
+            // A model whose prefab is missing is a blank object: it gets the animator that every
+            // character model holds.
+            Animator animator = go.AddComponentIfNotExist<Animator>();
+            // Without its asset the override controller is a blank one, as the model is.
+            AnimatorOverrideController control = battleFsm.resource.Load<AnimatorOverrideController>(GameConfig.BattleAnimatorPath) ?? new AnimatorOverrideController();
             
             // Models whose name starts with "al" get no AvatarComponent, and further down they
             // reuse the Hurt clip for CritHurt.

@@ -176,7 +176,8 @@ namespace Fenratro.Data
         }
 
         /// <summary>
-        /// Makes the player as the scene's player object held it: the body tagged with the player
+        /// Makes the player as the scene's player object held it: the default appearance when the
+        /// character has none, the body tagged with the player
         /// tag (collider, rigidbody, animator and IK on its model), the entity's position,
         /// animation and character data, and the player's state machine, which starts parked
         /// until Loading resumes it.
@@ -184,6 +185,10 @@ namespace Fenratro.Data
         public PlayerStateMachine CreatePlayer(Entity entity, Character character)
         {
             SetPlayer(entity, new CharacterData(character));
+            if (string.IsNullOrEmpty(character.AppearanceID))
+            {
+                character.AppearanceID = GameConfig.PlayerAppearanceId;
+            }
 
             var body = new GameObject(GameConfig.PlayerTag) { tag = GameConfig.PlayerTag };
             body.AddComponent<CapsuleCollider>();

@@ -13,7 +13,7 @@ namespace UnityEngine
     internal static class Engine
     {
         private const BindingFlags AllInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        private const int PlaceholderDepth = 2;
+        private const int PlaceholderDepth = 3;
 
         private static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();

@@ -119,6 +119,8 @@ namespace UnityEngine
     /// </summary>
     public class Renderer : Component
     {
+        // Serialized as the engine does, so a clone keeps its materials.
+        [SerializeField]
         private Material[] shared = new Material[0];
         private bool instanced;
 

@@ -152,7 +152,7 @@ namespace Fenratro.FSM.Battle
         /// True when there is no current unit, and also for a non-player unit unless the controller
         /// is playing the player side by AI.
         /// </summary>
-        internal bool IsAI => Controller.Current == null || Controller.Current.UnitParty != Party.Player && !controller.isPlayByAI;
+        internal bool IsAI => Controller.Current == null || Controller.Current.UnitParty != Party.Player || controller.isPlayByAI;
         private bool GetAI() => IsAI;
 
         internal bool HasTalk => talkArgs != null;
@@ -174,7 +174,7 @@ namespace Fenratro.FSM.Battle
         internal TalkEventArgs talkArgs;
 
         [SerializeField]
-        private LayerMask mask;
+        internal LayerMask mask;
 
         [SerializeField]
         private GameObject projector;

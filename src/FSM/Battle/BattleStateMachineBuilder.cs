@@ -26,12 +26,19 @@ namespace Fenratro.FSM.Battle
             var fsm = go.AddComponent<BattleStateMachine>();
             go.AddComponent<BattleNavMeshUpdater>();
 
-            // The battlefield ring is drawn by a mesh under its indicator.
+            // The layers the prefab named: units stand on the ground, and buildings and big
+            // objects block the sight between units.
+            fsm.mask = LayerMask.GetMask("Default", "Ground");
+            fsm.groundMask = LayerMask.GetMask("Default", "Ground");
+            fsm.visibilityMask = LayerMask.GetMask("Building", "BigObjects", "RockWithCollider");
+
+            // The battlefield ring is drawn by a mesh under its indicator, tinted through its
+            // material.
             if (fsm.battlefieldIndicator && !fsm.battlefieldIndicator.GetComponentInChildren<MeshRenderer>())
             {
                 var ring = new GameObject("Ring");
                 ring.transform.SetParent(fsm.battlefieldIndicator.transform, false);
-                ring.AddComponent<MeshRenderer>();
+                ring.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = "BattlefieldRing" };
             }
 
             // The first state added is the start state.

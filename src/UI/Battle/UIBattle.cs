@@ -193,7 +193,32 @@ namespace Fenratro.UI.Battle
             {
                 prefabUnitHP.gameObject.SetActive(false);
             }
+            if (wgUnitQueue)
+            {
+                BuildQueueTemplate();
+            }
             SetPanels(false, false);
+        }
+
+        /// <summary>
+        /// The queue clones its template, a container holding one WgUnit. Where the prefab is
+        /// missing the template is a blank object named after the queue's field: it gets its
+        /// widget, and it stays hidden itself.
+        /// </summary>
+        private void BuildQueueTemplate()
+        {
+            var template = wgUnitQueue.transform.Find("prefabUnit");
+            if (!template)
+            {
+                return;
+            }
+            if (!template.GetComponentInChildren<WgUnit>(true))
+            {
+                var widget = new GameObject(nameof(WgUnit));
+                widget.transform.SetParent(template, false);
+                widget.AddComponent<WgUnit>();
+            }
+            template.gameObject.SetActive(false);
         }
 
         protected override void Start()

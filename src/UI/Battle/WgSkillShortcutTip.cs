@@ -25,7 +25,7 @@ namespace Fenratro.UI.Battle
             cells = GetComponentsInChildren<WgTipCell>().ToList();
             // Stops at the cell count, so child cells and enum entries must line up; more cells
             // than entries would produce numeric labels.
-            for (int i = (int)Tip.ApCost; i != cells.Count; i++)
+            for (int i = (int)Tip.ApCost; i < cells.Count; i++)
             {
                 Tip idx = (Tip)i;
                 cells[i].Text_1 = StringTable("SkillTip" + idx.ToString());

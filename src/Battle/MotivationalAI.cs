@@ -23,6 +23,12 @@ namespace Fenratro.Battle
         private const int PointAngleCount = 16;
         private const int PointRingCount = 3;
 
+        /// <summary>
+        /// How far inside the reach the outer ring of spots lies, so that a unit stopped a little
+        /// short of a spot is still found in range, or a step away from one.
+        /// </summary>
+        private const float PointMargin = 0.25f;
+
         private static readonly BattleUnit[] buffer = new BattleUnit[BattleController.MaxUnitCount];
 
         protected IBattleComponent unit;
@@ -374,7 +380,7 @@ namespace Fenratro.Battle
             }
 
             var inner = Mathf.Max(range.min, 0) + target.Radius + self.Radius;
-            var outer = Mathf.Max(inner, range.max + target.Radius);
+            var outer = Mathf.Max(inner, range.max + target.Radius - PointMargin);
             for (int ring = 0; ring < PointRingCount; ring++)
             {
                 var radius = PointRingCount == 1 ? outer : Mathf.Lerp(inner, outer, (ring + 1f) / PointRingCount);

@@ -206,6 +206,7 @@ namespace Fenratro.Data
             var position = new PositionComponent { Position = body.transform.position, Forward = body.transform.forward };
             entity.AddComponent(position);
             entity.AddComponent(new PlayerAnimationComponent(animator));
+            entity.AddComponent(new Fenratro.Features.Wearing.AvatarComponent(model));
 
             var fsm = PlayerStateMachineBuilder.Build(Game.MainObject);
             fsm.Player = body;

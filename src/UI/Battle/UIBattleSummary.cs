@@ -94,7 +94,16 @@ namespace Fenratro.UI.Battle
                 {
                     drop.Add(item);
                 }
-                wgDropItem.SetDropItem(drop);
+                try
+                {
+                    wgDropItem.SetDropItem(drop);
+                }
+                catch (Exception e)
+                {
+                    // A widget missing parts of its prefab (the item type icons) is logged; the
+                    // summary goes on.
+                    Logger.LogError(e);
+                }
             }
         }
 

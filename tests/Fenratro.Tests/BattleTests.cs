@@ -1,0 +1,169 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Fenratro.Battle;
+using Fenratro.FSM.Battle;
+using Fenratro.FSM.Main;
+using Fenratro.Flow;
+using UnityEngine;
+using Xunit;
+
+namespace Fenratro.Tests
+{
+    /// <summary>
+    /// Battles from a BattleAction node in the world to their result: the bandit fight of the
+    /// game folder (Config/BattleConfig/bt_bandit.json), the player on ground made here.
+    /// </summary>
+    public class BattleTests
+    {
+        /// <summary>
+        /// A new game in the world, ground under the player, then the graph node that a talk or an
+        /// event box runs; returns the battle's controller once the battle machine has started.
+        /// </summary>
+        private static BattleController StartBattle(string configId, bool byAI)
+        {
+            Host.StepUntil(() => Game.FSM.enabledState is MainMenu, 100);
+            Host.Click("NewGame");
+            Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
+            var ground = new GameObject("Ground");
+            ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
+            ground.transform.position = Game.PlayerFSM.Player.transform.position + Vector3.down * 0.5f;
+
+            new BattleAction { battleConfigId = configId }.GetValue();
+
+            var field = typeof(BattleStateMachine).GetField("controller", BindingFlags.NonPublic | BindingFlags.Instance);
+            BattleController controller = null;
+            Assert.True(Host.StepUntil(() =>
+            {
+                var machine = Object.FindObjectOfType<BattleStateMachine>();
+                controller = machine ? (BattleController)field.GetValue(machine) : null;
+                return controller != null;
+            }, 100));
+            // The debug window's "AI 控制" toggle.
+            typeof(BattleController).GetField("isPlayByAI", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, byAI);
+            return controller;
+        }
+
+        private static BattleUnit Unit(BattleController controller, string id) => controller.Unit.Single(u => u.Id == id);
+
+        [Fact]
+        public void BattleActionStartsTheBattleWithThePartyAndTheEnemyOnTheBattleScreen()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+                Host.Step(60);
+
+                Assert.IsType<FSM.Main.Battle>(Game.FSM.enabledState);
+                Assert.Equal(new[] { GameConfig.PlayerTag, "n_bandit" }, controller.Unit.Select(u => u.Id));
+                var screen = Host.Screen();
+                var queue = screen.Substring(screen.IndexOf("wgUnitQueue"), screen.IndexOf("wgUnitProfile") - screen.IndexOf("wgUnitQueue"));
+                Assert.True(queue.IndexOf("textName: Player") < queue.IndexOf("textName: River Bandit"));
+                Assert.Contains("textTurn: 1", screen);
+                Assert.Contains("Player(Player) acts.", screen);
+            }
+        }
+
+        [Fact]
+        public void UnitsActInQinggongOrderAndEachUnitTurnRefillsItsAP()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", true);
+                var order = new List<string>();
+                controller.UnitChange += unit => { if (unit != null) order.Add(unit.Id + ":" + unit.AP); };
+                Assert.True(Host.StepUntil(() => order.Count >= 4, 600));
+
+                var player = Unit(controller, GameConfig.PlayerTag);
+                var bandit = Unit(controller, "n_bandit");
+                Assert.True(player.Qinggong >= bandit.Qinggong);
+                Assert.Equal(new[] { GameConfig.PlayerTag, "n_bandit", GameConfig.PlayerTag, "n_bandit" }, order.Select(o => o.Split(':')[0]));
+                // The player spent its AP walking to the bandit in turn 1; turn 2 gives it back.
+                Assert.Contains("Player(Player): AP +" + player.APRecovery, Host.Screen());
+            }
+        }
+
+        [Fact]
+        public void TheEnemyWithAnAIScriptUsesItAndTheOthersTheMotivationalAI()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+                Host.Step(30);
+
+                Assert.IsType<LuaAI>(Unit(controller, "n_bandit").AI);
+                Assert.IsType<MotivationalAI>(Unit(controller, GameConfig.PlayerTag).AI);
+            }
+        }
+
+        [Fact]
+        public void TheDebuffScriptTakesOneOffEachDebuffAtTheEndOfTheUnitsTurn()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", true);
+                var bandit = Unit(controller, "n_bandit");
+                bandit[BattleProperty.Poisoned] = 3;
+                bandit[BattleProperty.Frozen] = 1;
+                var ends = 0;
+                controller.UnitChange += unit => { if (unit != null && unit.Id == GameConfig.PlayerTag) ends++; };
+
+                // The player acts again only after the bandit's turn has ended.
+                Assert.True(Host.StepUntil(() => ends >= 2, 600));
+
+                Assert.Equal(2, bandit[BattleProperty.Poisoned]);
+                Assert.Equal(0, bandit[BattleProperty.Frozen]);
+            }
+        }
+
+        [Fact]
+        public void AWholeBattleByAIEndsInAWinWithTheSummaryAndTheWorldResumesWithTheHPWrittenBack()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", true);
+                var player = Unit(controller, GameConfig.PlayerTag);
+                var bandit = Unit(controller, "n_bandit");
+
+                Assert.True(Host.StepUntil(() => Host.Screen().Contains("UIBattleSummary"), 3000));
+                Assert.Equal(0, bandit.HP);
+                var hp = player.HP;
+                Assert.True(hp < player.MaxHP);
+                Host.PressKey(KeyCode.Return);
+
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 100));
+                Assert.Equal(hp, Game.EntityManager.GetPlayerEntity().GetComponent<Data.CharacterData>().Data[Data.CharacterProperty.HP].Base);
+                Assert.DoesNotContain("UIBattle", Host.Screen());
+            }
+        }
+
+        [Fact]
+        public void ALostBattleThatMayNotBeLostEndsTheGameAtTheTitleMenu()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                File.WriteAllText(Path.Combine("Config", "BattleConfig", "bt_lose.json"),
+                    "{ \"PlayerUnitSettingType\": \"Default\", \"IncludeAroundUnit\": false, \"ContinueGameWhenLose\": false," +
+                    " \"CreateUnitInfo\": [ { \"NpcId\": \"n_bandit\", \"UnitParty\": \"Enemy\" } ] }");
+                var controller = StartBattle("bt_lose", false);
+                Unit(controller, GameConfig.PlayerTag).HP = 1;
+                // The player only rests, by the battle screen's button; the bandit's blows end the
+                // fight.
+                Assert.True(Host.StepUntil(() =>
+                {
+                    var machine = Object.FindObjectOfType<BattleStateMachine>();
+                    if (machine && machine.enabledState is Idle && controller.Current?.Id == GameConfig.PlayerTag) Host.Click("buttonRest");
+                    return Game.FSM.enabledState is MainMenu;
+                }, 3000));
+                Assert.Contains("UIMainMenu", Host.Screen());
+            }
+        }
+    }
+}

@@ -177,7 +177,8 @@ namespace Fenratro.Data
         }
 
         /// <summary>
-        /// Makes the player as the scene's player object held it: the body tagged with the player
+        /// Makes the player as the scene's player object held it: the default appearance when the
+        /// character has none, the body tagged with the player
         /// tag (collider, rigidbody, animator and IK on its model), the entity's position,
         /// animation and character data, and the player's state machine, which starts parked
         /// until Loading resumes it.
@@ -185,6 +186,10 @@ namespace Fenratro.Data
         public PlayerStateMachine CreatePlayer(Entity entity, Character character)
         {
             SetPlayer(entity, new CharacterData(character));
+            if (string.IsNullOrEmpty(character.AppearanceID))
+            {
+                character.AppearanceID = GameConfig.PlayerAppearanceId;
+            }
 
             var body = new GameObject(GameConfig.PlayerTag) { tag = GameConfig.PlayerTag };
             body.AddComponent<CapsuleCollider>();
@@ -202,6 +207,7 @@ namespace Fenratro.Data
             var position = new PositionComponent { Position = body.transform.position, Forward = body.transform.forward };
             entity.AddComponent(position);
             entity.AddComponent(new PlayerAnimationComponent(animator));
+            entity.AddComponent(new Fenratro.Features.Wearing.AvatarComponent(model));
 
             var fsm = PlayerStateMachineBuilder.Build(Game.MainObject);
             fsm.Player = body;

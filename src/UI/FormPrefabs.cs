@@ -47,6 +47,102 @@ namespace Fenratro.UI
             {
                 Fill(slider);
             }
+            foreach (var learned in form.GetComponentsInChildren<Skill.WgLearnedSkill>(true))
+            {
+                Fill(learned);
+            }
+            var skill = form.GetComponent<Skill.UISkill>();
+            if (skill != null)
+            {
+                Fill(skill);
+            }
+            foreach (var node in form.GetComponentsInChildren<Skill.WgLearnNode>(true))
+            {
+                FillChildren(node);
+            }
+        }
+
+        /// <summary>
+        /// The skill form's current rows, list and scroll bar: in the prefab, the same objects as
+        /// its learned tree's.
+        /// </summary>
+        private static void Fill(Skill.UISkill form)
+        {
+            var tree = typeof(Skill.UISkill).GetField("wgLearnTree", Fields).GetValue(form) as Skill.WgLearnedTree;
+            if (tree == null)
+            {
+                return;
+            }
+            Share(form, "nCurrentGameObject", ((Component)Get(typeof(Skill.WgLearnedTree), tree, "nCurrent")).gameObject);
+            Share(form, "mCurrentGameObject", ((Component)Get(typeof(Skill.WgLearnedTree), tree, "mCurrent")).gameObject);
+            Share(form, "scroll", Get(typeof(Skill.WgLearnedSkill), tree, "scroll"));
+            Share(form, "scrollBar", Get(typeof(Skill.WgLearnedTree), tree, "scrollBar"));
+        }
+
+        private static object Get(System.Type type, object owner, string name)
+        {
+            return type.GetField(name, Fields).GetValue(owner);
+        }
+
+        /// <summary>Points the form's field at the shared object, dropping the placeholder it had.</summary>
+        private static void Share(Component owner, string name, object shared)
+        {
+            var field = owner.GetType().GetField(name, Fields);
+            var placeholder = field.GetValue(owner);
+            if (placeholder == shared)
+            {
+                return;
+            }
+            var go = placeholder as GameObject ?? (placeholder as Component)?.gameObject;
+            if (go != null)
+            {
+                Object.Destroy(go);
+            }
+            field.SetValue(owner, shared);
+        }
+
+        /// <summary>The learned-skill list's cell: a learn node, hidden under the list as the prefab keeps it.</summary>
+        private static void Fill(Skill.WgLearnedSkill learned)
+        {
+            var scroll = (UILoopScrollRect)typeof(Skill.WgLearnedSkill).GetField("scroll", Fields).GetValue(learned);
+            var cellField = typeof(UILoopScrollRect).GetField("cellPrefab", Fields);
+            var cell = cellField.GetValue(scroll) as UIScrollCellBase;
+            if (scroll == null || cell is Skill.WgLearnNode)
+            {
+                return;
+            }
+            if (cell != null)
+            {
+                Object.Destroy(cell.gameObject);
+            }
+            var go = new GameObject("cellPrefab", typeof(RectTransform));
+            go.transform.SetParent(scroll.transform, false);
+            go.SetActive(false);
+            cellField.SetValue(scroll, go.AddComponent<Skill.WgLearnNode>());
+        }
+
+        /// <summary>
+        /// The texts, images and objects a widget's prefab holds as its children, where the blank
+        /// object (below the engine's placeholder depth) left them empty.
+        /// </summary>
+        private static void FillChildren(Component widget)
+        {
+            for (var type = widget.GetType(); type != typeof(MonoBehaviour) && type != null; type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(Fields | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
+                    bool reference = field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract;
+                    var value = field.GetValue(widget) as Object;
+                    if (!serialized || !reference || value != null)
+                    {
+                        continue;
+                    }
+                    var go = new GameObject(field.Name, typeof(RectTransform));
+                    go.transform.SetParent(widget.transform, false);
+                    field.SetValue(widget, field.FieldType == typeof(GameObject) ? (object)go : go.AddComponent(field.FieldType));
+                }
+            }
         }
 
         /// <summary>A slider's title, subtitle and value texts, its children in the prefab.</summary>

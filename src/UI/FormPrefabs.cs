@@ -161,10 +161,10 @@ namespace Fenratro.UI
         }
 
         /// <summary>
-        /// The tab buttons a strip's prefab holds under it, count of them named Tab0.., each made
+        /// The tab buttons a strip's prefab holds under it, count of them named name0.., each made
         /// by make; the strip collects them as its Awake would have.
         /// </summary>
-        private static bool AddTabs(UITabs strip, int count, System.Action<GameObject> make)
+        private static bool AddTabs(UITabs strip, string name, int count, System.Action<GameObject> make)
         {
             if (strip.Tabs.Count > 0)
             {
@@ -172,7 +172,7 @@ namespace Fenratro.UI
             }
             for (int i = 0; i < count; i++)
             {
-                var go = new GameObject("Tab" + i, typeof(RectTransform));
+                var go = new GameObject(name + i, typeof(RectTransform));
                 go.transform.SetParent(strip.transform, false);
                 make(go);
                 go.AddComponent<WgButton>();
@@ -185,7 +185,7 @@ namespace Fenratro.UI
         private static void Fill(WgInventoryTabs strip)
         {
             const int count = 6;
-            if (!AddTabs(strip, count, go =>
+            if (!AddTabs(strip, "Tab", count, go =>
             {
                 var mark = new GameObject("New", typeof(RectTransform));
                 mark.transform.SetParent(go.transform, false);
@@ -207,7 +207,7 @@ namespace Fenratro.UI
         /// <summary>The eight sub-tab buttons (the most a category has) with their images, and an icon per sub-tab of each category.</summary>
         private static void Fill(WgInventorySubtabs strip)
         {
-            if (!AddTabs(strip, 8, go => go.AddComponent<Image>()))
+            if (!AddTabs(strip, "Subtab", 8, go => go.AddComponent<Image>()))
             {
                 return;
             }

@@ -35,6 +35,195 @@ namespace Fenratro.UI
             {
                 Fill(file, saveLoad);
             }
+            foreach (var tabs in form.GetComponentsInChildren<WgInventoryTabs>(true))
+            {
+                Fill(tabs);
+            }
+            foreach (var tabs in form.GetComponentsInChildren<WgInventorySubtabs>(true))
+            {
+                Fill(tabs);
+            }
+            foreach (var slider in form.GetComponentsInChildren<WgInputSlider>(true))
+            {
+                Fill(slider);
+            }
+            foreach (var learned in form.GetComponentsInChildren<Skill.WgLearnedSkill>(true))
+            {
+                Fill(learned);
+            }
+            var skill = form.GetComponent<Skill.UISkill>();
+            if (skill != null)
+            {
+                Fill(skill);
+            }
+            foreach (var node in form.GetComponentsInChildren<Skill.WgLearnNode>(true))
+            {
+                FillChildren(node);
+            }
+        }
+
+        /// <summary>
+        /// The skill form's current rows, list and scroll bar: in the prefab, the same objects as
+        /// its learned tree's.
+        /// </summary>
+        private static void Fill(Skill.UISkill form)
+        {
+            var tree = typeof(Skill.UISkill).GetField("wgLearnTree", Fields).GetValue(form) as Skill.WgLearnedTree;
+            if (tree == null)
+            {
+                return;
+            }
+            Share(form, "nCurrentGameObject", ((Component)Get(typeof(Skill.WgLearnedTree), tree, "nCurrent")).gameObject);
+            Share(form, "mCurrentGameObject", ((Component)Get(typeof(Skill.WgLearnedTree), tree, "mCurrent")).gameObject);
+            Share(form, "scroll", Get(typeof(Skill.WgLearnedSkill), tree, "scroll"));
+            Share(form, "scrollBar", Get(typeof(Skill.WgLearnedTree), tree, "scrollBar"));
+        }
+
+        private static object Get(System.Type type, object owner, string name)
+        {
+            return type.GetField(name, Fields).GetValue(owner);
+        }
+
+        /// <summary>Points the form's field at the shared object, dropping the placeholder it had.</summary>
+        private static void Share(Component owner, string name, object shared)
+        {
+            var field = owner.GetType().GetField(name, Fields);
+            var placeholder = field.GetValue(owner);
+            if (placeholder == shared)
+            {
+                return;
+            }
+            var go = placeholder as GameObject ?? (placeholder as Component)?.gameObject;
+            if (go != null)
+            {
+                Object.Destroy(go);
+            }
+            field.SetValue(owner, shared);
+        }
+
+        /// <summary>The learned-skill list's cell: a learn node, hidden under the list as the prefab keeps it.</summary>
+        private static void Fill(Skill.WgLearnedSkill learned)
+        {
+            var scroll = (UILoopScrollRect)typeof(Skill.WgLearnedSkill).GetField("scroll", Fields).GetValue(learned);
+            var cellField = typeof(UILoopScrollRect).GetField("cellPrefab", Fields);
+            var cell = cellField.GetValue(scroll) as UIScrollCellBase;
+            if (scroll == null || cell is Skill.WgLearnNode)
+            {
+                return;
+            }
+            if (cell != null)
+            {
+                Object.Destroy(cell.gameObject);
+            }
+            var go = new GameObject("cellPrefab", typeof(RectTransform));
+            go.transform.SetParent(scroll.transform, false);
+            go.SetActive(false);
+            cellField.SetValue(scroll, go.AddComponent<Skill.WgLearnNode>());
+        }
+
+        /// <summary>
+        /// The texts, images and objects a widget's prefab holds as its children, where the blank
+        /// object (below the engine's placeholder depth) left them empty.
+        /// </summary>
+        private static void FillChildren(Component widget)
+        {
+            for (var type = widget.GetType(); type != typeof(MonoBehaviour) && type != null; type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(Fields | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
+                    bool reference = field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract;
+                    var value = field.GetValue(widget) as Object;
+                    if (!serialized || !reference || value != null)
+                    {
+                        continue;
+                    }
+                    var go = new GameObject(field.Name, typeof(RectTransform));
+                    go.transform.SetParent(widget.transform, false);
+                    field.SetValue(widget, field.FieldType == typeof(GameObject) ? (object)go : go.AddComponent(field.FieldType));
+                }
+            }
+        }
+
+        /// <summary>A slider's title, subtitle and value texts, its children in the prefab.</summary>
+        private static void Fill(WgInputSlider slider)
+        {
+            foreach (var name in new[] { "title", "subTitle", "valueText" })
+            {
+                var field = typeof(WgInputSlider).GetField(name, Fields);
+                if (field.GetValue(slider) as Text == null)
+                {
+                    var go = new GameObject(name, typeof(RectTransform));
+                    go.transform.SetParent(slider.transform, false);
+                    field.SetValue(slider, go.AddComponent<Text>());
+                }
+            }
+        }
+
+        /// <summary>
+        /// The tab buttons a strip's prefab holds under it, count of them named name0.., each made
+        /// by make; the strip collects them as its Awake would have.
+        /// </summary>
+        private static bool AddTabs(UITabs strip, string name, int count, System.Action<GameObject> make)
+        {
+            if (strip.Tabs.Count > 0)
+            {
+                return false;
+            }
+            for (int i = 0; i < count; i++)
+            {
+                var go = new GameObject(name + i, typeof(RectTransform));
+                go.transform.SetParent(strip.transform, false);
+                make(go);
+                go.AddComponent<WgButton>();
+            }
+            typeof(UITabs).GetMethod("Tabini", Fields).Invoke(strip, null);
+            return true;
+        }
+
+        /// <summary>The six bag tabs (weapon, armour, medicine, stone, book, quest), each with its "New" mark and text.</summary>
+        private static void Fill(WgInventoryTabs strip)
+        {
+            const int count = 6;
+            if (!AddTabs(strip, "Tab", count, go =>
+            {
+                var mark = new GameObject("New", typeof(RectTransform));
+                mark.transform.SetParent(go.transform, false);
+                mark.AddComponent<Image>();
+                var text = new GameObject("Count", typeof(RectTransform));
+                text.transform.SetParent(mark.transform, false);
+                text.AddComponent<Text>();
+            }))
+            {
+                return;
+            }
+            var newIcons = (List<Text>)typeof(WgInventoryTabs).GetField("newIcons", Fields).GetValue(strip);
+            foreach (var tab in strip.Tabs)
+            {
+                newIcons.Add(tab.GetComponentInChildren<Text>());
+            }
+        }
+
+        /// <summary>The eight sub-tab buttons (the most a category has) with their images, and an icon per sub-tab of each category.</summary>
+        private static void Fill(WgInventorySubtabs strip)
+        {
+            if (!AddTabs(strip, "Subtab", 8, go => go.AddComponent<Image>()))
+            {
+                return;
+            }
+            var counts = new Dictionary<string, int>
+            {
+                { "WeaponImage", 6 }, { "ArmorImage", 3 }, { "MedicineImage", 4 }, { "StoneImage", 4 }, { "BookImage", 8 }, { "TaskImage", 2 }
+            };
+            foreach (var pair in counts)
+            {
+                // The lists the strip's TabImage already holds, filled in place.
+                var images = (List<Sprite>)typeof(WgInventorySubtabs).GetField(pair.Key, Fields).GetValue(strip);
+                while (images.Count < pair.Value)
+                {
+                    images.Add(null);
+                }
+            }
         }
 
         private static void Clear(Component owner, FieldInfo field)

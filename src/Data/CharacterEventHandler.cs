@@ -357,6 +357,8 @@ namespace Fenratro.Data
                 character.AnimationMapping = data.Get<AnimationMappingItem>(animationMapping);
                 character.levelFormula = characterProperty.LevelFormula;
                 character.Gender = GameConfig.Gender;
+                character.SurName = GameConfig.PlayerSurname;
+                character.Name = GameConfig.PlayerName;
             }
         }
 

@@ -141,7 +141,8 @@ namespace Fenratro.UI
             }
             if (item.TalkID == GameConfig.PlayerTag)
             {
-                return Game.PlayData?.Player?.Name ?? string.Empty;
+                var player = Game.PlayData?.Player;
+                return player == null ? string.Empty : player.SurName + player.Name;
             }
             return Game.Data?.Get<NpcItem>(item.TalkID)?.Name ?? string.Empty;
         }

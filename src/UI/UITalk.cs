@@ -1,4 +1,4 @@
-using Fenratro.Controller;
+﻿using Fenratro.Controller;
 using Fenratro.GameInput;
 using Fenratro.Data;
 using Fenratro.Resource;
@@ -130,6 +130,11 @@ namespace Fenratro.UI
             defButtonPos = buttonParent.transform.localPosition;
             buttonParent.transform.localPosition = new Vector3(4000, 0, 0);
 
+            // The answer list is an input block of its own (layer 2), apart from the next button's.
+            if (buttonParent.GetComponent<UIInputSelectable>() == null)
+            {
+                buttonParent.AddComponent<UIInputSelectable>();
+            }
             buttonList = buttonParent.GetComponentsInChildren<WgTalkButton>().ToList();
 
         }
@@ -284,6 +289,13 @@ namespace Fenratro.UI
             CtrlTalk talk = Controller as CtrlTalk;
             buttonParent.transform.localPosition = new Vector3(4000, 0, 0);
 
+            // Answer buttons are made under buttonParent until there is one for each option.
+            for (int i = buttonList.Count; i < total; i++)
+            {
+                var button = new GameObject("Option" + (i + 1), typeof(RectTransform)).AddComponent<WgTalkButton>();
+                button.transform.SetParent(buttonParent.transform, false);
+                buttonList.Add(button);
+            }
             for (int i = 0; i<buttonList.Count;i++)
             {
                 // Old listeners are removed before UpdateCell fills each cell, so a button never

@@ -132,10 +132,11 @@ namespace Fenratro.Data
                         Logger.LogError(type.Name + " 無法加到字典中 !!");
                     }
                 }
-                catch (ConvertException e)
+                catch (TargetInvocationException invocation) when (invocation.InnerException is ConvertException e)
                 {
                     // FileHelpers reports the row and column of the bad field, which points to the
-                    // failing cell in the source file.
+                    // failing cell in the source file; the data source's constructor throws it
+                    // through Activator.
                     Logger.LogError($"解析 {type.Name} 時發生錯誤 !!\r\n行數 : {e.LineNumber}, 欄位 : {e.ColumnNumber}, 類型 = {e.FieldType.Name}, 名稱 = {e.FieldName}\r\n{e}");
                 }
                 catch (Exception e)

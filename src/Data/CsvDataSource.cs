@@ -110,7 +110,7 @@ namespace Fenratro.Data
                 }
                 catch (Exception e)
                 {
-                    throw new ConvertException(cell, column.Type, e.Message, lineNumber, i + 1, column.Member.Name, e);
+                    throw new ConvertException(cell, column.Type, column.Member.Name, lineNumber, i + 1, e.Message, e);
                 }
                 column.Set(item, value);
             }

@@ -76,6 +76,8 @@ namespace Fenratro.Data
         protected void Inital()
         {
             var tables = dict.ToArray();
+            foreach (var table in tables.OrderBy(t => t.Key.Name))
+                Logger.Log(table.Key.Name + ": " + table.Value.Count + " rows", Logger.LogLevel.INFO);
             foreach (var table in tables)
             {
                 foreach (var link in GetLinks(table.Key))

@@ -47,7 +47,7 @@ namespace Fenratro.Tests
 
                 var tables = typeof(Item).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Item)) && !t.IsDefined(typeof(Hidden), false)).ToList();
                 Assert.All(tables, t => Assert.Contains("[Inital][", log.Split('\n').First(l => l.Contains("] " + t.Name + ": "))));
-                Assert.Contains("NpcTalkItem: 14 rows", log);
+                Assert.Contains("NpcTalkItem: 15 rows", log);
                 Assert.Contains("QuestItem: 2 rows", log);
                 Assert.Equal("Guard Zhao", Game.Data.Get<NpcItem>("n_guard").Name);
                 Assert.Equal(3, Game.Data.Get<NpcItem>().Count);
@@ -66,7 +66,7 @@ namespace Fenratro.Tests
                 var log = CaptureLog(() => folder.Boot());
 
                 Assert.Contains("解析 RumorItem 時發生錯誤 !!", log);
-                Assert.Contains("行數 : 3, 欄位 : 3, 類型 = Int32, 名稱 = Weight", log);
+                Assert.Contains("行數 : 4, 欄位 : 3, 類型 = Int32, 名稱 = Weight", log);
                 Assert.Null(Game.Data.Get<RumorItem>("rm_bridge"));
                 Assert.NotNull(Game.Data.Get<NpcItem>("n_guard"));
                 Assert.NotNull(Game.FSM);

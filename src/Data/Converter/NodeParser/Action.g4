@@ -10,7 +10,8 @@ value     : action | object | array | STRING | NUMBER | NAME ;
 object    : '{' (NAME ':' value (',' NAME ':' value)*)? '}' ;
 array     : '[' (value (',' value)*)? ']' ;
 
-NAME   : [a-zA-Z_] [a-zA-Z_0-9]* ;
+// Names take letters beyond ASCII too, as the enum members of the tables do (area: 江湖散人).
+NAME   : [a-zA-Z_\u00C0-\uFFFD] [a-zA-Z_0-9\u00C0-\uFFFD]* ;
 NUMBER : '-'? [0-9]+ ('.' [0-9]+)? ([eE] [+-]? [0-9]+)? ;
 STRING : '"' (~["\\] | '\\' .)* '"' ;
 WS     : [ \t\r\n]+ -> skip ;

@@ -62,7 +62,7 @@ namespace Fenratro.Tests
                 var queue = screen.Substring(screen.IndexOf("wgUnitQueue"), screen.IndexOf("wgUnitProfile") - screen.IndexOf("wgUnitQueue"));
                 Assert.True(queue.IndexOf("textName: Player") < queue.IndexOf("textName: River Bandit"));
                 Assert.Contains("textTurn: 1", screen);
-                Assert.Contains("Player(Player) acts.", screen);
+                Assert.Contains(GameConfig.PlayerName + "(Player) acts.", screen);
             }
         }
 
@@ -82,7 +82,7 @@ namespace Fenratro.Tests
                 Assert.True(player.Qinggong >= bandit.Qinggong);
                 Assert.Equal(new[] { GameConfig.PlayerTag, "n_bandit", GameConfig.PlayerTag, "n_bandit" }, order.Select(o => o.Split(':')[0]));
                 // The player spent its AP walking to the bandit in turn 1; turn 2 gives it back.
-                Assert.Contains("Player(Player): AP +" + player.APRecovery, Host.Screen());
+                Assert.Contains(GameConfig.PlayerName + "(Player): AP +" + player.APRecovery, Host.Screen());
             }
         }
 

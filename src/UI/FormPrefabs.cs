@@ -51,6 +51,10 @@ namespace Fenratro.UI
             {
                 Fill(learned);
             }
+            foreach (var audio in form.GetComponentsInChildren<WgAudio>(true))
+            {
+                Fill(audio);
+            }
             var skill = form.GetComponent<Skill.UISkill>();
             if (skill != null)
             {
@@ -143,6 +147,46 @@ namespace Fenratro.UI
                     field.SetValue(widget, field.FieldType == typeof(GameObject) ? (object)go : go.AddComponent(field.FieldType));
                 }
             }
+        }
+
+        /// <summary>
+        /// The footstep slider of the audio panel: its navigation, and the layout its toggle greys
+        /// by child index: title, subtitle and value texts (0–2), the step buttons (3: a frame image,
+        /// then the left and right buttons each with an arrow image) and the lock image (4).
+        /// </summary>
+        private static void Fill(WgAudio audio)
+        {
+            var slider = (WgInputSlider)typeof(WgAudio).GetField("wgFootstep", Fields).GetValue(audio);
+            if (slider == null || slider.GetComponent<GameInput.InputNavigation>() != null)
+            {
+                return;
+            }
+            Fill(slider);
+            var navigation = slider.gameObject.AddComponent<GameInput.InputNavigation>();
+            // Its links are empty in the prefab; the placeholders go at once, as the toggle finds
+            // the layout by child index.
+            foreach (var name in new[] { "m_SelectOnUp", "m_SelectOnDown", "m_SelectOnLeft", "m_SelectOnRight", "m_ParentInputSelectable" })
+            {
+                var field = typeof(GameInput.InputNavigation).GetField(name, Fields);
+                var placeholder = field.GetValue(navigation) as Component;
+                if (placeholder != null)
+                {
+                    Object.DestroyImmediate(placeholder.gameObject);
+                }
+                field.SetValue(navigation, null);
+            }
+            var buttons = Child(slider.transform, "Buttons");
+            Child(buttons, "Frame").gameObject.AddComponent<Image>();
+            Child(Child(buttons, "Left"), "Arrow").gameObject.AddComponent<Image>();
+            Child(Child(buttons, "Right"), "Arrow").gameObject.AddComponent<Image>();
+            Child(slider.transform, "Lock").gameObject.AddComponent<Image>();
+        }
+
+        private static Transform Child(Transform parent, string name)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            return go.transform;
         }
 
         /// <summary>A slider's title, subtitle and value texts, its children in the prefab.</summary>

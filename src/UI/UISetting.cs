@@ -45,6 +45,10 @@ namespace Fenratro.UI {
 
 			StringTable = new StringTableController();
 			title.text = StringTable["UISettingTitle"];
+			wgScreen.StringTable = StringTable;
+			wgAudio.StringTable = StringTable;
+			wgGame.StringTable = StringTable;
+			wgCamera.StringTable = StringTable;
 
 			// The tab index is cast straight to SettingGroup, so the tab order must match the enum
 			// order.
@@ -78,11 +82,6 @@ namespace Fenratro.UI {
 			SetInput(State.Camera, wgCamera.InputSelectable);
 			SetInput(State.Buttons, wgButtons.InputSelectable);
 			#endregion
-
-			wgScreen.StringTable = StringTable;
-			wgAudio.StringTable = StringTable;
-			wgGame.StringTable = StringTable;
-			wgCamera.StringTable = StringTable;
 
 			// The tab and button widgets get a lookup delegate rather than the table, so OnDestroy
 			// removes that same method group.

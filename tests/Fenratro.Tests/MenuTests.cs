@@ -53,5 +53,68 @@ namespace Fenratro.Tests
                 Assert.Equal(0.5f, Game.PlayData.SkillExpDistributionRate);
             }
         }
+
+        /// <summary>A click on a button of a form, where another open form has one of the same name.</summary>
+        private static void Press(Transform button)
+        {
+            foreach (var handler in button.GetComponents<UnityEngine.EventSystems.IPointerClickHandler>())
+            {
+                handler.OnPointerClick(new UnityEngine.EventSystems.PointerEventData { pointerPress = button.gameObject });
+            }
+        }
+
+        [Fact]
+        public void SettingsSwitchTabsWithLbRbStepASliderWithRightApplyWritesTheFileAndDefaultResetsTheGroup()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.True(Host.Click("Setting"));
+                Host.Step(3);
+                var form = GameObject.Find("UISetting").transform;
+                Assert.True(form.Find("wgScreen").gameObject.activeSelf);
+
+                // RB (period) moves to the audio tab; LB at the first tab would stay.
+                Host.PressKey(KeyCode.Period);
+                Host.Step(2);
+                Assert.False(form.Find("wgScreen").gameObject.activeSelf);
+                var audio = form.Find("wgAudio");
+                Assert.True(audio.gameObject.activeSelf);
+
+                // The pointer selects the ambient slider; each press of Right steps it once.
+                var ambient = audio.Find("Ambient").gameObject;
+                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ambient);
+                Host.PressKey(KeyCode.D);
+                Host.Step(5);
+                Host.PressKey(KeyCode.D);
+                Host.Step(5);
+                Assert.Equal("82", ambient.transform.Find("valueText").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal(80f, Game.Setting.AmbientVolume);
+
+                // Save asks, then writes the group's values into System.setting.
+                Press(form.Find("wgButtons/Save"));
+                Host.Step(2);
+                Assert.True(Host.Click("buttonConfirm"));
+                Host.Step(2);
+                Assert.Equal(82f, Game.Setting.AmbientVolume);
+                Assert.Contains("\"AmbientVolume\":82.0", System.IO.File.ReadAllText("System.setting"));
+
+                // Default asks, then puts the group back and shows it.
+                Press(form.Find("wgButtons/Default"));
+                Host.Step(2);
+                Assert.True(Host.Click("buttonConfirm"));
+                Host.Step(2);
+                Assert.Equal(80f, Game.Setting.AmbientVolume);
+                Assert.Contains("\"AmbientVolume\":80.0", System.IO.File.ReadAllText("System.setting"));
+                Assert.Equal("80", ambient.transform.Find("valueText").GetComponent<UnityEngine.UI.Text>().text);
+
+                Host.PressKey(KeyCode.Comma);
+                Host.Step(2);
+                Assert.True(form.Find("wgScreen").gameObject.activeSelf);
+            }
+        }
     }
 }

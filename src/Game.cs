@@ -158,6 +158,10 @@ namespace Fenratro
             Input = Kernel.Get<InputManager>();
             Kernel.Bind<FenratroSceneManager>().ToSelf().InSingletonScope();
             Map = Kernel.Get<FenratroSceneManager>();
+            if (!(GameConfig.IsAssetBundleLoadScene && GameConfig.IsResourcesLoadFromAssetBundle))
+            {
+                CreateGround();
+            }
             Kernel.Bind<AchievementManager>().ToSelf().InSingletonScope();
             Achievement = Kernel.Get<AchievementManager>();
             Kernel.Bind<NormalEventController>().ToSelf().InSingletonScope();
@@ -207,7 +211,25 @@ namespace Fenratro
         }
 
         /// <summary>
-        /// The main camera with its controller and input source, as the scene held them.
+        /// Without scenes from bundles, Loading builds no terrain: the world is the open scene's.
+        /// Its terrain colliders stand here in their plainest form: for each enabled scene a box on
+        /// the Ground layer as wide as the scene, its top at the scene's height.
+        /// </summary>
+        private void CreateGround()
+        {
+            var root = new GameObject("Terrain Collider Root");
+            root.transform.SetParent(transform, false);
+            foreach (var scene in Data.Get<SceneItem>().Values.Where(s => s.Enabled))
+            {
+                var ground = new GameObject(scene.Id) { layer = LayerMask.NameToLayer("Ground") };
+                ground.transform.SetParent(root.transform, false);
+                ground.transform.position = scene.Position + Vector3.down * (scene.Extend.y * 0.5f);
+                ground.AddComponent<BoxCollider>().size = scene.Extend;
+            }
+        }
+
+        /// <summary>
+        /// The main camera with its controller, input source and post-processing, as the scene held them.
         /// </summary>
         private CameraController CreateCamera()
         {
@@ -215,6 +237,8 @@ namespace Fenratro
             camera.AddComponent<Camera>();
             camera.AddComponent<com.ootii.Input.UnityInputSource>();
             camera.AddComponent<ThreeEyedGames.DecaliciousRenderer>();
+            camera.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
+            camera.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
             camera.transform.SetParent(transform, false);
             return camera.AddComponent<CameraController>();
         }

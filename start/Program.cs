@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// dotnet run --project start -- [game folder, default game] [--frames N]
-/// Reads one command a line from standard input: key &lt;KeyCode&gt;, click &lt;object name&gt;,
-/// wait &lt;frames&gt;, screen, quit. When the input ends the frames go on until the game quits or
+/// Reads one command a line from standard input: key &lt;KeyCode&gt;, hold &lt;KeyCode&gt; &lt;frames&gt;,
+/// click &lt;object name&gt;, wait &lt;frames&gt;, screen, quit. When the input ends the frames go on until the game quits or
 /// the frame limit is reached.
 /// </summary>
 public static class Program
@@ -34,6 +34,14 @@ public static class Program
             {
                 case "key":
                     Host.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+                    Step(1);
+                    break;
+                case "hold":
+                    var hold = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    var heldKey = (KeyCode)Enum.Parse(typeof(KeyCode), hold[0], true);
+                    Host.HoldKey(heldKey, true);
+                    Step(hold.Length > 1 ? int.Parse(hold[1]) : 1);
+                    Host.HoldKey(heldKey, false);
                     Step(1);
                     break;
                 case "click":

@@ -4,6 +4,7 @@ using System.Linq;
 using Artemis;
 using Fenratro.Battle;
 using Fenratro.Features;
+using Fenratro.Features.Wearing;
 using Fenratro.FSM.Player;
 using Fenratro.Utility;
 using RootMotion.FinalIK;
@@ -201,6 +202,16 @@ namespace Fenratro.Data
             var position = new PositionComponent { Position = body.transform.position, Forward = body.transform.forward };
             entity.AddComponent(position);
             entity.AddComponent(new PlayerAnimationComponent(animator));
+
+            // The player is dressed by its appearance row, the default one for a new character.
+            if (string.IsNullOrEmpty(character.AppearanceID))
+            {
+                character.AppearanceID = GameConfig.PlayerAppearanceId;
+            }
+            var avatar = new AvatarComponent(model);
+            entity.AddComponent(avatar);
+            avatar.Apply(Game.Data.Get<AppearanceItem>(character.AppearanceID));
+            avatar.SetCharacterData(character);
 
             var fsm = PlayerStateMachineBuilder.Build(Game.MainObject);
             fsm.Player = body;

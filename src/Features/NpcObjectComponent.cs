@@ -956,7 +956,7 @@ namespace Fenratro.Features
                 preFab = preFab.Instantiate();
                 preFab.transform.parent = Game.MainObject.transform;
                 preFab.name = Npc.Id + " FSM";
-                NPCStateMachine fsm = preFab.GetComponent<NPCStateMachine>();
+                NPCStateMachine fsm = preFab.AddComponentIfNotExist<NPCStateMachine>();
                 Owner.AddComponent(fsm);
                 fsm.SendEvent(GlobalBlackboard.FINISHED);
                 FSM = fsm;

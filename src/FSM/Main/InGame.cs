@@ -1,3 +1,5 @@
+using Fenratro.Features;
+
 namespace Fenratro.FSM.Main
 {
     /// <summary>
@@ -7,5 +9,22 @@ namespace Fenratro.FSM.Main
     /// </summary>
     public class InGame : MainState
     {
+        /// <summary>
+        /// An NPC model made outside InGame (while loading, in a battle or a performance) starts
+        /// with its schedule paused; coming into InGame resumes the shown ones.
+        /// </summary>
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            var npcs = Game.EntityManager?.GetComponents<NpcObjectComponent>(EntityType.NPC);
+            if (npcs == null)
+            {
+                return;
+            }
+            foreach (var npc in npcs)
+            {
+                npc.ResumeScheduler();
+            }
+        }
     }
 }

@@ -1,0 +1,204 @@
+using System;
+using System.Linq;
+using Fenratro.Data;
+using Fenratro.Features;
+using Fenratro.Features.Wearing;
+using Fenratro.Flow;
+using Fenratro.FSM.Main;
+using Fenratro.FSM.Player;
+using UnityEngine;
+using Xunit;
+
+namespace Fenratro.Tests
+{
+    public class WorldTests
+    {
+        private static Vector3 Shown(string npcId)
+        {
+            var npc = Game.EntityManager.GetComponent<NpcObjectComponent>(npcId);
+            return npc.Object != null && npc.Object.activeSelf ? npc.Object.transform.position : Vector3.zero;
+        }
+
+        [Fact]
+        public void NewGameLoadsThePlayerNpcsAndEventBoxesAndEndsInGameOnTheGround()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+                Host.Step(5);
+
+                Assert.IsType<Idle>(Game.PlayerFSM.enabledState);
+                Assert.Equal(GameConfig.PlayerAppearanceId, Game.Character[GameConfig.PlayerTag].AppearanceID);
+                Assert.NotNull(Game.EntityManager.GetPlayerEntity().GetComponent<AvatarComponent>());
+                Assert.Equal(new[] { "n_bandit", "n_guard", "n_lin" },
+                    Game.EntityManager.GetComponents<NpcObjectComponent>(EntityType.NPC).Select(n => n.Npc.Id).OrderBy(i => i));
+                Assert.Single(Game.EntityManager.GetEntities(EntityType.EVENT_CUBE));
+                Assert.NotEqual(Vector3.zero, Shown("n_lin"));
+                Assert.True(Physics.Raycast(Game.PlayerFSM.Player.transform.position + Vector3.up, Vector3.down, 1.5f, LayerMask.GetMask("Ground")));
+                Assert.Equal(GameConfig.DefaultWorldTime.Date, Game.Time.CurrentTime.Date);
+                Assert.Equal(7, Game.Time.CurrentTime.Hour);
+            }
+        }
+
+        [Fact]
+        public void ClockPassesMinutesWithFramesAndRunsARegisteredActionAtItsTime()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+                var start = Game.Time.CurrentTime;
+                Game.Time.Register("herb_due", new SetFlagAction { flagName = "herb_due", method = SetFlagAction.Method.Add, value = 1 }, 0, 1);
+
+                Host.Step(150);
+                Assert.True(Game.Time.CurrentTime >= start.AddMinutes(1));
+                Assert.Equal(0, Game.Blackboard.GetEntry<int>("herb_due"));
+
+                Game.Time.AddHours(1);
+                Host.Step(150);
+                Assert.Equal(1, Game.Blackboard.GetEntry<int>("herb_due"));
+                Assert.DoesNotContain(Game.PlayData.TimeTokens, t => t.Name == "herb_due");
+                Assert.Equal(start.Date, Game.PlayData.GameWorldTime.Date);
+
+                Game.Time.SetTime(start.Date.AddDays(1).AddMinutes(-1));
+                Host.StepUntil(() => Game.Time.CurrentTime.Day != start.Day, 300);
+                Host.Step();
+                Assert.Equal(2, Game.PlayData.DaysFromBeginning);
+            }
+        }
+
+        [Fact]
+        public void ChineseTimeNamesTheYearByStemAndBranchAndTheHourByItsDoubleHour()
+        {
+            Assert.Equal("戊戌", ChineseTime.GetYear(2018));
+            Assert.Equal("甲子", ChineseTime.GetYear(1984));
+            Assert.Equal("子時初", ChineseTime.GetHour(23));
+            Assert.Equal("子時正", ChineseTime.GetHour(0));
+        }
+
+        [Fact]
+        public void NpcsLeaveWhenThePlayerGoesAwayAndComeBackWhenHeReturns()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+                var player = Game.PlayerFSM.Player.transform;
+                var home = player.position;
+                Assert.NotEqual(Vector3.zero, Shown("n_guard"));
+
+                player.position = home + new Vector3(50f, 0f, 0f);
+                Host.Step(5);
+                Assert.Equal(Vector3.zero, Shown("n_guard"));
+
+                player.position = home;
+                Host.Step(5);
+                Assert.NotEqual(Vector3.zero, Shown("n_guard"));
+            }
+        }
+
+        [Fact]
+        public void NpcFollowsItsScheduleInOrderAndMovesToItsNightPlaceAtTheHour()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+                var guard = Game.EntityManager.GetEntity("n_guard");
+                var schedule = guard.GetComponent<SchedulerComponent>();
+                Assert.Equal("sc_guard_patrol", schedule.SchedulerId);
+
+                // The first node walks to the bridge's end; the next (a timer) waits there.
+                Assert.True(Host.StepUntil(() => schedule.NextIndex == 1, 300));
+                Assert.Equal(-1313.702f, Shown("n_guard").z, 1);
+                Host.Step(60);
+                Assert.Equal(1, schedule.NextIndex);
+                Assert.True(Host.StepUntil(() => schedule.NextIndex == 2, 300));
+
+                Game.Time.SetTime(new DateTime(2018, 7, 10, 19, 59, 50));
+                Host.Step(30);
+                var npc = guard.GetComponent<NpcObjectComponent>();
+                Assert.Equal(NpcStatus.Sleeping, npc.Npc.CurrentStatus);
+                Assert.Equal(new Vector3(1.31f, 150.119f, -1315.702f), guard.GetComponent<PositionComponent>().Position);
+            }
+        }
+
+        [Fact]
+        public void TriggerBoxRunsItsEventOnceAndIsSpent()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+                var box = Game.EntityManager.GetComponent<EventCubeObjectComponent>("ec_herb_patch");
+                var player = Game.PlayerFSM.Player.GetComponent<Collider>();
+
+                box.Object.SendMessage("OnTriggerEnter", player);
+
+                Assert.Equal(1, Game.Blackboard.GetEntry<int>("found_herbs"));
+                Assert.Contains(Game.PlayData.PlayerInventory, i => i.Item.Id == "mat_river_herb");
+                Assert.Equal(Vector3.zero, box.Owner.GetComponent<PositionComponent>().Position);
+            }
+        }
+
+        [Fact]
+        public void StealBoxLowersMoralityAndARepeatableBoxWaitsOutItsCooldown()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+                var box = Game.EntityManager.GetComponent<EventCubeObjectComponent>("ec_herb_patch");
+                var moral = Game.PlayData.Player.Data[CharacterProperty.Moral].Value;
+                box.EventCube.EventMode = EventCubeMode.MouseEventBox;
+                box.EventCube.ClickType = MouseClickType.Steal;
+                box.EventCube.IsRepeat = true;
+                box.EventCube.Hours = 2;
+
+                box.CheckRepeat();
+
+                Assert.Equal(moral - 1, Game.PlayData.Player.Data[CharacterProperty.Moral].Value);
+                Assert.True(Game.Blackboard.EntryList().ContainsKey("ec_herb_patch"));
+                Assert.False(new CheckTimeBlackboardAction { flagName = "ec_herb_patch" }.CheckTime());
+                Game.Time.AddHours(3);
+                Host.Step(2);
+                Assert.True(new CheckTimeBlackboardAction { flagName = "ec_herb_patch" }.CheckTime());
+            }
+        }
+
+        [Fact]
+        public void SavedNpcEntityLoadsBackItsPlaceTalkStatusAndSchedule()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+                var guard = Game.EntityManager.GetEntity("n_guard");
+                var npc = guard.GetComponent<NpcObjectComponent>();
+                var saved = guard.Save(Game.PlayData);
+                var position = guard.GetComponent<PositionComponent>().Position;
+
+                guard.GetComponent<PositionComponent>().Position = Vector3.one;
+                npc.Npc.CurrentStatus = NpcStatus.Dead;
+                npc.Npc.TalkID = "t_none";
+                guard.GetComponent<SchedulerComponent>().SchedulerId = "";
+                guard.Load(saved);
+
+                Assert.Equal(position, guard.GetComponent<PositionComponent>().Position);
+                Assert.Equal("t_guard_01", npc.Npc.TalkID);
+                Assert.NotEqual(NpcStatus.Dead, npc.Npc.CurrentStatus);
+                Assert.Equal("sc_guard_patrol", guard.GetComponent<SchedulerComponent>().SchedulerId);
+            }
+        }
+
+        [Fact]
+        public void MapNamesTheScenesNearAPlaceAndMovesThePlayer()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+                Assert.Equal(new[] { "Village_x0_z-21" }, Game.Map.Analyze(GameConfig.PlayerPosition, 3f));
+                Assert.Empty(Game.Map.Analyze(GameConfig.PlayerPosition + new Vector3(500f, 0f, 0f), 3f));
+
+                var target = GameConfig.PlayerPosition + new Vector3(3f, 0f, 0f);
+                var moved = Game.Map.TransitionsPlayer(target, false, null);
+                Assert.Equal(target, Game.PlayerFSM.Player.transform.position);
+                Assert.True(Host.StepUntil(() => moved.IsCompleted, 120));
+            }
+        }
+    }
+}

@@ -1,0 +1,116 @@
+using System.Collections.Generic;
+using System.IO;
+using Fenratro.Controller;
+using Fenratro.FSM.Main;
+using Fenratro.FSM.Player;
+using UnityEngine;
+using Xunit;
+
+namespace Fenratro.Tests
+{
+    public class PlayerTests
+    {
+        /// <summary>From the title through NewGame and Loading into InGame, as the start's clicks do.</summary>
+        internal static void NewGame(GameFolder folder)
+        {
+            folder.Boot();
+            Assert.True(Host.StepUntil(() => Host.Click("NewGame"), 200));
+            Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
+            // Input is ignored for a second after the player resumes.
+            Host.Step(40);
+        }
+
+        private sealed class Recorder : IControllable
+        {
+            public readonly List<Key> Down = new List<Key>();
+
+            public void OnKeyDown(InputEventArgs e) => Down.Add(e.Key);
+
+            public void OnKeyUp(InputEventArgs e) { }
+
+            public void OnKeyHeld(InputEventArgs e) { }
+
+            public void OnMove(Vector2 direction) { }
+
+            public void OnRightStickMove(Vector2 direction) { }
+
+            public void OnMouseControl(bool isControl) { }
+        }
+
+        [Fact]
+        public void HeldMoveKeyWalksThePlayerForwardAndJumpLandsOnTheGround()
+        {
+            using (var folder = new GameFolder())
+            {
+                NewGame(folder);
+                var fsm = Game.PlayerFSM;
+                var body = fsm.Player.GetComponent<Rigidbody>();
+                Assert.IsType<Idle>(fsm.enabledState);
+
+                Host.HoldKey(KeyCode.W, true);
+                Host.Step(10);
+                Assert.IsType<Move>(fsm.enabledState);
+                Assert.True(Vector3.Dot(body.velocity, fsm.Player.transform.forward) > 1f);
+
+                Host.HoldKey(KeyCode.W, false);
+                Assert.True(Host.StepUntil(() => fsm.enabledState is Idle, 90));
+
+                var states = new HashSet<System.Type>();
+                Host.PressKey(KeyCode.Space);
+                Host.StepUntil(() => { states.Add(fsm.enabledState.GetType()); return states.Count > 1 && fsm.enabledState is Idle; }, 120);
+                Assert.Superset(new HashSet<System.Type> { typeof(BeginJump), typeof(Jump), typeof(Fall), typeof(Falled), typeof(Idle) }, states);
+                Assert.IsType<Idle>(fsm.enabledState);
+            }
+        }
+
+        [Fact]
+        public void ChangedBindingIsReadBackAndAMissingHotkeyFileIsRewritten()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                Assert.Equal(KeyCode.Space, Game.Input.GetKeyCode<KeyboardControl>(Key.Jump));
+                Game.Input.SetKeyCode<KeyboardControl>("Jump", Key.Jump, KeyCode.J);
+                Game.Input.SaveData<KeyboardControl>("hotkey.json");
+                File.Delete("hotkey_joystick.json");
+
+                Host.Reset();
+                folder.Boot();
+
+                Assert.Equal(KeyCode.J, Game.Input.GetKeyCode<KeyboardControl>(Key.Jump));
+                Assert.True(File.Exists("hotkey_joystick.json"));
+                Assert.Equal(KeyCode.JoystickButton3, Game.Input.GetKeyCode<JoystickControl>(Key.Ambush));
+            }
+        }
+
+        [Fact]
+        public void PushedHandlerTakesTheKeysUntilPoppedAndNoKeyArrivesInTheFrameOfAPushOrPop()
+        {
+            using (var folder = new GameFolder())
+            {
+                NewGame(folder);
+                var form = new Recorder();
+
+                Game.Input.Push(form);
+                Host.PressKey(KeyCode.Space);
+                Host.Step(2);
+                Assert.Empty(form.Down);
+                Assert.IsType<Idle>(Game.PlayerFSM.enabledState);
+
+                Host.PressKey(KeyCode.Space);
+                Host.Step(2);
+                Assert.Equal(new[] { Key.Jump }, form.Down);
+                Assert.IsType<Idle>(Game.PlayerFSM.enabledState);
+
+                Game.Input.Pop(form);
+                Host.PressKey(KeyCode.Space);
+                Host.Step();
+                Assert.IsType<Idle>(Game.PlayerFSM.enabledState);
+                Host.PressKey(KeyCode.Space);
+                Host.Step(2);
+                Assert.IsNotType<Idle>(Game.PlayerFSM.enabledState);
+                Assert.Single(form.Down);
+            }
+        }
+    }
+}

@@ -4,6 +4,7 @@ using System.Linq;
 using Artemis;
 using Fenratro.Battle;
 using Fenratro.Features;
+using Fenratro.Features.Wearing;
 using Fenratro.FSM.Player;
 using Fenratro.Utility;
 using RootMotion.FinalIK;
@@ -208,6 +209,16 @@ namespace Fenratro.Data
             entity.AddComponent(position);
             entity.AddComponent(new PlayerAnimationComponent(animator));
             entity.AddComponent(new Fenratro.Features.Wearing.AvatarComponent(model));
+
+            // The player is dressed by its appearance row, the default one for a new character.
+            if (string.IsNullOrEmpty(character.AppearanceID))
+            {
+                character.AppearanceID = GameConfig.PlayerAppearanceId;
+            }
+            var avatar = new AvatarComponent(model);
+            entity.AddComponent(avatar);
+            avatar.Apply(Game.Data.Get<AppearanceItem>(character.AppearanceID));
+            avatar.SetCharacterData(character);
 
             var fsm = PlayerStateMachineBuilder.Build(Game.MainObject);
             fsm.Player = body;

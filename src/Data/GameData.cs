@@ -187,10 +187,6 @@ namespace Fenratro.Data
         public PlayerStateMachine CreatePlayer(Entity entity, Character character)
         {
             SetPlayer(entity, new CharacterData(character));
-            if (string.IsNullOrEmpty(character.AppearanceID))
-            {
-                character.AppearanceID = GameConfig.PlayerAppearanceId;
-            }
 
             var body = new GameObject(GameConfig.PlayerTag) { tag = GameConfig.PlayerTag };
             body.AddComponent<CapsuleCollider>();
@@ -208,7 +204,6 @@ namespace Fenratro.Data
             var position = new PositionComponent { Position = body.transform.position, Forward = body.transform.forward };
             entity.AddComponent(position);
             entity.AddComponent(new PlayerAnimationComponent(animator));
-            entity.AddComponent(new Fenratro.Features.Wearing.AvatarComponent(model));
 
             // The player is dressed by its appearance row, the default one for a new character.
             if (string.IsNullOrEmpty(character.AppearanceID))

@@ -1,4 +1,4 @@
-// Stand-in for ootii's camera controller (not the product): the camera rig's settings that the game reads and writes are kept as set; nothing moves the camera.
+// Stand-in for ootii's camera controller (not the product): the camera rig's settings that the game reads and writes are kept as set; the rig follows its anchor, nothing else moves the camera.
 using com.ootii.Input;
 using UnityEngine;
 
@@ -49,6 +49,14 @@ namespace com.ootii.Cameras
                 return inputSource;
             }
             set => inputSource = value;
+        }
+
+        /// <summary>Keeps the rig behind its anchor at the motor's distance, facing the anchor's way.</summary>
+        private void LateUpdate()
+        {
+            if (Anchor == null) return;
+            transform.rotation = Anchor.rotation;
+            transform.position = Anchor.position - Anchor.forward * ActiveMotor.Distance;
         }
     }
 }

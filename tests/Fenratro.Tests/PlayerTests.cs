@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using Fenratro.Controller;
@@ -112,5 +113,28 @@ namespace Fenratro.Tests
                 Assert.Single(form.Down);
             }
         }
-    }
+    
+        [Fact]
+        public void TheConfirmKeyTalksToTheNpcInFrontOfThePlayer()
+        {
+            using (var folder = new GameFolder())
+            {
+                NewGame(folder);
+                var player = Game.PlayerFSM.Player.transform;
+                var npc = Game.EntityManager.GetEntities(Fenratro.Features.EntityType.NPC)
+                    .Select(e => e.GetComponent<Fenratro.Features.PositionComponent>().Position)
+                    .OrderBy(p => (p - player.position).magnitude).First();
+                // Steps up to the nearest NPC, facing it.
+                player.position = npc + (player.position - npc).normalized * 1.5f;
+                player.forward = npc - player.position;
+                // The player looks for the nearest target every 0.3 s.
+                Host.Step(12);
+                Assert.Contains("keyDescText: Talk", Host.Screen());
+                Assert.DoesNotContain("dialogTxt:", Host.Screen());
+
+                Host.PressKey(KeyCode.E);
+                Assert.True(Host.StepUntil(() => Host.Screen().Contains("dialogTxt:"), 30));
+            }
+        }
+}
 }

@@ -112,6 +112,8 @@ namespace Fenratro.Tests
                 Assert.Equal(1, schedule.NextIndex);
                 Assert.True(Host.StepUntil(() => schedule.NextIndex == 2, 300));
 
+                // The player (and the camera behind it) looks away: a timetable move in sight is held back.
+                Game.PlayerFSM.Player.transform.forward = Vector3.back;
                 Game.Time.SetTime(new DateTime(2018, 7, 10, 19, 59, 50));
                 Host.Step(30);
                 var npc = guard.GetComponent<NpcObjectComponent>();

@@ -395,6 +395,7 @@ namespace Fenratro.FSM.Player
             }
             if (Player != null)
             {
+                Game.CameraController.Anchor = Player.transform;
                 groundIK = Player.GetComponentInChildren<GrounderFBBIK>();
                 bodyIK = Player.GetComponentInChildren<FullBodyBipedIK>();
                 collider = Player.GetComponent<CapsuleCollider>();

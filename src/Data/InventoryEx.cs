@@ -161,10 +161,11 @@ namespace Fenratro.Data
         }
 
         /// <summary>
-        /// Damage by type, from the reforge or the item; null for items that deal none.
+        /// Damage by type, from the reforge or the item; an empty array for items that deal none
+        /// (an empty Hurt cell), which the tip asks HasData of.
         /// </summary>
         [IgnoreMember, JsonIgnore]
-        public EnumArray<HurtType, int> Hurt => Reforge?.Hurt ?? (Item as EquipInventoryItem)?.Hurt;
+        public EnumArray<HurtType, int> Hurt => Reforge?.Hurt ?? (Item as EquipInventoryItem)?.Hurt ?? new EnumArray<HurtType, int>();
 
         [IgnoreMember, JsonIgnore]
         public int QuenchHoleCount => (Item as EquipInventoryItem)?.QuenchHoleCount ?? 0;

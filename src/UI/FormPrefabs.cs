@@ -1,3 +1,4 @@
+using Fenratro.Data;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
@@ -63,6 +64,44 @@ namespace Fenratro.UI
             foreach (var node in form.GetComponentsInChildren<Skill.WgLearnNode>(true))
             {
                 FillChildren(node);
+            }
+            foreach (var tip in form.GetComponentsInChildren<WgInventoryTip>(true))
+            {
+                Fill(tip);
+            }
+        }
+
+        /// <summary>
+        /// A widget made in an overlay where its prefab is missing. The one UIBlock prefab the code
+        /// copies into an overlay is the team's WgEquips: a slot per equipment type, each named
+        /// after its type, which the overlay shows or hides by the types asked.
+        /// </summary>
+        public static void FillWidget(Component widget)
+        {
+            if (widget.GetType() != typeof(UIBlock) || widget.GetComponentInChildren<WgEquip>(true) != null)
+            {
+                return;
+            }
+            foreach (EquipType type in System.Enum.GetValues(typeof(EquipType)))
+            {
+                var go = new GameObject(type.ToString(), typeof(RectTransform));
+                go.transform.SetParent(widget.transform, false);
+                go.AddComponent<WgEquip>().equipType = type;
+                FillChildren(go.GetComponent<WgEquip>());
+            }
+        }
+
+        /// <summary>The item tip's effect block: the three row dividers it shows after rows 2, 4 and 6.</summary>
+        private static void Fill(WgInventoryTip tip)
+        {
+            var block = (GameObject)typeof(WgInventoryTip).GetField("effectBlock", Fields).GetValue(tip);
+            if (block == null)
+            {
+                return;
+            }
+            for (int i = block.transform.childCount; i < 3; i++)
+            {
+                Child(block.transform, "Divider" + i).gameObject.SetActive(false);
             }
         }
 

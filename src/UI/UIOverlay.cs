@@ -32,6 +32,7 @@ namespace Fenratro.UI
                 go.layer = gameObject.layer;
                 go.transform.SetParent(transform, false);
                 widget = go.AddComponent<T>();
+                FormPrefabs.FillWidget(widget);
             }
             widget.gameObject.SetActive(true);
             return widget;

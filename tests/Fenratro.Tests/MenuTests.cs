@@ -54,6 +54,47 @@ namespace Fenratro.Tests
             }
         }
 
+        [Fact]
+        public void TheBagEquipsAWeaponInTheChosenSlotAndUsesFoodAfterTheConfirm()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                Game.PlayData.PlayerInventory.Add(new InventoryEx { ItemId = "wp_iron_sword" }, 1);
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+
+                // A weapon without damage values shows its tip and opens the two weapon slots.
+                Assert.True(Host.Click("Tab0"));
+                Host.Step(2);
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                int atk = player.Data[CharacterProperty.ATK].Value;
+                Assert.True(Host.Click("MinorWeapon"));
+                Host.Step(3);
+                Assert.Equal("wp_iron_sword", player.Equip[EquipType.MinorWeapon]?.ItemId);
+                Assert.Equal(atk + 5, player.Data[CharacterProperty.ATK].Value);
+
+                // The bun (cell 1; the battle-only pill is cell 0) asks first, then heals and feeds.
+                player.Data[CharacterProperty.HP].Base -= 50;
+                int hp = player.Data[CharacterProperty.HP].Value;
+                Assert.True(Host.Click("Tab2"));
+                Host.Step(3);
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                Assert.DoesNotContain("UIDialog", Host.Screen());
+                Assert.True(Host.Click("cell1"));
+                Host.Step(3);
+                Assert.True(Host.Click("buttonConfirm"));
+                Host.Step(3);
+                Assert.Equal(hp + 10, player.Data[CharacterProperty.HP].Value);
+                Assert.Equal("nb_full", Game.PlayData.NormalBuffers[GameConfig.PlayerTag].Type);
+                Assert.DoesNotContain(Game.PlayData.PlayerInventory, ex => ex.ItemId == "food_bun");
+            }
+        }
+
         /// <summary>A click on a button of a form, where another open form has one of the same name.</summary>
         private static void Press(Transform button)
         {

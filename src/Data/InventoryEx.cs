@@ -161,11 +161,10 @@ namespace Fenratro.Data
         }
 
         /// <summary>
-        /// Damage by type, from the reforge or the item; an empty array for items that deal none
-        /// (an empty Hurt cell), which the tip asks HasData of.
+        /// Damage by type, from the reforge or the item; null for items that deal none.
         /// </summary>
         [IgnoreMember, JsonIgnore]
-        public EnumArray<HurtType, int> Hurt => Reforge?.Hurt ?? (Item as EquipInventoryItem)?.Hurt ?? new EnumArray<HurtType, int>();
+        public EnumArray<HurtType, int> Hurt => Reforge?.Hurt ?? (Item as EquipInventoryItem)?.Hurt;
 
         [IgnoreMember, JsonIgnore]
         public int QuenchHoleCount => (Item as EquipInventoryItem)?.QuenchHoleCount ?? 0;

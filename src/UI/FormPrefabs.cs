@@ -69,6 +69,40 @@ namespace Fenratro.UI
             {
                 Fill(tip);
             }
+            foreach (var block in form.GetComponentsInChildren<Skill.WgSkillTip>(true))
+            {
+                Fill(block);
+            }
+            foreach (var ap in form.GetComponentsInChildren<Skill.WgApTipCell>(true))
+            {
+                Fill(ap);
+            }
+        }
+
+        /// <summary>The rows of a skill tip's block: four, the most a block writes (the condition rows 0–3).</summary>
+        private static void Fill(Skill.WgSkillTip block)
+        {
+            var cells = (List<WgTipCell>)typeof(WgTip).GetField("cells", Fields).GetValue(block);
+            while (cells.Count < 4)
+            {
+                var cell = Child(block.transform, "cell" + cells.Count).gameObject.AddComponent<Skill.WgSkillTipCell>();
+                FillChildren(cell);
+                cells.Add(cell);
+            }
+        }
+
+        /// <summary>The most action points a skill costs that its tip row shows as icons.</summary>
+        private const int ActionPointIcons = 5;
+
+        /// <summary>The skill tip's action-point row: its text and the icons under its parent, lit from the right.</summary>
+        private static void Fill(Skill.WgApTipCell cell)
+        {
+            FillChildren(cell);
+            var parent = (GameObject)typeof(Skill.WgApTipCell).GetField("parent", Fields).GetValue(cell);
+            for (int i = parent.transform.childCount; i < ActionPointIcons; i++)
+            {
+                Child(parent.transform, "Ap" + i).gameObject.AddComponent<Image>();
+            }
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace Fenratro.UI
             if (item is EquipInventoryItem)
             {
                 EquipInventoryItem equipItem = item as EquipInventoryItem;
-                if (itemEx.Hurt.HasData()) // 攻击
+                if (itemEx.Hurt != null && itemEx.Hurt.HasData()) // 攻击
                 {
                     bool isOrigin = false;
                     int count = 1;

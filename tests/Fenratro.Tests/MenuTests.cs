@@ -105,6 +105,39 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void TheSkillFormOpensTheEquippedBooksTreeAndLearnsANodeOnlyWithItsExperience()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                Game.PlayData.PlayerInventory.Add(new InventoryEx { ItemId = "bk_sword_basic" }, 1);
+                Game.Event.Send(new EquipEventArgs
+                {
+                    ItemEx = Game.PlayData.PlayerInventory.First(e => e.ItemId == "bk_sword_basic"),
+                    Character = player,
+                    Type = EquipType.Book,
+                });
+                Host.PressKey(KeyCode.K);
+                Host.Step(3);
+                Assert.Contains("txtTitle: Basic Swordplay", Host.Screen());
+                var tree = player.SkillTree["bk_sword_basic"];
+                var thrust = GameObject.Find("UISkill").transform.Find("wgSkillTree/nodeLayer/1");
+
+                // Thrust needs 40 experience: at 0 the click shows its tip and refuses.
+                Press(thrust);
+                Host.Step(3);
+                Assert.DoesNotContain("sn_sword_thrust", tree.ClickedNodes);
+
+                tree.CurrentExp = 40;
+                Press(thrust);
+                Host.Step(3);
+                Assert.Contains("sn_sword_thrust", tree.ClickedNodes);
+            }
+        }
+
+        [Fact]
         public void SettingsSwitchTabsWithLbRbStepASliderWithRightApplyWritesTheFileAndDefaultResetsTheGroup()
         {
             using (var folder = new GameFolder())

@@ -54,12 +54,86 @@ namespace Fenratro.Tests
             }
         }
 
+        [Fact]
+        public void TheBagEquipsAWeaponInTheChosenSlotAndUsesFoodAfterTheConfirm()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                Game.PlayData.PlayerInventory.Add(new InventoryEx { ItemId = "wp_iron_sword" }, 1);
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+
+                // A weapon without damage values shows its tip and opens the two weapon slots.
+                Assert.True(Host.Click("Tab0"));
+                Host.Step(2);
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                int atk = player.Data[CharacterProperty.ATK].Value;
+                Assert.True(Host.Click("MinorWeapon"));
+                Host.Step(3);
+                Assert.Equal("wp_iron_sword", player.Equip[EquipType.MinorWeapon]?.ItemId);
+                Assert.Equal(atk + 5, player.Data[CharacterProperty.ATK].Value);
+
+                // The bun (cell 1; the battle-only pill is cell 0) asks first, then heals and feeds.
+                player.Data[CharacterProperty.HP].Base -= 50;
+                int hp = player.Data[CharacterProperty.HP].Value;
+                Assert.True(Host.Click("Tab2"));
+                Host.Step(3);
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                Assert.DoesNotContain("UIDialog", Host.Screen());
+                Assert.True(Host.Click("cell1"));
+                Host.Step(3);
+                Assert.True(Host.Click("buttonConfirm"));
+                Host.Step(3);
+                Assert.Equal(hp + 10, player.Data[CharacterProperty.HP].Value);
+                Assert.Equal("nb_full", Game.PlayData.NormalBuffers[GameConfig.PlayerTag].Type);
+                Assert.DoesNotContain(Game.PlayData.PlayerInventory, ex => ex.ItemId == "food_bun");
+            }
+        }
+
         /// <summary>A click on a button of a form, where another open form has one of the same name.</summary>
         private static void Press(Transform button)
         {
             foreach (var handler in button.GetComponents<UnityEngine.EventSystems.IPointerClickHandler>())
             {
                 handler.OnPointerClick(new UnityEngine.EventSystems.PointerEventData { pointerPress = button.gameObject });
+            }
+        }
+
+        [Fact]
+        public void TheSkillFormOpensTheEquippedBooksTreeAndLearnsANodeOnlyWithItsExperience()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                Game.PlayData.PlayerInventory.Add(new InventoryEx { ItemId = "bk_sword_basic" }, 1);
+                Game.Event.Send(new EquipEventArgs
+                {
+                    ItemEx = Game.PlayData.PlayerInventory.First(e => e.ItemId == "bk_sword_basic"),
+                    Character = player,
+                    Type = EquipType.Book,
+                });
+                Host.PressKey(KeyCode.K);
+                Host.Step(3);
+                Assert.Contains("txtTitle: Basic Swordplay", Host.Screen());
+                var tree = player.SkillTree["bk_sword_basic"];
+                var thrust = GameObject.Find("UISkill").transform.Find("wgSkillTree/nodeLayer/1");
+
+                // Thrust needs 40 experience: at 0 the click shows its tip and refuses.
+                Press(thrust);
+                Host.Step(3);
+                Assert.DoesNotContain("sn_sword_thrust", tree.ClickedNodes);
+
+                tree.CurrentExp = 40;
+                Press(thrust);
+                Host.Step(3);
+                Assert.Contains("sn_sword_thrust", tree.ClickedNodes);
             }
         }
 

@@ -1,0 +1,41 @@
+using System.Linq;
+using Fenratro.Features;
+using Fenratro.FSM.Main;
+using UnityEngine;
+using Xunit;
+
+namespace Fenratro.Tests
+{
+    /// <summary>
+    /// Cutscenes, teleport, back to the title, and the scene and debug tools.
+    /// </summary>
+    public class StoryTests
+    {
+        private static string Talk() => Host.Screen().Split('\n').FirstOrDefault(l => l.Contains("dialogTxt:"))?.Trim();
+
+        private static Vector3 Logic(string id) => Game.EntityManager.GetEntity(id).GetComponent<PositionComponent>().Position;
+
+        [Fact]
+        public void AMovieRunsItsTalkAndItsSideRunOfMovesAndTimersThenReturnsToTheWorld()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+
+                Game.FSM.SendEvent(MainStateMachine.PERFORMANCE, new PerformanceEventArgs { MovieId = "mv_gate" });
+                Assert.True(Host.StepUntil(() => Talk() != null, 30));
+                Assert.IsType<Performance>(Game.FSM.enabledState);
+                Assert.Equal("dialogTxt: Zzz... the gate is shut until dawn...", Talk());
+                // The side run walks the guard while the talk waits for the key.
+                Assert.True(Host.StepUntil(() => Vector3.Distance(Logic("n_guard"), new Vector3(-2.49f, 150.119f, -1315.502f)) < 0.01f, 300));
+                Assert.IsType<Performance>(Game.FSM.enabledState);
+
+                Host.PressKey(KeyCode.Return);
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 300));
+                Assert.Equal(new Vector3(-5.99f, 150.119f, -1321.502f), Logic("n_lin"));
+                Assert.Null(Talk());
+            }
+        }
+    }
+}

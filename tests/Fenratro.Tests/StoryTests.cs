@@ -35,6 +35,28 @@ namespace Fenratro.Tests
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 300));
                 Assert.Equal(new Vector3(-5.99f, 150.119f, -1321.502f), Logic("n_lin"));
                 Assert.Null(Talk());
+                Assert.Equal(1, Game.Blackboard.GetEntry<int>("gate_bell"));
+            }
+        }
+
+        [Fact]
+        public void SkippingAMovieInItsTalkPutsEveryTrackAtItsEndAndReplaysOnlyTheMainLineFromTheTalk()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+
+                Game.FSM.SendEvent(MainStateMachine.PERFORMANCE, new PerformanceEventArgs { MovieId = "mv_gate" });
+                Assert.True(Host.StepUntil(() => Talk() != null, 30));
+                Host.Step(5);
+                ((Performance)Game.FSM.enabledState).SkipMovie();
+
+                Assert.Equal(new Vector3(-5.99f, 150.119f, -1321.502f), Logic("n_lin"));
+                Assert.Equal(new Vector3(-2.49f, 150.119f, -1315.502f), Logic("n_guard"));
+                // Once as the talk showed, once as the skip replays the main line from that talk;
+                // the side run, standing at a node off the main line, replays nothing.
+                Assert.Equal(2, Game.Blackboard.GetEntry<int>("gate_bell"));
             }
         }
     }

@@ -464,6 +464,10 @@ namespace Fenratro.FSM.Main
             int startIndex = graph.StartIndex;
             var firstNode = graph.Output as OutputNode;
             dic.Add(startIndex, firstNode);
+            if (prallels.ContainsKey(startIndex))
+            {
+                prallelDic.Add(startIndex, new Dictionary<int, OutputNode>());
+            }
             //找出非平行宇宙節點
             int nextIndex = graph.List.Find(n => n.Node == firstNode).Next;
             while (nextIndex > 0)
@@ -519,7 +523,7 @@ namespace Fenratro.FSM.Main
                     node = item.Current as OutputNode;
                     if (node != null)
                     {
-                        int runIndex = dic.Where(x => x.Value == node).FirstOrDefault().Key;
+                        int runIndex = dic.Where(x => x.Value == node).Select(x => x.Key).DefaultIfEmpty(-1).First();
 
                         if (runIndex >= 0)
                         {

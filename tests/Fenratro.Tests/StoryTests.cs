@@ -59,5 +59,46 @@ namespace Fenratro.Tests
                 Assert.Equal(2, Game.Blackboard.GetEntry<int>("gate_bell"));
             }
         }
+
+        [Fact]
+        public void AnAvailableTeleporterMovesThePlayerThroughTheFadeAndBackToTheWorld()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var gate = Game.Data.Get<Data.TeleporterItem>("tp_village");
+
+                gate.MoveHere();
+                Host.Step(2);
+                Assert.IsType<InGame>(Game.FSM.enabledState);
+
+                gate.isAvailable = true;
+                gate.MoveHere();
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Teleporter, 10));
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
+                Assert.True(Vector3.Distance(gate.Position + Vector3.up, Game.PlayerFSM.Player.transform.position) < 0.01f);
+                Assert.Equal(RigidbodyConstraints.FreezeRotation, Game.PlayerFSM.Player.GetComponent<Rigidbody>().constraints);
+            }
+        }
+
+        [Fact]
+        public void TheSystemMenusTitleButtonLeavesTheWorldForTheMainMenu()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.Contains("UISystem", Host.Screen());
+                Assert.True(Host.Click("Title"));
+
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is MainMenu, 100));
+                Assert.Contains("UIMainMenu", Host.Screen());
+                Assert.True(Host.Click("NewGame"));
+            }
+        }
     }
 }

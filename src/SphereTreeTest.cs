@@ -27,7 +27,7 @@ public class SphereTreeTest : MonoBehaviour
         public bool Add(T item)
         {
             // Compares squared lengths, so no square root is taken.
-            if ((positionGetter.Invoke(item) - position).sqrMagnitude < radius * radius)
+            if ((positionGetter.Invoke(item) - position).sqrMagnitude > radius * radius)
             {
                 return false;
             }

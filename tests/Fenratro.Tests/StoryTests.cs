@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using AdvancedUtilities.Cameras;
 using Fenratro.Features;
 using Fenratro.FSM.Main;
 using UnityEngine;
@@ -98,6 +101,133 @@ namespace Fenratro.Tests
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is MainMenu, 100));
                 Assert.Contains("UIMainMenu", Host.Screen());
                 Assert.True(Host.Click("NewGame"));
+            }
+        }
+
+        private static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o);
+
+        private static void SetField(object o, string name, object value) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).SetValue(o, value);
+
+        [Fact]
+        public void NpcCreateSpawnsADressedModelThatNpcRecycleRemoves()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var tool = new GameObject("Tools").AddComponent<NpcCreate>();
+                SetField(tool, "appearanceId", "ap_lin");
+
+                tool.CreateAppearanceAsync();
+                GameObject model = null;
+                Assert.True(Host.StepUntil(() => (model = Field<GameObject>(tool, "orignal")) != null, 100));
+                Assert.Equal(Vector3.zero, model.transform.position);
+                var recycle = model.GetComponent("NpcRecycle");
+                Assert.NotNull(recycle);
+
+                recycle.GetType().GetMethod("Delete").Invoke(recycle, null);
+                Host.Step(1);
+                Assert.True(model == null);
+            }
+        }
+
+        [Fact]
+        public void TheSceneToolsOrbitCopyARotationFollowAndSwitchCameras()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var centre = new GameObject("Centre").transform;
+                var orbiter = new GameObject("Orbiter").AddComponent<TESTSCENE_RotatingObjects>();
+                orbiter.transform.position = new Vector3(5f, 0f, 0f);
+                orbiter.RotatingPoint = centre;
+                orbiter.Speed = 90f;
+                var copy = new GameObject("Copy").AddComponent<TESTSCENE_CopyRotation>();
+                copy.CopyFrom = orbiter.transform;
+                var target = new GameObject("Target");
+                target.AddComponent<Rigidbody>();
+                target.transform.position = new Vector3(100f, 0f, 0f);
+                var followerObject = new GameObject("Follower");
+                followerObject.SetActive(false);
+                var follower = followerObject.AddComponent<SmoothFollow>();
+                SetField(follower, "target", target.transform);
+                followerObject.SetActive(true);
+
+                var rig = new GameObject("Cameras");
+                var cameras = rig.AddComponent<MultiCameraController>();
+                var basic = rig.AddComponent<BasicCameraController>();
+                var locked = rig.AddComponent<LockTargetCameraController>();
+                cameras.CameraControllers.AddRange(new CameraController[] { locked, basic, rig.AddComponent<BasicCameraController>() });
+                locked.CameraTransform.Rotation = Quaternion.Euler(0f, 45f, 0f);
+                var switcher = rig.AddComponent<TESTSCENE_MultiCameraSwitcher>();
+                switcher.Camera = cameras;
+                var adjuster = rig.AddComponent<TESTSCENE_MultiCameraLockRotationAdjuster>();
+                adjuster.Switcher = switcher;
+                adjuster.LockTarget = locked;
+                adjuster.Basic = basic;
+
+                Host.Step(30);
+                Assert.Equal(5f, Vector3.Distance(orbiter.transform.position, centre.position), 3);
+                Assert.True(orbiter.transform.position.z != 0f);
+                Assert.Equal(orbiter.transform.rotation, copy.transform.rotation);
+                // Farther than its 30 units it snaps to the target; nearer it eases towards it.
+                Assert.Equal(target.transform.position, follower.transform.position);
+                target.transform.position += new Vector3(10f, 0f, 0f);
+                Host.Step(10);
+                Assert.InRange(follower.transform.position.x, 100.01f, 109.99f);
+
+                var seen = new List<int>();
+                for (var i = 0; i < 3; i++)
+                {
+                    Host.PressKey(KeyCode.LeftShift);
+                    Host.Step(1);
+                    seen.Add(cameras.CurrentIndex);
+                }
+                Assert.Equal(new[] { 1, 2, 0 }, seen);
+                Assert.Equal(locked.CameraTransform.Rotation, basic.Rotation.Rotation);
+            }
+        }
+
+        [Fact]
+        public void TheOctreeShowsOnlyTheSpheresNearItsWalkerAndTheSphereTreeKeepsAnItemInside()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var walker = new GameObject("Walker");
+                walker.SetActive(false);
+                var test = walker.AddComponent<OctTreeTest>();
+                test.count = 50;
+                test.walkerRange = 8f;
+                walker.SetActive(true);
+                Host.Step(2);
+
+                Assert.NotEmpty(test.result);
+                Assert.All(test.result, go => Assert.True(go.activeSelf && Vector3.Distance(go.transform.position, walker.transform.position) <= 8f + 0.001f));
+                walker.transform.position = new Vector3(1000f, 0f, 0f);
+                Host.Step(1);
+                Assert.Empty(test.result);
+
+                var tree = new SphereTreeTest.SphereTree<Vector2>(Vector2.zero, 10f, v => v);
+                tree.Add(new Vector2(30f, 0f));
+                tree.Add(new Vector2(1f, 1f));
+                Assert.Equal(new[] { new Vector2(1f, 1f) }, Field<List<Vector2>>(tree, "list"));
+            }
+        }
+
+        [Fact]
+        public void ThePreloadConsoleLiftsTheFrameCapAndCountsFramesPerSecond()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var console = new GameObject("Console").AddComponent<PreloadConsole>();
+                Host.Step(1);
+                Assert.Equal(-1, Application.targetFrameRate);
+                Assert.True(Host.StepUntil(() => Field<int>(console, "fps") > 0, 200));
+                Assert.InRange(Field<int>(console, "fps"), 20, 80);
+
             }
         }
     }

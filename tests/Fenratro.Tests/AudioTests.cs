@@ -20,9 +20,16 @@ namespace Fenratro.Tests
                 var bgm = GameObject.Find("BGM").GetComponent<AudioSource>();
                 Assert.Same(clip, bgm.clip);
                 Assert.True(bgm.isPlaying);
+                var mixer = (UnityEngine.Audio.AudioMixer)typeof(AudioController)
+                    .GetField("Mixer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .GetValue(Object.FindObjectOfType<AudioController>());
+                Game.Audio.SetVolume(GameAudioType.Bgm, 100f);
+                Assert.True(mixer.GetFloat("BGMVolume", out var loud) && loud == 10f);
+                Game.Audio.SetVolume(GameAudioType.Voice, 80f);
+                Assert.True(mixer.GetFloat("VoiceVolume", out var normal) && normal == 0f);
+                Game.Audio.SetVolume(GameAudioType.Bgm, -5f);
+                Assert.True(bgm.mute);
                 Assert.Equal(-40f, Game.Audio.CalcVolume(-5f));
-                Assert.Equal(0f, Game.Audio.CalcVolume(80f));
-                Assert.Equal(10f, Game.Audio.CalcVolume(100f));
             }
         }
 

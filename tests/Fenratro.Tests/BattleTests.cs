@@ -165,5 +165,48 @@ namespace Fenratro.Tests
                 Assert.Contains("UIMainMenu", Host.Screen());
             }
         }
+
+        [Fact]
+        public void TheBanditBattleRunsFromTheWorldToItsResultByThePlayersInputOnly()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                Host.StepUntil(() => Game.FSM.enabledState is MainMenu, 100);
+                Host.Click("NewGame");
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
+                // The README's path: turn left to the bandit, talk, and only rest on the battle
+                // screen until his blows end the fight (bt_bandit: the game goes on after a loss).
+                Host.HoldKey(KeyCode.D, true);
+                Host.Step(30);
+                Host.HoldKey(KeyCode.D, false);
+                Host.Step(20);
+                Assert.Contains("River Bandit", Host.Screen());
+                Host.PressKey(KeyCode.E);
+                Host.Step(10);
+                Host.PressKey(KeyCode.Return);
+                Host.Step(120);
+                Assert.Contains("buttonRest", Host.Screen());
+
+                var output = new StringWriter();
+                var console = System.Console.Out;
+                System.Console.SetOut(output);
+                try
+                {
+                    for (int i = 0; i < 20 && !(Game.FSM.enabledState is InGame); i++)
+                    {
+                        Host.Click("buttonRest");
+                        Host.Step(60);
+                    }
+                }
+                finally
+                {
+                    System.Console.SetOut(console);
+                }
+                Assert.Contains("戰鬥結果 Lose", output.ToString());
+                Assert.True(Game.FSM.enabledState is InGame);
+                Assert.DoesNotContain("UIBattle", Host.Screen());
+            }
+        }
     }
 }

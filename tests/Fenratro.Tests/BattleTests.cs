@@ -75,13 +75,13 @@ namespace Fenratro.Tests
                 var controller = StartBattle("bt_bandit", true);
                 var order = new List<string>();
                 controller.UnitChange += unit => { if (unit != null) order.Add(unit.Id + ":" + unit.AP); };
-                Assert.True(Host.StepUntil(() => order.Count >= 4, 600));
+                Assert.True(Host.StepUntil(() => order.Count >= 3, 600));
 
                 var player = Unit(controller, GameConfig.PlayerTag);
                 var bandit = Unit(controller, "n_bandit");
                 Assert.True(player.Qinggong >= bandit.Qinggong);
-                Assert.Equal(new[] { GameConfig.PlayerTag, "n_bandit", GameConfig.PlayerTag, "n_bandit" }, order.Select(o => o.Split(':')[0]));
-                // The player spent its AP walking to the bandit in turn 1; turn 2 gives it back.
+                Assert.Equal(new[] { GameConfig.PlayerTag, "n_bandit", GameConfig.PlayerTag }, order.Select(o => o.Split(':')[0]));
+                // The player spent its AP on a blow at the bandit beside it in turn 1; turn 2 gives it back.
                 Assert.Contains(GameConfig.PlayerName + "(Player): AP +" + player.APRecovery, Host.Screen());
             }
         }

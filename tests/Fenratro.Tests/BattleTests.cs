@@ -75,13 +75,13 @@ namespace Fenratro.Tests
                 var controller = StartBattle("bt_bandit", true);
                 var order = new List<string>();
                 controller.UnitChange += unit => { if (unit != null) order.Add(unit.Id + ":" + unit.AP); };
-                Assert.True(Host.StepUntil(() => order.Count >= 4, 600));
+                Assert.True(Host.StepUntil(() => order.Count >= 3, 600));
 
                 var player = Unit(controller, GameConfig.PlayerTag);
                 var bandit = Unit(controller, "n_bandit");
                 Assert.True(player.Qinggong >= bandit.Qinggong);
-                Assert.Equal(new[] { GameConfig.PlayerTag, "n_bandit", GameConfig.PlayerTag, "n_bandit" }, order.Select(o => o.Split(':')[0]));
-                // The player spent its AP walking to the bandit in turn 1; turn 2 gives it back.
+                Assert.Equal(new[] { GameConfig.PlayerTag, "n_bandit", GameConfig.PlayerTag }, order.Select(o => o.Split(':')[0]));
+                // The player spent its AP on a blow at the bandit beside it in turn 1; turn 2 gives it back.
                 Assert.Contains(GameConfig.PlayerName + "(Player): AP +" + player.APRecovery, Host.Screen());
             }
         }
@@ -163,6 +163,49 @@ namespace Fenratro.Tests
                     return Game.FSM.enabledState is MainMenu;
                 }, 3000));
                 Assert.Contains("UIMainMenu", Host.Screen());
+            }
+        }
+
+        [Fact]
+        public void TheBanditBattleRunsFromTheWorldToItsResultByThePlayersInputOnly()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                Host.StepUntil(() => Game.FSM.enabledState is MainMenu, 100);
+                Host.Click("NewGame");
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
+                // The README's path: turn left to the bandit, talk, and only rest on the battle
+                // screen until his blows end the fight (bt_bandit: the game goes on after a loss).
+                Host.HoldKey(KeyCode.D, true);
+                Host.Step(30);
+                Host.HoldKey(KeyCode.D, false);
+                Host.Step(20);
+                Assert.Contains("River Bandit", Host.Screen());
+                Host.PressKey(KeyCode.E);
+                Host.Step(10);
+                Host.PressKey(KeyCode.Return);
+                Host.Step(120);
+                Assert.Contains("buttonRest", Host.Screen());
+
+                var output = new StringWriter();
+                var console = System.Console.Out;
+                System.Console.SetOut(output);
+                try
+                {
+                    for (int i = 0; i < 20 && !(Game.FSM.enabledState is InGame); i++)
+                    {
+                        Host.Click("buttonRest");
+                        Host.Step(60);
+                    }
+                }
+                finally
+                {
+                    System.Console.SetOut(console);
+                }
+                Assert.Contains("戰鬥結果 Lose", output.ToString());
+                Assert.True(Game.FSM.enabledState is InGame);
+                Assert.DoesNotContain("UIBattle", Host.Screen());
             }
         }
     }

@@ -190,5 +190,33 @@ namespace Fenratro.Tests
                 Assert.True(form.Find("wgScreen").gameObject.activeSelf);
             }
         }
-    }
+    
+        [Fact]
+        public void MOpensTheJournalWithTheAcceptedQuestAndAClickTracksIt()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                new Fenratro.Flow.GivenQuestAction { questId = "q_herbs", type = QuestEventType.Accept }.GetValue();
+                Host.Step(2);
+                Assert.Contains("q_herbs", Game.PlayData.Quest.InProgressQuest);
+                // The quest and its first sub-quest each announce themselves.
+                while (Host.Click("buttonConfirm"))
+                {
+                    Host.Step(2);
+                }
+                Game.PlayData.Quest.TrackedQuestID = null;
+                Host.PressKey(KeyCode.M);
+                Host.Step(3);
+                var map = Game.UI.Get<UIQuestMap>();
+                Assert.NotNull(map);
+                Assert.Contains("nameText: Herbs for Lin", Host.Screen());
+                var cell = map.GetComponentsInChildren<WgQuestCell>(true).Single(c => c.id == "q_herbs");
+                cell.Click();
+                Host.Step(2);
+                Assert.Equal("q_herbs", Game.PlayData.Quest.TrackedQuestID);
+            }
+        }
+}
 }

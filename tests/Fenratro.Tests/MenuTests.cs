@@ -218,5 +218,34 @@ namespace Fenratro.Tests
                 Assert.Equal("q_herbs", Game.PlayData.Quest.TrackedQuestID);
             }
         }
+
+        [Fact]
+        public void RestForTwoHoursPassesTheTimeAndGivesBackFifteenPercentOfHpAndMpEachHour()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                Game.Time.SetTime(new System.DateTime(2018, 7, 10, 8, 0, 0));
+                player.Data[CharacterProperty.HP].Base -= player.Data[CharacterProperty.HP].Value - 1;
+                player.Data[CharacterProperty.MP].Base -= player.Data[CharacterProperty.MP].Value - 1;
+                int hp = player.Data[CharacterProperty.HP].Value;
+                int mp = player.Data[CharacterProperty.MP].Value;
+                int hpStep = Mathf.RoundToInt(player.Data[CharacterProperty.MaxHP].Value * 0.15f);
+                int mpStep = Mathf.RoundToInt(player.Data[CharacterProperty.MaxMP].Value * 0.15f);
+
+                // Nothing in the game names a driver for the rest form: it is opened as its host would.
+                Game.UI.Open<UIRest>();
+                Host.Step(3);
+                Assert.True(Host.Click("Hour10"));
+                Host.Step(2);
+                Assert.True(Host.Click("buttonConfirm"));
+                Assert.True(Host.StepUntil(() => Game.Time.CurrentTime.Hour == 10, 600));
+                Host.Step(5);
+                Assert.Equal(hp + 2 * hpStep, player.Data[CharacterProperty.HP].Value);
+                Assert.Equal(mp + 2 * mpStep, player.Data[CharacterProperty.MP].Value);
+            }
+        }
 }
 }

@@ -77,6 +77,29 @@ namespace Fenratro.UI
             {
                 Fill(ap);
             }
+            foreach (var repair in form.GetComponentsInChildren<WgRepair>(true))
+            {
+                Label(repair, "btnRepairSelected");
+                Label(repair, "btnRepairAll");
+            }
+            foreach (var decompose in form.GetComponentsInChildren<WgDecompose>(true))
+            {
+                Label(decompose, "btnDecompose");
+            }
+        }
+
+        /// <summary>The label text a button of the prefab holds as its child, which the code colours and names.</summary>
+        private static void Label(Component owner, string name)
+        {
+            var button = owner.GetType().GetField(name, Fields)?.GetValue(owner) as Component;
+            if (button == null || button.GetComponentInChildren<Text>(true) != null)
+            {
+                return;
+            }
+            var go = new GameObject("label", typeof(RectTransform));
+            go.layer = button.gameObject.layer;
+            go.transform.SetParent(button.transform, false);
+            go.AddComponent<Text>();
         }
 
         /// <summary>The rows of a skill tip's block: four, the most a block writes (the condition rows 0–3).</summary>

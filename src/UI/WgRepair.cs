@@ -116,8 +116,8 @@ namespace Fenratro.UI
             string repairSelected,
             string repairAll)
         {
-            btnRepairSelected.GetComponentInChildren<Text>().text = repairSelected;
-            btnRepairAll.GetComponentInChildren<Text>().text = repairAll;
+            btnRepairSelected.GetComponentInChildren<Text>(true).text = repairSelected;
+            btnRepairAll.GetComponentInChildren<Text>(true).text = repairAll;
 
             totalMoneyTitle.text = totalTitle;
             haveMoneyTitle.text = haveTitle;

@@ -247,5 +247,30 @@ namespace Fenratro.Tests
                 Assert.Equal(mp + 2 * mpStep, player.Data[CharacterProperty.MP].Value);
             }
         }
+
+        [Fact]
+        public void RepairAllBringsTheWornSwordBackToFullDurabilityAndTakesItsCost()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                var sword = new InventoryEx { ItemId = "wp_iron_sword" };
+                Game.PlayData.PlayerInventory.Add(sword, 1);
+                sword = Game.PlayData.PlayerInventory.Last(e => e.ItemId == "wp_iron_sword");
+                sword.Durability = sword.MaxDurability - 40;
+                player.Data[CharacterProperty.Money].Base += 100 - player.Data[CharacterProperty.Money].Value;
+
+                // Nothing in the game names a driver for the repair form: it is opened as its host would.
+                Game.UI.Open<UIRepair>();
+                Host.Step(3);
+                Assert.True(Host.Click("btnRepairAll"));
+                Host.Step(2);
+                Assert.Equal(sword.MaxDurability, sword.Durability);
+                // fm_repair: the 40 points lost times (level White + 1).
+                Assert.Equal(60, player.Data[CharacterProperty.Money].Value);
+            }
+        }
 }
 }

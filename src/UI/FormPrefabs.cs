@@ -86,6 +86,49 @@ namespace Fenratro.UI
             {
                 Label(decompose, "btnDecompose");
             }
+            foreach (var list in form.GetComponentsInChildren<WgDecomposeInventory>(true))
+            {
+                Fill(list);
+            }
+        }
+
+        /// <summary>
+        /// The decompose list: its scroll makes decompose cells, and Content (which the list renames
+        /// and searches for its cells) is the scroll's content.
+        /// </summary>
+        private static void Fill(WgDecomposeInventory list)
+        {
+            var scroll = Get(typeof(WgInventory), list, "inventory") as UILoopScrollRect;
+            if (scroll == null)
+            {
+                return;
+            }
+            var prefabField = typeof(UILoopScrollRect).GetField("cellPrefab", Fields);
+            var placeholder = prefabField.GetValue(scroll) as UIScrollCellBase;
+            if (!(placeholder is WgDecomposeInventoryCell))
+            {
+                if (placeholder != null)
+                {
+                    Object.Destroy(placeholder.gameObject);
+                }
+                var go = new GameObject("cellPrefab", typeof(RectTransform));
+                go.layer = scroll.gameObject.layer;
+                go.transform.SetParent(scroll.transform, false);
+                go.SetActive(false);
+                var cell = go.AddComponent<WgDecomposeInventoryCell>();
+                FillChildren(cell);
+                prefabField.SetValue(scroll, cell);
+            }
+            var content = typeof(WgDecomposeInventory).GetField("Content", Fields);
+            var blank = content.GetValue(list) as GameObject;
+            if (scroll.content != null && blank != scroll.content.gameObject)
+            {
+                if (blank != null)
+                {
+                    Object.Destroy(blank);
+                }
+                content.SetValue(list, scroll.content.gameObject);
+            }
         }
 
         /// <summary>The label text a button of the prefab holds as its child, which the code colours and names.</summary>

@@ -49,7 +49,7 @@ namespace Fenratro.UI {
         /// <param name="moneyUnit"></param>
         /// <param name="repairSelected"></param>
         public void SetUITText(string totalTitle,string haveTitle,string moneyUnit,string repairSelected) {
-            btnDecompose.GetComponentInChildren<Text>().text = repairSelected;
+            btnDecompose.GetComponentInChildren<Text>(true).text = repairSelected;
             totalMoneyTitle.text = totalTitle;
             haveMoneyTitle.text = haveTitle;
             totalMoneyUnit.text = moneyUnit;

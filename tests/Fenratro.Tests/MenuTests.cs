@@ -272,5 +272,5 @@ namespace Fenratro.Tests
                 Assert.Equal(60, player.Data[CharacterProperty.Money].Value);
             }
         }
-}
+    }
 }

@@ -272,5 +272,32 @@ namespace Fenratro.Tests
                 Assert.Equal(60, player.Data[CharacterProperty.Money].Value);
             }
         }
-    }
+    
+        [Fact]
+        public void SmeltingTheIronSwordFormulaTakesTheAutoFilledOreAndGivesTheSword()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var bag = Game.PlayData.PlayerInventory;
+                bag.Add(new InventoryEx { ItemId = "mat_iron_ore" }, 3);
+                int ore = bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count);
+                int swords = bag.FindAll(e => e.ItemId == "wp_iron_sword").Sum(e => e.Count);
+
+                // Nothing in the game names a driver for smelting: the controller is called as its host would.
+                var smelt = new SmeltController(Game.Data, bag);
+                smelt.UpdateView();
+                smelt.OnCellClicked(0);
+                Assert.False(smelt.CheckMaterials());
+                smelt.AutoFill();
+                Assert.True(smelt.CheckMaterials());
+                Assert.Equal(ore - 2, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
+                smelt.SmeltFinish();
+                Host.Step(2);
+                Assert.Equal(ore - 2, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
+                Assert.Equal(swords + 1, bag.FindAll(e => e.ItemId == "wp_iron_sword").Sum(e => e.Count));
+            }
+        }
+}
 }

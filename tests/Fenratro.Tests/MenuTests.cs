@@ -299,5 +299,33 @@ namespace Fenratro.Tests
                 Assert.Equal(swords + 1, bag.FindAll(e => e.ItemId == "wp_iron_sword").Sum(e => e.Count));
             }
         }
+
+        [Fact]
+        public void TheMvcExampleAddsRenamesAndRemovesRowsAndAnEmptyRemoveThrows()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var form = Game.UI.Open<Fenratro.UI.Example.UIMvcExampleForm>();
+                Host.Step(1);
+                var texts = form.GetComponentsInChildren<UnityEngine.UI.Text>(true);
+                var character = texts.Single(t => t.name == "textCharacter");
+                var name = texts.Single(t => t.name == "textName");
+
+                form.OnAddClick();
+                form.OnAddClick();
+                Assert.Contains("Name 1", character.text);
+                form.GetComponentInChildren<UnityEngine.UI.InputField>(true).text = "Lin";
+                form.OnChangeClick();
+                Assert.Equal("Name: Lin", name.text);
+
+                form.OnRemoveClick();
+                Assert.DoesNotContain("Name 0", character.text);
+                form.OnRemoveClick();
+                Assert.DoesNotContain("Name 1", character.text);
+                // The example removes the first row without a check: an empty list throws.
+                Assert.Throws<System.ArgumentOutOfRangeException>(() => form.OnRemoveClick());
+            }
+        }
 }
 }

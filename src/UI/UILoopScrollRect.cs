@@ -148,6 +148,9 @@ namespace Fenratro.UI
             }
             cell.ScrollCellReturn();
             cell.gameObject.SetActive(false);
+            // Out of the content at once: the destroy waits for the frame's end, and the content's
+            // children are counted before that (WgDecomposeInventory names its cells by index).
+            cell.transform.SetParent(null, false);
             Destroy(cell.gameObject);
         }
     }

@@ -7,7 +7,7 @@ namespace Fenratro.UI {
     /// Inventory list wired to a DecomposeInventoryController in both directions through the
     /// Controller property.
     /// </summary>
-    public class WgDecomposeInventory : WgInventory {
+    public class WgDecomposeInventory : WgInventory, IView<Data.Inventory> {
         [SerializeField]
         private GameObject Content = null;
 
@@ -43,6 +43,7 @@ namespace Fenratro.UI {
                 // A controller that is not a DecomposeInventoryController becomes null here, and
                 // the next line then throws.
                 controller = value as DecomposeInventoryController;
+                inventoryController = controller;
                 //--- View => controller ---
                 controller.UpdateView += UpdateView;
                 controller.OnePageCount += () => inventory.OnePageCount;

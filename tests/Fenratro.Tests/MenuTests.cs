@@ -327,5 +327,33 @@ namespace Fenratro.Tests
                 Assert.Throws<System.ArgumentOutOfRangeException>(() => form.OnRemoveClick());
             }
         }
-}
+
+        [Fact]
+        public void DecomposingTheSwordRemovesItAndGivesTheOreOfItsFormula()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                var bag = Game.PlayData.PlayerInventory;
+                bag.Add(new InventoryEx { ItemId = "wp_iron_sword" }, 1);
+                int ore = bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count);
+                player.Data[CharacterProperty.Money].Base += 100 - player.Data[CharacterProperty.Money].Value;
+
+                // Nothing in the game names a driver for the decompose form: it is opened as its host would.
+                Game.UI.Open<UIDecompose>();
+                Host.Step(3);
+                // The list names its cells by index.
+                Assert.True(Host.Click("0"));
+                Host.Step(2);
+                Assert.True(Host.Click("btnDecompose"));
+                Host.Step(3);
+                Assert.DoesNotContain(bag, e => e.ItemId == "wp_iron_sword");
+                Assert.Equal(ore + 1, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
+                // fm_decompose: (level White + 1) times one material.
+                Assert.Equal(99, player.Data[CharacterProperty.Money].Value);
+            }
+        }
+    }
 }

@@ -77,6 +77,72 @@ namespace Fenratro.UI
             {
                 Fill(ap);
             }
+            foreach (var repair in form.GetComponentsInChildren<WgRepair>(true))
+            {
+                Label(repair, "btnRepairSelected");
+                Label(repair, "btnRepairAll");
+            }
+            foreach (var decompose in form.GetComponentsInChildren<WgDecompose>(true))
+            {
+                Label(decompose, "btnDecompose");
+            }
+            foreach (var list in form.GetComponentsInChildren<WgDecomposeInventory>(true))
+            {
+                Fill(list);
+            }
+        }
+
+        /// <summary>
+        /// The decompose list: its scroll makes decompose cells, and Content (which the list renames
+        /// and searches for its cells) is the scroll's content.
+        /// </summary>
+        private static void Fill(WgDecomposeInventory list)
+        {
+            var scroll = Get(typeof(WgInventory), list, "inventory") as UILoopScrollRect;
+            if (scroll == null)
+            {
+                return;
+            }
+            var prefabField = typeof(UILoopScrollRect).GetField("cellPrefab", Fields);
+            var placeholder = prefabField.GetValue(scroll) as UIScrollCellBase;
+            if (!(placeholder is WgDecomposeInventoryCell))
+            {
+                if (placeholder != null)
+                {
+                    Object.Destroy(placeholder.gameObject);
+                }
+                var go = new GameObject("cellPrefab", typeof(RectTransform));
+                go.layer = scroll.gameObject.layer;
+                go.transform.SetParent(scroll.transform, false);
+                go.SetActive(false);
+                var cell = go.AddComponent<WgDecomposeInventoryCell>();
+                FillChildren(cell);
+                prefabField.SetValue(scroll, cell);
+            }
+            var content = typeof(WgDecomposeInventory).GetField("Content", Fields);
+            var blank = content.GetValue(list) as GameObject;
+            if (scroll.content != null && blank != scroll.content.gameObject)
+            {
+                if (blank != null)
+                {
+                    Object.Destroy(blank);
+                }
+                content.SetValue(list, scroll.content.gameObject);
+            }
+        }
+
+        /// <summary>The label text a button of the prefab holds as its child, which the code colours and names.</summary>
+        private static void Label(Component owner, string name)
+        {
+            var button = owner.GetType().GetField(name, Fields)?.GetValue(owner) as Component;
+            if (button == null || button.GetComponentInChildren<Text>(true) != null)
+            {
+                return;
+            }
+            var go = new GameObject("label", typeof(RectTransform));
+            go.layer = button.gameObject.layer;
+            go.transform.SetParent(button.transform, false);
+            go.AddComponent<Text>();
         }
 
         /// <summary>The rows of a skill tip's block: four, the most a block writes (the condition rows 0–3).</summary>

@@ -190,5 +190,170 @@ namespace Fenratro.Tests
                 Assert.True(form.Find("wgScreen").gameObject.activeSelf);
             }
         }
+    
+        [Fact]
+        public void MOpensTheJournalWithTheAcceptedQuestAndAClickTracksIt()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                new Fenratro.Flow.GivenQuestAction { questId = "q_herbs", type = QuestEventType.Accept }.GetValue();
+                Host.Step(2);
+                Assert.Contains("q_herbs", Game.PlayData.Quest.InProgressQuest);
+                // The quest and its first sub-quest each announce themselves.
+                while (Host.Click("buttonConfirm"))
+                {
+                    Host.Step(2);
+                }
+                Game.PlayData.Quest.TrackedQuestID = null;
+                Host.PressKey(KeyCode.M);
+                Host.Step(3);
+                var map = Game.UI.Get<UIQuestMap>();
+                Assert.NotNull(map);
+                Assert.Contains("nameText: Herbs for Lin", Host.Screen());
+                var cell = map.GetComponentsInChildren<WgQuestCell>(true).Single(c => c.id == "q_herbs");
+                cell.Click();
+                Host.Step(2);
+                Assert.Equal("q_herbs", Game.PlayData.Quest.TrackedQuestID);
+            }
+        }
+
+        [Fact]
+        public void RestForTwoHoursPassesTheTimeAndGivesBackFifteenPercentOfHpAndMpEachHour()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                Game.Time.SetTime(new System.DateTime(2018, 7, 10, 8, 0, 0));
+                player.Data[CharacterProperty.HP].Base -= player.Data[CharacterProperty.HP].Value - 1;
+                player.Data[CharacterProperty.MP].Base -= player.Data[CharacterProperty.MP].Value - 1;
+                int hp = player.Data[CharacterProperty.HP].Value;
+                int mp = player.Data[CharacterProperty.MP].Value;
+                int hpStep = Mathf.RoundToInt(player.Data[CharacterProperty.MaxHP].Value * 0.15f);
+                int mpStep = Mathf.RoundToInt(player.Data[CharacterProperty.MaxMP].Value * 0.15f);
+
+                // Nothing in the game names a driver for the rest form: it is opened as its host would.
+                Game.UI.Open<UIRest>();
+                Host.Step(3);
+                Assert.True(Host.Click("Hour10"));
+                Host.Step(2);
+                Assert.True(Host.Click("buttonConfirm"));
+                Assert.True(Host.StepUntil(() => Game.Time.CurrentTime.Hour == 10, 600));
+                Host.Step(5);
+                Assert.Equal(hp + 2 * hpStep, player.Data[CharacterProperty.HP].Value);
+                Assert.Equal(mp + 2 * mpStep, player.Data[CharacterProperty.MP].Value);
+            }
+        }
+
+        [Fact]
+        public void RepairAllBringsTheWornSwordBackToFullDurabilityAndTakesItsCost()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                var sword = new InventoryEx { ItemId = "wp_iron_sword" };
+                Game.PlayData.PlayerInventory.Add(sword, 1);
+                sword = Game.PlayData.PlayerInventory.Last(e => e.ItemId == "wp_iron_sword");
+                sword.Durability = sword.MaxDurability - 40;
+                player.Data[CharacterProperty.Money].Base += 100 - player.Data[CharacterProperty.Money].Value;
+
+                // Nothing in the game names a driver for the repair form: it is opened as its host would.
+                Game.UI.Open<UIRepair>();
+                Host.Step(3);
+                Assert.True(Host.Click("btnRepairAll"));
+                Host.Step(2);
+                Assert.Equal(sword.MaxDurability, sword.Durability);
+                // fm_repair: the 40 points lost times (level White + 1).
+                Assert.Equal(60, player.Data[CharacterProperty.Money].Value);
+            }
+        }
+    
+        [Fact]
+        public void SmeltingTheIronSwordFormulaTakesTheAutoFilledOreAndGivesTheSword()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var bag = Game.PlayData.PlayerInventory;
+                bag.Add(new InventoryEx { ItemId = "mat_iron_ore" }, 3);
+                int ore = bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count);
+                int swords = bag.FindAll(e => e.ItemId == "wp_iron_sword").Sum(e => e.Count);
+
+                // Nothing in the game names a driver for smelting: the controller is called as its host would.
+                var smelt = new SmeltController(Game.Data, bag);
+                smelt.UpdateView();
+                smelt.OnCellClicked(0);
+                Assert.False(smelt.CheckMaterials());
+                smelt.AutoFill();
+                Assert.True(smelt.CheckMaterials());
+                Assert.Equal(ore - 2, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
+                smelt.SmeltFinish();
+                Host.Step(2);
+                Assert.Equal(ore - 2, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
+                Assert.Equal(swords + 1, bag.FindAll(e => e.ItemId == "wp_iron_sword").Sum(e => e.Count));
+            }
+        }
+
+        [Fact]
+        public void TheMvcExampleAddsRenamesAndRemovesRowsAndAnEmptyRemoveThrows()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var form = Game.UI.Open<Fenratro.UI.Example.UIMvcExampleForm>();
+                Host.Step(1);
+                var texts = form.GetComponentsInChildren<UnityEngine.UI.Text>(true);
+                var character = texts.Single(t => t.name == "textCharacter");
+                var name = texts.Single(t => t.name == "textName");
+
+                form.OnAddClick();
+                form.OnAddClick();
+                Assert.Contains("Name 1", character.text);
+                form.GetComponentInChildren<UnityEngine.UI.InputField>(true).text = "Lin";
+                form.OnChangeClick();
+                Assert.Equal("Name: Lin", name.text);
+
+                form.OnRemoveClick();
+                Assert.DoesNotContain("Name 0", character.text);
+                form.OnRemoveClick();
+                Assert.DoesNotContain("Name 1", character.text);
+                // The example removes the first row without a check: an empty list throws.
+                Assert.Throws<System.ArgumentOutOfRangeException>(() => form.OnRemoveClick());
+            }
+        }
+
+        [Fact]
+        public void DecomposingTheSwordRemovesItAndGivesTheOreOfItsFormula()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                var bag = Game.PlayData.PlayerInventory;
+                bag.Add(new InventoryEx { ItemId = "wp_iron_sword" }, 1);
+                int ore = bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count);
+                player.Data[CharacterProperty.Money].Base += 100 - player.Data[CharacterProperty.Money].Value;
+
+                // Nothing in the game names a driver for the decompose form: it is opened as its host would.
+                Game.UI.Open<UIDecompose>();
+                Host.Step(3);
+                // The list names its cells by index.
+                Assert.True(Host.Click("0"));
+                Host.Step(2);
+                Assert.True(Host.Click("btnDecompose"));
+                Host.Step(3);
+                Assert.DoesNotContain(bag, e => e.ItemId == "wp_iron_sword");
+                Assert.Equal(ore + 1, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
+                // fm_decompose: (level White + 1) times one material.
+                Assert.Equal(99, player.Data[CharacterProperty.Money].Value);
+            }
+        }
     }
 }

@@ -136,5 +136,36 @@ namespace Fenratro.Tests
                 Assert.True(Host.StepUntil(() => Host.Screen().Contains("dialogTxt:"), 30));
             }
         }
+
+        /// <summary>A clickable box twenty metres west of the start, written into the folder's table.</summary>
+        internal static Vector3 AddBellBox(string condition = "")
+        {
+            File.AppendAllText("Config/TextFiles/EventCubeItem.txt",
+                "ec_bell\tShrine Bell\tMouseEventBox\tModel/Bell\tTouch\t-24.69,150.119,-1319.702\t1,1,1\t1,1,1\t0\tTRUE\t2\t\t" + condition +
+                "\tSetFlagAction(flagName: \"bell_rung\", method: Add, value: 1)\n");
+            return new Vector3(-24.69f, 150.119f, -1319.702f);
+        }
+
+        [Fact]
+        public void TheConfirmKeyRunsTheGraphOfTheEventBoxInFrontOfThePlayer()
+        {
+            using (var folder = new GameFolder())
+            {
+                var bell = AddBellBox();
+                NewGame(folder);
+                var player = Game.PlayerFSM.Player.transform;
+                player.position = bell + Vector3.right * 1.5f;
+                player.forward = Vector3.left;
+                Host.Step(12);
+                Assert.Contains("entityNameText: Shrine Bell", Host.Screen());
+                Assert.Contains("keyDescText: Touch", Host.Screen());
+                Assert.Equal(0, Game.Blackboard.GetEntry<int>("bell_rung"));
+
+                Host.PressKey(KeyCode.E);
+                Assert.True(Host.StepUntil(() => Game.Blackboard.GetEntry<int>("bell_rung") == 1, 30));
+                // The box repeats after two hours: until then it is gone, and so is its prompt.
+                Assert.DoesNotContain("Shrine Bell", Host.Screen());
+            }
+        }
 }
 }

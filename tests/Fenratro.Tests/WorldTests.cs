@@ -202,5 +202,33 @@ namespace Fenratro.Tests
                 Assert.True(Host.StepUntil(() => moved.IsCompleted, 120));
             }
         }
+        [Fact]
+        public void SceneLoadRequestsDrainOneATenthNearestFirstAndAnUnloadDropsAQueuedLoad()
+        {
+            using (var folder = new GameFolder())
+            {
+                // Loading with IsAssetBundleLoadScene false makes no terrain entity, and no provider here
+                // holds scene assets: the requests are the terrains' own, the map's update takes them.
+                PlayerTests.NewGame(folder);
+                var far = new TerrainComponent("Village_x0_z-21", Game.Map);
+                var near = new TerrainComponent("Village_x0_z-22", Game.Map);
+                var dropped = new TerrainComponent("Village_x0_z-23", Game.Map);
+
+                Game.Map.LoadScene(far, 50);
+                Game.Map.LoadScene(near, 10);
+                Game.Map.LoadScene(dropped, 0);
+                Game.Map.UnloadScene("Village_x0_z-23");
+                Host.Step();
+                Assert.Null(near.sceneLoadReq);
+
+                Assert.True(Host.StepUntil(() => near.sceneLoadReq != null, 30));
+                Assert.Null(far.sceneLoadReq);
+                Host.Step(2);
+                Assert.Null(far.sceneLoadReq);
+                Assert.True(Host.StepUntil(() => far.sceneLoadReq != null, 30));
+                Host.Step(30);
+                Assert.Null(dropped.sceneLoadReq);
+            }
+        }
     }
 }

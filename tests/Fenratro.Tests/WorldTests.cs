@@ -230,5 +230,42 @@ namespace Fenratro.Tests
                 Assert.Null(dropped.sceneLoadReq);
             }
         }
+        [Fact]
+        public void ApplyingAnAppearanceRowDressesEachPartAndColoursHairSkinAndClothes()
+        {
+            using (var folder = new GameFolder())
+            {
+                var cells = new[] { "ap_test", "Test", "ma00000", "ma00000", "ma20001", "ma00000", "ma00000", "", "", "0.9", "{}", "{}", "{}",
+                    "{\"Color1\":\"#FF0000FF\",\"Opacity\":0.5}", "{}", "{}", "#202020FF", "", "", "ma00000", "", "", "", "" };
+                System.IO.File.AppendAllText("Config/TextFiles/AppearanceItem.txt", string.Join("\t", cells) + "\n");
+                PlayerTests.NewGame(folder);
+                // A rig with the renderers and the head point the code looks up by name (the blank
+                // model has none); the part prefabs are the resource stand-in's placeholders.
+                var rig = new GameObject("ma00000");
+                foreach (var name in new[] { "head0", "hair", "body0", "body", "feet0", "feet", "foot0", "foot", "ha_Head_F" })
+                {
+                    var child = new GameObject(name);
+                    child.transform.SetParent(rig.transform, false);
+                    if (name == "ha_Head_F") continue;
+                    var renderer = child.AddComponent<SkinnedMeshRenderer>();
+                    renderer.sharedMesh = new Mesh();
+                    renderer.sharedMaterial = new Material((Shader)null);
+                }
+                var avatar = new AvatarComponent(rig);
+
+                avatar.Apply(Game.Data.Get<AppearanceItem>("ap_test"));
+
+                // Each part took its prefab, which holds no renderer of that name: the mesh is cleared.
+                Assert.All(new[] { RendererType.head0, RendererType.hair, RendererType.body0, RendererType.body, RendererType.feet0, RendererType.foot },
+                    part => Assert.Null(avatar[part].sharedMesh));
+                Assert.Equal(new Color(0x20 / 255f, 0x20 / 255f, 0x20 / 255f, 1f), avatar[RendererType.hair].material.GetColor(Shader.PropertyToID("_HairTint")));
+                var skin = Color.Lerp(new Color(0x6D / 255f, 0x52 / 255f, 0x48 / 255f, 1f), new Color(1f, 0xE5 / 255f, 0xC8 / 255f, 1f), 0.9f);
+                Assert.Equal(skin, avatar[RendererType.body0].material.GetColor(Shader.PropertyToID("_Color")));
+                Assert.Equal(Color.red, avatar[RendererType.body].material.GetColor(Shader.PropertyToID("_color1")));
+                Assert.Equal(0.5f, avatar[RendererType.body].material.GetFloat(Shader.PropertyToID("_opacity")));
+                Assert.Equal(Color.white, avatar[RendererType.feet].material.GetColor(Shader.PropertyToID("_color1")));
+                Assert.Equal(default(Color), avatar[RendererType.body0].material.GetColor(Shader.PropertyToID("_color1")));
+            }
+        }
     }
 }

@@ -267,5 +267,40 @@ namespace Fenratro.Tests
                 Assert.Equal(default(Color), avatar[RendererType.body0].material.GetColor(Shader.PropertyToID("_color1")));
             }
         }
+        [Fact]
+        public void EventBoxShowsOnlyWhenItsConditionAndCooldownPass()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.AddBellBox("CheckFlagAction(flagName: \"bell_allowed\", op: Equal, value: 1)");
+                PlayerTests.NewGame(folder);
+                var bell = Game.EntityManager.GetComponent<EventCubeObjectComponent>("ec_bell");
+                var player = Game.PlayerFSM.Player.transform;
+                var home = player.position;
+                void AwayAndBack()
+                {
+                    player.position = home + new Vector3(200f, 0f, 0f);
+                    Host.Step(5);
+                    player.position = home;
+                    Host.Step(5);
+                }
+                Assert.Null(bell.Object);
+
+                Game.Blackboard.SetEntry("bell_allowed", 1);
+                AwayAndBack();
+                Assert.NotNull(bell.Object);
+
+                // Rung: two hours of cooldown, during which the box stays away.
+                bell.CheckRepeat();
+                Assert.Null(bell.Object);
+                AwayAndBack();
+                Assert.Null(bell.Object);
+
+                Game.Time.AddHours(3);
+                Host.Step(2);
+                AwayAndBack();
+                Assert.NotNull(bell.Object);
+            }
+        }
     }
 }

@@ -202,5 +202,105 @@ namespace Fenratro.Tests
                 Assert.True(Host.StepUntil(() => moved.IsCompleted, 120));
             }
         }
+        [Fact]
+        public void SceneLoadRequestsDrainOneATenthNearestFirstAndAnUnloadDropsAQueuedLoad()
+        {
+            using (var folder = new GameFolder())
+            {
+                // Loading with IsAssetBundleLoadScene false makes no terrain entity, and no provider here
+                // holds scene assets: the requests are the terrains' own, the map's update takes them.
+                PlayerTests.NewGame(folder);
+                var far = new TerrainComponent("Village_x0_z-21", Game.Map);
+                var near = new TerrainComponent("Village_x0_z-22", Game.Map);
+                var dropped = new TerrainComponent("Village_x0_z-23", Game.Map);
+
+                Game.Map.LoadScene(far, 50);
+                Game.Map.LoadScene(near, 10);
+                Game.Map.LoadScene(dropped, 0);
+                Game.Map.UnloadScene("Village_x0_z-23");
+                Host.Step();
+                Assert.Null(near.sceneLoadReq);
+
+                Assert.True(Host.StepUntil(() => near.sceneLoadReq != null, 30));
+                Assert.Null(far.sceneLoadReq);
+                Host.Step(2);
+                Assert.Null(far.sceneLoadReq);
+                Assert.True(Host.StepUntil(() => far.sceneLoadReq != null, 30));
+                Host.Step(30);
+                Assert.Null(dropped.sceneLoadReq);
+            }
+        }
+        [Fact]
+        public void ApplyingAnAppearanceRowDressesEachPartAndColoursHairSkinAndClothes()
+        {
+            using (var folder = new GameFolder())
+            {
+                var cells = new[] { "ap_test", "Test", "ma00000", "ma00000", "ma20001", "ma00000", "ma00000", "", "", "0.9", "{}", "{}", "{}",
+                    "{\"Color1\":\"#FF0000FF\",\"Opacity\":0.5}", "{}", "{}", "#202020FF", "", "", "ma00000", "", "", "", "" };
+                System.IO.File.AppendAllText("Config/TextFiles/AppearanceItem.txt", string.Join("\t", cells) + "\n");
+                PlayerTests.NewGame(folder);
+                // A rig with the renderers and the head point the code looks up by name (the blank
+                // model has none); the part prefabs are the resource stand-in's placeholders.
+                var rig = new GameObject("ma00000");
+                foreach (var name in new[] { "head0", "hair", "body0", "body", "feet0", "feet", "foot0", "foot", "ha_Head_F" })
+                {
+                    var child = new GameObject(name);
+                    child.transform.SetParent(rig.transform, false);
+                    if (name == "ha_Head_F") continue;
+                    var renderer = child.AddComponent<SkinnedMeshRenderer>();
+                    renderer.sharedMesh = new Mesh();
+                    renderer.sharedMaterial = new Material((Shader)null);
+                }
+                var avatar = new AvatarComponent(rig);
+
+                avatar.Apply(Game.Data.Get<AppearanceItem>("ap_test"));
+
+                // Each part took its prefab, which holds no renderer of that name: the mesh is cleared.
+                Assert.All(new[] { RendererType.head0, RendererType.hair, RendererType.body0, RendererType.body, RendererType.feet0, RendererType.foot },
+                    part => Assert.Null(avatar[part].sharedMesh));
+                Assert.Equal(new Color(0x20 / 255f, 0x20 / 255f, 0x20 / 255f, 1f), avatar[RendererType.hair].material.GetColor(Shader.PropertyToID("_HairTint")));
+                var skin = Color.Lerp(new Color(0x6D / 255f, 0x52 / 255f, 0x48 / 255f, 1f), new Color(1f, 0xE5 / 255f, 0xC8 / 255f, 1f), 0.9f);
+                Assert.Equal(skin, avatar[RendererType.body0].material.GetColor(Shader.PropertyToID("_Color")));
+                Assert.Equal(Color.red, avatar[RendererType.body].material.GetColor(Shader.PropertyToID("_color1")));
+                Assert.Equal(0.5f, avatar[RendererType.body].material.GetFloat(Shader.PropertyToID("_opacity")));
+                Assert.Equal(Color.white, avatar[RendererType.feet].material.GetColor(Shader.PropertyToID("_color1")));
+                Assert.Equal(default(Color), avatar[RendererType.body0].material.GetColor(Shader.PropertyToID("_color1")));
+            }
+        }
+        [Fact]
+        public void EventBoxShowsOnlyWhenItsConditionAndCooldownPass()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.AddBellBox("CheckFlagAction(flagName: \"bell_allowed\", op: Equal, value: 1)");
+                PlayerTests.NewGame(folder);
+                var bell = Game.EntityManager.GetComponent<EventCubeObjectComponent>("ec_bell");
+                var player = Game.PlayerFSM.Player.transform;
+                var home = player.position;
+                void AwayAndBack()
+                {
+                    player.position = home + new Vector3(200f, 0f, 0f);
+                    Host.Step(5);
+                    player.position = home;
+                    Host.Step(5);
+                }
+                Assert.Null(bell.Object);
+
+                Game.Blackboard.SetEntry("bell_allowed", 1);
+                AwayAndBack();
+                Assert.NotNull(bell.Object);
+
+                // Rung: two hours of cooldown, during which the box stays away.
+                bell.CheckRepeat();
+                Assert.Null(bell.Object);
+                AwayAndBack();
+                Assert.Null(bell.Object);
+
+                Game.Time.AddHours(3);
+                Host.Step(2);
+                AwayAndBack();
+                Assert.NotNull(bell.Object);
+            }
+        }
     }
 }

@@ -14,22 +14,6 @@ namespace Fenratro.Tests
 {
     public class DataTests
     {
-        /// <summary>Runs the body with the console written into a buffer, which it returns.</summary>
-        private static string CaptureLog(Action body)
-        {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                body();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
-        }
 
         /// <summary>The characters come to life as Loading makes them: from the saved (here empty) set.</summary>
         private static Character Make(string id)
@@ -43,7 +27,7 @@ namespace Fenratro.Tests
         {
             using (var folder = new GameFolder())
             {
-                var log = CaptureLog(() => folder.Boot());
+                var log = GameFolder.CaptureLog(() => folder.Boot());
 
                 var tables = typeof(Item).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Item)) && !t.IsDefined(typeof(Hidden), false)).ToList();
                 Assert.All(tables, t => Assert.Contains("[Inital][", log.Split('\n').First(l => l.Contains("] " + t.Name + ": "))));
@@ -63,7 +47,7 @@ namespace Fenratro.Tests
                 var file = Path.Combine("Config", "TextFiles", "RumorItem.txt");
                 File.AppendAllText(file, "rm_bad\tvillage\theavy\tt_rumor_bridge\n");
 
-                var log = CaptureLog(() => folder.Boot());
+                var log = GameFolder.CaptureLog(() => folder.Boot());
 
                 Assert.Contains("解析 RumorItem 時發生錯誤 !!", log);
                 Assert.Contains("行數 : 4, 欄位 : 3, 類型 = Int32, 名稱 = Weight", log);

@@ -27,21 +27,6 @@ namespace Fenratro.Tests
             Host.Step(2);
         }
 
-        private static string CaptureLog(Action body)
-        {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                body();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
-        }
 
         /// <summary>Every member of the node, nested nodes and lists included, with the node types.</summary>
         private static string Deep(object node)
@@ -161,7 +146,7 @@ namespace Fenratro.Tests
                 {
                     File.AppendAllText(Path.Combine("Config", "TextFiles", "QuestItem.txt"), "q_bad\tBad\tBad.\tMain\t0\t\t\t\t\t5\t\t\t" + cell + "\n");
 
-                    var log = CaptureLog(() => folder.Boot());
+                    var log = GameFolder.CaptureLog(() => folder.Boot());
 
                     Assert.Contains("解析 QuestItem 時發生錯誤 !!", log);
                     Assert.Contains("行數 : 4, 欄位 : 13, 類型 = BaseFlowGraph, 名稱 = CompleteAction", log);

@@ -24,6 +24,23 @@ namespace Fenratro.Tests
             Host.Reset();
         }
 
+        /// <summary>Runs the body with the console written into a buffer, which it returns.</summary>
+        public static string CaptureLog(Action body)
+        {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                body();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
         /// <summary>Creates the root object with the boot component, as the start does.</summary>
         public Game Boot() => new GameObject(GameConfig.MainGameObjectName).AddComponent<Game>();
 

@@ -480,6 +480,7 @@ namespace UnityEngine
                 Call(mb, "Start");
             }
             Each("FixedUpdate");
+            Physics.SendTriggerMessages();
             Each("Update");
             RunInvokes();
             RunCoroutines(false);

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: physics keeps the colliders and bodies the code sets; queries answer
-// from the active colliders' world bounds; nothing is simulated.
+// from the active colliders' world bounds; nothing is simulated. Trigger messages follow the bounds
+// that meet or part each frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -220,6 +221,32 @@ namespace UnityEngine
                 foreach (var c in go.GetComponents<Collider>())
                     if (c.enabled && !(c.isTrigger && query == QueryTriggerInteraction.Ignore)) yield return c;
             }
+        }
+
+        private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        /// <summary>
+        /// After FixedUpdate: a trigger and another collider, one of them with a body, whose bounds
+        /// begin to meet get OnTriggerEnter on both objects, and OnTriggerExit when they part while
+        /// both are still there.
+        /// </summary>
+        internal static void SendTriggerMessages()
+        {
+            var all = Colliders(~0, QueryTriggerInteraction.Collide).Select(c => (collider: c, bounds: c.bounds, body: c.attachedRigidbody != null)).ToList();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < all.Count; i++)
+                for (int j = i + 1; j < all.Count; j++)
+                    if ((all[i].collider.isTrigger || all[j].collider.isTrigger) && (all[i].body || all[j].body) && all[i].bounds.Intersects(all[j].bounds))
+                        now.Add((all[i].collider, all[j].collider));
+            foreach (var pair in now.Where(p => !touching.Contains(p)).ToList()) Message(pair, "OnTriggerEnter");
+            foreach (var pair in touching.Where(p => !now.Contains(p) && p.Item1 && p.Item2).ToList()) Message(pair, "OnTriggerExit");
+            touching = now;
+        }
+
+        private static void Message((Collider a, Collider b) pair, string message)
+        {
+            Engine.SendMessage(pair.a.gameObject, message, pair.b);
+            if (pair.b) Engine.SendMessage(pair.b.gameObject, message, pair.a);
         }
 
         /// <summary>A sphere swept along the ray, as a ray against each box grown by the radius; nearest first.</summary>

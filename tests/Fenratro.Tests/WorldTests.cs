@@ -37,6 +37,8 @@ namespace Fenratro.Tests
                 Assert.True(Physics.Raycast(Game.PlayerFSM.Player.transform.position + Vector3.up, Vector3.down, 1.5f, LayerMask.GetMask("Ground")));
                 Assert.Equal(GameConfig.DefaultWorldTime.Date, Game.Time.CurrentTime.Date);
                 Assert.Equal(7, Game.Time.CurrentTime.Hour);
+                Assert.Equal("ar00001", Game.PlayData.PlayerAreaId);
+                Assert.True(Object.FindObjectOfType<Fenratro.Audio.AudioController>().IsBGMPlaying());
             }
         }
 

@@ -5,7 +5,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    /// <summary>Mesh data as plain arrays; there are no blend shapes (they come with the art).</summary>
+    /// <summary>Mesh data as plain arrays; blend shapes are names only (their deltas come with the art).</summary>
     public class Mesh : Object
     {
         private Vector3[] _vertices = new Vector3[0];
@@ -30,6 +30,11 @@ namespace UnityEngine
         public int blendShapeCount => blendShapes.Count;
 
         public string GetBlendShapeName(int shapeIndex) => blendShapes[shapeIndex];
+
+        public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
+        {
+            if (!blendShapes.Contains(shapeName)) blendShapes.Add(shapeName);
+        }
 
         public void RecalculateBounds()
         {
@@ -192,6 +197,8 @@ namespace UnityEngine
         public Transform rootBone { get; set; }
 
         public void SetBlendShapeWeight(int index, float value) => blendShapeWeights[index] = value;
+
+        public float GetBlendShapeWeight(int index) => blendShapeWeights.TryGetValue(index, out var w) ? w : 0f;
 
         /// <summary>Copies the mesh as it stands (nothing is skinned here).</summary>
         public void BakeMesh(Mesh mesh)

@@ -38,7 +38,7 @@ namespace Fenratro.Tests
                 Assert.Equal(GameConfig.DefaultWorldTime.Date, Game.Time.CurrentTime.Date);
                 Assert.Equal(7, Game.Time.CurrentTime.Hour);
                 Assert.Equal("ar00001", Game.PlayData.PlayerAreaId);
-                Assert.True(Object.FindObjectOfType<Fenratro.Audio.AudioController>().IsBGMPlaying());
+                Assert.True(UnityEngine.Object.FindObjectOfType<Fenratro.Audio.AudioController>().IsBGMPlaying());
             }
         }
 
@@ -233,13 +233,14 @@ namespace Fenratro.Tests
             }
         }
         [Fact]
-        public void ApplyingAnAppearanceRowDressesEachPartAndColoursHairSkinAndClothes()
+        public void ApplyingAnAppearanceRowDressesEachPartColourAndMorph()
         {
             using (var folder = new GameFolder())
             {
-                var cells = new[] { "ap_test", "Test", "ma00000", "ma00000", "ma20001", "ma00000", "ma00000", "", "", "0.9", "{}", "{}", "{}",
+                var cells = new[] { "ap_test", "Test", "ma00000", "ma00000", "ma20001", "ma00000", "ma00000", "mo_nose", "", "0.9", "{}", "{}", "{}",
                     "{\"Color1\":\"#FF0000FF\",\"Opacity\":0.5}", "{}", "{}", "#202020FF", "", "", "ma00000", "", "", "", "" };
                 System.IO.File.AppendAllText("Config/TextFiles/AppearanceItem.txt", string.Join("\t", cells) + "\n");
+                System.IO.File.AppendAllText("Config/TextFiles/MorphItem.txt", "mo_nose\tnose_up,30\n");
                 PlayerTests.NewGame(folder);
                 // A rig with the renderers and the head point the code looks up by name (the blank
                 // model has none); the part prefabs are the resource stand-in's placeholders.
@@ -248,7 +249,16 @@ namespace Fenratro.Tests
                 {
                     var child = new GameObject(name);
                     child.transform.SetParent(rig.transform, false);
-                    if (name == "ha_Head_F") continue;
+                    if (name == "ha_Head_F")
+                    {
+                        // The beard keeps its mesh; its blend shape is named as the alias table's first column.
+                        var beard = new GameObject("ma00000_beard").AddComponent<SkinnedMeshRenderer>();
+                        beard.transform.SetParent(child.transform, false);
+                        beard.sharedMesh = new Mesh();
+                        beard.sharedMaterial = new Material((Shader)null);
+                        beard.sharedMesh.AddBlendShapeFrame("Nose_Up", 100f, null, null, null);
+                        continue;
+                    }
                     var renderer = child.AddComponent<SkinnedMeshRenderer>();
                     renderer.sharedMesh = new Mesh();
                     renderer.sharedMaterial = new Material((Shader)null);
@@ -267,6 +277,7 @@ namespace Fenratro.Tests
                 Assert.Equal(0.5f, avatar[RendererType.body].material.GetFloat(Shader.PropertyToID("_opacity")));
                 Assert.Equal(Color.white, avatar[RendererType.feet].material.GetColor(Shader.PropertyToID("_color1")));
                 Assert.Equal(default(Color), avatar[RendererType.body0].material.GetColor(Shader.PropertyToID("_color1")));
+                Assert.Equal(30f, rig.transform.Find("ha_Head_F/ma00000_beard").GetComponent<SkinnedMeshRenderer>().GetBlendShapeWeight(0));
             }
         }
         [Fact]

@@ -144,6 +144,29 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void AWonBattleWithAClosingMoviePlaysItsTextAndThenTheWorldGoesOn()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var config = Path.Combine("Config", "BattleConfig", "bt_bandit.json");
+                File.WriteAllText(config, File.ReadAllText(config).Replace("\"LuaId\"", "\"AfterMovieId\": \"mv_gate\", \"LuaId\""));
+                StartBattle("bt_bandit", true);
+
+                Assert.True(Host.StepUntil(() => Host.Screen().Contains("UIBattleSummary"), 3000));
+                Host.PressKey(KeyCode.Return);
+                Assert.True(Host.StepUntil(() => Host.Screen().Contains("dialogTxt: Zzz... the gate is shut until dawn..."), 100));
+                Assert.IsType<Performance>(Game.FSM.enabledState);
+
+                // The summary leaves the input stack a frame after the talk opens; no key goes through in that frame.
+                Host.Step(10);
+                Host.PressKey(KeyCode.Return);
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 300));
+                Assert.Equal(1, Game.Blackboard.GetEntry<int>("gate_bell"));
+            }
+        }
+
+        [Fact]
         public void ALostBattleThatMayNotBeLostEndsTheGameAtTheTitleMenu()
         {
             using (var folder = new GameFolder())

@@ -355,5 +355,175 @@ namespace Fenratro.Tests
                 Assert.Equal(99, player.Data[CharacterProperty.Money].Value);
             }
         }
+
+        /// <summary>Talks to the herbalist in front of the player until she has joined and the world goes on.</summary>
+        private static void JoinTheHerbalist()
+        {
+            Host.PressKey(KeyCode.E);
+            Host.Step(10);
+            Host.PressKey(KeyCode.Return);
+            Assert.True(Host.StepUntil(() => Game.Teammates.ContainsCharacterId("cp_lin"), 120));
+            // Her last line stays until it is confirmed once the join's fade is over; back in the
+            // world, her joining talk follows.
+            for (int i = 0; i < 10 && !Host.Screen().Contains("dialogTxt: I will keep my herb bag ready."); i++)
+            {
+                Host.PressKey(KeyCode.Return);
+                Host.Step(20);
+            }
+            Assert.Contains("dialogTxt: I will keep my herb bag ready.", Host.Screen());
+            Host.PressKey(KeyCode.Return);
+            Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.InGame, 60));
+            Host.Step(40);
+        }
+
+        [Fact]
+        public void YSortsTheBagByIdSoTheBunComesBeforeThePill()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var bag = Game.PlayData.PlayerInventory;
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                Assert.True(Host.Click("Tab2"));
+                Host.Step(3);
+                // Unsorted, cell 0 is the battle-only pill: a click asks nothing.
+                Assert.Equal(new[] { "med_pill", "food_bun" }, bag.Select(e => e.ItemId));
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                Assert.DoesNotContain("UIDialog", Host.Screen());
+
+                // Y (R) orders the bag and the shown tab by id.
+                Host.PressKey(KeyCode.R);
+                Host.Step(3);
+                Assert.Equal(new[] { "food_bun", "med_pill" }, bag.Select(e => e.ItemId));
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                Assert.Contains("UIDialog", Host.Screen());
+            }
+        }
+
+        [Fact]
+        public void ANewItemsBadgeShowsOnItsTabUntilTheBagIsClosed()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var sword = new InventoryEx { ItemId = "wp_iron_sword", IsNew = true };
+                Game.PlayData.PlayerInventory.Add(sword, 1);
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                var badge = GameObject.Find("UITeam").transform.Find("inventoryTabs/Tab0/New");
+                Assert.True(badge.gameObject.activeInHierarchy);
+
+                // Closing the bag marks every item as seen; the badge is gone on the next opening.
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(3);
+                Assert.Null(Game.UI.Get<UITeam>());
+                Assert.False(sword.IsNew);
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                badge = GameObject.Find("UITeam").transform.Find("inventoryTabs/Tab0/New");
+                Assert.False(badge.gameObject.activeInHierarchy);
+            }
+        }
+
+        [Fact]
+        public void TakingMoreThanTheBagHoldsEmptiesTheStackAndUsingWhatIsGoneIsRefused()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                var bag = Game.PlayData.PlayerInventory;
+                var bun = bag.Single(e => e.ItemId == "food_bun");
+                Assert.Equal(1, bun.Count);
+
+                // The flow's inventory action takes three buns from one: the stack leaves the bag.
+                new Fenratro.Flow.InventoryAction { state = Fenratro.Flow.SetFlagAction.Method.Sub, inventoryId = "food_bun", count = 3 }.GetValue();
+                Host.Step(2);
+                Assert.DoesNotContain(bag, e => e.ItemId == "food_bun");
+                Assert.False(bag.Remove(bun, 1));
+                Assert.True(bag.All(e => e.Count > 0));
+
+                // Eating the bun that is gone gives nothing.
+                player.Data[CharacterProperty.HP].Base -= 50;
+                int hp = player.Data[CharacterProperty.HP].Value;
+                Game.Event.Send(new NormalEventArgs { ItemEx = bun, Character = player });
+                Host.Step(2);
+                Assert.Equal(hp, player.Data[CharacterProperty.HP].Value);
+                Assert.False(Game.PlayData.NormalBuffers.ContainsKey(GameConfig.PlayerTag));
+            }
+        }
+
+        [Fact]
+        public void TheTeamSwitchesToTheHerbalistAndEquipsHerWithTheSwordAfterComparingTheSlot()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                JoinTheHerbalist();
+                var player = Game.PlayData.Player;
+                var lin = Game.Character["cp_lin"];
+                Game.PlayData.PlayerInventory.Add(new InventoryEx { ItemId = "wp_iron_sword" }, 1);
+                int linAtk = lin.Data[CharacterProperty.ATK].Value;
+                int playerAtk = player.Data[CharacterProperty.ATK].Value;
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                Assert.Contains("characterName: " + player.Name, Host.Screen());
+                Assert.True(Host.Click("cp_lin"));
+                Host.Step(3);
+                Assert.Contains("characterName: Herbalist Lin", Host.Screen());
+
+                // The sword opens the weapon slots; the first slot is selected and compared with it.
+                Assert.True(Host.Click("Tab0"));
+                Host.Step(2);
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                var screen = Host.Screen();
+                Assert.Contains("newName: Iron Sword", screen);
+                Assert.Contains("difference: Attack +5", screen);
+
+                Assert.True(Host.Click("MajorWeapon"));
+                Host.Step(3);
+                Assert.Null(Game.UI.Get<UIOverlay>());
+                Assert.Equal("wp_iron_sword", lin.Equip[EquipType.MajorWeapon]?.ItemId);
+                Assert.Equal(linAtk + 5, lin.Data[CharacterProperty.ATK].Value);
+                Assert.Equal(playerAtk, player.Data[CharacterProperty.ATK].Value);
+            }
+        }
+
+        [Fact]
+        public void CancelOnTheHerbalistsTabDismissesHerAfterTheConfirmAndHerLeavingTalkFollows()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                JoinTheHerbalist();
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                var tabs = GameObject.Find("UITeam").transform.Find("teammareTabs");
+
+                // UIMain takes the Cancel key (it closes the menu), so the key is given to the tab
+                // as its input block would.
+                var cancel = new Fenratro.GameInput.KeyEventData(UnityEngine.EventSystems.EventSystem.current) { Key = Fenratro.Controller.Key.Cancel };
+                tabs.Find("Player").GetComponent<WgButton>().OnKeyDown(cancel);
+                Host.Step(2);
+                Assert.DoesNotContain("UIDialog", Host.Screen());
+                tabs.Find("cp_lin").GetComponent<WgButton>().OnKeyDown(cancel);
+                Host.Step(2);
+                Assert.True(Host.Click("buttonConfirm"));
+                Host.Step(2);
+                Assert.False(Game.Teammates.ContainsCharacterId("cp_lin"));
+                Assert.Null(tabs.Find("cp_lin"));
+
+                Assert.True(Host.StepUntil(() => Host.Screen().Contains("dialogTxt: Take care on the road."), 30));
+            }
+        }
     }
 }

@@ -16,6 +16,12 @@ namespace Fenratro.FSM.Main
         protected override void OnEnable()
         {
             base.OnEnable();
+            // A companion's talk queued while the world was left (joining in a talk, resting)
+            // plays once the world goes on, as ShowInteractDialog plays the ones queued in it.
+            if (Game.PlayData != null && Game.PlayData.PendingTalkItemId.Count > 0 && Game.Teammates is Data.Teammate teammate)
+            {
+                new Timer(0.2f, teammate.StartInteractTalk).Start();
+            }
             var npcs = Game.EntityManager?.GetComponents<NpcObjectComponent>(EntityType.NPC);
             if (npcs == null)
             {

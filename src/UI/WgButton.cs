@@ -90,7 +90,10 @@ namespace Fenratro.UI
             }
         }
 
-        /// <summary>A click selects the button and presses and releases confirm on it.</summary>
+        /// <summary>
+        /// A click selects the button and presses and releases confirm on it; a right click
+        /// cancel, as the game takes the right mouse button for Cancel.
+        /// </summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (!IsActive() || !IsInteractable())
@@ -98,7 +101,8 @@ namespace Fenratro.UI
                 return;
             }
             Select();
-            var data = new KeyEventData(EventSystem.current) { Key = Key.Confrim };
+            var key = eventData != null && eventData.button == PointerEventData.InputButton.Right ? Key.Cancel : Key.Confrim;
+            var data = new KeyEventData(EventSystem.current) { Key = key };
             OnKeyDown(data);
             OnKeyUp(data);
         }

@@ -355,5 +355,116 @@ namespace Fenratro.Tests
                 Assert.Equal(99, player.Data[CharacterProperty.Money].Value);
             }
         }
+        /// <summary>The learned-book list of the open skill form, as the screen shows it.</summary>
+        private static string LearnedList()
+        {
+            var screen = Host.Screen();
+            int start = screen.IndexOf("wgLearnTree");
+            return screen.Substring(start, screen.IndexOf("wgChangeBook") - start);
+        }
+
+        /// <summary>A right click on a button, which the game takes for Cancel.</summary>
+        private static void RightClick(string name)
+        {
+            var button = GameObject.Find(name);
+            foreach (var handler in button.GetComponents<UnityEngine.EventSystems.IPointerClickHandler>())
+            {
+                handler.OnPointerClick(new UnityEngine.EventSystems.PointerEventData
+                {
+                    pointerPress = button,
+                    button = UnityEngine.EventSystems.PointerEventData.InputButton.Right,
+                });
+            }
+        }
+
+        [Fact]
+        public void TheSkillFormListsTheBookInProgressAndAfterMasteringItUnderCompleted()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Host.PressKey(KeyCode.K);
+                Host.Step(3);
+                // The inner art in use stands in its own row; the sword book is in progress.
+                Assert.Contains("text: Basic Swordplay", LearnedList());
+                Assert.True(Host.Click("completeButton"));
+                Host.Step(2);
+                Assert.DoesNotContain("text: Basic Swordplay", LearnedList());
+
+                Game.PlayData.Player.SkillTree["bk_sword_basic"].ClickedNodes.Add("sn_sword_thrust");
+                Assert.True(Host.Click("completeButton"));
+                Host.Step(2);
+                Assert.Contains("text: Basic Swordplay", LearnedList());
+                Assert.True(Host.Click("trainingButton"));
+                Host.Step(2);
+                Assert.DoesNotContain("text: Basic Swordplay", LearnedList());
+            }
+        }
+
+        [Fact]
+        public void TheInnerArtAndCounterSlotsClearOnARightClickAndAreSetFromTheLearnedSkills()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                // No row of the game's table is a counter skill: the slash is made one here.
+                Game.Data.Get<SkillNodeItem>("sn_sword_slash").IsCounter = true;
+                Host.PressKey(KeyCode.K);
+                Host.Step(3);
+
+                RightClick("btnNeigongSkill");
+                Host.Step(2);
+                Assert.Equal(string.Empty, player.CurrentNeiGongID);
+                Assert.Contains("text: Breathing Method", LearnedList());
+                Assert.True(Host.Click("btnNeigongSkill"));
+                Host.Step(3);
+                Assert.Contains("text: Calm Breath", Host.Screen());
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                Assert.Equal("bk_neigong_basic", player.CurrentNeiGongID);
+
+                Assert.True(Host.Click("btnCounterSkill"));
+                Host.Step(3);
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                Assert.Equal("sn_sword_slash", Game.PlayData.SkillCounter[player.Id]);
+                RightClick("btnCounterSkill");
+                Host.Step(2);
+                Assert.Equal(string.Empty, Game.PlayData.SkillCounter[player.Id]);
+            }
+        }
+
+        [Fact]
+        public void TheExperienceShareSliderStepsDownForThePlayerAndIsHiddenForATeammate()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Host.PressKey(KeyCode.K);
+                Host.Step(3);
+
+                // Down on the selected slider steps it from Medium to Low: a quarter of the experience.
+                var slider = GameObject.Find("sliderDistribute");
+                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(slider);
+                Host.PressKey(KeyCode.S);
+                Host.Step(5);
+                Assert.Equal(0.25f, Game.PlayData.SkillExpDistributionRate);
+                Assert.Contains("subTitle: Low", Host.Screen());
+
+                // A teammate's page hides it: the share is the player's alone.
+                new Fenratro.Flow.TeammateAction { NpcId = "n_lin", method = Fenratro.Flow.SetFlagAction.Method.Add }.GetValue();
+                Host.Step(3);
+                Assert.True(Host.Click("cp_lin"));
+                Host.Step(3);
+                Assert.False(slider.activeInHierarchy);
+                Assert.True(Host.Click("Player"));
+                Host.Step(3);
+                Assert.True(slider.activeInHierarchy);
+            }
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Fenratro.Data;
 using Fenratro.Data.Graph;
 using UnityEngine;
@@ -135,16 +136,21 @@ namespace Fenratro.UI.Skill
             }
         }
 
+        /// <summary>
+        /// The bonuses the node gives: the table's converter fills every property, the ones the
+        /// row does not name with 0, so only the non-zero ones are rows of the block.
+        /// </summary>
         private void ShowProperty(SkillNodeItem item)
         {
-            if (PropertyBlock == null || item.PropertyAddValue == null || item.PropertyAddValue.Count == 0)
+            var bonuses = item.PropertyAddValue?.Where(pair => pair.Value != 0).ToList();
+            if (PropertyBlock == null || bonuses == null || bonuses.Count == 0)
             {
                 return;
             }
             PropertyBlock.ShowBlock(true);
             PropertyBlock.SetBlockTitle(StringTable(SkillTip + "Property"));
             int row = 0;
-            foreach (var pair in item.PropertyAddValue)
+            foreach (var pair in bonuses)
             {
                 PropertyBlock.SetCellActive(row, true);
                 PropertyBlock.SetCellData(row, null, StringTable("CharacterProperty" + (int)pair.Key), (pair.Value > 0 ? "+" : string.Empty) + pair.Value);

@@ -102,6 +102,11 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
+        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+
         public GameObject pointerPress { get; set; }
+
+        /// <summary>The mouse button of the click; the host's clicks are left clicks.</summary>
+        public InputButton button { get; set; }
     }
 }

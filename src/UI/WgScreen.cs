@@ -5,8 +5,9 @@ namespace Fenratro.UI
 {
     /// <summary>
     /// The screen panel of the settings: full screen, the window size (one of Resolutions) and the
-    /// graphics level (GraphicsSetting's presets). Changes wait in pending values until Apply
-    /// writes them to the settings and saves; Refresh reloads them.
+    /// graphics level, whose preset GraphicsSettingController picks (SetLevel) and recognises
+    /// (GetCurrentModelLevel). Changes wait in pending values until Apply writes them to the
+    /// settings and saves; Refresh reloads them.
     /// </summary>
     public class WgScreen : WgSettingPanel
     {
@@ -37,6 +38,8 @@ namespace Fenratro.UI
         private bool tempFullScreen;
         private int tempResolution;
         private GraphicsSetting.Level tempLevel;
+
+        private GraphicsSettingController graphics;
 
         protected override void Start()
         {
@@ -89,7 +92,7 @@ namespace Fenratro.UI
         {
             tempFullScreen = GameSetting.FullScreen;
             tempResolution = ResolutionIndex(GameSetting.WindowSizeX, GameSetting.WindowSizeY);
-            tempLevel = GameSetting.Graphics != null ? LevelOf(GameSetting.Graphics) : GraphicsSetting.Level.Good;
+            tempLevel = GameSetting.Graphics != null ? LevelOf(Graphics, GameSetting.Graphics) : GraphicsSetting.Level.Good;
 
             if (toggleFullScreen != null)
             {
@@ -113,10 +116,10 @@ namespace Fenratro.UI
             GameSetting.FullScreen = tempFullScreen;
             GameSetting.WindowSizeX = Resolutions[tempResolution].x;
             GameSetting.WindowSizeY = Resolutions[tempResolution].y;
-            var preset = Preset(tempLevel);
-            if (preset != null)
+            Graphics.SetLevel(tempLevel);
+            if (Graphics.Model != null && Graphics.GetCurrentModelLevel() == tempLevel)
             {
-                GameSetting.Graphics = preset;
+                GameSetting.Graphics = Graphics.Model;
                 QualitySettings.SetQualityLevel((int)tempLevel, true);
             }
             GameSetting.SaveToFile();
@@ -145,38 +148,29 @@ namespace Fenratro.UI
             return 1;
         }
 
-        /// <summary>The preset the setting equals, else its own quality level.</summary>
-        private static GraphicsSetting.Level LevelOf(GraphicsSetting setting)
+        /// <summary>The controller of the graphics presets, made when the panel first needs it.</summary>
+        private GraphicsSettingController Graphics
         {
-            for (var level = GraphicsSetting.Level.Fastest; level < GraphicsSetting.Level.Custom; level++)
+            get
             {
-                if (setting.Equals(Preset(level)))
+                if (graphics == null)
                 {
-                    return level;
+                    graphics = new GraphicsSettingController();
                 }
+                return graphics;
             }
-            return setting.QualityLevel < GraphicsSetting.Level.Custom ? setting.QualityLevel : GraphicsSetting.Level.Good;
         }
 
-        private static GraphicsSetting Preset(GraphicsSetting.Level level)
+        /// <summary>The preset the setting equals, else its own quality level.</summary>
+        private static GraphicsSetting.Level LevelOf(GraphicsSettingController controller, GraphicsSetting setting)
         {
-            switch (level)
+            controller.Model = setting;
+            var level = controller.GetCurrentModelLevel();
+            if (level != GraphicsSetting.Level.Custom)
             {
-                case GraphicsSetting.Level.Fastest:
-                    return GraphicsSetting.Fastest;
-                case GraphicsSetting.Level.Fast:
-                    return GraphicsSetting.Fast;
-                case GraphicsSetting.Level.Simple:
-                    return GraphicsSetting.Simple;
-                case GraphicsSetting.Level.Good:
-                    return GraphicsSetting.Good;
-                case GraphicsSetting.Level.Beautiful:
-                    return GraphicsSetting.Beautiful;
-                case GraphicsSetting.Level.Fantastic:
-                    return GraphicsSetting.Fantastic;
-                default:
-                    return null;
+                return level;
             }
+            return setting.QualityLevel < GraphicsSetting.Level.Custom ? setting.QualityLevel : GraphicsSetting.Level.Good;
         }
     }
 }

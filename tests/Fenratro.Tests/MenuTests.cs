@@ -466,5 +466,38 @@ namespace Fenratro.Tests
                 Assert.True(slider.activeInHierarchy);
             }
         }
+
+        [Fact]
+        public void TheScreenPanelsQualitySliderPicksTheFantasticPresetAndSaveWritesIt()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.True(Host.Click("Setting"));
+                Host.Step(3);
+                var form = GameObject.Find("UISetting").transform;
+                // The default settings are the Good preset.
+                var quality = form.Find("wgScreen/sliderQuality").gameObject;
+                Assert.Contains("subTitle: Good", Host.Screen());
+
+                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(quality);
+                Host.PressKey(KeyCode.D);
+                Host.Step(5);
+                Host.PressKey(KeyCode.D);
+                Host.Step(5);
+                Assert.Contains("subTitle: Fantastic", Host.Screen());
+
+                Press(form.Find("wgButtons/Save"));
+                Host.Step(2);
+                Assert.True(Host.Click("buttonConfirm"));
+                Host.Step(2);
+                Assert.Equal(GraphicsSetting.Fantastic, Game.Setting.Graphics);
+                Assert.Equal(5, QualitySettings.GetQualityLevel());
+                Assert.Contains("\"QualityLevel\":5", System.IO.File.ReadAllText("System.setting"));
+            }
+        }
     }
 }

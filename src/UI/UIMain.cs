@@ -8,7 +8,8 @@ namespace Fenratro.UI
     /// <summary>
     /// The main menu over the world: a tab for each of Team, Skill, Talent, Map, Alchemy and
     /// Achievement, showing that tab's form (the tabs without a form show nothing). It takes the
-    /// input and hands it to the form shown; LB and RB switch tabs, Cancel closes the menu. The
+    /// input and hands it to the form shown, Cancel included (its buttons unequip, dismiss and
+    /// clear with it); LB and RB switch tabs, System closes the menu (Escape is bound to both). The
     /// teammate shown is kept when switching between teammate forms, and the tabs show the new
     /// skill and talent points and the hints of their forms.
     /// </summary>
@@ -134,7 +135,7 @@ namespace Fenratro.UI
         {
             switch (e.Key)
             {
-                case Key.Cancel:
+                case Key.System:
                     Close();
                     return;
                 case Key.LB:

@@ -509,13 +509,18 @@ namespace Fenratro.Tests
                 Host.Step(3);
                 var tabs = GameObject.Find("UITeam").transform.Find("teammareTabs");
 
-                // UIMain takes the Cancel key (it closes the menu), so the key is given to the tab
-                // as its input block would.
-                var cancel = new Fenratro.GameInput.KeyEventData(UnityEngine.EventSystems.EventSystem.current) { Key = Fenratro.Controller.Key.Cancel };
-                tabs.Find("Player").GetComponent<WgButton>().OnKeyDown(cancel);
+                // Escape is Cancel for the selected tab, then System for the menu.
+                Select("Player");
+                Host.PressKey(KeyCode.Escape);
                 Host.Step(2);
                 Assert.DoesNotContain("UIDialog", Host.Screen());
-                tabs.Find("cp_lin").GetComponent<WgButton>().OnKeyDown(cancel);
+                Assert.DoesNotContain("UITeam", Host.Screen());
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                tabs = GameObject.Find("UITeam").transform.Find("teammareTabs");
+                Select("cp_lin");
+                // The confirm takes the input, so the menu stays behind it.
+                Host.PressKey(KeyCode.Escape);
                 Host.Step(2);
                 Assert.True(Host.Click("buttonConfirm"));
                 Host.Step(2);
@@ -523,6 +528,147 @@ namespace Fenratro.Tests
                 Assert.Null(tabs.Find("cp_lin"));
 
                 Assert.True(Host.StepUntil(() => Host.Screen().Contains("dialogTxt: Take care on the road."), 30));
+            }
+        }
+        /// <summary>The learned-book list of the open skill form, as the screen shows it.</summary>
+        private static string LearnedList()
+        {
+            var screen = Host.Screen();
+            int start = screen.IndexOf("wgLearnTree");
+            return screen.Substring(start, screen.IndexOf("wgChangeBook") - start);
+        }
+
+        /// <summary>Selects a button of the open form, as the pointer or the arrow keys would.</summary>
+        private static void Select(string name)
+        {
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(GameObject.Find(name));
+        }
+
+        [Fact]
+        public void TheSkillFormListsTheBookInProgressAndAfterMasteringItUnderCompleted()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Host.PressKey(KeyCode.K);
+                Host.Step(3);
+                // The inner art in use stands in its own row; the sword book is in progress.
+                Assert.Contains("text: Basic Swordplay", LearnedList());
+                Assert.True(Host.Click("completeButton"));
+                Host.Step(2);
+                Assert.DoesNotContain("text: Basic Swordplay", LearnedList());
+
+                Game.PlayData.Player.SkillTree["bk_sword_basic"].ClickedNodes.Add("sn_sword_thrust");
+                Assert.True(Host.Click("completeButton"));
+                Host.Step(2);
+                Assert.Contains("text: Basic Swordplay", LearnedList());
+                Assert.True(Host.Click("trainingButton"));
+                Host.Step(2);
+                Assert.DoesNotContain("text: Basic Swordplay", LearnedList());
+            }
+        }
+
+        [Fact]
+        public void TheInnerArtAndCounterSlotsClearOnCancelAndAreSetFromTheLearnedSkills()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                // No row of the game's table is a counter skill: the slash is made one here.
+                Game.Data.Get<SkillNodeItem>("sn_sword_slash").IsCounter = true;
+                Host.PressKey(KeyCode.K);
+                Host.Step(3);
+
+                // Escape is Cancel for the selected slot, then System closes the menu.
+                Select("btnNeigongSkill");
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.Equal(string.Empty, player.CurrentNeiGongID);
+                Host.PressKey(KeyCode.K);
+                Host.Step(3);
+                Assert.Contains("text: Breathing Method", LearnedList());
+                Assert.True(Host.Click("btnNeigongSkill"));
+                Host.Step(3);
+                Assert.Contains("text: Calm Breath", Host.Screen());
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                Assert.Equal("bk_neigong_basic", player.CurrentNeiGongID);
+
+                Assert.True(Host.Click("btnCounterSkill"));
+                Host.Step(3);
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                Assert.Equal("sn_sword_slash", Game.PlayData.SkillCounter[player.Id]);
+                Select("btnCounterSkill");
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.Equal(string.Empty, Game.PlayData.SkillCounter[player.Id]);
+            }
+        }
+
+        [Fact]
+        public void TheExperienceShareSliderStepsDownForThePlayerAndIsHiddenForATeammate()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Host.PressKey(KeyCode.K);
+                Host.Step(3);
+
+                // Down on the selected slider steps it from Medium to Low: a quarter of the experience.
+                var slider = GameObject.Find("sliderDistribute");
+                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(slider);
+                Host.PressKey(KeyCode.S);
+                Host.Step(5);
+                Assert.Equal(0.25f, Game.PlayData.SkillExpDistributionRate);
+                Assert.Contains("subTitle: Low", Host.Screen());
+
+                // A teammate's page hides it: the share is the player's alone.
+                new Fenratro.Flow.TeammateAction { NpcId = "n_lin", method = Fenratro.Flow.SetFlagAction.Method.Add }.GetValue();
+                Host.Step(3);
+                Assert.True(Host.Click("cp_lin"));
+                Host.Step(3);
+                Assert.False(slider.activeInHierarchy);
+                Assert.True(Host.Click("Player"));
+                Host.Step(3);
+                Assert.True(slider.activeInHierarchy);
+            }
+        }
+
+        [Fact]
+        public void TheScreenPanelsQualitySliderPicksTheFantasticPresetAndSaveWritesIt()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.True(Host.Click("Setting"));
+                Host.Step(3);
+                var form = GameObject.Find("UISetting").transform;
+                // The default settings are the Good preset.
+                var quality = form.Find("wgScreen/sliderQuality").gameObject;
+                Assert.Contains("subTitle: Good", Host.Screen());
+
+                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(quality);
+                Host.PressKey(KeyCode.D);
+                Host.Step(5);
+                Host.PressKey(KeyCode.D);
+                Host.Step(5);
+                Assert.Contains("subTitle: Fantastic", Host.Screen());
+
+                Press(form.Find("wgButtons/Save"));
+                Host.Step(2);
+                Assert.True(Host.Click("buttonConfirm"));
+                Host.Step(2);
+                Assert.Equal(GraphicsSetting.Fantastic, Game.Setting.Graphics);
+                Assert.Equal(5, QualitySettings.GetQualityLevel());
+                Assert.Contains("\"QualityLevel\":5", System.IO.File.ReadAllText("System.setting"));
             }
         }
     }

@@ -90,6 +90,21 @@ namespace Fenratro.UI
             {
                 Fill(list);
             }
+            var map = form.GetComponent<UIQuestMap>();
+            if (map != null)
+            {
+                Fill(map);
+            }
+        }
+
+        /// <summary>
+        /// The map form's inspector switches: the player and the teleporters are shown, as the map
+        /// centres on the player and its teleport asks from a teleporter's icon.
+        /// </summary>
+        private static void Fill(UIQuestMap map)
+        {
+            typeof(UIQuestMap).GetField("playerVisible", Fields).SetValue(map, true);
+            typeof(UIQuestMap).GetField("teleporterVisible", Fields).SetValue(map, true);
         }
 
         /// <summary>

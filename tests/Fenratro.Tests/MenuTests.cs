@@ -355,5 +355,45 @@ namespace Fenratro.Tests
                 Assert.Equal(99, player.Data[CharacterProperty.Money].Value);
             }
         }
+    
+        [Fact]
+        public void TheMapMarksThePlayerAndTheQuestPlaceAndAClickOnTheGateTeleportsAfterTheConfirm()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                new Fenratro.Flow.GivenQuestAction { questId = "q_herbs", type = QuestEventType.Accept }.GetValue();
+                Host.Step(2);
+                while (Host.Click("buttonConfirm"))
+                {
+                    Host.Step(2);
+                }
+                var gate = Game.Data.Get<TeleporterItem>("tp_village");
+                gate.isAvailable = true;
+
+                Host.PressKey(KeyCode.M);
+                Host.Step(3);
+                var map = Game.UI.Get<UIQuestMap>();
+                Assert.NotNull(map);
+                var icons = map.GetComponentsInChildren<WgMapIcon>().Where(i => i.transform.parent.name == "iconsParent").Select(i => i.name).ToList();
+                Assert.Equal(new[] { "Player_Player", "Quest_q_herbs_gather", "Teleporter_tp_village" }, icons);
+
+                // The mouse moves onto the gate's icon, and its click asks to go there.
+                Host.SetMousePosition(map.transform.Find("iconsParent/Teleporter_tp_village").position);
+                Host.SetAxis("Mouse X", 1f);
+                Host.Step(2);
+                Host.SetAxis("Mouse X", 0f);
+                Host.PressKey(KeyCode.Mouse0);
+                Host.Step(2);
+                System.IO.File.WriteAllText("/tmp/maplog.txt", Host.Screen());
+                Assert.True(Host.Click("buttonConfirm"));
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.Teleporter, 10));
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.InGame, 600));
+                Assert.True(Vector3.Distance(gate.Position + Vector3.up, Game.PlayerFSM.Player.transform.position) < 0.01f);
+                Assert.Null(Game.UI.Get<UIQuestMap>());
+                Assert.Null(Game.UI.Get<UIMain>());
+            }
+        }
     }
 }

@@ -51,5 +51,10 @@ namespace Fenratro.Data
         /// friendliness) and plays it shortly after.
         /// </summary>
         void ShowInteractDialog(string characterID, InteractTriggerTime triggerTime, InteractTriggerType triggerType, Area? area = Area.江湖散人);
+
+        /// <summary>
+        /// Plays the next queued talk when the world is shown (InGame) and no other one plays.
+        /// </summary>
+        void StartInteractTalk();
     }
 }

@@ -332,10 +332,10 @@ namespace Fenratro.UI
                 void RecoverDebuff(CharacterProperty t)
                 {
                     var value = characterData.Data[t].Value;
-                    // Only values from 1 to 49 go down by 15, so 10 becomes -5; values of 50 or
-                    // more are left alone.
+                    // Only values from 1 to 49 go down by 15, down to 0, so 10 becomes 0; values of
+                    // 50 or more are left alone.
                     if (value > 0 && value < 50)
-                        characterData.Character.AddProperty(t, -15, false);
+                        characterData.Character.AddProperty(t, -Mathf.Min(15, value), false);
                 }
                 RecoverDebuff(CharacterProperty.Injured);
                 RecoverDebuff(CharacterProperty.Wounded);

@@ -395,5 +395,49 @@ namespace Fenratro.Tests
                 Assert.Null(Game.UI.Get<UIMain>());
             }
         }
+        [Fact]
+        public void RestCutsDebuffsAndFoodEachHourThenRefreshesTheNpcsAndPlaysTheCompanionsRestTalk()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Assert.Equal(AddTeammateResult.Success, Game.Teammates.AddByEntityID("n_lin"));
+                Assert.True(Host.StepUntil(() => Game.UI.Get<UITalk>() != null, 30));
+                Host.Step(5);
+                Host.PressKey(KeyCode.Return);
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.InGame, 60));
+                var player = Game.PlayData.Player;
+                var lin = Game.Teammates.GetAllData<CharacterData>().Single(d => d.Id == "cp_lin");
+                player.Data[CharacterProperty.Injured].Base = 40;
+                player.Data[CharacterProperty.Poisoned].Base = 60;
+                lin.Data[CharacterProperty.Wounded].Base = 20;
+                Game.PlayData.NormalBuffers["Player"] = ("nb_full", 6, false);
+                Game.Time.SetTime(new System.DateTime(2018, 7, 10, 19, 0, 0));
+                var guard = Game.EntityManager.GetEntity("n_guard").GetComponent<Fenratro.Features.NpcObjectComponent>();
+                Assert.Equal("t_guard_01", guard.Npc.TalkID);
+
+                Game.UI.Open<UIRest>();
+                Host.Step(3);
+                Assert.True(Host.Click("Hour21"));
+                Host.Step(2);
+                Assert.True(Host.Click("buttonConfirm"));
+                Assert.True(Host.StepUntil(() => Game.Time.CurrentTime.Hour == 21, 600));
+                Host.Step(5);
+                // Each hour: debuffs under 50 fall by 15 (not below 0), food is left for one hour.
+                Assert.Equal(10, player.Data[CharacterProperty.Injured].Value);
+                Assert.Equal(60, player.Data[CharacterProperty.Poisoned].Value);
+                Assert.Equal(0, lin.Data[CharacterProperty.Wounded].Value);
+                Assert.Equal(1, Game.PlayData.NormalBuffers["Player"].Time);
+                // The guard's 20 o'clock routine, held back while resting, is applied at the end.
+                Assert.Equal("t_guard_night", guard.Npc.TalkID);
+                Assert.Equal(NpcStatus.Sleeping, guard.Npc.CurrentStatus);
+
+                // Closing the form stands the player up; back in the world the rest talk plays.
+                Host.PressKey(KeyCode.Escape);
+                Assert.True(Host.StepUntil(() => Game.UI.Get<UITalk>() != null, 120));
+                Assert.Contains("dialogTxt: A good rest.", Host.Screen());
+            }
+        }
     }
 }

@@ -11,11 +11,13 @@ namespace Fenratro.FSM.Main
     {
         /// <summary>
         /// An NPC model made outside InGame (while loading, in a battle or a performance) starts
-        /// with its schedule paused; coming into InGame resumes the shown ones.
+        /// with its schedule paused; coming into InGame resumes the shown ones. A companion's talk
+        /// queued outside InGame (at the end of a rest, in a form) plays on coming back.
         /// </summary>
         protected override void OnEnable()
         {
             base.OnEnable();
+            Game.Teammates?.StartInteractTalk();
             var npcs = Game.EntityManager?.GetComponents<NpcObjectComponent>(EntityType.NPC);
             if (npcs == null)
             {

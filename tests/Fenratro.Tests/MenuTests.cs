@@ -355,7 +355,7 @@ namespace Fenratro.Tests
                 Assert.Equal(99, player.Data[CharacterProperty.Money].Value);
             }
         }
-    
+
         [Fact]
         public void TheMapMarksThePlayerAndTheQuestPlaceAndAClickOnTheGateTeleportsAfterTheConfirm()
         {
@@ -386,7 +386,6 @@ namespace Fenratro.Tests
                 Host.SetAxis("Mouse X", 0f);
                 Host.PressKey(KeyCode.Mouse0);
                 Host.Step(2);
-                System.IO.File.WriteAllText("/tmp/maplog.txt", Host.Screen());
                 Assert.True(Host.Click("buttonConfirm"));
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.Teleporter, 10));
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.InGame, 600));
@@ -395,6 +394,7 @@ namespace Fenratro.Tests
                 Assert.Null(Game.UI.Get<UIMain>());
             }
         }
+
         [Fact]
         public void RestCutsDebuffsAndFoodEachHourThenRefreshesTheNpcsAndPlaysTheCompanionsRestTalk()
         {

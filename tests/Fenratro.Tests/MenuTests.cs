@@ -671,5 +671,89 @@ namespace Fenratro.Tests
                 Assert.Contains("\"QualityLevel\":5", System.IO.File.ReadAllText("System.setting"));
             }
         }
+
+        [Fact]
+        public void TheMapMarksThePlayerAndTheQuestPlaceAndAClickOnTheGateTeleportsAfterTheConfirm()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                new Fenratro.Flow.GivenQuestAction { questId = "q_herbs", type = QuestEventType.Accept }.GetValue();
+                Host.Step(2);
+                while (Host.Click("buttonConfirm"))
+                {
+                    Host.Step(2);
+                }
+                var gate = Game.Data.Get<TeleporterItem>("tp_village");
+                gate.isAvailable = true;
+
+                Host.PressKey(KeyCode.M);
+                Host.Step(3);
+                var map = Game.UI.Get<UIQuestMap>();
+                Assert.NotNull(map);
+                var icons = map.GetComponentsInChildren<WgMapIcon>().Where(i => i.transform.parent.name == "iconsParent").Select(i => i.name).ToList();
+                Assert.Equal(new[] { "Player_Player", "Quest_q_herbs_gather", "Teleporter_tp_village" }, icons);
+
+                // The mouse moves onto the gate's icon, and its click asks to go there.
+                Host.SetMousePosition(map.transform.Find("iconsParent/Teleporter_tp_village").position);
+                Host.SetAxis("Mouse X", 1f);
+                Host.Step(2);
+                Host.SetAxis("Mouse X", 0f);
+                Host.PressKey(KeyCode.Mouse0);
+                Host.Step(2);
+                Assert.True(Host.Click("buttonConfirm"));
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.Teleporter, 10));
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.InGame, 600));
+                Assert.True(Vector3.Distance(gate.Position + Vector3.up, Game.PlayerFSM.Player.transform.position) < 0.01f);
+                Assert.Null(Game.UI.Get<UIQuestMap>());
+                Assert.Null(Game.UI.Get<UIMain>());
+            }
+        }
+
+        [Fact]
+        public void RestCutsDebuffsAndFoodEachHourThenRefreshesTheNpcsAndPlaysTheCompanionsRestTalk()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Assert.Equal(AddTeammateResult.Success, Game.Teammates.AddByEntityID("n_lin"));
+                Assert.True(Host.StepUntil(() => Game.UI.Get<UITalk>() != null, 30));
+                Host.Step(5);
+                Host.PressKey(KeyCode.Return);
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.InGame, 60));
+                var player = Game.PlayData.Player;
+                var lin = Game.Teammates.GetAllData<CharacterData>().Single(d => d.Id == "cp_lin");
+                player.Data[CharacterProperty.Injured].Base = 40;
+                player.Data[CharacterProperty.Poisoned].Base = 60;
+                lin.Data[CharacterProperty.Wounded].Base = 20;
+                Game.PlayData.NormalBuffers["Player"] = ("nb_full", 6, false);
+                Game.Time.SetTime(new System.DateTime(2018, 7, 10, 19, 0, 0));
+                var guard = Game.EntityManager.GetEntity("n_guard").GetComponent<Fenratro.Features.NpcObjectComponent>();
+                Assert.Equal("t_guard_01", guard.Npc.TalkID);
+
+                Game.UI.Open<UIRest>();
+                Host.Step(3);
+                Assert.True(Host.Click("Hour21"));
+                Host.Step(2);
+                Assert.True(Host.Click("buttonConfirm"));
+                Assert.True(Host.StepUntil(() => Game.Time.CurrentTime.Hour == 21, 600));
+                Host.Step(5);
+                // Each hour: debuffs under 50 fall by 15 (not below 0), food is left for one hour.
+                Assert.Equal(10, player.Data[CharacterProperty.Injured].Value);
+                Assert.Equal(60, player.Data[CharacterProperty.Poisoned].Value);
+                Assert.Equal(0, lin.Data[CharacterProperty.Wounded].Value);
+                Assert.Equal(1, Game.PlayData.NormalBuffers["Player"].Time);
+                // The guard's 20 o'clock routine, held back while resting, is applied at the end.
+                Assert.Equal("t_guard_night", guard.Npc.TalkID);
+                Assert.Equal(NpcStatus.Sleeping, guard.Npc.CurrentStatus);
+
+                // Closing the form stands the player up; back in the world the rest talk plays.
+                Host.PressKey(KeyCode.Escape);
+                Assert.True(Host.StepUntil(() => Game.UI.Get<UITalk>() != null, 120));
+                Assert.Contains("dialogTxt: A good rest.", Host.Screen());
+            }
+        }
     }
 }

@@ -11,16 +11,15 @@ namespace Fenratro.FSM.Main
     {
         /// <summary>
         /// An NPC model made outside InGame (while loading, in a battle or a performance) starts
-        /// with its schedule paused; coming into InGame resumes the shown ones.
+        /// with its schedule paused; coming into InGame resumes the shown ones. A companion's talk
+        /// queued outside InGame (at the end of a rest, in a form) plays on coming back.
         /// </summary>
         protected override void OnEnable()
         {
             base.OnEnable();
-            // A companion's talk queued while the world was left (joining in a talk, resting)
-            // plays once the world goes on, as ShowInteractDialog plays the ones queued in it.
-            if (Game.PlayData != null && Game.PlayData.PendingTalkItemId.Count > 0 && Game.Teammates is Data.Teammate teammate)
+            if (Game.PlayData != null && Game.PlayData.PendingTalkItemId.Count > 0 && Game.Teammates != null)
             {
-                new Timer(0.2f, teammate.StartInteractTalk).Start();
+                new Timer(0.2f, Game.Teammates.StartInteractTalk).Start();
             }
             var npcs = Game.EntityManager?.GetComponents<NpcObjectComponent>(EntityType.NPC);
             if (npcs == null)

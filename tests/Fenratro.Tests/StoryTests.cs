@@ -64,6 +64,29 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void ABattleNodeInAMovieCannotBeSkippedAndEndsTheMovieForTheBattle()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                System.IO.File.WriteAllText(System.IO.Path.Combine("Config", "MovieEvent", "mv_ambush.json"),
+                    "{ \"Id\": \"mv_ambush\", \"Target\": \"None\", \"StartIndex\": 0, \"List\": [" +
+                    " { \"GUID\": \"a0\", \"Next\": 1, \"Node\": \"TimerAction(time: 0.5)\" }," +
+                    " { \"GUID\": \"a1\", \"Next\": -1, \"Node\": \"BattleAction(battleConfigId: \\\"bt_bandit\\\")\" } ] }");
+
+                Game.FSM.SendEvent(MainStateMachine.PERFORMANCE, new PerformanceEventArgs { MovieId = "mv_ambush" });
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Performance, 30));
+                Host.Step(2);
+                ((Performance)Game.FSM.enabledState).SkipMovie();
+                Host.Step(2);
+                Assert.IsType<Performance>(Game.FSM.enabledState);
+
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is FSM.Main.Battle, 120));
+            }
+        }
+
+        [Fact]
         public void AnAvailableTeleporterMovesThePlayerThroughTheFadeAndBackToTheWorld()
         {
             using (var folder = new GameFolder())

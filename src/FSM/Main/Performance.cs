@@ -458,6 +458,10 @@ namespace Fenratro.FSM.Main
         [Button("Skip")]
         public void SkipMovie()
         {
+            if (!IsMoveCanSkip(graph.List.Select(n => n.Node).ToList()))
+            {
+                return;
+            }
             Dictionary<int, OutputNode> dic = new Dictionary<int, OutputNode>();
             Dictionary<int, Dictionary<int, OutputNode>> prallelDic = new Dictionary<int, Dictionary<int, OutputNode>>();
             Dictionary<int, int> prallels = graph.Prallels;

@@ -100,7 +100,7 @@ namespace Fenratro.Data
             for (int i = 0; i < Columns.Length && i < cells.Length; i++)
             {
                 var column = Columns[i];
-                var cell = cells[i].Trim();
+                var cell = column.Type == typeof(string) ? cells[i] : cells[i].Trim();
                 if (cell.Length == 0)
                     continue;
                 object value;

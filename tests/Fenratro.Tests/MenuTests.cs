@@ -702,6 +702,7 @@ namespace Fenratro.Tests
                 Host.SetAxis("Mouse X", 0f);
                 Host.PressKey(KeyCode.Mouse0);
                 Host.Step(2);
+                Assert.Contains("Travel to Village Gate?", Host.Screen());
                 Assert.True(Host.Click("buttonConfirm"));
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.Teleporter, 10));
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.InGame, 600));

@@ -26,22 +26,35 @@ namespace Fenratro.Battle
         {
         }
 
-        public override async Task Process(AttackEventArgs args)
+        /// <summary>
+        /// Takes the counter-attack mark; answers whether the attacker, alive and on the field,
+        /// paid the skill's cost, and then turns it to the aimed point.
+        /// </summary>
+        protected bool Begin(AttackEventArgs args, out bool isCounterAttack)
         {
             var attacker = args.Attacker;
-            var skill = args.Skill;
-            var isCounterAttack = controller.TakeCounterAttack(args);
-            if (attacker == null || skill == null || attacker.HP <= 0 || attacker.IsDead || !controller.Unit.Contains(attacker))
+            isCounterAttack = controller.TakeCounterAttack(args);
+            if (attacker == null || args.Skill == null || attacker.HP <= 0 || attacker.IsDead || !controller.Unit.Contains(attacker))
             {
-                return;
+                return false;
             }
             if (!PayCost(args, isCounterAttack))
             {
-                return;
+                return false;
             }
 
             Face(attacker, args.Point);
-            var targets = CollectTargets(attacker, attacker.Position, args.Point, skill);
+            return true;
+        }
+
+        public override async Task Process(AttackEventArgs args)
+        {
+            bool isCounterAttack;
+            if (!Begin(args, out isCounterAttack))
+            {
+                return;
+            }
+            var targets = CollectTargets(args.Attacker, args.Attacker.Position, args.Point, args.Skill);
             await Strike(args, targets, isCounterAttack);
         }
 

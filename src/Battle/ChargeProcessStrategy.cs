@@ -17,19 +17,13 @@ namespace Fenratro.Battle
 
         public override async Task Process(AttackEventArgs args)
         {
+            bool isCounterAttack;
+            if (!Begin(args, out isCounterAttack))
+            {
+                return;
+            }
             var attacker = args.Attacker;
             var skill = args.Skill;
-            var isCounterAttack = controller.TakeCounterAttack(args);
-            if (attacker == null || skill == null || attacker.HP <= 0 || attacker.IsDead || !controller.Unit.Contains(attacker))
-            {
-                return;
-            }
-            if (!PayCost(args, isCounterAttack))
-            {
-                return;
-            }
-
-            Face(attacker, args.Point);
             var start = attacker.Position;
             var targets = CollectTargets(attacker, start, args.Point, skill);
 

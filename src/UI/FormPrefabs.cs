@@ -227,8 +227,11 @@ namespace Fenratro.UI
         private static void Fill(Skill.UISkill form)
         {
             // The experience share's slider has the three steps its labels name (low, medium, high).
-            var book = (Skill.WgChangeBook)Get(typeof(Skill.UISkill), form, "wgChangeBook");
-            (book == null ? null : (WgInputSlider)Get(typeof(Skill.WgChangeBook), book, "sliderDistribute"))?.SetRange(0, 2, 1);
+            var book = Get(typeof(Skill.UISkill), form, "wgChangeBook") as Skill.WgChangeBook;
+            if (book != null)
+            {
+                ((WgInputSlider)Get(typeof(Skill.WgChangeBook), book, "sliderDistribute")).SetRange(0, 2, 1);
+            }
             var tree = typeof(Skill.UISkill).GetField("wgLearnTree", Fields).GetValue(form) as Skill.WgLearnedTree;
             if (tree == null)
             {

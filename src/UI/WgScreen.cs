@@ -92,7 +92,7 @@ namespace Fenratro.UI
         {
             tempFullScreen = GameSetting.FullScreen;
             tempResolution = ResolutionIndex(GameSetting.WindowSizeX, GameSetting.WindowSizeY);
-            tempLevel = GameSetting.Graphics != null ? LevelOf(Graphics, GameSetting.Graphics) : GraphicsSetting.Level.Good;
+            tempLevel = GameSetting.Graphics != null ? LevelOf(GameSetting.Graphics) : GraphicsSetting.Level.Good;
 
             if (toggleFullScreen != null)
             {
@@ -162,10 +162,10 @@ namespace Fenratro.UI
         }
 
         /// <summary>The preset the setting equals, else its own quality level.</summary>
-        private static GraphicsSetting.Level LevelOf(GraphicsSettingController controller, GraphicsSetting setting)
+        private GraphicsSetting.Level LevelOf(GraphicsSetting setting)
         {
-            controller.Model = setting;
-            var level = controller.GetCurrentModelLevel();
+            Graphics.Model = setting;
+            var level = Graphics.GetCurrentModelLevel();
             if (level != GraphicsSetting.Level.Custom)
             {
                 return level;

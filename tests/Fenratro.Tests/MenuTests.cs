@@ -144,11 +144,7 @@ namespace Fenratro.Tests
             {
                 folder.Boot();
                 SaveTests.EnterWorld();
-                Host.PressKey(KeyCode.Escape);
-                Host.Step(2);
-                Assert.True(Host.Click("Setting"));
-                Host.Step(3);
-                var form = GameObject.Find("UISetting").transform;
+                var form = OpenSettings();
                 Assert.True(form.Find("wgScreen").gameObject.activeSelf);
 
                 // RB (period) moves to the audio tab; LB at the first tab would stay.
@@ -160,7 +156,7 @@ namespace Fenratro.Tests
 
                 // The pointer selects the ambient slider; each press of Right steps it once.
                 var ambient = audio.Find("Ambient").gameObject;
-                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ambient);
+                Select(ambient);
                 Host.PressKey(KeyCode.D);
                 Host.Step(5);
                 Host.PressKey(KeyCode.D);
@@ -510,7 +506,7 @@ namespace Fenratro.Tests
                 var tabs = GameObject.Find("UITeam").transform.Find("teammareTabs");
 
                 // Escape is Cancel for the selected tab, then System for the menu.
-                Select("Player");
+                Select(GameObject.Find("Player"));
                 Host.PressKey(KeyCode.Escape);
                 Host.Step(2);
                 Assert.DoesNotContain("UIDialog", Host.Screen());
@@ -518,7 +514,7 @@ namespace Fenratro.Tests
                 Host.PressKey(KeyCode.Tab);
                 Host.Step(3);
                 tabs = GameObject.Find("UITeam").transform.Find("teammareTabs");
-                Select("cp_lin");
+                Select(GameObject.Find("cp_lin"));
                 // The confirm takes the input, so the menu stays behind it.
                 Host.PressKey(KeyCode.Escape);
                 Host.Step(2);
@@ -538,10 +534,20 @@ namespace Fenratro.Tests
             return screen.Substring(start, screen.IndexOf("wgChangeBook") - start);
         }
 
-        /// <summary>Selects a button of the open form, as the pointer or the arrow keys would.</summary>
-        private static void Select(string name)
+        /// <summary>Selects a button or slider of the open form, as the pointer or the arrow keys would.</summary>
+        private static void Select(GameObject item)
         {
-            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(GameObject.Find(name));
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(item);
+        }
+
+        /// <summary>From the world, Escape's system menu opens the settings; returns their form.</summary>
+        private static Transform OpenSettings()
+        {
+            Host.PressKey(KeyCode.Escape);
+            Host.Step(2);
+            Assert.True(Host.Click("Setting"));
+            Host.Step(3);
+            return GameObject.Find("UISetting").transform;
         }
 
         [Fact]
@@ -583,7 +589,7 @@ namespace Fenratro.Tests
                 Host.Step(3);
 
                 // Escape is Cancel for the selected slot, then System closes the menu.
-                Select("btnNeigongSkill");
+                Select(GameObject.Find("btnNeigongSkill"));
                 Host.PressKey(KeyCode.Escape);
                 Host.Step(2);
                 Assert.Equal(string.Empty, player.CurrentNeiGongID);
@@ -602,7 +608,7 @@ namespace Fenratro.Tests
                 Assert.True(Host.Click("cell0"));
                 Host.Step(3);
                 Assert.Equal("sn_sword_slash", Game.PlayData.SkillCounter[player.Id]);
-                Select("btnCounterSkill");
+                Select(GameObject.Find("btnCounterSkill"));
                 Host.PressKey(KeyCode.Escape);
                 Host.Step(2);
                 Assert.Equal(string.Empty, Game.PlayData.SkillCounter[player.Id]);
@@ -621,7 +627,7 @@ namespace Fenratro.Tests
 
                 // Down on the selected slider steps it from Medium to Low: a quarter of the experience.
                 var slider = GameObject.Find("sliderDistribute");
-                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(slider);
+                Select(slider);
                 Host.PressKey(KeyCode.S);
                 Host.Step(5);
                 Assert.Equal(0.25f, Game.PlayData.SkillExpDistributionRate);
@@ -646,16 +652,12 @@ namespace Fenratro.Tests
             {
                 folder.Boot();
                 SaveTests.EnterWorld();
-                Host.PressKey(KeyCode.Escape);
-                Host.Step(2);
-                Assert.True(Host.Click("Setting"));
-                Host.Step(3);
-                var form = GameObject.Find("UISetting").transform;
+                var form = OpenSettings();
                 // The default settings are the Good preset.
                 var quality = form.Find("wgScreen/sliderQuality").gameObject;
                 Assert.Contains("subTitle: Good", Host.Screen());
 
-                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(quality);
+                Select(quality);
                 Host.PressKey(KeyCode.D);
                 Host.Step(5);
                 Host.PressKey(KeyCode.D);

@@ -17,7 +17,7 @@ namespace Fenratro.FSM.Main
         protected override void OnEnable()
         {
             base.OnEnable();
-            if (Game.PlayData != null && Game.PlayData.PendingTalkItemId.Count > 0 && Game.Teammates != null)
+            if (Game.Teammates != null)
             {
                 new Timer(0.2f, Game.Teammates.StartInteractTalk).Start();
             }

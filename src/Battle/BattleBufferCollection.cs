@@ -9,6 +9,9 @@ namespace Fenratro.Battle
     /// <summary>
     /// The buffs of one unit, by id, kept in BufferOrder so their handlers run in that order.
     /// Each added buff is bound to the unit; a buff whose "count" reaches 0 removes itself.
+    /// A buff from the table without a script acts through its own events instead: OnStartEvent
+    /// when it is added, OnEvent on each of the unit's turns, OnEndEvent when it is removed (its
+    /// Duration, from Times, running out removes it).
     /// </summary>
     public class BattleBufferCollection : IEnumerable<KeyValuePair<string, BattleBuffer>>, IDisposable
     {
@@ -71,7 +74,14 @@ namespace Fenratro.Battle
             }
 
             var existing = this[item.Id];
-            if (existing != null && item.Stackable && existing.Count >= 0)
+            var table = existing == null ? null : TableBuff(existing);
+            if (table != null && item.Stackable)
+            {
+                var duration = table.Duration + Math.Max(item.Times, 0);
+                table.Duration = item.MaxTimes > 0 ? Math.Min(duration, item.MaxTimes) : duration;
+                return;
+            }
+            if (existing != null && table == null && item.Stackable && existing.Count >= 0)
             {
                 var count = existing.Count + Math.Max(item.Times, 0);
                 if (item.MaxTimes > 0)
@@ -125,6 +135,13 @@ namespace Fenratro.Battle
             }
             buffers.Insert(index, new KeyValuePair<string, BattleBuffer>(buffer.Id, buffer));
 
+            var table = TableBuff(buffer);
+            if (table != null)
+            {
+                table.Duration = table.Times;
+                table.OnStartEvent(unit);
+            }
+
             ItemAdded?.Invoke(buffer.Id, buffer);
         }
 
@@ -143,8 +160,38 @@ namespace Fenratro.Battle
             var buffer = buffers[index].Value;
             buffers.RemoveAt(index);
             buffer.Finished -= OnFinished;
+            TableBuff(buffer)?.OnEndEvent(unit);
             Release(buffer);
             return true;
+        }
+
+        /// <summary>
+        /// One of the unit's turns for the buffs without a script: each acts (OnEvent), and one
+        /// whose Duration from a positive Times runs out ends.
+        /// </summary>
+        public void OnTurn()
+        {
+            foreach (var buffer in ToArray())
+            {
+                var table = TableBuff(buffer);
+                if (table == null)
+                {
+                    continue;
+                }
+                table.OnEvent(unit);
+                if (table.Times > 0 && table.Duration <= 0)
+                {
+                    Remove(buffer.Id);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The table's buff behind a buffer without a script, else null.
+        /// </summary>
+        private static BufferItem TableBuff(BattleBuffer buffer)
+        {
+            return buffer.Table == null ? buffer.LuaItem as BufferItem : null;
         }
 
         /// <summary>

@@ -282,13 +282,18 @@ namespace Fenratro.Battle
 
         /// <summary>
         /// Runs the event on every buff (in buff order) and then on the AI. A failing script is
-        /// logged and the others still run.
+        /// logged and the others still run. The unit's turn (BeginUnit) is also a turn of the buffs
+        /// without a script.
         /// </summary>
         public void OnEvent(BattleEventType type, params object[] args)
         {
             Buffer.BeginEvent();
             try
             {
+                if (type == BattleEventType.BeginUnit)
+                {
+                    Buffer.OnTurn();
+                }
                 RunEvent(type, args);
             }
             finally

@@ -122,6 +122,33 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void SlashsWoundWithoutAScriptBleedsTheBanditOnHisTurnsAndEndsAfterItsTimes()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", true);
+                var bandit = Unit(controller, "n_bandit");
+                // The player's AI strikes first with Slash, whose buff_wound has no script.
+                Assert.True(Host.StepUntil(() => bandit.Buffer.ContainsKey("buff_wound"), 600));
+                Assert.Equal(60, bandit.Wounded);
+
+                typeof(BattleController).GetField("isPlayByAI", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, false);
+                var log = GameFolder.CaptureLog(() => Host.StepUntil(() =>
+                {
+                    var machine = Object.FindObjectOfType<BattleStateMachine>();
+                    if (machine && machine.enabledState is Idle && controller.Current?.Id == GameConfig.PlayerTag) Host.Click("buttonRest");
+                    return !bandit.Buffer.ContainsKey("buff_wound");
+                }, 3000));
+
+                // Three turns of the bandit (its Times) with a half wound, 3% of his 80 HP each;
+                // its end takes the 60 back (the debuff script took one off at each turn's end).
+                Assert.Equal(3, log.Split("River Bandit(n_bandit): HP -2 (Wounded)").Length - 1);
+                Assert.Equal(0, bandit.Wounded);
+            }
+        }
+
+        [Fact]
         public void AWholeBattleByAIEndsInAWinWithTheSummaryAndTheWorldResumesWithTheHPWrittenBack()
         {
             using (var folder = new GameFolder())

@@ -193,32 +193,6 @@ namespace Fenratro.Tests
         }
 
         [Fact]
-        public void ABuffChangesAUnitAtItsStartOnEachTickAndUndoesItAtItsEnd()
-        {
-            using (var folder = new GameFolder())
-            {
-                folder.Boot();
-                var unit = new BattleUnit(Make("cp_guard"));
-                var wound = (BufferItem)Game.Data.Get<BufferItem>("buff_wound").Clone();
-                wound.Duration = wound.Times;
-
-                wound.OnStartEvent(unit);
-                Assert.Equal(10, unit[BattleProperty.Wounded]);
-                Assert.Empty(wound.OnEvent(unit));
-                Assert.Equal(2, wound.Duration);
-                wound.OnEndEvent(unit);
-                Assert.Equal(0, unit[BattleProperty.Wounded]);
-
-                var bleed = new BufferItem { Id = "bleed", Timimg = BufferTimimg.Unlimited, Arithmetic = ArithmeticType.Percent };
-                bleed.Property[BattleProperty.HP] = -10;
-                var change = bleed.OnEvent(unit);
-                Assert.Equal(-15, change[BattleProperty.HP]);                         // 10% of 150
-                Assert.Equal(135, unit[BattleProperty.HP]);
-                Assert.Equal(0, bleed.Duration);
-            }
-        }
-
-        [Fact]
         public void ATalkGraphIsWalkedWholeAndAnAvailableTeleporterMovesThePlayer()
         {
             using (var folder = new GameFolder())

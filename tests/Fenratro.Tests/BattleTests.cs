@@ -122,6 +122,24 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void TheMoveButtonWithNoPathLeavesThePlayerInIdleAndTheOtherButtonsWork()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+                var machine = Object.FindObjectOfType<BattleStateMachine>();
+                Assert.True(Host.StepUntil(() => machine.enabledState is Idle && controller.Current?.Id == GameConfig.PlayerTag, 300));
+
+                Host.Click("buttonMove");
+                Host.Step(10);
+                Assert.IsType<Idle>(machine.enabledState);
+                Host.Click("buttonRest");
+                Assert.True(Host.StepUntil(() => controller.Current?.Id == "n_bandit", 300));
+            }
+        }
+
+        [Fact]
         public void SlashsWoundWithoutAScriptBleedsTheBanditOnHisTurnsAndEndsAfterItsTimes()
         {
             using (var folder = new GameFolder())

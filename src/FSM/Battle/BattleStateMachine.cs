@@ -789,7 +789,7 @@ namespace Fenratro.FSM.Battle
 
         private void PrepareMove()
         {
-            if (this.Controller.Current.HP <= 0)
+            if (this.Controller.Current.HP <= 0 || GetComponent<Move>().path.Count < 2)
             {
                 return;
             }

@@ -95,6 +95,77 @@ namespace Fenratro.UI
             {
                 Fill(map);
             }
+            var battle = form.GetComponent<Battle.UIBattle>();
+            if (battle != null)
+            {
+                // The item and skill panels' button templates each hold their label.
+                Label(battle, "itemTemplate");
+                Label(battle, "skillTemplate");
+            }
+            foreach (var profile in form.GetComponentsInChildren<Battle.WgUnitProfile>(true))
+            {
+                Fill(profile);
+            }
+            foreach (var row in form.GetComponentsInChildren<Battle.WgUnitSummary>(true))
+            {
+                // The row's blocks fade in as groups.
+                foreach (var name in new[] { "tweenName", "tweenProperty", "tweenExp", "tweenBook", "tweenBookNew" })
+                {
+                    var group = (Component)Get(typeof(Battle.WgUnitSummary), row, name);
+                    if (group.GetComponent<CanvasGroup>() == null)
+                    {
+                        group.gameObject.AddComponent<CanvasGroup>();
+                    }
+                }
+            }
+            foreach (var drop in form.GetComponentsInChildren<Battle.WgDropItem>(true))
+            {
+                Fill(drop);
+            }
+        }
+
+        /// <summary>The item groups (type / 100: weapon to stuff), each with its icon on a dropped item.</summary>
+        private const int ItemGroups = 8;
+
+        /// <summary>
+        /// The dropped items' list: a type icon per item group, and its cell template, which lies
+        /// beside the grid (the grid clears its own children when it wakes).
+        /// </summary>
+        private static void Fill(Battle.WgDropItem drop)
+        {
+            var icons = typeof(Battle.WgDropItem).GetField("typeIcon", Fields);
+            if (((Sprite[])icons.GetValue(drop)).Length == 0)
+            {
+                icons.SetValue(drop, new Sprite[ItemGroups]);
+            }
+            var template = typeof(Battle.WgDropItem).GetField("template", Fields);
+            var cell = template.GetValue(drop) as Battle.WgDropItemCell;
+            if (cell == null || cell.transform.parent == drop.transform)
+            {
+                var go = Child(drop.transform.parent, "template").gameObject;
+                go.SetActive(false);
+                template.SetValue(drop, go.AddComponent<Battle.WgDropItemCell>());
+            }
+        }
+
+        /// <summary>
+        /// The battle profile's equipment icons, a button per worn equipment type with durability
+        /// (weapons, cloth, jewelry) in type order, which its Awake (already run) found none of,
+        /// and the durability curve that colours them: full durability full green, none hidden.
+        /// </summary>
+        private static void Fill(Battle.WgUnitProfile profile)
+        {
+            var panel = (RectTransform)Get(typeof(Battle.WgUnitProfile), profile, "panelEquip");
+            var buttons = (Dictionary<EquipType, WgImageButton>)Get(typeof(Battle.WgUnitProfile), profile, "wgEquip");
+            if (panel == null || buttons.Count > 0)
+            {
+                return;
+            }
+            for (var type = EquipType.MajorWeapon; type <= EquipType.Jewelry; type++)
+            {
+                buttons.Add(type, Child(panel, type.ToString()).gameObject.AddComponent<WgImageButton>());
+            }
+            typeof(Battle.WgUnitProfile).GetField("curve", Fields).SetValue(profile, new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)));
         }
 
         /// <summary>

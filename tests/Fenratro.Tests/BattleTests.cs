@@ -180,6 +180,9 @@ namespace Fenratro.Tests
                 Assert.Equal(0, bandit.HP);
                 var hp = player.HP;
                 Assert.True(hp < player.MaxHP);
+                // The rows slide in and the experience bar runs up from 0.
+                Host.Step(150);
+                Assert.Matches("textValue: [1-9][0-9]*/56", Host.Screen());
                 Host.PressKey(KeyCode.Return);
 
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 100));

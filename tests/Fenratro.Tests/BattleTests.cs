@@ -63,6 +63,8 @@ namespace Fenratro.Tests
                 Assert.True(queue.IndexOf("textName: Player") < queue.IndexOf("textName: River Bandit"));
                 Assert.Contains("textTurn: 1", screen);
                 Assert.Contains(GameConfig.PlayerName + "(Player) acts.", screen);
+                // The battle's music (bt_bandit names none: the default track).
+                Assert.StartsWith("J2009", GameObject.Find("BGM").GetComponent<AudioSource>().clip.name);
             }
         }
 

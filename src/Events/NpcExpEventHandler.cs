@@ -55,6 +55,7 @@ namespace Fenratro.Events
 
                 var level = character.Level;
                 character.AddExp(exp);
+                Logger.Log("NPC 成長 " + row.Id + " +" + exp + " 經驗, " + character.Level + " 級");
                 var gained = Math.Min(character.Level, row.MaxLevel) - level;
                 if (gained <= 0)
                 {
@@ -75,7 +76,6 @@ namespace Fenratro.Events
                 {
                     LearnTalents(character);
                 }
-                Logger.Log("NPC 成長 " + row.Id + " 升到 " + character.Level + " 級");
             }
         }
 

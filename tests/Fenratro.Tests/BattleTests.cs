@@ -177,9 +177,14 @@ namespace Fenratro.Tests
                 var controller = StartBattle("bt_bandit", true);
                 var player = Unit(controller, GameConfig.PlayerTag);
                 var bandit = Unit(controller, "n_bandit");
+                var lin = Game.EntityManager.GetComponent<Data.CharacterData>("n_lin").Character;
+                var linExp = lin.Exp;
 
                 Assert.True(Host.StepUntil(() => Host.Screen().Contains("UIBattleSummary"), 3000));
                 Assert.Equal(0, bandit.HP);
+                // The herbalist's growth row: half of the 20 experience of a level 2 bandit, scaled
+                // by her experience factor.
+                Assert.Equal(linExp + 12, lin.Exp);
                 var hp = player.HP;
                 Assert.True(hp < player.MaxHP);
                 // The rows slide in and the experience bar runs up from 0.

@@ -2,9 +2,12 @@ namespace Fenratro.Data
 {
     /// <summary>
     /// A kind of damage. The "Hurt{n}" strings name it; values 7 to 10 are the bagua damage bonuses
-    /// (WgInventoryTip). No file names a member yet.
+    /// (WgInventoryTip), which no weapon or skill of the data deals.
     /// </summary>
     public enum HurtType
     {
+        // The kind bare hands deal (BattleUnit.WeaponCheck).
+        Plain = 0,
+        Sword = 1,
     }
 }

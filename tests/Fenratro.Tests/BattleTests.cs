@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Fenratro.Battle;
 using Fenratro.FSM.Battle;
 using Fenratro.FSM.Main;
@@ -195,6 +196,25 @@ namespace Fenratro.Tests
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 100));
                 Assert.Equal(hp, Game.EntityManager.GetPlayerEntity().GetComponent<Data.CharacterData>().Data[Data.CharacterProperty.HP].Base);
                 Assert.DoesNotContain("UIBattle", Host.Screen());
+            }
+        }
+
+        [Fact]
+        public void TheIronSwordsDamageKindAddsToSlashsBlow()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", true);
+                var bandit = Unit(controller, "n_bandit");
+                var log = GameFolder.CaptureLog(() => Host.StepUntil(() => bandit.HP <= 0, 3000));
+
+                // Slash's 10 and the player's ATK 15 (his 10, the sword's 5), and 6 more: the iron
+                // sword deals Sword damage 10, the bandit's rusty sword 4. A critical blow is half
+                // as much again.
+                var blows = Regex.Matches(log, @"River Bandit\(n_bandit\): HP -(\d+) \(Slash\)").Select(m => int.Parse(m.Groups[1].Value)).ToList();
+                Assert.Contains(31, blows);
+                Assert.All(blows, blow => Assert.Contains(blow, new[] { 31, 46 }));
             }
         }
 

@@ -122,6 +122,32 @@ namespace Fenratro.UI
             {
                 Fill(drop);
             }
+            foreach (var bar in form.GetComponentsInChildren<Battle.WgSkillShortcutBar>(true))
+            {
+                Fill(bar);
+            }
+        }
+
+        /// <summary>The shortcut slots that the bar shows itself, one per number key; the others are in its second panel.</summary>
+        private const int ShortcutBarSlots = 6;
+
+        /// <summary>
+        /// The skill shortcut bar's slots, one per shortcut a unit has: the first on the bar, the
+        /// rest in its second panel, which its button opens.
+        /// </summary>
+        private static void Fill(Battle.WgSkillShortcutBar bar)
+        {
+            var slots = (List<Battle.WgSkillShortcut>)Get(typeof(Battle.WgSkillShortcutBar), bar, "wgSkillShortcut");
+            var panel = (Transform)Get(typeof(Battle.WgSkillShortcutBar), bar, "panel2");
+            if (slots.Count > 0 || panel == null)
+            {
+                return;
+            }
+            panel.gameObject.SetActive(false);
+            for (int i = 0; i < GameConfig.MaxSkillShortcutCount; i++)
+            {
+                slots.Add(Child(i < ShortcutBarSlots ? bar.transform : panel, "Shortcut" + i).gameObject.AddComponent<Battle.WgSkillShortcut>());
+            }
         }
 
         /// <summary>The item groups (type / 100: weapon to stuff), each with its icon on a dropped item.</summary>

@@ -48,6 +48,14 @@ namespace Fenratro.Tests
 
         private static BattleUnit Unit(BattleController controller, string id) => controller.Unit.Single(u => u.Id == id);
 
+        /// <summary>Steps until the player's unit waits for input in Idle; returns the battle machine.</summary>
+        private static BattleStateMachine PlayersTurn(BattleController controller)
+        {
+            var machine = Object.FindObjectOfType<BattleStateMachine>();
+            Assert.True(Host.StepUntil(() => machine.enabledState is Idle && controller.Current?.Id == GameConfig.PlayerTag, 300));
+            return machine;
+        }
+
         [Fact]
         public void BattleActionStartsTheBattleWithThePartyAndTheEnemyOnTheBattleScreen()
         {
@@ -131,14 +139,30 @@ namespace Fenratro.Tests
             {
                 folder.Boot();
                 var controller = StartBattle("bt_bandit", false);
-                var machine = Object.FindObjectOfType<BattleStateMachine>();
-                Assert.True(Host.StepUntil(() => machine.enabledState is Idle && controller.Current?.Id == GameConfig.PlayerTag, 300));
+                var machine = PlayersTurn(controller);
 
                 Host.Click("buttonMove");
                 Host.Step(10);
                 Assert.IsType<Idle>(machine.enabledState);
                 Host.Click("buttonRest");
                 Assert.True(Host.StepUntil(() => controller.Current?.Id == "n_bandit", 300));
+            }
+        }
+
+        [Fact]
+        public void KeyOneAimsWithTheSkillOfTheShortcutBarsFirstSlot()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+                var machine = PlayersTurn(controller);
+                Assert.Contains("textSkillName: Slash", Host.Screen());
+
+                Host.Step(5);
+                Host.PressKey(KeyCode.Alpha1);
+                Host.Step(2);
+                Assert.IsType<Attack>(machine.enabledState);
             }
         }
 

@@ -137,8 +137,15 @@ namespace Fenratro.FSM.Battle
             fsm.Controller.PointUnitDistance(point, cost);
         }
 
+        /// <summary>
+        /// The number keys use the skills of the shortcut bar's first slots.
+        /// </summary>
         public virtual void OnKeyDown(InputEventArgs e)
         {
+            if (e.Key >= Key.SkillShortcut1 && e.Key <= Key.SkillShortcut6)
+            {
+                fsm.ui.OnShortcutClick(e.Key - Key.SkillShortcut1);
+            }
         }
 
         public virtual void OnKeyUp(InputEventArgs e)

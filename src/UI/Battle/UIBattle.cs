@@ -471,7 +471,11 @@ namespace Fenratro.UI.Battle
             }
         }
 
-        private void OnShortcutClick(int slot)
+        /// <summary>
+        /// Uses the skill of the bar's slot (clicked, or its number key pressed) for the acting
+        /// player unit.
+        /// </summary>
+        public void OnShortcutClick(int slot)
         {
             var unit = Current;
             if (unit == null || IsAI)

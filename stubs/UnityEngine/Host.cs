@@ -19,6 +19,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Random.Reset();
+            AI.NavMesh.Reset();
             SceneManagement.SceneManager.Reset();
             Application.isQuitting = false;
             Debug.ErrorCount = 0;

@@ -16,6 +16,9 @@ namespace Fenratro.FSM.Battle
         [SerializeField]
         private Vector3 defaultSize = new Vector3(40, 10, 40);
 
+        /// <summary> The engine's built-in area that no agent walks. </summary>
+        private const int NotWalkableArea = 1;
+
         /// <summary> Draws the built volume and the obstacles. </summary>
         public bool showDebugMesh;
 
@@ -54,7 +57,7 @@ namespace Fenratro.FSM.Battle
                 }
                 obstacles.Add((other.Position, other.Radius));
             }
-            Bake(new Bounds(center, size));
+            Bake(new Bounds(center, size), unit.Radius);
         }
 
         /// <summary>
@@ -67,14 +70,32 @@ namespace Fenratro.FSM.Battle
             var size = defaultSize;
             size.x += radius * 2;
             size.z += radius * 2;
-            Bake(new Bounds(position, size));
+            Bake(new Bounds(position, size), radius);
         }
 
-        private void Bake(Bounds bounds)
+        /// <summary>
+        /// Bakes the volume for an agent of that radius, each obstacle a not walkable cylinder the
+        /// height of the volume.
+        /// </summary>
+        private void Bake(Bounds bounds, float agentRadius)
         {
             Bounds = bounds;
             Clear();
-            instance = NavMesh.AddNavMeshData(new NavMeshData());
+            var settings = NavMesh.GetSettingsByID(0);
+            settings.agentRadius = agentRadius;
+            var sources = new List<NavMeshBuildSource>();
+            foreach (var obstacle in obstacles)
+            {
+                sources.Add(new NavMeshBuildSource
+                {
+                    shape = NavMeshBuildSourceShape.Capsule,
+                    transform = Matrix4x4.TRS(obstacle.position, Quaternion.identity, Vector3.one),
+                    size = new Vector3(obstacle.radius * 2, bounds.size.y, obstacle.radius * 2),
+                    area = NotWalkableArea,
+                });
+            }
+            var data = NavMeshBuilder.BuildNavMeshData(settings, sources, new Bounds(Vector3.zero, bounds.size), bounds.center, Quaternion.identity);
+            instance = NavMesh.AddNavMeshData(data);
             hasInstance = true;
         }
 

@@ -150,6 +150,22 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void TheOverlayButtonOpensTheSkillPanelWithTheUnitsSkillsByName()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+                var machine = PlayersTurn(controller);
+
+                Host.Click("buttonOverlay");
+                Host.Step(2);
+                Assert.IsType<ChangeSkill>(machine.enabledState);
+                Assert.Contains("skillTemplate(Clone)\n      label: Slash", Host.Screen());
+            }
+        }
+
+        [Fact]
         public void KeyOneAimsWithTheSkillOfTheShortcutBarsFirstSlot()
         {
             using (var folder = new GameFolder())

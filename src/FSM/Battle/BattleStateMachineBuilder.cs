@@ -72,6 +72,8 @@ namespace Fenratro.FSM.Battle
             fsm.AddTransition(idle, BattleStateMachine.CHANGE_SKILL, attack);
             fsm.AddTransition(idle, BattleStateMachine.USE_ITEM, itemSelection);
             fsm.AddTransition(idle, BattleStateMachine.OPEN_SKILL_UI, changeSkill);
+            // The overlay button opens the skill panel over the field as well.
+            fsm.AddTransition(idle, BattleStateMachine.OPEN_OVERLAY, changeSkill);
             fsm.AddTransition(idle, BattleStateMachine.AI_USE_ITEM, aiUseItem);
             fsm.AddTransition(idle, BattleStateMachine.FINISHED, endUnit);
 

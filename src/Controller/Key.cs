@@ -67,6 +67,5 @@ namespace Fenratro.Controller
         MouseLeft,
         MouseRight,
         MouseMiddle,
-        Enter,
     }
 }

@@ -42,7 +42,9 @@ namespace Fenratro.Data
             var character = e?.Character as Character;
             var item = e?.ItemEx?.Item as NormalInventoryItem;
             var inventory = Game.PlayData?.PlayerInventory;
-            if (character == null || item == null || inventory == null)
+            // Only a usable item is used: one of battle use or with no use time (ore, herbs) stays.
+            if (character == null || item == null || inventory == null
+                || item.UseTIme == InventoryUseTime.Battle || item.UseTIme == default(InventoryUseTime))
             {
                 return;
             }

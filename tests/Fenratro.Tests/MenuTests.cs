@@ -401,6 +401,25 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void AClickOnOreInTheBagLeavesIt()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var bag = Game.PlayData.PlayerInventory;
+                bag.Add(new InventoryEx { ItemId = "mat_iron_ore" }, 2);
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                Assert.True(Host.Click("Tab3"));
+                Host.Step(3);
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                Assert.Equal(2, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
+            }
+        }
+
+        [Fact]
         public void ANewItemsBadgeShowsOnItsTabUntilTheBagIsClosed()
         {
             using (var folder = new GameFolder())
@@ -616,7 +635,7 @@ namespace Fenratro.Tests
         }
 
         [Fact]
-        public void TheExperienceShareSliderStepsDownForThePlayerAndIsHiddenForATeammate()
+        public void TheExperienceShareSliderStepsDownAndUpForThePlayerAndIsHiddenForATeammate()
         {
             using (var folder = new GameFolder())
             {
@@ -632,6 +651,10 @@ namespace Fenratro.Tests
                 Host.Step(5);
                 Assert.Equal(0.25f, Game.PlayData.SkillExpDistributionRate);
                 Assert.Contains("subTitle: Low", Host.Screen());
+                // Up (W) steps it back.
+                Host.PressKey(KeyCode.W);
+                Host.Step(5);
+                Assert.Equal(0.5f, Game.PlayData.SkillExpDistributionRate);
 
                 // A teammate's page hides it: the share is the player's alone.
                 new Fenratro.Flow.TeammateAction { NpcId = "n_lin", method = Fenratro.Flow.SetFlagAction.Method.Add }.GetValue();

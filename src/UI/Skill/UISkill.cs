@@ -148,19 +148,19 @@ namespace Fenratro.UI.Skill
         }
 
         /// <summary>
-        /// In the Book state, Enter nudges the focused slider right and Down nudges it left; every
+        /// In the Book state, Up nudges the focused slider right and Down nudges it left; every
         /// other key, or no focused slider, falls through to the base handling.
         /// </summary>
         public override void OnKeyDown(InputEventArgs e)
         {
             if (NowState == (int)State.Book)
             {
-                if (e.Key == Key.Enter || e.Key == Key.Down)
+                if (e.Key == Key.Up || e.Key == Key.Down)
                 {
                     var item = wgChangeBook.CurrentSlider;
                     if (item != null)
                     {
-                        Key key = e.Key == Key.Enter ? Key.Right : Key.Left;
+                        Key key = e.Key == Key.Up ? Key.Right : Key.Left;
                         StartCoroutine(Slidering(item, key));
                     }
                     else

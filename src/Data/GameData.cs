@@ -133,9 +133,13 @@ namespace Fenratro.Data
             luaEvents[buffer.Id] = buffer;
         }
 
+        /// <summary>A character's title script; a character without a title (taken off or unknown) has none.</summary>
         public void AddLuaEvnet(string id, NicknameItem nickname)
         {
-            luaEvents[id] = new BattleBuffer(nickname);
+            if (nickname != null)
+            {
+                luaEvents[id] = new BattleBuffer(nickname);
+            }
         }
 
         public void RemoveLuaEvnet(string id)

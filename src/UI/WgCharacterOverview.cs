@@ -1,14 +1,17 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using Fenratro.Data;
+using Fenratro.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace Fenratro.UI
 {
     /// <summary>
-    /// The character shown on the team screen: the name, HP and MP, and a slot for each piece of
-    /// equipment. Selecting a slot shows the worn item's tip, cancel on a slot takes it off.
+    /// The character shown on the team screen: the name, HP and MP, the title and a slot for each
+    /// piece of equipment. Selecting a slot shows the worn item's tip, cancel on a slot takes it
+    /// off. Confirming the title wears the next title the character has gained, cancel takes it off.
     /// </summary>
     public class WgCharacterOverview : UIBlock
     {
@@ -38,6 +41,12 @@ namespace Fenratro.UI
 
         [SerializeField]
         private WgEquip book;
+
+        [SerializeField]
+        private WgButton nickname;
+
+        [SerializeField]
+        private Text nicknameName;
 
         public Action<RectTransform, InventoryEx> OnEquipmentSelect;
 
@@ -77,6 +86,53 @@ namespace Fenratro.UI
                         OnEquipmentCancel?.Invoke(slot.equipType);
                     }
                 });
+            }
+            if (nickname != null)
+            {
+                nickname.Confrim.DownEvent.AddListener(WearNextNickname);
+                nickname.Cancel.DownEvent.AddListener(TakeOffNickname);
+            }
+        }
+
+        /// <summary>
+        /// Wears the title after the worn one among those gained (a title taken off stays gained)
+        /// that are the character's to wear.
+        /// </summary>
+        private void WearNextNickname()
+        {
+            var current = character as Character;
+            if (current == null || Game.Data == null)
+            {
+                return;
+            }
+            var titles = Game.Data.Get<NicknameItem>().Values
+                .Where(n => (n.isAvailable || n.Id == current.NicknameID)
+                    && (!n.OnlyAvailableFor.HasData() || n.OnlyAvailableFor.Contains(current.Id)))
+                .ToList();
+            if (titles.Count == 0)
+            {
+                return;
+            }
+            int index = titles.FindIndex(n => n.Id == current.NicknameID);
+            current.EquipNickName(titles[(index + 1) % titles.Count].Id);
+        }
+
+        private void TakeOffNickname()
+        {
+            var current = character as Character;
+            if (current?.Nickname == null)
+            {
+                return;
+            }
+            current.Nickname.isAvailable = true;
+            current.EquipNickName(string.Empty);
+        }
+
+        private void ShowNickname()
+        {
+            if (nicknameName != null)
+            {
+                nicknameName.text = (character as Character)?.Nickname?.Name ?? string.Empty;
             }
         }
 
@@ -119,6 +175,7 @@ namespace Fenratro.UI
                 characterName.text = character?.Name ?? string.Empty;
             }
             ShowPoints();
+            ShowNickname();
             foreach (var slot in slots)
             {
                 if (slot != null)
@@ -164,6 +221,7 @@ namespace Fenratro.UI
             {
                 characterName.text = character.Name;
             }
+            ShowNickname();
         }
     }
 }

@@ -513,6 +513,43 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void TheTeamFormTakesThePlayersTitleOffOnCancelAndWearsItOnConfirmAndATeammateMayHaveNone()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                int moral = player.Data[CharacterProperty.Moral].Value;
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                Assert.Contains("nicknameName: Wanderer", Host.Screen());
+
+                // Escape is Cancel for the selected title (no title left, and no script for it).
+                Select(GameObject.Find("nickname"));
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.Null(player.Nickname);
+                Assert.Equal(moral - 1, player.Data[CharacterProperty.Moral].Value);
+
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                Assert.True(Host.Click("nickname"));
+                Host.Step(2);
+                Assert.Contains("nicknameName: Wanderer", Host.Screen());
+                Assert.Equal(moral, player.Data[CharacterProperty.Moral].Value);
+
+                // A teammate whose title the flow changes to an unknown one, or to none, is left without one.
+                new Fenratro.Flow.TeammateAction { NpcId = "n_lin", method = Fenratro.Flow.SetFlagAction.Method.Add }.GetValue();
+                foreach (var title in new[] { "nk_wanderer", "nk_unknown", "nk_wanderer", string.Empty })
+                {
+                    new Fenratro.Flow.SetNpcNicknameAction { npcId = "n_lin", nicknameId = title }.GetValue();
+                }
+                Assert.Null(Game.EntityManager.GetComponent<CharacterData>("n_lin").Character.Nickname);
+            }
+        }
+
+        [Fact]
         public void CancelOnTheHerbalistsTabDismissesHerAfterTheConfirmAndHerLeavingTalkFollows()
         {
             using (var folder = new GameFolder())

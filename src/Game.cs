@@ -147,6 +147,7 @@ namespace Fenratro
             UI = Kernel.Get<UIManager>();
             CameraController = CreateCamera();
             Kernel.Bind<CameraController>().ToConstant(CameraController);
+            CreateMainScene();
 
             var audioController = new GameObject("Audio").AddComponent<AudioController>();
             audioController.transform.SetParent(transform, false);
@@ -239,8 +240,22 @@ namespace Fenratro
             camera.AddComponent<ThreeEyedGames.DecaliciousRenderer>();
             camera.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
             camera.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
+            camera.AddComponent<UmbraEvolution.PerLayerCulling>();
             camera.transform.SetParent(transform, false);
             return camera.AddComponent<CameraController>();
+        }
+
+        /// <summary>
+        /// The scene "Main" the game starts in, with the roots the graphics settings look for in
+        /// it: the sky and the vegetation.
+        /// </summary>
+        private static void CreateMainScene()
+        {
+            var scene = UnityEngine.SceneManagement.SceneManager.CreateScene("Main");
+            foreach (var type in new[] { typeof(EnviroSky), typeof(AwesomeTechnologies.VegetationSystem.VegetationSystemPro) })
+            {
+                UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(new GameObject(type.Name, type), scene);
+            }
         }
 
         /// <summary>

@@ -110,7 +110,7 @@ namespace Fenratro.UI
             ShowLevel();
         }
 
-        /// <summary>Writes the pending values, the level as a copy of its preset, and saves.</summary>
+        /// <summary>Writes the pending values, the level as a copy of its preset (applied to the scene), and saves.</summary>
         public override void Apply()
         {
             GameSetting.FullScreen = tempFullScreen;
@@ -120,7 +120,7 @@ namespace Fenratro.UI
             if (Graphics.Model != null && Graphics.GetCurrentModelLevel() == tempLevel)
             {
                 GameSetting.Graphics = Graphics.Model;
-                QualitySettings.SetQualityLevel((int)tempLevel, true);
+                Graphics.ApplySetting();
             }
             GameSetting.SaveToFile();
         }

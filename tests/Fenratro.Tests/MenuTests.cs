@@ -706,7 +706,7 @@ namespace Fenratro.Tests
         }
 
         [Fact]
-        public void TheScreenPanelsQualitySliderPicksTheFantasticPresetAndSaveWritesIt()
+        public void TheScreenPanelsQualitySliderPicksTheFantasticPresetAndSaveAppliesAndWritesIt()
         {
             using (var folder = new GameFolder())
             {
@@ -730,6 +730,12 @@ namespace Fenratro.Tests
                 Host.Step(2);
                 Assert.Equal(GraphicsSetting.Fantastic, Game.Setting.Graphics);
                 Assert.Equal(5, QualitySettings.GetQualityLevel());
+                // The preset reaches the engine: its shadows, vsync and anti-aliasing.
+                Assert.Equal(ShadowQuality.HardOnly, QualitySettings.shadows);
+                Assert.Equal(200f, QualitySettings.shadowDistance);
+                Assert.Equal(1, QualitySettings.vSyncCount);
+                Assert.Equal(UnityEngine.Rendering.PostProcessing.PostProcessLayer.Antialiasing.SubpixelMorphologicalAntialiasing,
+                    Camera.main.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>().antialiasingMode);
                 Assert.Contains("\"QualityLevel\":5", System.IO.File.ReadAllText("System.setting"));
             }
         }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's scene manager: scenes are engine files that are not part of this
 // build; a load is done at the end of the frame with nothing to add, and the manager keeps the list of
-// scenes loaded and unloaded so, telling sceneLoaded and sceneUnloaded.
+// scenes loaded and unloaded so, telling sceneLoaded and sceneUnloaded; a scene made at run time holds
+// the root objects moved into it.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine.Events;
@@ -11,13 +12,19 @@ namespace UnityEngine.SceneManagement
 
     public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
 
-    /// <summary>A loaded scene: its name and the path it was loaded by. It holds no objects here; an unknown scene has no name.</summary>
+    /// <summary>
+    /// A loaded scene: its name and the path it was loaded by. A loaded one holds no objects here; one made
+    /// at run time holds the root objects moved into it. An unknown scene has no name.
+    /// </summary>
     public struct Scene
     {
         public string name { get; internal set; }
         public string path { get; internal set; }
 
-        public GameObject[] GetRootGameObjects() => new GameObject[0];
+        internal List<GameObject> roots;
+
+        public GameObject[] GetRootGameObjects() =>
+            roots == null ? new GameObject[0] : roots.FindAll(go => go != null && go.transform.parent == null).ToArray();
     }
 
     public static class SceneManager
@@ -52,6 +59,21 @@ namespace UnityEngine.SceneManagement
         }
 
         public static Scene GetSceneByName(string name) => loaded.Find(s => s.name == name || s.path == name);
+
+        /// <summary>A new empty scene of that name, loaded at once.</summary>
+        public static Scene CreateScene(string sceneName)
+        {
+            var scene = new Scene { name = sceneName, path = string.Empty, roots = new List<GameObject>() };
+            loaded.Add(scene);
+            return scene;
+        }
+
+        /// <summary>Makes the root object one of the scene's roots.</summary>
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            foreach (var other in loaded) other.roots?.Remove(go);
+            scene.roots?.Add(go);
+        }
 
         public static Scene GetSceneByPath(string scenePath) => loaded.Find(s => s.path == scenePath);
 

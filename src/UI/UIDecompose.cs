@@ -100,6 +100,27 @@ namespace Fenratro.UI {
             RemoveController();
             base.Close();
         }
+
+        protected override void Start() {
+            base.Start();
+            // As the rest form: it takes the input while open and the world waits; Cancel closes it.
+            Game.Input.Push(this);
+            Game.FSM.SendEvent("UIOPEN");
+        }
+
+        protected override void OnDestroy() {
+            Game.Input.Pop(this);
+            Game.FSM.SendEvent(BehaviourMachine.GlobalBlackboard.FINISHED);
+            base.OnDestroy();
+        }
+
+        public override void OnKeyDown(Controller.InputEventArgs e) {
+            if (e.Key == Controller.Key.Cancel) {
+                Close();
+                return;
+            }
+            base.OnKeyDown(e);
+        }
         #endregion
 
         #region controller

@@ -82,8 +82,28 @@ namespace Fenratro.UI
             base.Close();
         }
 
+        protected override void Start()
+        {
+            base.Start();
+            // As the rest form: it takes the input while open and the world waits; Cancel closes it.
+            Game.Input.Push(this);
+            Game.FSM.SendEvent("UIOPEN");
+        }
+
+        protected override void OnDestroy()
+        {
+            Game.Input.Pop(this);
+            Game.FSM.SendEvent(BehaviourMachine.GlobalBlackboard.FINISHED);
+            base.OnDestroy();
+        }
+
         public override void OnKeyDown(InputEventArgs e)
         {
+            if (e.Key == Key.Cancel)
+            {
+                Close();
+                return;
+            }
             base.OnKeyDown(e);
         }
 

@@ -231,9 +231,12 @@ namespace Fenratro.Tests
                 int hpStep = Mathf.RoundToInt(player.Data[CharacterProperty.MaxHP].Value * 0.15f);
                 int mpStep = Mathf.RoundToInt(player.Data[CharacterProperty.MaxMP].Value * 0.15f);
 
-                // Nothing in the game names a driver for the rest form: it is opened as its host would.
-                Game.UI.Open<UIRest>();
+                // Lin offers a rest: her talk's second option opens the rest form.
+                Host.PressKey(KeyCode.E);
+                Host.Step(10);
+                Assert.True(Host.Click("Option2"));
                 Host.Step(3);
+                Assert.NotNull(Game.UI.Get<UIRest>());
                 Assert.True(Host.Click("Hour10"));
                 Host.Step(2);
                 Assert.True(Host.Click("buttonConfirm"));
@@ -258,15 +261,29 @@ namespace Fenratro.Tests
                 sword.Durability = sword.MaxDurability - 40;
                 player.Data[CharacterProperty.Money].Base += 100 - player.Data[CharacterProperty.Money].Value;
 
-                // Nothing in the game names a driver for the repair form: it is opened as its host would.
-                Game.UI.Open<UIRepair>();
+                // The smith's first option opens the repair form, which takes the input; Cancel closes it.
+                TalkToTheSmith();
+                Assert.True(Host.Click("Option1"));
                 Host.Step(3);
+                Assert.Contains("label: Repair all", Host.Screen());
                 Assert.True(Host.Click("btnRepairAll"));
                 Host.Step(2);
                 Assert.Equal(sword.MaxDurability, sword.Durability);
                 // fm_repair: the 40 points lost times (level White + 1).
                 Assert.Equal(60, player.Data[CharacterProperty.Money].Value);
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(3);
+                Assert.Null(Game.UI.Get<UIRepair>());
+                Assert.IsType<Fenratro.FSM.Main.InGame>(Game.FSM.enabledState);
             }
+        }
+
+        /// <summary>Talks to the smith, as E does with him in front.</summary>
+        private static void TalkToTheSmith()
+        {
+            Game.UI.Get<UITargetEntity>().ExecuteAction(Game.EntityManager.GetEntity("n_smith"));
+            Host.Step(10);
+            Assert.Contains("dialogTxt: The forge is hot. What will it be?", Host.Screen());
         }
     
         [Fact]
@@ -337,8 +354,9 @@ namespace Fenratro.Tests
                 int ore = bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count);
                 player.Data[CharacterProperty.Money].Base += 100 - player.Data[CharacterProperty.Money].Value;
 
-                // Nothing in the game names a driver for the decompose form: it is opened as its host would.
-                Game.UI.Open<UIDecompose>();
+                // The smith's second option opens the decompose form.
+                TalkToTheSmith();
+                Assert.True(Host.Click("Option2"));
                 Host.Step(3);
                 // The list names its cells by index.
                 Assert.True(Host.Click("0"));

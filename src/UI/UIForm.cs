@@ -104,6 +104,8 @@ namespace Fenratro.UI
 
         private bool closed;
 
+        private bool hasInput;
+
         /// <summary>The manager that made the form; told when it closes.</summary>
         internal UIManager Manager { get; set; }
 
@@ -113,6 +115,27 @@ namespace Fenratro.UI
         public bool IsClosed
         {
             get { return closed; }
+        }
+
+        /// <summary>
+        /// Puts the form on top of the input stack (a form that takes the input while open), or
+        /// takes it off; each only once. Closing the form takes it off.
+        /// </summary>
+        protected void TakeInput(bool take)
+        {
+            if (hasInput == take)
+            {
+                return;
+            }
+            hasInput = take;
+            if (take)
+            {
+                Game.Input?.Push(this);
+            }
+            else
+            {
+                Game.Input?.Pop(this);
+            }
         }
 
         /// <summary>
@@ -147,6 +170,7 @@ namespace Fenratro.UI
                 return;
             }
             closed = true;
+            TakeInput(false);
             Manager?.Forget(this);
             Destroy(gameObject);
         }

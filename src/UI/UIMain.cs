@@ -33,8 +33,6 @@ namespace Fenratro.UI
 
         private int currentIndex = -1;
 
-        private bool pushed;
-
         protected override void Awake()
         {
             base.Awake();
@@ -49,11 +47,7 @@ namespace Fenratro.UI
         public override void Show()
         {
             base.Show();
-            if (!pushed)
-            {
-                pushed = true;
-                Game.Input?.Push(this);
-            }
+            TakeInput(true);
         }
 
         /// <summary>Shows the form of the tab; a tab without a form leaves the current one.</summary>
@@ -111,11 +105,6 @@ namespace Fenratro.UI
             if (form != null)
             {
                 form.Close();
-            }
-            if (pushed)
-            {
-                pushed = false;
-                Game.Input?.Pop(this);
             }
             base.Close();
         }

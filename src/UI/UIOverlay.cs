@@ -16,8 +16,6 @@ namespace Fenratro.UI
     {
         public event Action OnClose;
 
-        private bool pushed;
-
         /// <summary>A copy of the widget prefab inside the overlay (a new widget when there is no prefab).</summary>
         public T CreateWidget<T>(T prefab) where T : Component
         {
@@ -60,11 +58,7 @@ namespace Fenratro.UI
         public override void Show()
         {
             base.Show();
-            if (!pushed)
-            {
-                pushed = true;
-                Game.Input?.Push(this);
-            }
+            TakeInput(true);
         }
 
         public override void Close()
@@ -72,11 +66,6 @@ namespace Fenratro.UI
             if (IsClosed)
             {
                 return;
-            }
-            if (pushed)
-            {
-                pushed = false;
-                Game.Input?.Pop(this);
             }
             var onClose = OnClose;
             OnClose = null;

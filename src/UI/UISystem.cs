@@ -6,8 +6,8 @@ using UnityEngine;
 namespace Fenratro.UI
 {
     /// <summary>
-    /// The system menu: Save (in the world only), Load, Setting, Title (back to the main menu),
-    /// Exit (quits) and Back. It takes the input while open; Cancel closes it.
+    /// The system menu: Save (in the world only), Load, Setting, Help, Title (back to the main
+    /// menu), Exit (quits) and Back. It takes the input while open; Cancel closes it.
     /// </summary>
     public class UISystem : UIForm
     {
@@ -17,13 +17,13 @@ namespace Fenratro.UI
 
         public WgButton Setting;
 
+        public WgButton Help;
+
         public WgButton Title;
 
         public WgButton Exit;
 
         public WgButton Back;
-
-        private bool pushed;
 
         protected override void Awake()
         {
@@ -31,6 +31,7 @@ namespace Fenratro.UI
             Save.Confrim.DownEvent.AddListener(() => Game.UI.Open<UISave>());
             Load.Confrim.DownEvent.AddListener(() => Game.UI.Open<UILoad>());
             Setting.Confrim.DownEvent.AddListener(() => Game.UI.Open<UISetting>());
+            Help.Confrim.DownEvent.AddListener(() => Game.UI.Open<UIHelp>());
             Title.Confrim.DownEvent.AddListener(ToTitle);
             Exit.Confrim.DownEvent.AddListener(Application.Quit);
             Back.Confrim.DownEvent.AddListener(Close);
@@ -42,22 +43,8 @@ namespace Fenratro.UI
             base.Show();
             // Saving belongs to the world, not to a battle or a cutscene.
             Save.Interactable = Game.FSM != null && Game.FSM.enabledState is InGame;
-            if (!pushed)
-            {
-                pushed = true;
-                Game.Input?.Push(this);
-            }
+            TakeInput(true);
             EnterState(1);
-        }
-
-        public override void Close()
-        {
-            if (pushed)
-            {
-                pushed = false;
-                Game.Input?.Pop(this);
-            }
-            base.Close();
         }
 
         public override void OnKeyDown(InputEventArgs e)

@@ -314,6 +314,33 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void HelpFromTheSystemMenuShowsItsCatalogueAndATopicsTextAndCancelGoesBack()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(3);
+                Assert.True(Host.Click("Help"));
+                Host.Step(3);
+                // It opens on the first topic, its catalogue unfolded.
+                var screen = Host.Screen();
+                Assert.Contains("Catalog1: Basics", screen);
+                Assert.Contains("Topic102: The menus", screen);
+                Assert.Contains("topicTitle: Moving about", screen);
+
+                Assert.True(Host.Click("Topic102"));
+                Host.Step(2);
+                Assert.Contains("topicContent: The menus\nTab opens the team", Host.Screen());
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.Null(Game.UI.Get<UIHelp>());
+                Assert.NotNull(Game.UI.Get<UISystem>());
+            }
+        }
+
+        [Fact]
         public void TheMvcExampleAddsRenamesAndRemovesRowsAndAnEmptyRemoveThrows()
         {
             using (var folder = new GameFolder())

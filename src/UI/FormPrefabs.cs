@@ -95,6 +95,39 @@ namespace Fenratro.UI
             {
                 Fill(map);
             }
+            var alchemy = form.GetComponent<UIAlchemy>();
+            if (alchemy != null)
+            {
+                Fill(alchemy);
+            }
+        }
+
+        /// <summary>
+        /// The alchemy form: its list's formula cell, and the material slots under the material
+        /// page, each a button with its icon and label.
+        /// </summary>
+        private static void Fill(UIAlchemy alchemy)
+        {
+            var scroll = (UILoopScrollRect)Get(typeof(UIAlchemy), alchemy, "formulas");
+            var prefabField = typeof(UILoopScrollRect).GetField("cellPrefab", Fields);
+            var placeholder = (UIScrollCellBase)prefabField.GetValue(scroll);
+            if (placeholder != null)
+            {
+                Object.Destroy(placeholder.gameObject);
+            }
+            var cell = Child(scroll.transform, "cellPrefab").gameObject.AddComponent<WgSmeltCell>();
+            cell.gameObject.SetActive(false);
+            FillChildren(cell);
+            prefabField.SetValue(scroll, cell);
+
+            var page = (GameObject)Get(typeof(UIAlchemy), alchemy, "materialPage");
+            var slots = (List<WgImageButton>)Get(typeof(UIAlchemy), alchemy, "materials");
+            while (slots.Count < UIAlchemy.MaterialSlots)
+            {
+                var slot = Child(page.transform, "Material" + slots.Count).gameObject.AddComponent<WgImageButton>();
+                FillChildren(slot);
+                slots.Add(slot);
+            }
         }
 
         /// <summary>

@@ -180,7 +180,7 @@ namespace Fenratro.UI
 
         private static bool HasForm(int index)
         {
-            return index == 0 || index == 1 || index == 3;
+            return index == 0 || index == 1 || index == 3 || index == 4;
         }
 
         private static UIForm OpenForm(int index)
@@ -193,6 +193,8 @@ namespace Fenratro.UI
                     return Game.UI.Open<UISkill>();
                 case 3:
                     return Game.UI.Open<UIQuestMap>();
+                case 4:
+                    return Game.UI.Open<UIAlchemy>();
                 default:
                     return null;
             }

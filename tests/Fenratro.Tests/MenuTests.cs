@@ -287,29 +287,44 @@ namespace Fenratro.Tests
         }
     
         [Fact]
-        public void SmeltingTheIronSwordFormulaTakesTheAutoFilledOreAndGivesTheSword()
+        public void HSmeltsTheIronSwordFromTheSmithsTwoOreOnceEverySlotIsFilled()
         {
             using (var folder = new GameFolder())
             {
                 folder.Boot();
                 SaveTests.EnterWorld();
                 var bag = Game.PlayData.PlayerInventory;
-                bag.Add(new InventoryEx { ItemId = "mat_iron_ore" }, 3);
-                int ore = bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count);
-                int swords = bag.FindAll(e => e.ItemId == "wp_iron_sword").Sum(e => e.Count);
+                System.Func<string, int> count = id => bag.FindAll(e => e.ItemId == id).Sum(e => e.Count);
+                int swords = count("wp_iron_sword");
 
-                // Nothing in the game names a driver for smelting: the controller is called as its host would.
-                var smelt = new SmeltController(Game.Data, bag);
-                smelt.UpdateView();
-                smelt.OnCellClicked(0);
-                Assert.False(smelt.CheckMaterials());
-                smelt.AutoFill();
-                Assert.True(smelt.CheckMaterials());
-                Assert.Equal(ore - 2, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
-                smelt.SmeltFinish();
+                // The smith's third option gives two ore.
+                TalkToTheSmith();
+                Assert.True(Host.Click("Option3"));
+                Host.Step(5);
+                Host.PressKey(KeyCode.Return);
+                Host.Step(5);
+                Host.PressKey(KeyCode.Return);
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.InGame, 60));
+                Assert.Equal(2, count("mat_iron_ore"));
+
+                Host.PressKey(KeyCode.H);
+                Host.Step(3);
+                Assert.True(Host.Click("cell0"));
                 Host.Step(2);
-                Assert.Equal(ore - 2, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
-                Assert.Equal(swords + 1, bag.FindAll(e => e.ItemId == "wp_iron_sword").Sum(e => e.Count));
+                Assert.Contains("materialHint: Iron Ore", Host.Screen());
+                // A slot takes one ore; the smelt waits for the other, which auto fill fills.
+                Assert.True(Host.Click("Material0"));
+                Host.Step(2);
+                Assert.True(Host.Click("smelt"));
+                Host.Step(2);
+                Assert.Equal(1, count("mat_iron_ore"));
+                Assert.Equal(swords, count("wp_iron_sword"));
+                Assert.True(Host.Click("autoFill"));
+                Host.Step(2);
+                Assert.True(Host.Click("smelt"));
+                Host.Step(2);
+                Assert.Equal(0, count("mat_iron_ore"));
+                Assert.Equal(swords + 1, count("wp_iron_sword"));
             }
         }
 

@@ -65,8 +65,7 @@ namespace Fenratro
             {
                 if (IsDisabled(item))
                     continue;
-                int current = item.Condition.Sum(c => System.Math.Min(Flag(c.Key), c.Value));
-                platform.SetAchievement(item.Id, current, item.Condition.Values.Sum());
+                platform.SetAchievement(item.Id, GetProgress(item), item.Condition.Values.Sum());
                 if (IsReached(item))
                     Achieve(item);
             }
@@ -92,12 +91,25 @@ namespace Fenratro
             }
         }
 
+        /// <summary>Whether the achievement has been reached.</summary>
+        public bool IsAchieved(string id)
+        {
+            return save.Achieved.Contains(id);
+        }
+
+        /// <summary>How far the flags of the achievement stand toward their targets, each counted up to its target.</summary>
+        public int GetProgress(AchievementItem item)
+        {
+            return item.Condition.HasData() ? item.Condition.Sum(c => System.Math.Min(Flag(c.Key), c.Value)) : 0;
+        }
+
         private int Flag(string name)
         {
             return blackboard.GetEntry<int>(name);
         }
 
-        private bool IsDisabled(AchievementItem item)
+        /// <summary>Whether the achievement has stopped counting its flags (its day limit passed).</summary>
+        public bool IsDisabled(AchievementItem item)
         {
             var disabled = Game.PlayData?.DisabledAchievementFlags;
             return disabled != null && item.Condition.Keys.Any(f => disabled.ContainsKey(f) && disabled[f].Contains(item.Id));

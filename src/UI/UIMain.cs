@@ -180,7 +180,7 @@ namespace Fenratro.UI
 
         private static bool HasForm(int index)
         {
-            return index == 0 || index == 1 || index == 3 || index == 4;
+            return index != 2;
         }
 
         private static UIForm OpenForm(int index)
@@ -195,6 +195,8 @@ namespace Fenratro.UI
                     return Game.UI.Open<UIQuestMap>();
                 case 4:
                     return Game.UI.Open<UIAlchemy>();
+                case 5:
+                    return Game.UI.Open<UIAchievement>();
                 default:
                     return null;
             }

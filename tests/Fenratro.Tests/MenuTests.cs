@@ -356,6 +356,32 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void NListsTheHerbFinderWithItsProgressAndReachedOnceTheHerbPatchIsFound()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Host.PressKey(KeyCode.N);
+                Host.Step(3);
+                Assert.Contains("label: Herb Finder: 0/1", Host.Screen());
+                Assert.True(Host.Click("A_herb_finder"));
+                Host.Step(2);
+                Assert.Contains("description: Find the river herb patch.", Host.Screen());
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(3);
+
+                // The player's body meets the herb patch's trigger box.
+                var box = Game.EntityManager.GetComponent<Fenratro.Features.EventCubeObjectComponent>("ec_herb_patch");
+                box.Object.SendMessage("OnTriggerEnter", Game.PlayerFSM.Player.GetComponent<Collider>());
+                Host.Step(3);
+                Host.PressKey(KeyCode.N);
+                Host.Step(3);
+                Assert.Contains("label: Herb Finder: Reached", Host.Screen());
+            }
+        }
+
+        [Fact]
         public void TheMvcExampleAddsRenamesAndRemovesRowsAndAnEmptyRemoveThrows()
         {
             using (var folder = new GameFolder())

@@ -105,7 +105,7 @@ namespace Fenratro.Tests
         }
 
         [Fact]
-        public void TheSkillFormOpensTheEquippedBooksTreeAndLearnsANodeOnlyWithItsExperience()
+        public void TheSkillFormOpensTheEquippedBooksTreeAndLearnsANodeOnlyWithItsExperienceAndConditions()
         {
             using (var folder = new GameFolder())
             {
@@ -130,7 +130,15 @@ namespace Fenratro.Tests
                 Host.Step(3);
                 Assert.DoesNotContain("sn_sword_thrust", tree.ClickedNodes);
 
+                // With the experience but Physique 12, it still refuses: its tip shows the bound unmet.
                 tree.CurrentExp = 40;
+                player.Data[CharacterProperty.Physique].Base -= player.Data[CharacterProperty.Physique].Value - 12;
+                Press(thrust);
+                Host.Step(3);
+                Assert.DoesNotContain("sn_sword_thrust", tree.ClickedNodes);
+                Assert.Contains("text_1: Physique\n          text_2: ≧15", Host.Screen());
+
+                player.Data[CharacterProperty.Physique].Base += 3;
                 Press(thrust);
                 Host.Step(3);
                 Assert.Contains("sn_sword_thrust", tree.ClickedNodes);

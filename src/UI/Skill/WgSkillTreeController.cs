@@ -9,10 +9,11 @@ namespace Fenratro.UI.Skill
 {
     /// <summary>
     /// Draws a skill book's tree for a character through its view's events and learns its nodes.
-    /// A node can be learned when the book's experience reaches its NeedExp and it starts the tree
-    /// or follows a learned node; learning it lights it and the edges leaving it, flashes the nodes
-    /// it boosts and reports the points left. An inner-art book can be put in use once its first
-    /// node is learned. A mastered book can hand its experience to the book being studied.
+    /// A node can be learned when the book's experience reaches its NeedExp, its learning conditions
+    /// hold and it starts the tree or follows a learned node; learning it lights it and the edges
+    /// leaving it, flashes the nodes it boosts and reports the points left. An inner-art book can
+    /// be put in use once its first node is learned. A mastered book can hand its experience to
+    /// the book being studied.
     /// </summary>
     public class WgSkillTreeController : Controller<Character>
     {
@@ -87,6 +88,8 @@ namespace Fenratro.UI.Skill
 
         public void OnSelectNode(RectTransform rect, SkillNode node, eSkillNodeType state)
         {
+            // The tip shows which conditions hold for the character.
+            node?.Item?.LearningCondition.CheckAll(Model);
             ShowSkillTip?.Invoke(rect, node, state, LearnOf(tree)?.CurrentExp ?? 0);
         }
 
@@ -242,9 +245,10 @@ namespace Fenratro.UI.Skill
             }
         }
 
-        private static bool CanLearn(GameBidirectionalTree<SkillNode> graph, SkillNode node, LearnSkill learn)
+        private bool CanLearn(GameBidirectionalTree<SkillNode> graph, SkillNode node, LearnSkill learn)
         {
-            if (node?.Item == null || learn.ClickedNodes.Contains(node.Item.Id) || node.Item.NeedExp > learn.CurrentExp)
+            if (node?.Item == null || learn.ClickedNodes.Contains(node.Item.Id) || node.Item.NeedExp > learn.CurrentExp
+                || !node.Item.LearningCondition.CheckAll(Model))
             {
                 return false;
             }

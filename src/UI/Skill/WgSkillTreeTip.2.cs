@@ -93,7 +93,10 @@ namespace Fenratro.UI.Skill
                         ? StringTable("CharacterProperty" + (int)condition.Property)
                         : StringTable(condition.Type.ToString());
                     ConditionBlock.SetCellActive(row, true);
-                    ConditionBlock.SetCellData(row, condition.IsOK ? null : warning, name, condition.Value1);
+                    // What the condition asks: a property's bound, a talent or an item by name.
+                    string value = condition.Type == ConditionType.Property ? condition.OperatorString + condition.Value2
+                        : condition.TalentItem?.Name ?? condition.InventoryItem?.Name ?? condition.Value1;
+                    ConditionBlock.SetCellData(row, condition.IsOK ? null : warning, name, value);
                     ConditionBlock.SetText_2Color(row, condition.IsOK ? colorGreen : Color.red);
                     row++;
                 }

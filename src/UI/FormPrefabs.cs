@@ -100,6 +100,35 @@ namespace Fenratro.UI
             {
                 Fill(alchemy);
             }
+            var talent = form.GetComponent<UITalent>();
+            if (talent != null)
+            {
+                Fill(talent);
+            }
+        }
+
+        /// <summary>The rows of the talent tip: name, points, three conditions, effect.</summary>
+        private const int TalentTipRows = 6;
+
+        /// <summary>
+        /// The talent form: its tree's node (a button with its picture, frame and name label) and
+        /// the rows of its tip, laid out one under another.
+        /// </summary>
+        private static void Fill(UITalent form)
+        {
+            var tree = (WgTalentTree)Get(typeof(UITalent), form, "tree");
+            var node = ((GameObject)Get(typeof(WgTree), tree, "wgNodePrefab")).AddComponent<WgTreeNode>();
+            FillChildren(node);
+            Child(node.transform, "label").gameObject.AddComponent<Text>();
+            var tip = (WgTreeTip)Get(typeof(UITalent), form, "tip");
+            tip.gameObject.AddComponent<VerticalLayoutGroup>();
+            var cells = (List<WgTipCell>)Get(typeof(WgTip), tip, "cells");
+            while (cells.Count < TalentTipRows)
+            {
+                var cell = Child(tip.transform, "cell" + cells.Count).gameObject.AddComponent<WgTipCell>();
+                FillChildren(cell);
+                cells.Add(cell);
+            }
         }
 
         /// <summary>

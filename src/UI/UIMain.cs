@@ -7,11 +7,11 @@ namespace Fenratro.UI
 {
     /// <summary>
     /// The main menu over the world: a tab for each of Team, Skill, Talent, Map, Alchemy and
-    /// Achievement, showing that tab's form (the tabs without a form show nothing). It takes the
-    /// input and hands it to the form shown, Cancel included (its buttons unequip, dismiss and
-    /// clear with it); LB and RB switch tabs, System closes the menu (Escape is bound to both). The
-    /// teammate shown is kept when switching between teammate forms, and the tabs show the new
-    /// skill and talent points and the hints of their forms.
+    /// Achievement, showing that tab's form. It takes the input and hands it to the form shown,
+    /// Cancel included (its buttons unequip, dismiss and clear with it); LB and RB switch tabs,
+    /// System closes the menu (Escape is bound to both). The teammate shown is kept when switching
+    /// between teammate forms, and the tabs show the new skill and talent points and the hints of
+    /// their forms.
     /// </summary>
     public class UIMain : UIForm
     {
@@ -50,20 +50,11 @@ namespace Fenratro.UI
             TakeInput(true);
         }
 
-        /// <summary>Shows the form of the tab; a tab without a form leaves the current one.</summary>
+        /// <summary>Shows the form of the tab.</summary>
         public void OpenUIForm(int index)
         {
             if (index < 0 || index >= tabs.Length || index == currentIndex && currentForm != null)
             {
-                return;
-            }
-            if (!HasForm(index))
-            {
-                Logger.Log("UIMain: no form for the tab " + tabs[index].name);
-                if (currentForm == null)
-                {
-                    Close();
-                }
                 return;
             }
 
@@ -163,24 +154,11 @@ namespace Fenratro.UI
         }
         #endregion
 
-        /// <summary>The next tab with a form in that direction, wrapping round.</summary>
+        /// <summary>The next tab in that direction, wrapping round.</summary>
         private int NextTab(int step)
         {
             int index = currentIndex < 0 ? 0 : currentIndex;
-            for (int i = 0; i < tabs.Length; i++)
-            {
-                index = (index + step + tabs.Length) % tabs.Length;
-                if (HasForm(index))
-                {
-                    return index;
-                }
-            }
-            return currentIndex;
-        }
-
-        private static bool HasForm(int index)
-        {
-            return index != 2;
+            return (index + step + tabs.Length) % tabs.Length;
         }
 
         private static UIForm OpenForm(int index)
@@ -191,6 +169,8 @@ namespace Fenratro.UI
                     return Game.UI.Open<UITeam>();
                 case 1:
                     return Game.UI.Open<UISkill>();
+                case 2:
+                    return Game.UI.Open<UITalent>();
                 case 3:
                     return Game.UI.Open<UIQuestMap>();
                 case 4:

@@ -390,6 +390,43 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void JLearnsATalentWithAPointAndRefusesOneWhoseConditionFails()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                var talent = player.TalentData;
+                int qinggong = player.Data[CharacterProperty.Qinggong].Value;
+                Host.PressKey(KeyCode.J);
+                Host.Step(3);
+                Assert.Contains("pointText: 1", Host.Screen());
+
+                // Steady Mind needs Neigong 15: the player's 10 is refused, the point kept.
+                Assert.True(Host.Click("AllAround"));
+                Host.Step(2);
+                Assert.True(Host.Click("1_steady_mind"));
+                Host.Step(2);
+                Assert.DoesNotContain("1_steady_mind", talent.ClickedNodes);
+                Assert.Equal(1, talent.NewPoint);
+                Assert.Contains("text_1: Needs property\n        text_2: Neigong", Host.Screen());
+
+                // Light Body follows the learned Swift Feet: the point buys it, its Qinggong and Speed.
+                Assert.True(Host.Click("Fast"));
+                Host.Step(2);
+                Assert.True(Host.Click("0_light_body"));
+                Host.Step(2);
+                Assert.Contains("0_light_body", talent.ClickedNodes);
+                Assert.Equal(0, talent.NewPoint);
+                Assert.Contains("pointText: 0", Host.Screen());
+                Assert.Equal(qinggong + 3, player.Data[CharacterProperty.Qinggong].Value);
+                Assert.Equal(25, talent.Values[TalentProperty.Speed]);
+                Assert.Equal(25f / talent.Max, GameObject.Find("radar").GetComponent<Hexagonal>().value[(int)TalentProperty.Speed], 3);
+            }
+        }
+
+        [Fact]
         public void TheMvcExampleAddsRenamesAndRemovesRowsAndAnEmptyRemoveThrows()
         {
             using (var folder = new GameFolder())

@@ -73,7 +73,7 @@ namespace Fenratro.Tests
                 Assert.Equal(70, Game.PlayData.Player.Data[CharacterProperty.Money].Value);
                 Assert.Equal(2, Game.Blackboard.GetEntry<int>("met"));
                 Assert.Equal((int)(Game.Time.CurrentTime.Ticks / TimeSpan.TicksPerHour) + 3, Game.Blackboard.GetEntry<int>("rested"));
-                Assert.Equal(2, Game.PlayData.PlayerInventory.Single(i => i.ItemId == "mat_iron_ore").Count);
+                Assert.Equal(4, Game.PlayData.PlayerInventory.Single(i => i.ItemId == "mat_iron_ore").Count);   // and the two the player starts with
                 Assert.Equal(4, Game.PlayData.AreaFriendly[Area.江湖散人]);
                 Assert.True(Game.Data.Get<TeleporterItem>("tp_village").isAvailable);
                 Assert.Contains("tp_village", Game.PlayData.AvailableTeleporters);

@@ -295,7 +295,7 @@ namespace Fenratro.Tests
         }
     
         [Fact]
-        public void HSmeltsTheIronSwordFromTheSmithsTwoOreOnceEverySlotIsFilled()
+        public void HSmeltsTheIronSwordFromTheTwoOreOnceEverySlotIsFilled()
         {
             using (var folder = new GameFolder())
             {
@@ -304,15 +304,6 @@ namespace Fenratro.Tests
                 var bag = Game.PlayData.PlayerInventory;
                 System.Func<string, int> count = id => bag.FindAll(e => e.ItemId == id).Sum(e => e.Count);
                 int swords = count("wp_iron_sword");
-
-                // The smith's third option gives two ore.
-                TalkToTheSmith();
-                Assert.True(Host.Click("Option3"));
-                Host.Step(5);
-                Host.PressKey(KeyCode.Return);
-                Host.Step(5);
-                Host.PressKey(KeyCode.Return);
-                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Fenratro.FSM.Main.InGame, 60));
                 Assert.Equal(2, count("mat_iron_ore"));
 
                 Host.PressKey(KeyCode.H);
@@ -516,7 +507,7 @@ namespace Fenratro.Tests
                 Assert.True(Host.Click("Tab2"));
                 Host.Step(3);
                 // Unsorted, cell 0 is the battle-only pill: a click asks nothing.
-                Assert.Equal(new[] { "med_pill", "food_bun" }, bag.Select(e => e.ItemId));
+                Assert.Equal(new[] { "med_pill", "food_bun", "mat_iron_ore" }, bag.Select(e => e.ItemId));
                 Assert.True(Host.Click("cell0"));
                 Host.Step(3);
                 Assert.DoesNotContain("UIDialog", Host.Screen());
@@ -524,7 +515,7 @@ namespace Fenratro.Tests
                 // Y (R) orders the bag and the shown tab by id.
                 Host.PressKey(KeyCode.R);
                 Host.Step(3);
-                Assert.Equal(new[] { "food_bun", "med_pill" }, bag.Select(e => e.ItemId));
+                Assert.Equal(new[] { "food_bun", "mat_iron_ore", "med_pill" }, bag.Select(e => e.ItemId));
                 Assert.True(Host.Click("cell0"));
                 Host.Step(3);
                 Assert.Contains("UIDialog", Host.Screen());
@@ -539,7 +530,6 @@ namespace Fenratro.Tests
                 folder.Boot();
                 SaveTests.EnterWorld();
                 var bag = Game.PlayData.PlayerInventory;
-                bag.Add(new InventoryEx { ItemId = "mat_iron_ore" }, 2);
                 Host.PressKey(KeyCode.Tab);
                 Host.Step(3);
                 Assert.True(Host.Click("Tab3"));

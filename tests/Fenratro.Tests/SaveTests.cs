@@ -117,7 +117,7 @@ namespace Fenratro.Tests
                 Assert.Equal(place.x, Game.PlayerFSM.Player.transform.position.x, 2);
                 Assert.Equal(place.z, Game.PlayerFSM.Player.transform.position.z, 2);
                 Assert.Equal(new DateTime(2018, 7, 12, 15, 0, 0), Game.Time.CurrentTime.Date.AddHours(Game.Time.CurrentTime.Hour));
-                Assert.Equal(3, Game.PlayData.PlayerInventory.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
+                Assert.Equal(5, Game.PlayData.PlayerInventory.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));   // and the starting two
                 Assert.Contains("q_herbs", Game.PlayData.Quest.InProgressQuest);
                 Assert.Equal("q_herbs", Game.PlayData.Quest.TrackedQuestID);
                 Assert.Equal(1, Game.EntityManager.GetEntity("n_guard").GetComponent<NpcObjectComponent>().Npc.Flag["f_Stolen"]);

@@ -111,7 +111,7 @@ namespace Fenratro
             }
 
             Kernel.Bind<IModManager>().To<ModManager>().InSingletonScope();
-            Kernel.Bind<IResourceProvider>().To<ResourceManager>().InSingletonScope();
+            Kernel.Bind<IResourceProvider, ResourceManager>().To<ResourceManager>().InSingletonScope();
             Kernel.Bind<IDataProvider>().To<AsyncDataManager>().InSingletonScope();
             Mod = Kernel.Get<IModManager>();
             Resource = Kernel.Get<IResourceProvider>();
@@ -165,8 +165,9 @@ namespace Fenratro
             Kernel.Bind<AchievementManager>().ToSelf().InSingletonScope();
             Achievement = Kernel.Get<AchievementManager>();
             Kernel.Bind<NormalEventController>().ToSelf().InSingletonScope();
-            Kernel.Bind<NpcExpEventHandler>().ToSelf().InSingletonScope();
-            Kernel.Bind<IBattleFactory>().To<BattleFactory>().InSingletonScope();
+            // Made anew when asked for, so that each takes the party of the game being played.
+            Kernel.Bind<NpcExpEventHandler>().ToSelf();
+            Kernel.Bind<IBattleFactory>().To<BattleFactory>();
 
             AnimatorEventPlayer.Initial(Resource);
 
@@ -285,16 +286,48 @@ namespace Fenratro
                 Logger.LogError("No save " + GameConfig.GetSaveFilePath(type, number));
                 return;
             }
+            // From the world, the world is left first; on the title there is none to leave.
+            FSM.QuitGame();
+            SetPlayData(data);
+            FSM.SendEvent(MainStateMachine.LOADING);
+        }
+
+        /// <summary>
+        /// Leaves the world (the main machine's Empty state): its NPCs, event boxes and battle
+        /// units are deleted (the player's entity and machine stay, as Loading expects), the rows
+        /// go back to how they were read, the blackboard's flags are cleared, and a new game's
+        /// play data and an empty party take the place of the old.
+        /// </summary>
+        internal static void LeaveWorld()
+        {
+            foreach (var npc in EntityManager.GetComponents<NpcObjectComponent>(EntityType.NPC))
+            {
+                Time.NpcUnregister(npc.Npc?.Id);
+            }
+            foreach (var type in new[] { EntityType.NPC, EntityType.EVENT_CUBE, EntityType.BATTLEUNIT })
+            {
+                EntityManager.DeleteEntities(type);
+            }
+            Data.Reset();
+            foreach (var key in Blackboard.EntryList().Keys.ToArray())
+            {
+                Blackboard.RemoveEntry(key);
+            }
+            SetPlayData(NewGameData());
+        }
+
+        /// <summary>
+        /// The states and the party were given the play data when they were made: they get this one.
+        /// </summary>
+        private static void SetPlayData(GameData data)
+        {
             PlayData = data;
-            // The states and the party were given the play data when they were made: they get
-            // the loaded one.
             Teammates = new Teammate(EntityManager, Event, PlayData);
             Kernel.Unbind<ITeammate>();
             Kernel.Unbind<Teammate>();
             Kernel.Bind<ITeammate, Teammate>().ToConstant((Teammate)Teammates);
             Kernel.Inject(FSM);
             FSM.ReSetEvent();
-            FSM.SendEvent(MainStateMachine.LOADING);
         }
 
         /// <summary>

@@ -63,6 +63,15 @@ namespace Fenratro.Data
             return dict.TryGetValue(typeof(T), out table) ? (Dictionary<string, T>)table : new Dictionary<string, T>();
         }
 
+        public void Reset()
+        {
+            foreach (var table in dict.Values)
+            {
+                foreach (var row in table.Values.OfType<IResettable>())
+                    row.Reset();
+            }
+        }
+
         public string GetString(string key)
         {
             var item = Get<StringTableItem>(key);

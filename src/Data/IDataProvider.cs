@@ -23,5 +23,10 @@ namespace Fenratro.Data
         string GetString(string key);
 
         Task RestAsync(IResourceProvider resource, string path = "Config/TextFiles/");
+
+        /// <summary>
+        /// Puts every row that can (IResettable) back to the state it was read with.
+        /// </summary>
+        void Reset();
     }
 }

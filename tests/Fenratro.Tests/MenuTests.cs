@@ -353,7 +353,7 @@ namespace Fenratro.Tests
         }
 
         /// <summary>Talks to the herbalist in front of the player until she has joined and the world goes on.</summary>
-        private static void JoinTheHerbalist()
+        internal static void JoinTheHerbalist()
         {
             Host.PressKey(KeyCode.E);
             Host.Step(10);

@@ -109,12 +109,15 @@ namespace Fenratro.Tests
         }
 
         [Fact]
-        public void TheSystemMenusTitleButtonLeavesTheWorldForTheMainMenu()
+        public void TheSystemMenusTitleButtonLeavesTheWorldForTheMainMenuAndANewGameStartsClean()
         {
             using (var folder = new GameFolder())
             {
                 folder.Boot();
                 SaveTests.EnterWorld();
+                MenuTests.JoinTheHerbalist();
+                Game.EntityManager.GetEntity("n_guard").GetComponent<NpcObjectComponent>().Npc.Flag["f_Stolen"] = 1;
+                Game.Blackboard.SetEntry("guard_helped", 1);
 
                 Host.PressKey(KeyCode.Escape);
                 Host.Step(2);
@@ -123,7 +126,16 @@ namespace Fenratro.Tests
 
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is MainMenu, 100));
                 Assert.Contains("UIMainMenu", Host.Screen());
-                Assert.True(Host.Click("NewGame"));
+                var log = GameFolder.CaptureLog(() =>
+                {
+                    Assert.True(Host.Click("NewGame"));
+                    Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
+                });
+
+                Assert.DoesNotContain("重複建立Entity", log);
+                Assert.Equal(new[] { GameConfig.PlayerTag }, Game.Teammates.GetAllEntityId());
+                Assert.Equal(0, Game.EntityManager.GetEntity("n_guard").GetComponent<NpcObjectComponent>().Npc.Flag["f_Stolen"]);
+                Assert.Equal(0, Game.Blackboard.GetEntry<int>("guard_helped"));
             }
         }
 

@@ -30,7 +30,7 @@ namespace Fenratro.FSM.Main
         /// <summary>
         /// Called by the battle machine when its summary is over. A win plays the closing movie or
         /// goes back to exploring; a loss plays the losing movie, or goes back to exploring when
-        /// the battle allows losing, or else ends the game; a draw (an escape) goes back to
+        /// the battle allows losing, or else leaves the world and ends the game; a draw (an escape) goes back to
         /// exploring.
         /// </summary>
         private void OnEndBattle(BattleResult result)
@@ -64,7 +64,8 @@ namespace Fenratro.FSM.Main
                     }
                     else
                     {
-                        SendEvent(MainStateMachine.GAMEOVER);
+                        Game.FSM.QuitGame();
+                        Game.FSM.SendEvent(MainStateMachine.GAMEOVER);
                     }
                     break;
                 default:

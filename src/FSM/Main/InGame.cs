@@ -12,11 +12,16 @@ namespace Fenratro.FSM.Main
         /// <summary>
         /// An NPC model made outside InGame (while loading, in a battle or a performance) starts
         /// with its schedule paused; coming into InGame resumes the shown ones. A companion's talk
-        /// queued outside InGame (at the end of a rest, in a form) plays on coming back.
+        /// queued outside InGame (at the end of a rest, in a form) plays on coming back; the party
+        /// that a load brings back joins without its joining talks.
         /// </summary>
         protected override void OnEnable()
         {
             base.OnEnable();
+            if (fsm.lastEnabledState is Loading)
+            {
+                Game.PlayData.PendingTalkItemId.Clear();
+            }
             if (Game.Teammates != null)
             {
                 new Timer(0.2f, Game.Teammates.StartInteractTalk).Start();

@@ -79,9 +79,8 @@ namespace Fenratro.FSM.Main
             fsm.AddTransition(empty, MainStateMachine.TITLE, mainMenu);
             fsm.AddTransition(empty, MainStateMachine.LOADING, loading);
 
-            // A battle lost for good ends the game: back to the title menu.
-            fsm.AddTransition(battle, MainStateMachine.GAMEOVER, mainMenu);
-            fsm.AddTransition(performance, MainStateMachine.GAMEOVER, mainMenu);
+            // A battle lost for good ends the game: the world is left, then back to the title menu.
+            fsm.AddTransition(empty, MainStateMachine.GAMEOVER, mainMenu);
 
             return fsm;
         }

@@ -272,7 +272,7 @@ namespace Fenratro
             if (screenShot)
                 PlayData.ScreenShotSize = new Vector2(Screen.width, Screen.height);
             await Save(slot, type);
-            Logger.Log("Saved " + GameConfig.GetSaveFilePath(type, slot), Logger.LogLevel.INFO);
+            Logger.Log("Saved " + GameConfig.GetSaveFilePath(type, slot) + ", game time " + PlayData.GameWorldTime.ToString("yyyy-MM-dd HH:mm"), Logger.LogLevel.INFO);
         }
 
         /// <summary>

@@ -100,7 +100,7 @@ namespace Fenratro.UI
 
 		public override void Show()
 		{
-			// Game time is switched off while the menu is open. Nothing here switches it back on.
+			// Game time is switched off while the menu is open; Close switches it back on.
 			Time.Enabled = false;
 			Input.Push(this);
 			base.Show();
@@ -110,6 +110,7 @@ namespace Fenratro.UI
 		{
 			// Pops this menu from the input stack that Show pushed onto.
 			Input.Pop((IControllable)this);
+			Time.Enabled = true;
 			base.Close();
 		}
 

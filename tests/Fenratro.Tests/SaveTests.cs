@@ -35,6 +35,17 @@ namespace Fenratro.Tests
             Host.Step(2);
         }
 
+        /// <summary>Opens the load menu from the world's system menu and clicks the slot.</summary>
+        private static void ClickInTheLoadMenu(string slot)
+        {
+            Host.PressKey(KeyCode.Escape);
+            Host.Step(2);
+            Assert.True(Host.Click("Load"));
+            Host.Step(10);
+            Assert.True(Host.Click(slot));
+            Host.Step(2);
+        }
+
         [Fact]
         public void F5InTheWorldWritesAQuickSaveWhoseHeaderShowsNameLevelAndDays()
         {
@@ -125,6 +136,38 @@ namespace Fenratro.Tests
         }
     
         [Fact]
+        public void LoadingFromTheWorldRestoresTheSavedNpcsAndPartyWithoutTheJoinTalkAndTheClockRunsOn()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                EnterWorld();
+                MenuTests.JoinTheHerbalist();
+                var guard = Game.EntityManager.GetEntity("n_guard").GetComponent<NpcObjectComponent>();
+                guard.Npc.Flag["f_Stolen"] = 1;
+                QuickSave();
+                guard.Npc.Flag["f_Stolen"] = 2;
+
+                ClickInTheLoadMenu("Fast1");
+                var log = GameFolder.CaptureLog(() =>
+                {
+                    Assert.True(Host.Click("buttonConfirm"));
+                    Assert.True(Host.StepUntil(() => Game.FSM.enabledState is Loading, 30));
+                    Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
+                });
+                Host.Step(30);
+
+                Assert.DoesNotContain("重複建立Entity", log);
+                Assert.Equal(1, Game.EntityManager.GetEntity("n_guard").GetComponent<NpcObjectComponent>().Npc.Flag["f_Stolen"]);
+                Assert.True(Game.Teammates.ContainsCharacterId("cp_lin"));
+                Assert.DoesNotContain("UITalk", Host.Screen());
+                var time = Game.Time.CurrentTime;
+                Host.Step(30);
+                Assert.True(Game.Time.CurrentTime > time);
+            }
+        }
+
+        [Fact]
         public void ASaveOfAnotherModIsRefusedWithoutLoading()
         {
             using (var folder = new GameFolder())
@@ -159,12 +202,7 @@ namespace Fenratro.Tests
                 EnterWorld();
                 Game.Save(1, SaveType.Manual).Wait();
                 Assert.True(File.Exists("SaveData/Manual001.save"));
-                Host.PressKey(KeyCode.Escape);
-                Host.Step(2);
-                Assert.True(Host.Click("Load"));
-                Host.Step(10);
-                Assert.True(Host.Click("Manual1"));
-                Host.Step(2);
+                ClickInTheLoadMenu("Manual1");
                 Assert.True(Host.Click("buttonCancel"));
                 Host.Step(2);
 

@@ -32,6 +32,12 @@ namespace Fenratro.UI
                 // The cell chosen for deleting: none until one is selected.
                 Clear(saveLoad, typeof(UISaveLoad).GetField("ChoseDeleteObject", Fields));
             }
+            var save = saveLoad as UISave;
+            if (save != null)
+            {
+                // The lock over the keys: hidden until a save is being written.
+                ((GameObject)typeof(UISave).GetField("Lock", Fields).GetValue(save)).SetActive(false);
+            }
             foreach (var file in form.GetComponentsInChildren<WgSaveLoadFile>(true))
             {
                 Fill(file, saveLoad);
@@ -440,10 +446,26 @@ namespace Fenratro.UI
             field.SetValue(owner, null);
         }
 
+        /// <summary>
+        /// The prefab's click on a slot's delete button, wired to the form's OnClickDelete: kept as a
+        /// reference to the form, which a copy of the slot keeps (a listener added in code is not
+        /// copied with the button).
+        /// </summary>
+        private class DeleteClick : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+        {
+            [SerializeField]
+            internal UISaveLoad form;
+
+            public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)
+            {
+                form.OnClickDelete();
+            }
+        }
+
         private static void Fill(WgSaveLoadFile file, UISaveLoad form)
         {
             // The slot's delete button: its image with an icon, and the click that the form's
-            // OnClickDelete takes.
+            // OnClickDelete takes, which every copy of the slot keeps.
             var delete = file.DestoryButtom;
             if (delete != null && delete.childCount == 0)
             {
@@ -453,9 +475,12 @@ namespace Fenratro.UI
                 icon.AddComponent<Image>();
                 if (form != null)
                 {
-                    delete.gameObject.AddComponent<Button>().onClick.AddListener(form.OnClickDelete);
+                    delete.gameObject.AddComponent<DeleteClick>().form = form;
                 }
             }
+            // The delete button and the highlight show on the selected slot only.
+            delete?.gameObject.SetActive(false);
+            file.hightlight?.gameObject.SetActive(false);
             var icons = typeof(WgSaveLoadFile).GetField("teammateIcons", Fields);
             if (((Image[])icons.GetValue(file)).Length == 0)
             {

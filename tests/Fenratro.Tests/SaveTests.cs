@@ -81,6 +81,8 @@ namespace Fenratro.Tests
                 Assert.True(Host.Click("Save"));
                 Host.Step(GameConfig.SaveFileMaxCount + 5);
                 Assert.Contains("Manual" + GameConfig.SaveFileMaxCount, Host.Screen());
+                // No slot is selected: no delete button shows.
+                Assert.False(Host.Click("DestoryButtom"));
 
                 Assert.True(Host.Click("Manual2"));
                 Assert.True(Host.StepUntil(() => File.Exists("SaveData/Manual002.save"), 30));
@@ -96,6 +98,9 @@ namespace Fenratro.Tests
                 Assert.True(Host.Click("buttonConfirm"));
                 Host.Step(5);
                 Assert.Contains("Second", Game.Platform.GetFileInfo("SaveData/Manual002.save").PlayerName);
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.DoesNotContain("UISave", Host.Screen());
             }
         }
 

@@ -148,6 +148,8 @@ namespace Fenratro.Tests
                 folder.Boot();
                 EnterWorld();
                 MenuTests.JoinTheHerbalist();
+                // Her join talk asks for a save once the world is back (SaveGameAfterOtherStateAction).
+                Assert.True(File.Exists("SaveData/Auto001.save"));
                 var guard = Game.EntityManager.GetEntity("n_guard").GetComponent<NpcObjectComponent>();
                 guard.Npc.Flag["f_Stolen"] = 1;
                 QuickSave();

@@ -13,7 +13,8 @@ namespace Fenratro.FSM.Main
         /// An NPC model made outside InGame (while loading, in a battle or a performance) starts
         /// with its schedule paused; coming into InGame resumes the shown ones. A companion's talk
         /// queued outside InGame (at the end of a rest, in a form) plays on coming back; the party
-        /// that a load brings back joins without its joining talks.
+        /// that a load brings back joins without its joining talks. A save asked for outside
+        /// InGame (SaveGameAfterOtherStateAction) is written on coming back.
         /// </summary>
         protected override void OnEnable()
         {
@@ -21,6 +22,11 @@ namespace Fenratro.FSM.Main
             if (fsm.lastEnabledState is Loading)
             {
                 Game.PlayData.PendingTalkItemId.Clear();
+            }
+            if (Game.PlayData.IsPendingSaveGame)
+            {
+                Game.PlayData.IsPendingSaveGame = false;
+                Game.AutoSave(SaveType.Auto, true, true);
             }
             if (Game.Teammates != null)
             {

@@ -388,12 +388,13 @@ namespace Fenratro
         /// </summary>
         private static SystemSetting LoadSetting()
         {
-            SystemSetting setting;
+            SystemSetting setting = null;
             if (File.Exists(SystemSetting.FileName))
             {
                 setting = JsonConvert.DeserializeObject<SystemSetting>(File.ReadAllText(SystemSetting.FileName));
             }
-            else
+            // An empty file reads as nothing: it is taken as missing.
+            if (setting == null)
             {
                 Logger.Log("No " + SystemSetting.FileName + ", the defaults are written", Logger.LogLevel.INFO);
                 setting = SystemSetting.CreateFile();

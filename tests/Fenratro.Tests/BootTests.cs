@@ -22,6 +22,12 @@ namespace Fenratro.Tests
                 folder.Boot();
 
                 Assert.Equal(35f, Game.Setting.BGMVolume);
+
+                // An empty file is taken as missing: the defaults again.
+                File.WriteAllText(SystemSetting.FileName, "");
+                Host.Reset();
+                folder.Boot();
+                Assert.Equal(80f, Game.Setting.BGMVolume);
             }
         }
 

@@ -45,6 +45,16 @@ namespace Fenratro.Tests
             return controller;
         }
 
+        /// <summary>The bandit battle with that closing movie, won by AI up to its summary, which is confirmed.</summary>
+        private static void WinTheBanditBattleWithTheClosingMovie(string movieId)
+        {
+            var config = Path.Combine("Config", "BattleConfig", "bt_bandit.json");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("\"LuaId\"", "\"AfterMovieId\": \"" + movieId + "\", \"LuaId\""));
+            StartBattle("bt_bandit", true);
+            Assert.True(Host.StepUntil(() => Host.Screen().Contains("UIBattleSummary"), 3000));
+            Host.PressKey(KeyCode.Return);
+        }
+
         private static BattleUnit Unit(BattleController controller, string id) => controller.Unit.Single(u => u.Id == id);
 
         [Fact]
@@ -149,12 +159,7 @@ namespace Fenratro.Tests
             using (var folder = new GameFolder())
             {
                 folder.Boot();
-                var config = Path.Combine("Config", "BattleConfig", "bt_bandit.json");
-                File.WriteAllText(config, File.ReadAllText(config).Replace("\"LuaId\"", "\"AfterMovieId\": \"mv_gate\", \"LuaId\""));
-                StartBattle("bt_bandit", true);
-
-                Assert.True(Host.StepUntil(() => Host.Screen().Contains("UIBattleSummary"), 3000));
-                Host.PressKey(KeyCode.Return);
+                WinTheBanditBattleWithTheClosingMovie("mv_gate");
                 Assert.True(Host.StepUntil(() => Host.Screen().Contains("dialogTxt: Zzz... the gate is shut until dawn..."), 100));
                 Assert.IsType<Performance>(Game.FSM.enabledState);
 
@@ -163,6 +168,20 @@ namespace Fenratro.Tests
                 Host.PressKey(KeyCode.Return);
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 300));
                 Assert.Equal(1, Game.Blackboard.GetEntry<int>("gate_bell"));
+            }
+        }
+
+        [Fact]
+        public void AWonBattleWhoseClosingMovieIsMissingEndsAndTheWorldGoesOn()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                WinTheBanditBattleWithTheClosingMovie("mv_none");
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 100));
+                Host.Step(2);
+                Assert.DoesNotContain("UIMask", Host.Screen());
+                Assert.Same(Game.PlayerFSM, Game.Input.Peek());
             }
         }
 

@@ -291,7 +291,8 @@ namespace Fenratro.FSM.Main
             if (string.IsNullOrEmpty(movieString))
             {
                 Logger.Log($"找不到 Movie {movieId}，直接結束戰鬥 !!");
-                SendEvent("BATTLE_END");
+                UI.Close<UIMask>();
+                ResumeExploration();
                 return;
             }
 

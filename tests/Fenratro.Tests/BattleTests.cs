@@ -218,7 +218,8 @@ namespace Fenratro.Tests
                 Host.Click("NewGame");
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
                 // The README's path: turn left to the bandit, talk, and only rest on the battle
-                // screen until his blows end the fight (bt_bandit: the game goes on after a loss).
+                // screen until his blows end the fight (bt_bandit: the game goes on after a loss,
+                // through his closing movie, which Escape skips).
                 Host.HoldKey(KeyCode.D, true);
                 Host.Step(30);
                 Host.HoldKey(KeyCode.D, false);
@@ -235,7 +236,7 @@ namespace Fenratro.Tests
                 System.Console.SetOut(output);
                 try
                 {
-                    for (int i = 0; i < 20 && !(Game.FSM.enabledState is InGame); i++)
+                    for (int i = 0; i < 20 && !(Game.FSM.enabledState is Performance); i++)
                     {
                         Host.Click("buttonRest");
                         Host.Step(60);
@@ -246,8 +247,12 @@ namespace Fenratro.Tests
                     System.Console.SetOut(console);
                 }
                 Assert.Contains("戰鬥結果 Lose", output.ToString());
+                Assert.True(Host.StepUntil(() => Host.Screen().Contains("dialogTxt: Next time, bring a heavier purse."), 60));
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
                 Assert.True(Game.FSM.enabledState is InGame);
                 Assert.DoesNotContain("UIBattle", Host.Screen());
+                Assert.DoesNotContain("UITalk", Host.Screen());
             }
         }
     }

@@ -446,6 +446,17 @@ namespace Fenratro.FSM.Main
             Game.PlayerFSM.Resume();
         }
 
+        /// <summary>
+        /// Once the movie runs, the Cancel key skips it, as it skips the opening movies (UIMovie).
+        /// </summary>
+        private void Update()
+        {
+            if (isStartMovie && Input.GetKeyDown(Game.Input.GetKeyCode<Controller.KeyboardControl>(Controller.Key.Cancel)))
+            {
+                SkipMovie();
+            }
+        }
+
         [Button]
         public void Test()
         {
@@ -570,6 +581,10 @@ namespace Fenratro.FSM.Main
                     }
                 }
             }
+            // The replayed movie ends: back to the world, and its talk is closed.
+            OnMovieEnd();
+            fsm.SendEvent("PERFORMANCEEND");
+            UI.Close<UITalk>();
         }
 
         private void DoAction(GameAction action, out bool interrupt)

@@ -1,4 +1,5 @@
 using System;
+using Fenratro.Audio;
 using Fenratro.GameInput;
 
 namespace Fenratro.UI
@@ -42,6 +43,10 @@ namespace Fenratro.UI
             {
                 pushed = true;
                 Game.Input?.Push(this);
+                // The title banner stands with the menu (UILoad closes it when a save loads) and
+                // the title music plays.
+                Game.UI.Open<UITitle>();
+                Game.Audio?.Play(GameAudioType.Bgm, GameConfig.BGMPath + GameConfig.TitleBGM);
             }
             EnterState(1);
         }
@@ -58,6 +63,10 @@ namespace Fenratro.UI
 
         private void Click(ButtonType type)
         {
+            if (type == ButtonType.NewGame)
+            {
+                Game.UI.Close<UITitle>();
+            }
             OnButtonClick?.Invoke(type);
         }
     }

@@ -12,12 +12,16 @@ namespace Fenratro.Tests
             using (var folder = new GameFolder())
             {
                 folder.Boot();
-                Host.Step();
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is FSM.Main.MainMenu, 100));
+                var bgm = GameObject.Find("BGM").GetComponent<AudioSource>();
+                // The title plays its music (GameConfig.TitleBGM).
+                Assert.Equal("J2010", bgm.clip.name);
+                Assert.True(bgm.isPlaying);
+                Game.Audio.StopAllBGM();
                 var clip = AudioClip.Create("theme", 44100, 1, 44100, false);
 
                 Game.Audio.Play(GameAudioType.Bgm, clip);
 
-                var bgm = GameObject.Find("BGM").GetComponent<AudioSource>();
                 Assert.Same(clip, bgm.clip);
                 Assert.True(bgm.isPlaying);
                 var mixer = (UnityEngine.Audio.AudioMixer)typeof(AudioController)
@@ -39,7 +43,8 @@ namespace Fenratro.Tests
             using (var folder = new GameFolder())
             {
                 folder.Boot();
-                Host.Step();
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is FSM.Main.MainMenu, 100));
+                Game.Audio.StopAllBGM();
                 var effects = GameObject.Find("SoundEffectAudioSource").GetComponent<AudioSource>();
                 var bgm = GameObject.Find("BGM").GetComponent<AudioSource>();
 

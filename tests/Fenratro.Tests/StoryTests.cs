@@ -126,6 +126,7 @@ namespace Fenratro.Tests
 
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is MainMenu, 100));
                 Assert.Contains("UIMainMenu", Host.Screen());
+                Assert.Contains("UITitle", Host.Screen());
                 var log = GameFolder.CaptureLog(() =>
                 {
                     Assert.True(Host.Click("NewGame"));
@@ -136,6 +137,7 @@ namespace Fenratro.Tests
                 Assert.Equal(new[] { GameConfig.PlayerTag }, Game.Teammates.GetAllEntityId());
                 Assert.Equal(0, Game.EntityManager.GetEntity("n_guard").GetComponent<NpcObjectComponent>().Npc.Flag["f_Stolen"]);
                 Assert.Equal(0, Game.Blackboard.GetEntry<int>("guard_helped"));
+                Assert.DoesNotContain("UITitle", Host.Screen());
             }
         }
 

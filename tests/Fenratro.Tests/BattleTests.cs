@@ -45,6 +45,16 @@ namespace Fenratro.Tests
             return controller;
         }
 
+        /// <summary>The bandit battle with that closing movie, won by AI up to its summary, which is confirmed.</summary>
+        private static void WinTheBanditBattleWithTheClosingMovie(string movieId)
+        {
+            var config = Path.Combine("Config", "BattleConfig", "bt_bandit.json");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("\"LuaId\"", "\"AfterMovieId\": \"" + movieId + "\", \"LuaId\""));
+            StartBattle("bt_bandit", true);
+            Assert.True(Host.StepUntil(() => Host.Screen().Contains("UIBattleSummary"), 3000));
+            Host.PressKey(KeyCode.Return);
+        }
+
         private static BattleUnit Unit(BattleController controller, string id) => controller.Unit.Single(u => u.Id == id);
 
         [Fact]
@@ -149,12 +159,7 @@ namespace Fenratro.Tests
             using (var folder = new GameFolder())
             {
                 folder.Boot();
-                var config = Path.Combine("Config", "BattleConfig", "bt_bandit.json");
-                File.WriteAllText(config, File.ReadAllText(config).Replace("\"LuaId\"", "\"AfterMovieId\": \"mv_gate\", \"LuaId\""));
-                StartBattle("bt_bandit", true);
-
-                Assert.True(Host.StepUntil(() => Host.Screen().Contains("UIBattleSummary"), 3000));
-                Host.PressKey(KeyCode.Return);
+                WinTheBanditBattleWithTheClosingMovie("mv_gate");
                 Assert.True(Host.StepUntil(() => Host.Screen().Contains("dialogTxt: Zzz... the gate is shut until dawn..."), 100));
                 Assert.IsType<Performance>(Game.FSM.enabledState);
 
@@ -163,6 +168,20 @@ namespace Fenratro.Tests
                 Host.PressKey(KeyCode.Return);
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 300));
                 Assert.Equal(1, Game.Blackboard.GetEntry<int>("gate_bell"));
+            }
+        }
+
+        [Fact]
+        public void AWonBattleWhoseClosingMovieIsMissingEndsAndTheWorldGoesOn()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                WinTheBanditBattleWithTheClosingMovie("mv_none");
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 100));
+                Host.Step(2);
+                Assert.DoesNotContain("UIMask", Host.Screen());
+                Assert.Same(Game.PlayerFSM, Game.Input.Peek());
             }
         }
 
@@ -199,7 +218,8 @@ namespace Fenratro.Tests
                 Host.Click("NewGame");
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
                 // The README's path: turn left to the bandit, talk, and only rest on the battle
-                // screen until his blows end the fight (bt_bandit: the game goes on after a loss).
+                // screen until his blows end the fight (bt_bandit: the game goes on after a loss,
+                // through his closing movie, which Escape skips).
                 Host.HoldKey(KeyCode.D, true);
                 Host.Step(30);
                 Host.HoldKey(KeyCode.D, false);
@@ -216,7 +236,7 @@ namespace Fenratro.Tests
                 System.Console.SetOut(output);
                 try
                 {
-                    for (int i = 0; i < 20 && !(Game.FSM.enabledState is InGame); i++)
+                    for (int i = 0; i < 20 && !(Game.FSM.enabledState is Performance); i++)
                     {
                         Host.Click("buttonRest");
                         Host.Step(60);
@@ -227,8 +247,12 @@ namespace Fenratro.Tests
                     System.Console.SetOut(console);
                 }
                 Assert.Contains("戰鬥結果 Lose", output.ToString());
+                Assert.True(Host.StepUntil(() => Host.Screen().Contains("dialogTxt: Next time, bring a heavier purse."), 60));
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
                 Assert.True(Game.FSM.enabledState is InGame);
                 Assert.DoesNotContain("UIBattle", Host.Screen());
+                Assert.DoesNotContain("UITalk", Host.Screen());
             }
         }
     }

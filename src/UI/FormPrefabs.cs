@@ -101,6 +101,68 @@ namespace Fenratro.UI
             {
                 Fill(map);
             }
+            var alchemy = form.GetComponent<UIAlchemy>();
+            if (alchemy != null)
+            {
+                Fill(alchemy);
+            }
+            var talent = form.GetComponent<UITalent>();
+            if (talent != null)
+            {
+                Fill(talent);
+            }
+        }
+
+        /// <summary>The rows of the talent tip: name, points, three conditions, effect.</summary>
+        private const int TalentTipRows = 6;
+
+        /// <summary>
+        /// The talent form: its tree's node (a button with its picture, frame and name label) and
+        /// the rows of its tip, laid out one under another.
+        /// </summary>
+        private static void Fill(UITalent form)
+        {
+            var tree = (WgTalentTree)Get(typeof(UITalent), form, "tree");
+            var node = ((GameObject)Get(typeof(WgTree), tree, "wgNodePrefab")).AddComponent<WgTreeNode>();
+            FillChildren(node);
+            Child(node.transform, "label").gameObject.AddComponent<Text>();
+            var tip = (WgTreeTip)Get(typeof(UITalent), form, "tip");
+            tip.gameObject.AddComponent<VerticalLayoutGroup>();
+            var cells = (List<WgTipCell>)Get(typeof(WgTip), tip, "cells");
+            while (cells.Count < TalentTipRows)
+            {
+                var cell = Child(tip.transform, "cell" + cells.Count).gameObject.AddComponent<WgTipCell>();
+                FillChildren(cell);
+                cells.Add(cell);
+            }
+        }
+
+        /// <summary>
+        /// The alchemy form: its list's formula cell, and the material slots under the material
+        /// page, each a button with its icon and label.
+        /// </summary>
+        private static void Fill(UIAlchemy alchemy)
+        {
+            var scroll = (UILoopScrollRect)Get(typeof(UIAlchemy), alchemy, "formulas");
+            var prefabField = typeof(UILoopScrollRect).GetField("cellPrefab", Fields);
+            var placeholder = (UIScrollCellBase)prefabField.GetValue(scroll);
+            if (placeholder != null)
+            {
+                Object.Destroy(placeholder.gameObject);
+            }
+            var cell = Child(scroll.transform, "cellPrefab").gameObject.AddComponent<WgSmeltCell>();
+            cell.gameObject.SetActive(false);
+            FillChildren(cell);
+            prefabField.SetValue(scroll, cell);
+
+            var page = (GameObject)Get(typeof(UIAlchemy), alchemy, "materialPage");
+            var slots = (List<WgImageButton>)Get(typeof(UIAlchemy), alchemy, "materials");
+            while (slots.Count < UIAlchemy.MaterialSlots)
+            {
+                var slot = Child(page.transform, "Material" + slots.Count).gameObject.AddComponent<WgImageButton>();
+                FillChildren(slot);
+                slots.Add(slot);
+            }
         }
 
         /// <summary>

@@ -105,7 +105,7 @@ namespace Fenratro.Tests
         }
 
         [Fact]
-        public void TheSkillFormOpensTheEquippedBooksTreeAndLearnsANodeOnlyWithItsExperience()
+        public void TheSkillFormOpensTheEquippedBooksTreeAndLearnsANodeOnlyWithItsExperienceAndConditions()
         {
             using (var folder = new GameFolder())
             {
@@ -130,7 +130,15 @@ namespace Fenratro.Tests
                 Host.Step(3);
                 Assert.DoesNotContain("sn_sword_thrust", tree.ClickedNodes);
 
+                // With the experience but Physique 12, it still refuses: its tip shows the bound unmet.
                 tree.CurrentExp = 40;
+                player.Data[CharacterProperty.Physique].Base -= player.Data[CharacterProperty.Physique].Value - 12;
+                Press(thrust);
+                Host.Step(3);
+                Assert.DoesNotContain("sn_sword_thrust", tree.ClickedNodes);
+                Assert.Contains("text_1: Physique\n          text_2: ≧15", Host.Screen());
+
+                player.Data[CharacterProperty.Physique].Base += 3;
                 Press(thrust);
                 Host.Step(3);
                 Assert.Contains("sn_sword_thrust", tree.ClickedNodes);
@@ -231,9 +239,12 @@ namespace Fenratro.Tests
                 int hpStep = Mathf.RoundToInt(player.Data[CharacterProperty.MaxHP].Value * 0.15f);
                 int mpStep = Mathf.RoundToInt(player.Data[CharacterProperty.MaxMP].Value * 0.15f);
 
-                // Nothing in the game names a driver for the rest form: it is opened as its host would.
-                Game.UI.Open<UIRest>();
+                // Lin offers a rest: her talk's second option opens the rest form.
+                Host.PressKey(KeyCode.E);
+                Host.Step(10);
+                Assert.True(Host.Click("Option2"));
                 Host.Step(3);
+                Assert.NotNull(Game.UI.Get<UIRest>());
                 Assert.True(Host.Click("Hour10"));
                 Host.Step(2);
                 Assert.True(Host.Click("buttonConfirm"));
@@ -258,41 +269,151 @@ namespace Fenratro.Tests
                 sword.Durability = sword.MaxDurability - 40;
                 player.Data[CharacterProperty.Money].Base += 100 - player.Data[CharacterProperty.Money].Value;
 
-                // Nothing in the game names a driver for the repair form: it is opened as its host would.
-                Game.UI.Open<UIRepair>();
+                // The smith's first option opens the repair form, which takes the input; Cancel closes it.
+                TalkToTheSmith();
+                Assert.True(Host.Click("Option1"));
                 Host.Step(3);
+                Assert.Contains("label: Repair all", Host.Screen());
                 Assert.True(Host.Click("btnRepairAll"));
                 Host.Step(2);
                 Assert.Equal(sword.MaxDurability, sword.Durability);
                 // fm_repair: the 40 points lost times (level White + 1).
                 Assert.Equal(60, player.Data[CharacterProperty.Money].Value);
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(3);
+                Assert.Null(Game.UI.Get<UIRepair>());
+                Assert.IsType<Fenratro.FSM.Main.InGame>(Game.FSM.enabledState);
             }
+        }
+
+        /// <summary>Talks to the smith, as E does with him in front.</summary>
+        private static void TalkToTheSmith()
+        {
+            Game.UI.Get<UITargetEntity>().ExecuteAction(Game.EntityManager.GetEntity("n_smith"));
+            Host.Step(10);
+            Assert.Contains("dialogTxt: The forge is hot. What will it be?", Host.Screen());
         }
     
         [Fact]
-        public void SmeltingTheIronSwordFormulaTakesTheAutoFilledOreAndGivesTheSword()
+        public void HSmeltsTheIronSwordFromTheTwoOreOnceEverySlotIsFilled()
         {
             using (var folder = new GameFolder())
             {
                 folder.Boot();
                 SaveTests.EnterWorld();
                 var bag = Game.PlayData.PlayerInventory;
-                bag.Add(new InventoryEx { ItemId = "mat_iron_ore" }, 3);
-                int ore = bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count);
-                int swords = bag.FindAll(e => e.ItemId == "wp_iron_sword").Sum(e => e.Count);
+                System.Func<string, int> count = id => bag.FindAll(e => e.ItemId == id).Sum(e => e.Count);
+                int swords = count("wp_iron_sword");
+                Assert.Equal(2, count("mat_iron_ore"));
 
-                // Nothing in the game names a driver for smelting: the controller is called as its host would.
-                var smelt = new SmeltController(Game.Data, bag);
-                smelt.UpdateView();
-                smelt.OnCellClicked(0);
-                Assert.False(smelt.CheckMaterials());
-                smelt.AutoFill();
-                Assert.True(smelt.CheckMaterials());
-                Assert.Equal(ore - 2, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
-                smelt.SmeltFinish();
+                Host.PressKey(KeyCode.H);
+                Host.Step(3);
+                Assert.True(Host.Click("cell0"));
                 Host.Step(2);
-                Assert.Equal(ore - 2, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
-                Assert.Equal(swords + 1, bag.FindAll(e => e.ItemId == "wp_iron_sword").Sum(e => e.Count));
+                Assert.Contains("materialHint: Iron Ore", Host.Screen());
+                // A slot takes one ore; the smelt waits for the other, which auto fill fills.
+                Assert.True(Host.Click("Material0"));
+                Host.Step(2);
+                Assert.True(Host.Click("smelt"));
+                Host.Step(2);
+                Assert.Equal(1, count("mat_iron_ore"));
+                Assert.Equal(swords, count("wp_iron_sword"));
+                Assert.True(Host.Click("autoFill"));
+                Host.Step(2);
+                Assert.True(Host.Click("smelt"));
+                Host.Step(2);
+                Assert.Equal(0, count("mat_iron_ore"));
+                Assert.Equal(swords + 1, count("wp_iron_sword"));
+            }
+        }
+
+        [Fact]
+        public void HelpFromTheSystemMenuShowsItsCatalogueAndATopicsTextAndCancelGoesBack()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(3);
+                Assert.True(Host.Click("Help"));
+                Host.Step(3);
+                // It opens on the first topic, its catalogue unfolded.
+                var screen = Host.Screen();
+                Assert.Contains("Catalog1: Basics", screen);
+                Assert.Contains("Topic102: The menus", screen);
+                Assert.Contains("topicTitle: Moving about", screen);
+
+                Assert.True(Host.Click("Topic102"));
+                Host.Step(2);
+                Assert.Contains("topicContent: The menus\nTab opens the team", Host.Screen());
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.Null(Game.UI.Get<UIHelp>());
+                Assert.NotNull(Game.UI.Get<UISystem>());
+            }
+        }
+
+        [Fact]
+        public void NListsTheHerbFinderWithItsProgressAndReachedOnceTheHerbPatchIsFound()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                Host.PressKey(KeyCode.N);
+                Host.Step(3);
+                Assert.Contains("label: Herb Finder: 0/1", Host.Screen());
+                Assert.True(Host.Click("A_herb_finder"));
+                Host.Step(2);
+                Assert.Contains("description: Find the river herb patch.", Host.Screen());
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(3);
+
+                // The player's body meets the herb patch's trigger box.
+                var box = Game.EntityManager.GetComponent<Fenratro.Features.EventCubeObjectComponent>("ec_herb_patch");
+                box.Object.SendMessage("OnTriggerEnter", Game.PlayerFSM.Player.GetComponent<Collider>());
+                Host.Step(3);
+                Host.PressKey(KeyCode.N);
+                Host.Step(3);
+                Assert.Contains("label: Herb Finder: Reached", Host.Screen());
+            }
+        }
+
+        [Fact]
+        public void JLearnsATalentWithAPointAndRefusesOneWhoseConditionFails()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                var talent = player.TalentData;
+                int qinggong = player.Data[CharacterProperty.Qinggong].Value;
+                Host.PressKey(KeyCode.J);
+                Host.Step(3);
+                Assert.Contains("pointText: 1", Host.Screen());
+
+                // Steady Mind needs Neigong 15: the player's 10 is refused, the point kept.
+                Assert.True(Host.Click("AllAround"));
+                Host.Step(2);
+                Assert.True(Host.Click("1_steady_mind"));
+                Host.Step(2);
+                Assert.DoesNotContain("1_steady_mind", talent.ClickedNodes);
+                Assert.Equal(1, talent.NewPoint);
+                Assert.Contains("text_1: Needs property\n        text_2: Neigong", Host.Screen());
+
+                // Light Body follows the learned Swift Feet: the point buys it, its Qinggong and Speed.
+                Assert.True(Host.Click("Fast"));
+                Host.Step(2);
+                Assert.True(Host.Click("0_light_body"));
+                Host.Step(2);
+                Assert.Contains("0_light_body", talent.ClickedNodes);
+                Assert.Equal(0, talent.NewPoint);
+                Assert.Contains("pointText: 0", Host.Screen());
+                Assert.Equal(qinggong + 3, player.Data[CharacterProperty.Qinggong].Value);
+                Assert.Equal(25, talent.Values[TalentProperty.Speed]);
+                Assert.Equal(25f / talent.Max, GameObject.Find("radar").GetComponent<Hexagonal>().value[(int)TalentProperty.Speed], 3);
             }
         }
 
@@ -337,8 +458,9 @@ namespace Fenratro.Tests
                 int ore = bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count);
                 player.Data[CharacterProperty.Money].Base += 100 - player.Data[CharacterProperty.Money].Value;
 
-                // Nothing in the game names a driver for the decompose form: it is opened as its host would.
-                Game.UI.Open<UIDecompose>();
+                // The smith's second option opens the decompose form.
+                TalkToTheSmith();
+                Assert.True(Host.Click("Option2"));
                 Host.Step(3);
                 // The list names its cells by index.
                 Assert.True(Host.Click("0"));
@@ -353,7 +475,7 @@ namespace Fenratro.Tests
         }
 
         /// <summary>Talks to the herbalist in front of the player until she has joined and the world goes on.</summary>
-        private static void JoinTheHerbalist()
+        internal static void JoinTheHerbalist()
         {
             Host.PressKey(KeyCode.E);
             Host.Step(10);
@@ -385,7 +507,7 @@ namespace Fenratro.Tests
                 Assert.True(Host.Click("Tab2"));
                 Host.Step(3);
                 // Unsorted, cell 0 is the battle-only pill: a click asks nothing.
-                Assert.Equal(new[] { "med_pill", "food_bun" }, bag.Select(e => e.ItemId));
+                Assert.Equal(new[] { "med_pill", "food_bun", "mat_iron_ore" }, bag.Select(e => e.ItemId));
                 Assert.True(Host.Click("cell0"));
                 Host.Step(3);
                 Assert.DoesNotContain("UIDialog", Host.Screen());
@@ -393,10 +515,28 @@ namespace Fenratro.Tests
                 // Y (R) orders the bag and the shown tab by id.
                 Host.PressKey(KeyCode.R);
                 Host.Step(3);
-                Assert.Equal(new[] { "food_bun", "med_pill" }, bag.Select(e => e.ItemId));
+                Assert.Equal(new[] { "food_bun", "mat_iron_ore", "med_pill" }, bag.Select(e => e.ItemId));
                 Assert.True(Host.Click("cell0"));
                 Host.Step(3);
                 Assert.Contains("UIDialog", Host.Screen());
+            }
+        }
+
+        [Fact]
+        public void AClickOnOreInTheBagLeavesIt()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var bag = Game.PlayData.PlayerInventory;
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                Assert.True(Host.Click("Tab3"));
+                Host.Step(3);
+                Assert.True(Host.Click("cell0"));
+                Host.Step(3);
+                Assert.Equal(2, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
             }
         }
 
@@ -490,6 +630,43 @@ namespace Fenratro.Tests
                 Assert.Equal("wp_iron_sword", lin.Equip[EquipType.MajorWeapon]?.ItemId);
                 Assert.Equal(linAtk + 5, lin.Data[CharacterProperty.ATK].Value);
                 Assert.Equal(playerAtk, player.Data[CharacterProperty.ATK].Value);
+            }
+        }
+
+        [Fact]
+        public void TheTeamFormTakesThePlayersTitleOffOnCancelAndWearsItOnConfirmAndATeammateMayHaveNone()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var player = Game.PlayData.Player;
+                int moral = player.Data[CharacterProperty.Moral].Value;
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                Assert.Contains("nicknameName: Wanderer", Host.Screen());
+
+                // Escape is Cancel for the selected title (no title left, and no script for it).
+                Select(GameObject.Find("nickname"));
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.Null(player.Nickname);
+                Assert.Equal(moral - 1, player.Data[CharacterProperty.Moral].Value);
+
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+                Assert.True(Host.Click("nickname"));
+                Host.Step(2);
+                Assert.Contains("nicknameName: Wanderer", Host.Screen());
+                Assert.Equal(moral, player.Data[CharacterProperty.Moral].Value);
+
+                // A teammate whose title the flow changes to an unknown one, or to none, is left without one.
+                new Fenratro.Flow.TeammateAction { NpcId = "n_lin", method = Fenratro.Flow.SetFlagAction.Method.Add }.GetValue();
+                foreach (var title in new[] { "nk_wanderer", "nk_unknown", "nk_wanderer", string.Empty })
+                {
+                    new Fenratro.Flow.SetNpcNicknameAction { npcId = "n_lin", nicknameId = title }.GetValue();
+                }
+                Assert.Null(Game.EntityManager.GetComponent<CharacterData>("n_lin").Character.Nickname);
             }
         }
 
@@ -616,7 +793,7 @@ namespace Fenratro.Tests
         }
 
         [Fact]
-        public void TheExperienceShareSliderStepsDownForThePlayerAndIsHiddenForATeammate()
+        public void TheExperienceShareSliderStepsDownAndUpForThePlayerAndIsHiddenForATeammate()
         {
             using (var folder = new GameFolder())
             {
@@ -632,6 +809,10 @@ namespace Fenratro.Tests
                 Host.Step(5);
                 Assert.Equal(0.25f, Game.PlayData.SkillExpDistributionRate);
                 Assert.Contains("subTitle: Low", Host.Screen());
+                // Up (W) steps it back.
+                Host.PressKey(KeyCode.W);
+                Host.Step(5);
+                Assert.Equal(0.5f, Game.PlayData.SkillExpDistributionRate);
 
                 // A teammate's page hides it: the share is the player's alone.
                 new Fenratro.Flow.TeammateAction { NpcId = "n_lin", method = Fenratro.Flow.SetFlagAction.Method.Add }.GetValue();
@@ -646,7 +827,7 @@ namespace Fenratro.Tests
         }
 
         [Fact]
-        public void TheScreenPanelsQualitySliderPicksTheFantasticPresetAndSaveWritesIt()
+        public void TheScreenPanelsQualitySliderPicksTheFantasticPresetAndSaveAppliesAndWritesIt()
         {
             using (var folder = new GameFolder())
             {
@@ -670,6 +851,12 @@ namespace Fenratro.Tests
                 Host.Step(2);
                 Assert.Equal(GraphicsSetting.Fantastic, Game.Setting.Graphics);
                 Assert.Equal(5, QualitySettings.GetQualityLevel());
+                // The preset reaches the engine: its shadows, vsync and anti-aliasing.
+                Assert.Equal(ShadowQuality.HardOnly, QualitySettings.shadows);
+                Assert.Equal(200f, QualitySettings.shadowDistance);
+                Assert.Equal(1, QualitySettings.vSyncCount);
+                Assert.Equal(UnityEngine.Rendering.PostProcessing.PostProcessLayer.Antialiasing.SubpixelMorphologicalAntialiasing,
+                    Camera.main.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>().antialiasingMode);
                 Assert.Contains("\"QualityLevel\":5", System.IO.File.ReadAllText("System.setting"));
             }
         }

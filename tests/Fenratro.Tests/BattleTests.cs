@@ -238,9 +238,10 @@ namespace Fenratro.Tests
                 Assert.Equal(linExp + 12, lin.Exp);
                 var hp = player.HP;
                 Assert.True(hp < player.MaxHP);
-                // The rows slide in and the experience bar runs up from 0.
+                // The rows slide in and the experience bar runs up from 0; the bandit's ore drops.
                 Host.Step(150);
                 Assert.Matches("textValue: [1-9][0-9]*/56", Host.Screen());
+                Assert.Contains("label: Iron Ore", Host.Screen());
                 Host.PressKey(KeyCode.Return);
 
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 100));

@@ -189,7 +189,9 @@ namespace Fenratro.Data
             SetPlayer(entity, new CharacterData(character));
 
             var body = new GameObject(GameConfig.PlayerTag) { tag = GameConfig.PlayerTag };
-            body.AddComponent<CapsuleCollider>();
+            // The capsule stands on the body's origin, the feet, as a character's does.
+            var capsule = body.AddComponent<CapsuleCollider>();
+            capsule.center = Vector3.up * capsule.height * 0.5f;
             body.AddComponent<Rigidbody>();
             body.AddComponent<WaterRipple>();
             body.transform.position = PlayerPostioion;

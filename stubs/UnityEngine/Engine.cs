@@ -480,6 +480,7 @@ namespace UnityEngine
                 Call(mb, "Start");
             }
             Each("FixedUpdate");
+            Physics.Simulate();
             Physics.SendTriggerMessages();
             Each("Update");
             RunInvokes();

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: physics keeps the colliders and bodies the code sets; queries answer
-// from the active colliders' world bounds; nothing is simulated. Trigger messages follow the bounds
-// that meet or part each frame.
+// from the active colliders' world bounds. In the fixed step a free body moves by its velocity, falls
+// with gravity and comes to rest on the collider below it; nothing else is simulated. Trigger messages
+// follow the bounds that meet or part each frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +13,7 @@ namespace UnityEngine
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
     [Flags]
-    public enum RigidbodyConstraints { None = 0, FreezeRotation = 112, FreezeAll = 126 }
+    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotation = 112, FreezeAll = 126 }
 
     public enum PhysicMaterialCombine { Average, Minimum, Multiply, Maximum }
 
@@ -112,7 +113,7 @@ namespace UnityEngine
         public override Bounds bounds => sharedMesh == null ? base.bounds : WorldBounds(sharedMesh.bounds.center, sharedMesh.bounds.size);
     }
 
-    /// <summary>Keeps what the code sets; AddForce changes the velocity at once (mass 1), and nothing moves by itself.</summary>
+    /// <summary>Keeps what the code sets; AddForce changes the velocity at once (mass 1); the fixed step moves a free body.</summary>
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
@@ -132,6 +133,38 @@ namespace UnityEngine
         {
             if (isKinematic) return;
             velocity += mode == ForceMode.Force || mode == ForceMode.Acceleration ? force * Time.fixedDeltaTime : force;
+        }
+
+        /// <summary>
+        /// One fixed step of a body that is not kinematic: gravity when useGravity, then it moves by its velocity
+        /// on the axes not frozen. Going down, its solid colliders come to rest on the highest top, under its
+        /// position, of a solid collider that their bottom was on or above (by the engine's contact offset,
+        /// 0.01), and it stops falling.
+        /// </summary>
+        internal void Step(float dt)
+        {
+            if (isKinematic) return;
+            if (useGravity) velocity += Physics.gravity * dt;
+            var move = velocity * dt;
+            for (int axis = 0; axis < 3; axis++)
+                if (((int)constraints & (2 << axis)) != 0) move[axis] = 0f;
+            if (move == Vector3.zero) return;
+            var own = GetComponentsInChildren<Collider>().Where(c => c.enabled && !c.isTrigger).ToArray();
+            float Bottom() => own.Length == 0 ? position.y : own.Min(c => c.bounds.min.y);
+            float before = Bottom();
+            position += move;
+            if (move.y >= 0f) return;
+            float bottom = Bottom(), top = float.NegativeInfinity;
+            var p = position;
+            foreach (var c in Physics.Solids())
+            {
+                var b = c.bounds;
+                if (!own.Contains(c) && p.x >= b.min.x && p.x <= b.max.x && p.z >= b.min.z && p.z <= b.max.z
+                    && b.max.y >= bottom && b.max.y <= before + 0.01f) top = Mathf.Max(top, b.max.y);
+            }
+            if (float.IsNegativeInfinity(top)) return;
+            position += Vector3.up * (top - bottom);
+            velocity = new Vector3(velocity.x, 0f, velocity.z);
         }
     }
 
@@ -221,6 +254,15 @@ namespace UnityEngine
                 foreach (var c in go.GetComponents<Collider>())
                     if (c.enabled && !(c.isTrigger && query == QueryTriggerInteraction.Ignore)) yield return c;
             }
+        }
+
+        internal static IEnumerable<Collider> Solids() => Colliders(~0, QueryTriggerInteraction.Ignore);
+
+        /// <summary>The fixed step of the bodies on active objects.</summary>
+        internal static void Simulate()
+        {
+            foreach (var go in Engine.AllObjects().Where(g => g.activeInHierarchy))
+                foreach (var body in go.GetComponents<Rigidbody>()) body.Step(Time.fixedDeltaTime);
         }
 
         private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();

@@ -198,12 +198,10 @@ namespace Fenratro.Tests
                 Host.StepUntil(() => Game.FSM.enabledState is MainMenu, 100);
                 Host.Click("NewGame");
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
-                // The README's path: turn left to the bandit, talk, and only rest on the battle
-                // screen until his blows end the fight (bt_bandit: the game goes on after a loss).
-                Host.HoldKey(KeyCode.D, true);
-                Host.Step(30);
-                Host.HoldKey(KeyCode.D, false);
-                Host.Step(20);
+                // The README's path: talk to the bandit, the nearest in sight at the start, and only
+                // rest on the battle screen until his blows end the fight (bt_bandit: the game goes
+                // on after a loss).
+                Host.Step(50);
                 Assert.Contains("River Bandit", Host.Screen());
                 Host.PressKey(KeyCode.E);
                 Host.Step(10);

@@ -352,9 +352,14 @@ namespace Fenratro.Tests
             }
         }
 
-        /// <summary>Talks to the herbalist in front of the player until she has joined and the world goes on.</summary>
+        /// <summary>Steps up to the herbalist in front of the player and talks to her until she has joined and the world goes on.</summary>
         private static void JoinTheHerbalist()
         {
+            Host.HoldKey(KeyCode.W, true);
+            Host.Step(2);
+            Host.HoldKey(KeyCode.W, false);
+            Assert.True(Host.StepUntil(() => Game.PlayerFSM.enabledState is FSM.Player.Idle, 60));
+            Host.Step(10);
             Host.PressKey(KeyCode.E);
             Host.Step(10);
             Host.PressKey(KeyCode.Return);

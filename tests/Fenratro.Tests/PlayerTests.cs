@@ -47,6 +47,7 @@ namespace Fenratro.Tests
                 var fsm = Game.PlayerFSM;
                 var body = fsm.Player.GetComponent<Rigidbody>();
                 Assert.IsType<Idle>(fsm.enabledState);
+                var start = body.position;
 
                 Host.HoldKey(KeyCode.W, true);
                 Host.Step(10);
@@ -55,12 +56,16 @@ namespace Fenratro.Tests
 
                 Host.HoldKey(KeyCode.W, false);
                 Assert.True(Host.StepUntil(() => fsm.enabledState is Idle, 90));
+                // W walks away from the camera, which looks the way the player faced at the start.
+                Assert.True(Vector3.Dot(body.position - start, Vector3.forward) > 1f);
+                Assert.Equal(start.y, body.position.y, 3);
 
                 var states = new HashSet<System.Type>();
                 Host.PressKey(KeyCode.Space);
                 Host.StepUntil(() => { states.Add(fsm.enabledState.GetType()); return states.Count > 1 && fsm.enabledState is Idle; }, 120);
                 Assert.Superset(new HashSet<System.Type> { typeof(BeginJump), typeof(Jump), typeof(Fall), typeof(Falled), typeof(Idle) }, states);
                 Assert.IsType<Idle>(fsm.enabledState);
+                Assert.Equal(start.y, body.position.y, 3);
             }
         }
 

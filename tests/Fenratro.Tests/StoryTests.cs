@@ -168,7 +168,7 @@ namespace Fenratro.Tests
                 var copy = new GameObject("Copy").AddComponent<TESTSCENE_CopyRotation>();
                 copy.CopyFrom = orbiter.transform;
                 var target = new GameObject("Target");
-                target.AddComponent<Rigidbody>();
+                target.AddComponent<Rigidbody>().useGravity = false;
                 target.transform.position = new Vector3(100f, 0f, 0f);
                 var followerObject = new GameObject("Follower");
                 followerObject.SetActive(false);

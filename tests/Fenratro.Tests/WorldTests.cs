@@ -114,8 +114,9 @@ namespace Fenratro.Tests
                 Assert.Equal(1, schedule.NextIndex);
                 Assert.True(Host.StepUntil(() => schedule.NextIndex == 2, 300));
 
-                // The player (and the camera behind it) looks away: a timetable move in sight is held back.
-                Game.PlayerFSM.Player.transform.forward = Vector3.back;
+                // The player (and the camera behind him) stands at the far corner of the village, over 40
+                // units away: a timetable move in sight would be held back.
+                Game.PlayerFSM.Player.transform.position = new Vector3(-34f, 150.119f, -1349f);
                 Game.Time.SetTime(new DateTime(2018, 7, 10, 19, 59, 50));
                 Host.Step(30);
                 var npc = guard.GetComponent<NpcObjectComponent>();

@@ -973,11 +973,12 @@ namespace Fenratro.FSM.Player
             float clampJumpForce = (1 + (((currentMoveSpeed / forward1stSpeedMax) - 1) * verticalJumpForce) * qinggongAddPlus);
 
             // The whole current velocity, including any vertical part, is scaled here. The
-            // vertical part is then overwritten by the jump impulse.
+            // vertical part is then replaced by the jump force, applied in the jump mode.
             Vector3 velocity = target.velocity;
             velocity *= horizontalJumpForce * qinggongAddPlus;
-            velocity.y = jumpForce * clampJumpForce;
+            velocity.y = 0f;
             target.velocity = velocity;
+            target.AddForce(Vector3.up * jumpForce * clampJumpForce, jumpForceMode);
 
             SendEvent(JUMP);
         }

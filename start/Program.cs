@@ -1,12 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// dotnet run --project start -- [game folder, default game] [--frames N]
+/// dotnet run --project start -- [game folder, default game] [--frames N] [--add Component]...
+/// --add puts that component on the root object before the boot, as the scene would.
 /// Reads one command a line from standard input: key &lt;KeyCode&gt;, hold &lt;KeyCode&gt; &lt;frames&gt;,
-/// click &lt;object name&gt;, wait &lt;frames&gt;, screen, quit. When the input ends the frames go on until the game quits or
-/// the frame limit is reached.
+/// click &lt;object name or OnGUI label&gt;, point &lt;object name&gt; [x z], wait &lt;frames&gt;, screen, quit. When the
+/// input ends the frames go on until the game quits or the frame limit is reached.
 /// </summary>
 public static class Program
 {
@@ -16,14 +19,18 @@ public static class Program
     public static int Main(string[] args)
     {
         string folder = "game";
+        var root = new List<Type>();
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--frames") limit = int.Parse(args[++i]);
+            else if (args[i] == "--add") root.Add(ComponentType(args[++i]));
             else folder = args[i];
         }
         Directory.SetCurrentDirectory(folder);
         Host.Reset();
-        new GameObject("Game").AddComponent<Fenratro.Game>();
+        var game = new GameObject("Game");
+        foreach (var type in root) game.AddComponent(type);
+        game.AddComponent<Fenratro.Game>();
 
         string line;
         while (Running() && (line = Console.ReadLine()) != null)
@@ -48,6 +55,19 @@ public static class Program
                     if (!Host.Click(arg)) Console.WriteLine("> nothing to click named " + arg);
                     Step(1);
                     break;
+                case "point":
+                    var point = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    var ground = Vector2.zero;
+                    int named = point.Length;
+                    if (point.Length >= 3 && float.TryParse(point[point.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                        && float.TryParse(point[point.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float z))
+                    {
+                        ground = new Vector2(x, z);
+                        named -= 2;
+                    }
+                    if (!Host.PointAt(string.Join(" ", point, 0, named), ground)) Console.WriteLine("> nothing to point at named " + arg);
+                    Step(1);
+                    break;
                 case "wait":
                     Step(int.Parse(arg));
                     break;
@@ -67,6 +87,14 @@ public static class Program
         while (Running()) Step(1);
         Console.WriteLine("> stopped after " + frame + " frames" + (Application.isQuitting ? " (quit)" : " (frame limit)"));
         return 0;
+    }
+
+    /// <summary>The game's component type of that name (or full name).</summary>
+    private static Type ComponentType(string name)
+    {
+        foreach (var type in typeof(Fenratro.Game).Assembly.GetTypes())
+            if ((type.Name == name || type.FullName == name) && typeof(Component).IsAssignableFrom(type)) return type;
+        throw new ArgumentException("no component named " + name);
     }
 
     private static bool Running() => !Application.isQuitting && frame < limit;

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's audio: sources and mixers remember what the code sets; nothing is heard.
+// Stand-in for the Unity engine's audio: sources and mixers remember what the code sets; a clip that does not loop
+// plays for its length; nothing is heard.
 using System.Collections.Generic;
 using UnityEngine.Audio;
 
@@ -25,15 +26,24 @@ namespace UnityEngine
         public float spatialBlend { get; set; }
         public float maxDistance { get; set; } = 500f;
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public bool isPlaying { get; private set; }
+        private bool playing;
+        private float startedAt;
+
+        /// <summary>Playing from Play until Stop or Pause, and, unless it loops, until the clip's length has passed.</summary>
+        public bool isPlaying => playing && (loop || Time.time - startedAt < clip.length);
 
         /// <summary>The clips given to PlayOneShot, in order.</summary>
         public List<AudioClip> OneShots { get; } = new List<AudioClip>();
 
-        public void Play() => isPlaying = clip != null;
+        public void Play()
+        {
+            playing = clip != null;
+            startedAt = Time.time;
+        }
+
         public void PlayDelayed(float delay) => Play();
-        public void Stop() => isPlaying = false;
-        public void Pause() => isPlaying = false;
+        public void Stop() => playing = false;
+        public void Pause() => playing = false;
         public void PlayOneShot(AudioClip clip) => OneShots.Add(clip);
         public void PlayOneShot(AudioClip clip, float volumeScale) => OneShots.Add(clip);
     }

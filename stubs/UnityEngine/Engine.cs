@@ -488,6 +488,7 @@ namespace UnityEngine
             foreach (var wait in waits.ToArray()) if (wait()) waits.Remove(wait);
             Context.Drain();
             Each("LateUpdate");
+            GUI.Pass(() => Each("OnGUI"));
 
             RunCoroutines(true);
             var actions = endOfFrame.ToArray();

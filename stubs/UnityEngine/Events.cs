@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: UnityEvent and UnityAction, listeners added in code.
+// Stand-in for the Unity engine: UnityEvent and UnityAction, listeners added in code; a listener that throws is
+// logged and the others still run, as in the engine.
 using System;
 using System.Collections.Generic;
 
@@ -14,6 +15,22 @@ namespace UnityEngine.Events
         protected readonly List<Delegate> listeners = new List<Delegate>();
 
         public void RemoveAllListeners() => listeners.Clear();
+
+        /// <summary>Calls each listener; an exception is logged and the next listener goes on.</summary>
+        protected void Each<T>(Action<T> call) where T : Delegate
+        {
+            foreach (var listener in listeners.ToArray())
+            {
+                try
+                {
+                    call((T)listener);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
     }
 
     [Serializable]
@@ -21,10 +38,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void Invoke()
-        {
-            foreach (var listener in listeners.ToArray()) ((UnityAction)listener)();
-        }
+        public void Invoke() => Each<UnityAction>(listener => listener());
     }
 
     [Serializable]
@@ -32,10 +46,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public void Invoke(T0 arg0)
-        {
-            foreach (var listener in listeners.ToArray()) ((UnityAction<T0>)listener)(arg0);
-        }
+        public void Invoke(T0 arg0) => Each<UnityAction<T0>>(listener => listener(arg0));
     }
 
     [Serializable]
@@ -43,9 +54,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => listeners.Remove(call);
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (var listener in listeners.ToArray()) ((UnityAction<T0, T1>)listener)(arg0, arg1);
-        }
+        public void Invoke(T0 arg0, T1 arg1) => Each<UnityAction<T0, T1>>(listener => listener(arg0, arg1));
     }
 }

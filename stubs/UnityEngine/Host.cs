@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: the host's side, used by start/ and the tests only:
-// step frames, feed keys, axes and clicks, and print "the screen" (the active objects under the UI canvases).
+// step frames, feed keys, axes, the mouse and clicks, and print "the screen" (the active objects under the UI
+// canvases, then the controls of the last OnGUI pass).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -19,6 +21,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Random.Reset();
+            GUI.Reset();
             SceneManagement.SceneManager.Reset();
             Application.isQuitting = false;
             Debug.ErrorCount = 0;
@@ -42,28 +45,65 @@ namespace UnityEngine
 
         public static void SetAxis(string name, float value) => Input.SetAxis(name, value);
 
-        public static void SetMousePosition(Vector3 position) => Input.mousePosition = position;
+        /// <summary>The mouse moves there (pixels from the bottom left); the next frame's mouse axes answer the move.</summary>
+        public static void SetMousePosition(Vector3 position) => Input.MoveMouse(position);
 
-        /// <summary>Clicks the active object of that name as the event system would; false when there is none to click.</summary>
+        /// <summary>
+        /// Moves the mouse over the active object of that name as the main camera sees it, the world point moved by
+        /// the ground offset (x, z); a UI object is where it stands on the screen. False when there is none.
+        /// </summary>
+        public static bool PointAt(string objectName, Vector2 groundOffset = default(Vector2))
+        {
+            var go = Engine.AllObjects().FirstOrDefault(g => g.name == objectName && g.activeInHierarchy);
+            if (go == null || (!(go.transform is RectTransform) && Camera.main == null)) return false;
+            SetMousePosition(go.transform is RectTransform ? go.transform.position
+                : Camera.main.WorldToScreenPoint(go.transform.position + new Vector3(groundOffset.x, 0f, groundOffset.y)));
+            return true;
+        }
+
+        /// <summary>
+        /// Clicks as the event system would: the OnGUI button or toggle of that label (drawn over everything), else
+        /// the first active object of that name with a click handler in the form drawn last, on top, else anywhere;
+        /// false when there is none.
+        /// </summary>
         public static bool Click(string objectName)
         {
-            foreach (var go in Engine.AllObjects().Where(g => g.name == objectName && g.activeInHierarchy))
-            {
-                var handlers = go.GetComponents<IPointerClickHandler>();
-                if (handlers.Length == 0) continue;
-                foreach (var handler in handlers) handler.OnPointerClick(new PointerEventData { pointerPress = go });
-                return true;
-            }
-            return false;
+            if (GUI.Click(objectName)) return true;
+            bool Clickable(GameObject g) => g.name == objectName && g.activeInHierarchy && g.GetComponents<IPointerClickHandler>().Length > 0;
+            var roots = Canvases().ToList();
+            var drawn = Drawn().ToList();
+            GameObject Form(GameObject g) => g.transform.parent == null || roots.Contains(g.transform.parent.gameObject) ? g : Form(g.transform.parent.gameObject);
+            var go = drawn.Where(Clickable).GroupBy(Form).OrderBy(form => drawn.IndexOf(form.Key)).LastOrDefault()?.First()
+                ?? Engine.AllObjects().FirstOrDefault(Clickable);
+            if (go == null) return false;
+            foreach (var handler in go.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(new PointerEventData { pointerPress = go });
+            return true;
         }
 
         public static string Screen()
         {
             var sb = new StringBuilder();
-            foreach (var canvas in Engine.AllObjects().Where(g => g.activeInHierarchy && g.GetComponent<Canvas>() != null
-                && (g.transform.parent == null || g.transform.parent.gameObject.GetComponentInParent<Canvas>() == null)))
-                Print(canvas, 0, sb);
-            return sb.ToString();
+            foreach (var canvas in Canvases()) Print(canvas, 0, sb);
+            return sb.Append(GUI.Screen()).ToString();
+        }
+
+        /// <summary>The active root canvases, in the order they are drawn (by sorting order).</summary>
+        private static IEnumerable<GameObject> Canvases() => Engine.AllObjects().Where(g => g.activeInHierarchy && g.GetComponent<Canvas>() != null
+            && (g.transform.parent == null || g.transform.parent.gameObject.GetComponentInParent<Canvas>() == null))
+            .OrderBy(g => g.GetComponent<Canvas>().sortingOrder);
+
+        /// <summary>The active objects under the root canvases in the order they are drawn: a later one is on top.</summary>
+        private static IEnumerable<GameObject> Drawn()
+        {
+            var list = new List<GameObject>();
+            void Walk(GameObject go)
+            {
+                if (!go.activeInHierarchy) return;
+                list.Add(go);
+                foreach (Transform child in go.transform) Walk(child.gameObject);
+            }
+            foreach (var canvas in Canvases()) Walk(canvas);
+            return list;
         }
 
         private static void Print(GameObject go, int depth, StringBuilder sb)

@@ -34,6 +34,7 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> queuedRelease = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> releaseNext = new HashSet<KeyCode>();
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        private static Vector3 mouseMoved, mouseDelta;
 
         public static Vector3 mousePosition { get; internal set; }
         public static Vector2 mouseScrollDelta { get; internal set; }
@@ -46,7 +47,9 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
+        /// <summary>The axis as the host set it; "Mouse X" and "Mouse Y" add the mouse's move into this frame (0.1 a pixel).</summary>
+        public static float GetAxis(string axisName) => (axes.TryGetValue(axisName, out var v) ? v : 0f)
+            + (axisName == "Mouse X" ? mouseDelta.x * 0.1f : axisName == "Mouse Y" ? mouseDelta.y * 0.1f : 0f);
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         public static string[] GetJoystickNames() => new string[0];
 
@@ -61,10 +64,19 @@ namespace UnityEngine
 
         internal static void SetAxis(string name, float value) => axes[name] = value;
 
+        /// <summary>The mouse moves there now; the next frame's mouse axes answer the move.</summary>
+        internal static void MoveMouse(Vector3 position)
+        {
+            mouseMoved += position - mousePosition;
+            mousePosition = position;
+        }
+
         internal static void BeginFrame()
         {
             down.Clear();
             up.Clear();
+            mouseDelta = mouseMoved;
+            mouseMoved = Vector3.zero;
             foreach (var key in releaseNext.Concat(queuedRelease)) if (held.Remove(key)) up.Add(key);
             releaseNext.Clear();
             queuedRelease.Clear();
@@ -77,13 +89,14 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             mouseScrollDelta = Vector2.zero;
+            mouseDelta = Vector3.zero;
         }
 
         internal static void Reset()
         {
             foreach (var set in new[] { held, down, up, queuedPress, queuedHold, queuedRelease, releaseNext }) set.Clear();
             axes.Clear();
-            mousePosition = Vector3.zero;
+            mousePosition = mouseMoved = mouseDelta = Vector3.zero;
             Cursor.visible = true;
             Cursor.lockState = CursorLockMode.None;
         }

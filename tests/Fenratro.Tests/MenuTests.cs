@@ -716,6 +716,12 @@ namespace Fenratro.Tests
                 Assert.True(Vector3.Distance(gate.Position + Vector3.up, Game.PlayerFSM.Player.transform.position) < 0.01f);
                 Assert.Null(Game.UI.Get<UIQuestMap>());
                 Assert.Null(Game.UI.Get<UIMain>());
+                // Put one unit up, he falls onto the ground at the gate and stands: the map opens again.
+                Assert.True(Host.StepUntil(() => Game.PlayerFSM.enabledState is FSM.Player.Idle, 90));
+                Assert.True(Vector3.Distance(gate.Position, Game.PlayerFSM.Player.transform.position) < 0.01f);
+                Host.PressKey(KeyCode.M);
+                Host.Step(3);
+                Assert.NotNull(Game.UI.Get<UIQuestMap>());
             }
         }
 

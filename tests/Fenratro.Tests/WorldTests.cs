@@ -32,7 +32,7 @@ namespace Fenratro.Tests
                 Assert.NotNull(Game.EntityManager.GetPlayerEntity().GetComponent<AvatarComponent>());
                 Assert.Equal(new[] { "n_bandit", "n_guard", "n_lin" },
                     Game.EntityManager.GetComponents<NpcObjectComponent>(EntityType.NPC).Select(n => n.Npc.Id).OrderBy(i => i));
-                Assert.Single(Game.EntityManager.GetEntities(EntityType.EVENT_CUBE));
+                Assert.Equal(Game.Data.Get<Data.EventCubeItem>().Count, Game.EntityManager.GetEntities(EntityType.EVENT_CUBE).Count());
                 Assert.NotEqual(Vector3.zero, Shown("n_lin"));
                 Assert.True(Physics.Raycast(Game.PlayerFSM.Player.transform.position + Vector3.up, Vector3.down, 1.5f, LayerMask.GetMask("Ground")));
                 Assert.Equal(GameConfig.DefaultWorldTime.Date, Game.Time.CurrentTime.Date);

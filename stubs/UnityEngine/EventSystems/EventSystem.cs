@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's event system: UI behaviours, the selected object and pointer clicks
 // (the host clicks as the event system would).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
@@ -31,16 +32,20 @@ namespace UnityEngine.EventSystems
             try
             {
                 if (currentSelectedGameObject != null)
-                    foreach (var h in currentSelectedGameObject.GetComponents<IDeselectHandler>()) h.OnDeselect(new BaseEventData(this));
+                    foreach (var h in Handlers<IDeselectHandler>(currentSelectedGameObject)) h.OnDeselect(new BaseEventData(this));
                 currentSelectedGameObject = selected;
                 if (selected != null)
-                    foreach (var h in selected.GetComponents<ISelectHandler>()) h.OnSelect(new BaseEventData(this));
+                    foreach (var h in Handlers<ISelectHandler>(selected)) h.OnSelect(new BaseEventData(this));
             }
             finally
             {
                 alreadySelecting = false;
             }
         }
+
+        /// <summary>As the engine sends events: only to the handlers that are active and enabled.</summary>
+        private static IEnumerable<T> Handlers<T>(GameObject go) where T : IEventSystemHandler
+            => go.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled);
 
         protected override void OnEnable()
         {

@@ -33,7 +33,7 @@ namespace UnityEngine
         private static int depth;
         private static string clicked;
 
-        public static bool Toggle(Rect position, bool value, string text) => GUILayout.Toggle(value, text);
+        public static bool Toggle(Rect position, bool value, string text) => Toggle(value, text);
 
         /// <summary>The OnGUI pass of a frame: what it draws replaces what the last pass drew; a click is taken once.</summary>
         internal static void Pass(System.Action onGUI)
@@ -79,6 +79,14 @@ namespace UnityEngine
             return kind != "label" && clicked != null && clicked == text;
         }
 
+        /// <summary>Keeps the toggle for this pass with the value it answers: flipped when the host clicked it.</summary>
+        internal static bool Toggle(bool value, string text)
+        {
+            bool on = clicked != null && clicked == text ? !value : value;
+            Draw("toggle", text, on);
+            return on;
+        }
+
         internal static void Window(int id, WindowFunction func, string text)
         {
             Draw("window", text);
@@ -94,7 +102,7 @@ namespace UnityEngine
         public static void Label(string text, GUIStyle style) => GUI.Draw("label", text);
         public static void Space(float pixels) { }
         public static bool Button(string text) => GUI.Draw("button", text);
-        public static bool Toggle(bool value, string text) => GUI.Draw("toggle", text, value) ? !value : value;
+        public static bool Toggle(bool value, string text) => GUI.Toggle(value, text);
         public static void BeginVertical() { }
         public static void EndVertical() { }
 

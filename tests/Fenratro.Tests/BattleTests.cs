@@ -189,23 +189,119 @@ namespace Fenratro.Tests
             }
         }
 
+        /// <summary>A new game from the title; the bandit, the nearest in sight at the start, is talked to into his battle.</summary>
+        private static void TalkToTheBandit()
+        {
+            Host.StepUntil(() => Game.FSM.enabledState is MainMenu, 100);
+            Host.Click("NewGame");
+            Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
+            Host.Step(50);
+            Assert.Contains("entityNameText: River Bandit", Host.Screen());
+            Host.PressKey(KeyCode.E);
+            Host.Step(10);
+            Host.PressKey(KeyCode.Return);
+        }
+
+        [Fact]
+        public void TheBanditIsBeatenByWalkingUpToHimAndSlashingHimWithTheMouse()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                TalkToTheBandit();
+                var field = typeof(BattleStateMachine).GetField("controller", BindingFlags.NonPublic | BindingFlags.Instance);
+                BattleController controller = null;
+                bool PlayersTurn()
+                {
+                    var machine = Object.FindObjectOfType<BattleStateMachine>();
+                    controller = machine ? (BattleController)field.GetValue(machine) : controller;
+                    return machine && machine.enabledState is Idle && controller?.Current?.Id == GameConfig.PlayerTag;
+                }
+                Assert.True(Host.StepUntil(PlayersTurn, 300));
+                var player = controller.Current;
+                var bandit = Unit(controller, "n_bandit");
+
+                // The mouse on the ground beside the bandit, a click there: the player walks up to him.
+                var start = player.Position;
+                Assert.True(Host.PointAt("n_bandit", new Vector2(1f, 0f)));
+                Host.PressKey(KeyCode.Mouse0);
+                Assert.True(Host.StepUntil(() => !PlayersTurn(), 5));
+                Assert.True(Host.StepUntil(PlayersTurn, 120));
+                Assert.True(Vector3.Distance(player.Position, bandit.Position) < Vector3.Distance(start, bandit.Position));
+
+                // Then, on each of his turns, Slash from the skill panel aimed at the bandit with the
+                // mouse while the AP lasts, else rest.
+                var slash = player.Skills.Single(s => s.Name == "Slash");
+                var log = GameFolder.CaptureLog(() =>
+                {
+                    for (int i = 0; i < 40 && !Host.Screen().Contains("UIBattleSummary"); i++)
+                    {
+                        if (!Host.StepUntil(PlayersTurn, 300)) break;
+                        if (player.AP < slash.ActionPointCost)
+                        {
+                            Host.Click("buttonRest");
+                            Host.Step(2);
+                            continue;
+                        }
+                        Host.Click("buttonSkill");
+                        Host.Step(2);
+                        Host.Click("skillTemplate(Clone)");
+                        Host.Step(2);
+                        Host.PointAt("n_bandit");
+                        Host.PressKey(KeyCode.Mouse0);
+                        Host.Step(2);
+                    }
+                    Assert.True(Host.StepUntil(() => Host.Screen().Contains("UIBattleSummary"), 300));
+                    Host.PressKey(KeyCode.Return);
+                    Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 100));
+                });
+                Assert.Equal(0, bandit.HP);
+                Assert.Contains("River Bandit(n_bandit): HP -", log);
+                Assert.Contains("戰鬥結果 Win", log);
+            }
+        }
+
+        [Fact]
+        public void WithTheDebugToolsOnTheBattlePanelsHPLockKeepsThePlayersHPUnderTheBanditsBlows()
+        {
+            using (var folder = new GameFolder())
+            {
+                File.WriteAllText("Config.json", File.ReadAllText("Config.json").Replace("{", "{ \"OpenDebugTools\": true,"));
+                try
+                {
+                    folder.Boot();
+                    var controller = StartBattle("bt_bandit", false);
+                    Assert.True(Host.StepUntil(() => Host.Screen().Contains("toggle: 鎖血 [ ]"), 60));
+                    Assert.True(Host.Click("鎖血"));
+                    Host.Step();
+                    Assert.Contains("toggle: 鎖血 [x]", Host.Screen());
+
+                    var player = Unit(controller, GameConfig.PlayerTag);
+                    var log = GameFolder.CaptureLog(() => Host.StepUntil(() =>
+                    {
+                        var machine = Object.FindObjectOfType<BattleStateMachine>();
+                        if (machine.enabledState is Idle && controller.Current == player) Host.Click("buttonRest");
+                        return controller.Turn > 3;
+                    }, 3000));
+                    Assert.Contains(GameConfig.PlayerName + "(Player): HP -0 (Slash)", log);
+                    Assert.Equal(player.MaxHP, player.HP);
+                }
+                finally
+                {
+                    GameConfig.OpenDebugTools = false;
+                }
+            }
+        }
+
         [Fact]
         public void TheBanditBattleRunsFromTheWorldToItsResultByThePlayersInputOnly()
         {
             using (var folder = new GameFolder())
             {
                 folder.Boot();
-                Host.StepUntil(() => Game.FSM.enabledState is MainMenu, 100);
-                Host.Click("NewGame");
-                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
-                // The README's path: talk to the bandit, the nearest in sight at the start, and only
-                // rest on the battle screen until his blows end the fight (bt_bandit: the game goes
-                // on after a loss).
-                Host.Step(50);
-                Assert.Contains("River Bandit", Host.Screen());
-                Host.PressKey(KeyCode.E);
-                Host.Step(10);
-                Host.PressKey(KeyCode.Return);
+                // The README's path: talk to the bandit and only rest on the battle screen until his
+                // blows end the fight (bt_bandit: the game goes on after a loss).
+                TalkToTheBandit();
                 Host.Step(120);
                 Assert.Contains("buttonRest", Host.Screen());
 

@@ -111,7 +111,7 @@ namespace Fenratro
             }
 
             Kernel.Bind<IModManager>().To<ModManager>().InSingletonScope();
-            Kernel.Bind<IResourceProvider>().To<ResourceManager>().InSingletonScope();
+            Kernel.Bind<IResourceProvider, ResourceManager>().To<ResourceManager>().InSingletonScope();
             Kernel.Bind<IDataProvider>().To<AsyncDataManager>().InSingletonScope();
             Mod = Kernel.Get<IModManager>();
             Resource = Kernel.Get<IResourceProvider>();
@@ -147,6 +147,7 @@ namespace Fenratro
             UI = Kernel.Get<UIManager>();
             CameraController = CreateCamera();
             Kernel.Bind<CameraController>().ToConstant(CameraController);
+            CreateMainScene();
 
             var audioController = new GameObject("Audio").AddComponent<AudioController>();
             audioController.transform.SetParent(transform, false);
@@ -165,8 +166,9 @@ namespace Fenratro
             Kernel.Bind<AchievementManager>().ToSelf().InSingletonScope();
             Achievement = Kernel.Get<AchievementManager>();
             Kernel.Bind<NormalEventController>().ToSelf().InSingletonScope();
-            Kernel.Bind<NpcExpEventHandler>().ToSelf().InSingletonScope();
-            Kernel.Bind<IBattleFactory>().To<BattleFactory>().InSingletonScope();
+            // Made anew when asked for, so that each takes the party of the game being played.
+            Kernel.Bind<NpcExpEventHandler>().ToSelf();
+            Kernel.Bind<IBattleFactory>().To<BattleFactory>();
 
             AnimatorEventPlayer.Initial(Resource);
 
@@ -239,8 +241,22 @@ namespace Fenratro
             camera.AddComponent<ThreeEyedGames.DecaliciousRenderer>();
             camera.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>();
             camera.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
+            camera.AddComponent<UmbraEvolution.PerLayerCulling>();
             camera.transform.SetParent(transform, false);
             return camera.AddComponent<CameraController>();
+        }
+
+        /// <summary>
+        /// The scene "Main" the game starts in, with the roots the graphics settings look for in
+        /// it: the sky and the vegetation.
+        /// </summary>
+        private static void CreateMainScene()
+        {
+            var scene = UnityEngine.SceneManagement.SceneManager.CreateScene("Main");
+            foreach (var type in new[] { typeof(EnviroSky), typeof(AwesomeTechnologies.VegetationSystem.VegetationSystemPro) })
+            {
+                UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(new GameObject(type.Name, type), scene);
+            }
         }
 
         /// <summary>
@@ -271,7 +287,7 @@ namespace Fenratro
             if (screenShot)
                 PlayData.ScreenShotSize = new Vector2(Screen.width, Screen.height);
             await Save(slot, type);
-            Logger.Log("Saved " + GameConfig.GetSaveFilePath(type, slot), Logger.LogLevel.INFO);
+            Logger.Log("Saved " + GameConfig.GetSaveFilePath(type, slot) + ", game time " + PlayData.GameWorldTime.ToString("yyyy-MM-dd HH:mm"), Logger.LogLevel.INFO);
         }
 
         /// <summary>
@@ -285,16 +301,48 @@ namespace Fenratro
                 Logger.LogError("No save " + GameConfig.GetSaveFilePath(type, number));
                 return;
             }
+            // From the world, the world is left first; on the title there is none to leave.
+            FSM.QuitGame();
+            SetPlayData(data);
+            FSM.SendEvent(MainStateMachine.LOADING);
+        }
+
+        /// <summary>
+        /// Leaves the world (the main machine's Empty state): its NPCs, event boxes and battle
+        /// units are deleted (the player's entity and machine stay, as Loading expects), the rows
+        /// go back to how they were read, the blackboard's flags are cleared, and a new game's
+        /// play data and an empty party take the place of the old.
+        /// </summary>
+        internal static void LeaveWorld()
+        {
+            foreach (var npc in EntityManager.GetComponents<NpcObjectComponent>(EntityType.NPC))
+            {
+                Time.NpcUnregister(npc.Npc?.Id);
+            }
+            foreach (var type in new[] { EntityType.NPC, EntityType.EVENT_CUBE, EntityType.BATTLEUNIT })
+            {
+                EntityManager.DeleteEntities(type);
+            }
+            Data.Reset();
+            foreach (var key in Blackboard.EntryList().Keys.ToArray())
+            {
+                Blackboard.RemoveEntry(key);
+            }
+            SetPlayData(NewGameData());
+        }
+
+        /// <summary>
+        /// The states and the party were given the play data when they were made: they get this one.
+        /// </summary>
+        private static void SetPlayData(GameData data)
+        {
             PlayData = data;
-            // The states and the party were given the play data when they were made: they get
-            // the loaded one.
             Teammates = new Teammate(EntityManager, Event, PlayData);
             Kernel.Unbind<ITeammate>();
             Kernel.Unbind<Teammate>();
             Kernel.Bind<ITeammate, Teammate>().ToConstant((Teammate)Teammates);
             Kernel.Inject(FSM);
             FSM.ReSetEvent();
-            FSM.SendEvent(MainStateMachine.LOADING);
         }
 
         /// <summary>
@@ -355,12 +403,13 @@ namespace Fenratro
         /// </summary>
         private static SystemSetting LoadSetting()
         {
-            SystemSetting setting;
+            SystemSetting setting = null;
             if (File.Exists(SystemSetting.FileName))
             {
                 setting = JsonConvert.DeserializeObject<SystemSetting>(File.ReadAllText(SystemSetting.FileName));
             }
-            else
+            // An empty file reads as nothing: it is taken as missing.
+            if (setting == null)
             {
                 Logger.Log("No " + SystemSetting.FileName + ", the defaults are written", Logger.LogLevel.INFO);
                 setting = SystemSetting.CreateFile();

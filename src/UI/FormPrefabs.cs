@@ -32,6 +32,12 @@ namespace Fenratro.UI
                 // The cell chosen for deleting: none until one is selected.
                 Clear(saveLoad, typeof(UISaveLoad).GetField("ChoseDeleteObject", Fields));
             }
+            var save = saveLoad as UISave;
+            if (save != null)
+            {
+                // The lock over the keys: hidden until a save is being written.
+                ((GameObject)typeof(UISave).GetField("Lock", Fields).GetValue(save)).SetActive(false);
+            }
             foreach (var file in form.GetComponentsInChildren<WgSaveLoadFile>(true))
             {
                 Fill(file, saveLoad);
@@ -94,6 +100,68 @@ namespace Fenratro.UI
             if (map != null)
             {
                 Fill(map);
+            }
+            var alchemy = form.GetComponent<UIAlchemy>();
+            if (alchemy != null)
+            {
+                Fill(alchemy);
+            }
+            var talent = form.GetComponent<UITalent>();
+            if (talent != null)
+            {
+                Fill(talent);
+            }
+        }
+
+        /// <summary>The rows of the talent tip: name, points, three conditions, effect.</summary>
+        private const int TalentTipRows = 6;
+
+        /// <summary>
+        /// The talent form: its tree's node (a button with its picture, frame and name label) and
+        /// the rows of its tip, laid out one under another.
+        /// </summary>
+        private static void Fill(UITalent form)
+        {
+            var tree = (WgTalentTree)Get(typeof(UITalent), form, "tree");
+            var node = ((GameObject)Get(typeof(WgTree), tree, "wgNodePrefab")).AddComponent<WgTreeNode>();
+            FillChildren(node);
+            Child(node.transform, "label").gameObject.AddComponent<Text>();
+            var tip = (WgTreeTip)Get(typeof(UITalent), form, "tip");
+            tip.gameObject.AddComponent<VerticalLayoutGroup>();
+            var cells = (List<WgTipCell>)Get(typeof(WgTip), tip, "cells");
+            while (cells.Count < TalentTipRows)
+            {
+                var cell = Child(tip.transform, "cell" + cells.Count).gameObject.AddComponent<WgTipCell>();
+                FillChildren(cell);
+                cells.Add(cell);
+            }
+        }
+
+        /// <summary>
+        /// The alchemy form: its list's formula cell, and the material slots under the material
+        /// page, each a button with its icon and label.
+        /// </summary>
+        private static void Fill(UIAlchemy alchemy)
+        {
+            var scroll = (UILoopScrollRect)Get(typeof(UIAlchemy), alchemy, "formulas");
+            var prefabField = typeof(UILoopScrollRect).GetField("cellPrefab", Fields);
+            var placeholder = (UIScrollCellBase)prefabField.GetValue(scroll);
+            if (placeholder != null)
+            {
+                Object.Destroy(placeholder.gameObject);
+            }
+            var cell = Child(scroll.transform, "cellPrefab").gameObject.AddComponent<WgSmeltCell>();
+            cell.gameObject.SetActive(false);
+            FillChildren(cell);
+            prefabField.SetValue(scroll, cell);
+
+            var page = (GameObject)Get(typeof(UIAlchemy), alchemy, "materialPage");
+            var slots = (List<WgImageButton>)Get(typeof(UIAlchemy), alchemy, "materials");
+            while (slots.Count < UIAlchemy.MaterialSlots)
+            {
+                var slot = Child(page.transform, "Material" + slots.Count).gameObject.AddComponent<WgImageButton>();
+                FillChildren(slot);
+                slots.Add(slot);
             }
         }
 
@@ -440,10 +508,26 @@ namespace Fenratro.UI
             field.SetValue(owner, null);
         }
 
+        /// <summary>
+        /// The prefab's click on a slot's delete button, wired to the form's OnClickDelete: kept as a
+        /// reference to the form, which a copy of the slot keeps (a listener added in code is not
+        /// copied with the button).
+        /// </summary>
+        private class DeleteClick : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+        {
+            [SerializeField]
+            internal UISaveLoad form;
+
+            public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)
+            {
+                form.OnClickDelete();
+            }
+        }
+
         private static void Fill(WgSaveLoadFile file, UISaveLoad form)
         {
             // The slot's delete button: its image with an icon, and the click that the form's
-            // OnClickDelete takes.
+            // OnClickDelete takes, which every copy of the slot keeps.
             var delete = file.DestoryButtom;
             if (delete != null && delete.childCount == 0)
             {
@@ -453,9 +537,12 @@ namespace Fenratro.UI
                 icon.AddComponent<Image>();
                 if (form != null)
                 {
-                    delete.gameObject.AddComponent<Button>().onClick.AddListener(form.OnClickDelete);
+                    delete.gameObject.AddComponent<DeleteClick>().form = form;
                 }
             }
+            // The delete button and the highlight show on the selected slot only.
+            delete?.gameObject.SetActive(false);
+            file.hightlight?.gameObject.SetActive(false);
             var icons = typeof(WgSaveLoadFile).GetField("teammateIcons", Fields);
             if (((Image[])icons.GetValue(file)).Length == 0)
             {

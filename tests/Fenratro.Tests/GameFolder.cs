@@ -62,7 +62,7 @@ namespace Fenratro.Tests
         {
             Directory.CreateDirectory(to);
             foreach (var file in Directory.GetFiles(from))
-                if (System.IO.Path.GetFileName(file) != SystemSetting.FileName) File.Copy(file, System.IO.Path.Combine(to, System.IO.Path.GetFileName(file)));
+                if (System.IO.Path.GetFileName(file) != SystemSetting.FileName && System.IO.Path.GetFileName(file) != AchievementManager.FileName) File.Copy(file, System.IO.Path.Combine(to, System.IO.Path.GetFileName(file)));
             foreach (var dir in Directory.GetDirectories(from))
                 if (System.IO.Path.GetFileName(dir) != "SaveData") Copy(dir, System.IO.Path.Combine(to, System.IO.Path.GetFileName(dir)));
         }

@@ -480,6 +480,7 @@ namespace UnityEngine
                 Call(mb, "Start");
             }
             Each("FixedUpdate");
+            Physics.Simulate();
             Physics.SendTriggerMessages();
             Each("Update");
             RunInvokes();
@@ -487,6 +488,7 @@ namespace UnityEngine
             foreach (var wait in waits.ToArray()) if (wait()) waits.Remove(wait);
             Context.Drain();
             Each("LateUpdate");
+            GUI.Pass(() => Each("OnGUI"));
 
             RunCoroutines(true);
             var actions = endOfFrame.ToArray();

@@ -32,7 +32,7 @@ namespace Fenratro.Tests
                 Assert.NotNull(Game.EntityManager.GetPlayerEntity().GetComponent<AvatarComponent>());
                 Assert.Equal(new[] { "n_bandit", "n_guard", "n_lin", "n_smith" },
                     Game.EntityManager.GetComponents<NpcObjectComponent>(EntityType.NPC).Select(n => n.Npc.Id).OrderBy(i => i));
-                Assert.Single(Game.EntityManager.GetEntities(EntityType.EVENT_CUBE));
+                Assert.Equal(Game.Data.Get<Data.EventCubeItem>().Count, Game.EntityManager.GetEntities(EntityType.EVENT_CUBE).Count());
                 Assert.NotEqual(Vector3.zero, Shown("n_lin"));
                 Assert.True(Physics.Raycast(Game.PlayerFSM.Player.transform.position + Vector3.up, Vector3.down, 1.5f, LayerMask.GetMask("Ground")));
                 Assert.Equal(GameConfig.DefaultWorldTime.Date, Game.Time.CurrentTime.Date);
@@ -114,8 +114,9 @@ namespace Fenratro.Tests
                 Assert.Equal(1, schedule.NextIndex);
                 Assert.True(Host.StepUntil(() => schedule.NextIndex == 2, 300));
 
-                // The player (and the camera behind it) looks away: a timetable move in sight is held back.
-                Game.PlayerFSM.Player.transform.forward = Vector3.back;
+                // The player (and the camera behind him) stands at the far corner of the village, over 40
+                // units away: a timetable move in sight would be held back.
+                Game.PlayerFSM.Player.transform.position = new Vector3(-34f, 150.119f, -1349f);
                 Game.Time.SetTime(new DateTime(2018, 7, 10, 19, 59, 50));
                 Host.Step(30);
                 var npc = guard.GetComponent<NpcObjectComponent>();

@@ -240,6 +240,7 @@ namespace Fenratro.Tests
                 int mpStep = Mathf.RoundToInt(player.Data[CharacterProperty.MaxMP].Value * 0.15f);
 
                 // Lin offers a rest: her talk's second option opens the rest form.
+                StepUpToTheHerbalist();
                 Host.PressKey(KeyCode.E);
                 Host.Step(10);
                 Assert.True(Host.Click("Option2"));
@@ -474,9 +475,20 @@ namespace Fenratro.Tests
             }
         }
 
-        /// <summary>Talks to the herbalist in front of the player until she has joined and the world goes on.</summary>
+        /// <summary>A step (W) up to the herbalist in front of the player: she is then the nearest in sight.</summary>
+        private static void StepUpToTheHerbalist()
+        {
+            Host.HoldKey(KeyCode.W, true);
+            Host.Step(2);
+            Host.HoldKey(KeyCode.W, false);
+            Assert.True(Host.StepUntil(() => Game.PlayerFSM.enabledState is FSM.Player.Idle, 60));
+            Host.Step(10);
+        }
+
+        /// <summary>Steps up to the herbalist in front of the player and talks to her until she has joined and the world goes on.</summary>
         internal static void JoinTheHerbalist()
         {
+            StepUpToTheHerbalist();
             Host.PressKey(KeyCode.E);
             Host.Step(10);
             Host.PressKey(KeyCode.Return);
@@ -898,6 +910,12 @@ namespace Fenratro.Tests
                 Assert.True(Vector3.Distance(gate.Position + Vector3.up, Game.PlayerFSM.Player.transform.position) < 0.01f);
                 Assert.Null(Game.UI.Get<UIQuestMap>());
                 Assert.Null(Game.UI.Get<UIMain>());
+                // Put one unit up, he falls onto the ground at the gate and stands: the map opens again.
+                Assert.True(Host.StepUntil(() => Game.PlayerFSM.enabledState is FSM.Player.Idle, 90));
+                Assert.True(Vector3.Distance(gate.Position, Game.PlayerFSM.Player.transform.position) < 0.01f);
+                Host.PressKey(KeyCode.M);
+                Host.Step(3);
+                Assert.NotNull(Game.UI.Get<UIQuestMap>());
             }
         }
 

@@ -193,6 +193,29 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void AClickOnTheBanditWalksThePlayerUpToHisSideAndNoFurther()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+                var machine = PlayersTurn(controller);
+                var player = Unit(controller, GameConfig.PlayerTag);
+                var bandit = Unit(controller, "n_bandit");
+                float Apart() => new Vector2(player.Position.x - bandit.Position.x, player.Position.z - bandit.Position.z).magnitude;
+                var start = Apart();
+
+                // The mouse on the bandit, a little to the player's side of his centre.
+                Assert.True(Host.PointAt("n_bandit", new Vector2(0.2f, 0f)));
+                Host.PressKey(KeyCode.Mouse0);
+                Host.Step(90);
+
+                Assert.InRange(Apart(), player.Radius + bandit.Radius, start - 0.1f);
+                Assert.IsType<Idle>(machine.enabledState);
+            }
+        }
+
+        [Fact]
         public void SlashsWoundWithoutAScriptBleedsTheBanditOnHisTurnsAndEndsAfterItsTimes()
         {
             using (var folder = new GameFolder())

@@ -14,7 +14,8 @@ namespace Fenratro.Events
     /// The game's event hub. Send hands an event to the global handler of its type and to every
     /// listener added for its type (or a base type of it). A queued send is delivered on the next
     /// frame, after the current work (an open talk, a running trigger) has finished. The router
-    /// owns the global handlers of talks, sounds, inventory changes, effects and object creation.
+    /// owns the global handlers of talks, sounds, inventory changes, hints, effects and object
+    /// creation.
     /// </summary>
     public class EventRouter : IEventRouter
     {
@@ -41,6 +42,7 @@ namespace Fenratro.Events
             new TalkEventHandler(this);
             new SoundEventHandler(this, resource);
             new InventoryItemEventHandler(this);
+            new HintEventHandler(this);
         }
 
         public void Send<T>(T e, bool queued = false) where T : EventArgs

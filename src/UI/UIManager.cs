@@ -21,11 +21,15 @@ namespace Fenratro.UI
         private const float FadeInTime = 0.5f;
         private const float FadeDelayTime = 0.5f;
         private const float FadeOutTime = 2f;
+        private const float HintShowTime = 3f;
 
         private readonly List<UIForm> forms = new List<UIForm>();
         private readonly StringTableController stringTable = new StringTableController();
 
+        private readonly Queue<UIDialog> waitingDialogs = new Queue<UIDialog>();
+
         private GameObject mouseHint;
+        private GameObject hints;
         private CanvasGroup fadeGroup;
         private Canvas canvas;
 
@@ -98,7 +102,10 @@ namespace Fenratro.UI
         /// <summary>Called by a form that closes or is destroyed.</summary>
         internal void Forget(UIForm form)
         {
-            forms.Remove(form);
+            if (forms.Remove(form) && form is UIDialog)
+            {
+                ShowNextDialog();
+            }
         }
 
         private T Create<T>() where T : UIForm
@@ -143,14 +150,37 @@ namespace Fenratro.UI
         #region Dialogs
         /// <summary>
         /// A new message box; the callback gets whether it was confirmed. With onlyConfirm it has
-        /// the confirm button alone.
+        /// the confirm button alone. While another message box is open it waits, hidden, until
+        /// the ones before it have closed.
         /// </summary>
         public UIDialog ShowDialog(string title, string message, Action<bool> callback, bool onlyConfirm = false)
         {
+            bool wait = Get<UIDialog>() != null;
             var dialog = Create<UIDialog>();
-            dialog.Show();
             dialog.SetDialog(title, message, callback, onlyConfirm);
+            if (wait)
+            {
+                dialog.Hide();
+                waitingDialogs.Enqueue(dialog);
+            }
+            else
+            {
+                dialog.Show();
+            }
             return dialog;
+        }
+
+        private void ShowNextDialog()
+        {
+            while (waitingDialogs.Count > 0)
+            {
+                var dialog = waitingDialogs.Dequeue();
+                if (dialog != null && !dialog.IsClosed)
+                {
+                    dialog.Show();
+                    return;
+                }
+            }
         }
 
         /// <summary>A message box awaited for whether it was confirmed.</summary>
@@ -183,18 +213,41 @@ namespace Fenratro.UI
                 {
                     return;
                 }
-                mouseHint = new GameObject("MouseHint", typeof(RectTransform));
-                mouseHint.layer = Canvas.gameObject.layer;
-                mouseHint.transform.SetParent(Canvas.transform, false);
-                var text = mouseHint.AddComponent<Text>();
-                text.raycastTarget = false;
-                text.text = stringTable["UIMouseHint"];
+                mouseHint = Label("MouseHint", Canvas.transform, stringTable["UIMouseHint"]).gameObject;
             }
             mouseHint.SetActive(show);
             if (show)
             {
                 mouseHint.transform.SetAsLastSibling();
             }
+        }
+
+        /// <summary>
+        /// Shows a hint line over the forms; it goes by itself after a while. Hints that come
+        /// together stand one under the other.
+        /// </summary>
+        public void ShowHint(string text)
+        {
+            if (hints == null)
+            {
+                hints = new GameObject("Hints", typeof(RectTransform));
+                hints.layer = Canvas.gameObject.layer;
+                hints.transform.SetParent(Canvas.transform, false);
+            }
+            hints.transform.SetAsLastSibling();
+            Destroy(Label("Hint", hints.transform, text).gameObject, HintShowTime);
+        }
+
+        /// <summary>A text on the UI layer under the parent, that takes no clicks.</summary>
+        private Text Label(string name, Transform parent, string text)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.layer = Canvas.gameObject.layer;
+            go.transform.SetParent(parent, false);
+            var label = go.AddComponent<Text>();
+            label.raycastTarget = false;
+            label.text = text;
+            return label;
         }
 
         /// <summary>

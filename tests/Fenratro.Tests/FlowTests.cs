@@ -207,6 +207,12 @@ namespace Fenratro.Tests
 
                 send("q_herbs", QuestEventType.Accept);
                 Assert.Equal(new[] { "q_herbs", "q_herbs_gather" }, quests.InProgressQuest.OrderBy(q => q));
+                // Two notices, one after the other: the side quest's (accepted inside the main one's
+                // accept action) waits for none, the main quest's waits for it to close.
+                Assert.Contains("message: Gather two river herbs", Host.Screen());
+                Assert.DoesNotContain("message: Herbs for Lin", Host.Screen());
+                Assert.True(Host.Click("buttonConfirm"));
+                Host.Step(2);
                 Assert.Contains("message: Herbs for Lin", Host.Screen());
 
                 Game.PlayData.PlayerInventory.Add(new InventoryEx { ItemId = "mat_river_herb" }, 1);

@@ -83,6 +83,11 @@ namespace Fenratro.Features
             PlayerLeaveEvent?.Invoke();
         }
 
+        public void OnSteal(bool success)
+        {
+            (success ? StealSuccessEvent : StealFailEvent)?.Invoke();
+        }
+
         public void OnCullingLevelIncrease(float prevDistance, float currDistance)
         {
             float visible = CullingManager.GetValueByLevel(CullingLevel.NpcVisible);

@@ -137,6 +137,34 @@ namespace Fenratro.Tests
             }
         }
 
+        [Fact]
+        public void StealingFromLinTakesHerHerbAndASecondTryTheSameDayIsCaught()
+        {
+            using (var folder = new GameFolder())
+            {
+                NewGame(folder);
+                var lin = Game.EntityManager.GetEntity("n_lin").GetComponent<Fenratro.Features.NpcObjectComponent>().Npc;
+                var moral = Game.PlayData.Player.Data[Fenratro.Data.CharacterProperty.Moral].Value;
+                System.Func<string, int> herbs = id => Game.EntityManager.GetEntity(id).GetComponent<Fenratro.Data.CharacterData>()
+                    .Inventory.FindAll(e => e.ItemId == "mat_river_herb").Sum(e => e.Count);
+
+                Host.PressKey(KeyCode.F);
+                Host.Step(10);
+                Assert.Equal(1, lin.Flag["f_Stolen"]);
+                Assert.Equal(1, lin.Flag["f_TodayDontSteal"]);
+                Assert.Equal(moral - 1, Game.PlayData.Player.Data[Fenratro.Data.CharacterProperty.Moral].Value);
+                Assert.Equal(1, herbs(GameConfig.PlayerTag));
+                Assert.Equal(0, herbs("n_lin"));
+                Assert.Contains("Hint: Got River Herb x1", Host.Screen());
+
+                Host.Step(40);
+                Host.PressKey(KeyCode.F);
+                Assert.True(Host.StepUntil(() => Host.Screen().Contains("dialogTxt: Your hand is in my herb bag! Keep away from me today."), 30));
+                Assert.Equal(1, herbs(GameConfig.PlayerTag));
+                Assert.Equal(moral - 1, Game.PlayData.Player.Data[Fenratro.Data.CharacterProperty.Moral].Value);
+            }
+        }
+
         /// <summary>A clickable box twenty metres west of the start, written into the folder's table.</summary>
         internal static Vector3 AddBellBox(string condition = "")
         {

@@ -193,6 +193,24 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void TalkingToLinPlaysHerVoiceAndHerJoiningShowsItsHintForAWhile()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+
+                Host.PressKey(KeyCode.E);
+                Assert.True(Host.StepUntil(() => Talk() != null, 30));
+                Assert.Equal("lin_hello", GameObject.Find("Voice").GetComponent<AudioSource>().clip.name);
+                Host.PressKey(KeyCode.Return);
+                Host.Step(2);
+                Assert.Contains("Hint: Herbalist Lin joins the party", Host.Screen());
+                Host.Step(90);
+                Assert.DoesNotContain("Hint:", Host.Screen());
+            }
+        }
+
+        [Fact]
         public void QuestsAreAcceptedFinishedByTheirItemsGivenUpAndFailed()
         {
             using (var folder = new GameFolder())

@@ -81,6 +81,14 @@ namespace Fenratro.UI
             }
             options.Clear();
             EndSelect?.Invoke();
+            if (option.NextDialog == null)
+            {
+                // The option ends the talk: the window closes before the option's action runs,
+                // so that a talk the action starts (news asked for) is shown in its place.
+                ShowTalk(null);
+                option.Action?.GetValue<bool>();
+                return;
+            }
             option.Action?.GetValue<bool>();
             ShowTalk(option.NextDialog);
         }

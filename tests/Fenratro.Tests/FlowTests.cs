@@ -211,6 +211,36 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void TheStorytellersOptionsTellTheNewsOrARumourAndRestingWithHimSaves()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+                var player = Game.PlayerFSM.Player.transform;
+                player.position = Game.Data.Get<NpcItem>("n_teller").Position + Vector3.back * 1.5f;
+                player.forward = Vector3.forward;
+                Func<string, string> choose = option =>
+                {
+                    Host.Step(40);
+                    Host.PressKey(KeyCode.E);
+                    Assert.True(Host.StepUntil(() => Talk() == "dialogTxt: Sit a while, traveller. What would you hear?", 30));
+                    Assert.True(Host.Click(option));
+                    Host.Step(2);
+                    var said = Talk();
+                    Host.PressKey(KeyCode.Return);
+                    return said;
+                };
+
+                // No rumour of the hearsay kind is going round yet: the fallback talk, in his voice.
+                Assert.Equal("dialogTxt: No news today. The roads are quiet.", choose("Option1"));
+                Assert.Equal("dialogTxt: They say the old bridge was built in a single night.", choose("Option2"));
+                Assert.Equal("dialogTxt: Rest, then. I will mind the road for you.", choose("Option3"));
+                Assert.Contains("message: Save", Host.Screen());
+                Assert.True(Host.StepUntil(() => File.Exists(GameConfig.GetSaveFilePath(SaveType.Auto, 1)), 30));
+            }
+        }
+
+        [Fact]
         public void QuestsAreAcceptedFinishedByTheirItemsGivenUpAndFailed()
         {
             using (var folder = new GameFolder())

@@ -30,7 +30,7 @@ namespace Fenratro.Tests
                 Assert.IsType<Idle>(Game.PlayerFSM.enabledState);
                 Assert.Equal(GameConfig.PlayerAppearanceId, Game.Character[GameConfig.PlayerTag].AppearanceID);
                 Assert.NotNull(Game.EntityManager.GetPlayerEntity().GetComponent<AvatarComponent>());
-                Assert.Equal(new[] { "n_bandit", "n_guard", "n_lin" },
+                Assert.Equal(new[] { "n_bandit", "n_guard", "n_lin", "n_teller" },
                     Game.EntityManager.GetComponents<NpcObjectComponent>(EntityType.NPC).Select(n => n.Npc.Id).OrderBy(i => i));
                 Assert.Single(Game.EntityManager.GetEntities(EntityType.EVENT_CUBE));
                 Assert.NotEqual(Vector3.zero, Shown("n_lin"));

@@ -199,7 +199,7 @@ namespace Fenratro.Tests
                 Host.Click("NewGame");
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
                 // The README's path: turn left to the bandit, talk, and only rest on the battle
-                // screen until his blows end the fight (bt_bandit: the game goes on after a loss).
+                // screen until his blows end the fight (bt_bandit: its movie, then the game goes on).
                 Host.HoldKey(KeyCode.D, true);
                 Host.Step(30);
                 Host.HoldKey(KeyCode.D, false);
@@ -216,7 +216,7 @@ namespace Fenratro.Tests
                 System.Console.SetOut(output);
                 try
                 {
-                    for (int i = 0; i < 20 && !(Game.FSM.enabledState is InGame); i++)
+                    for (int i = 0; i < 20 && Game.FSM.enabledState is FSM.Main.Battle; i++)
                     {
                         Host.Click("buttonRest");
                         Host.Step(60);
@@ -227,7 +227,12 @@ namespace Fenratro.Tests
                     System.Console.SetOut(console);
                 }
                 Assert.Contains("戰鬥結果 Lose", output.ToString());
-                Assert.True(Game.FSM.enabledState is InGame);
+                // bt_bandit's losing movie: its narration, which the confirm key finishes and then ends.
+                Assert.True(Host.StepUntil(() => Host.Screen().Contains("asideTxt: The bandit takes your purse and slips away into the reeds."), 100));
+                Host.PressKey(KeyCode.Return);
+                Host.Step(5);
+                Host.PressKey(KeyCode.Return);
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 100));
                 Assert.DoesNotContain("UIBattle", Host.Screen());
             }
         }

@@ -31,7 +31,7 @@ namespace Fenratro.Tests
 
                 var tables = typeof(Item).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Item)) && !t.IsDefined(typeof(Hidden), false)).ToList();
                 Assert.All(tables, t => Assert.Contains("[Inital][", log.Split('\n').First(l => l.Contains("] " + t.Name + ": "))));
-                Assert.Contains("NpcTalkItem: 26 rows", log);
+                Assert.Contains("NpcTalkItem: 27 rows", log);
                 Assert.Contains("QuestItem: 2 rows", log);
                 Assert.Equal("Guard Zhao", Game.Data.Get<NpcItem>("n_guard").Name);
                 Assert.Equal(4, Game.Data.Get<NpcItem>().Count);

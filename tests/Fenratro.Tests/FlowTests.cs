@@ -226,17 +226,30 @@ namespace Fenratro.Tests
                     Assert.True(Host.StepUntil(() => Talk() == "dialogTxt: Sit a while, traveller. What would you hear?", 30));
                     Assert.True(Host.Click(option));
                     Host.Step(2);
-                    var said = Talk();
+                    var said = Host.Screen();
                     Host.PressKey(KeyCode.Return);
+                    Host.Step(2);
                     return said;
                 };
 
-                // No rumour of the hearsay kind is going round yet: the fallback talk, in his voice.
-                Assert.Equal("dialogTxt: No news today. The roads are quiet.", choose("Option1"));
-                Assert.Equal("dialogTxt: They say the old bridge was built in a single night.", choose("Option2"));
-                Assert.Equal("dialogTxt: Rest, then. I will mind the road for you.", choose("Option3"));
-                Assert.Contains("message: Save", Host.Screen());
+                // No hearsay is going round yet: the fallback talk.
+                Assert.Contains("dialogTxt: No news today. The roads are quiet.", choose("Option1"));
+                Assert.Contains("dialogTxt: They say the old bridge was built in a single night.", choose("Option2"));
+                var rest = choose("Option3");
+                Assert.Contains("dialogTxt: Rest, then. I will mind the road for you.", rest);
+                Assert.Contains("message: Save", rest);
                 Assert.True(Host.StepUntil(() => File.Exists(GameConfig.GetSaveFilePath(SaveType.Auto, 1)), 30));
+
+                // A quest event starts the hearsay of the bandit: the news is now that, told by him.
+                new GivenQuestAction { questId = "q_herbs", type = QuestEventType.Accept }.GetValue();
+                Host.Step(2);
+                while (Host.Click("buttonConfirm"))
+                {
+                    Host.Step(2);
+                }
+                var news = choose("Option1");
+                Assert.Contains("dialogTxt: I heard a bandit hides by the river, east of the village.", news);
+                Assert.Contains("dialogNameTxt: Storyteller Wu", news);
             }
         }
 

@@ -198,6 +198,7 @@ namespace Fenratro.Tests
             using (var folder = new GameFolder())
             {
                 PlayerTests.NewGame(folder);
+                PlayerTests.StandBefore("n_lin", 1.2f);
 
                 Host.PressKey(KeyCode.E);
                 Assert.True(Host.StepUntil(() => Talk() != null, 30));
@@ -216,9 +217,7 @@ namespace Fenratro.Tests
             using (var folder = new GameFolder())
             {
                 PlayerTests.NewGame(folder);
-                var player = Game.PlayerFSM.Player.transform;
-                player.position = Game.Data.Get<NpcItem>("n_teller").Position + Vector3.back * 1.5f;
-                player.forward = Vector3.forward;
+                PlayerTests.StandBefore("n_teller", 1.5f);
                 Func<string, string> choose = option =>
                 {
                     Host.Step(40);

@@ -137,12 +137,22 @@ namespace Fenratro.Tests
             }
         }
 
+        /// <summary>Puts the player that far south of the NPC, facing it, until he has found it.</summary>
+        internal static void StandBefore(string npcId, float distance)
+        {
+            var player = Game.PlayerFSM.Player.transform;
+            player.position = Game.Data.Get<Fenratro.Data.NpcItem>(npcId).Position + Vector3.back * distance;
+            player.forward = Vector3.forward;
+            Host.Step(12);
+        }
+
         [Fact]
         public void StealingFromLinTakesHerHerbAndASecondTryTheSameDayIsCaught()
         {
             using (var folder = new GameFolder())
             {
                 NewGame(folder);
+                StandBefore("n_lin", 1.2f);
                 var lin = Game.EntityManager.GetEntity("n_lin").GetComponent<Fenratro.Features.NpcObjectComponent>().Npc;
                 var moral = Game.PlayData.Player.Data[Fenratro.Data.CharacterProperty.Moral].Value;
                 System.Func<string, int> herbs = id => Game.EntityManager.GetEntity(id).GetComponent<Fenratro.Data.CharacterData>()

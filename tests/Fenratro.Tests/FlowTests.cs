@@ -193,6 +193,66 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void TalkingToLinPlaysHerVoiceAndHerJoiningShowsItsHintForAWhile()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+                PlayerTests.StandBefore("n_lin", 1.2f);
+
+                Host.PressKey(KeyCode.E);
+                Assert.True(Host.StepUntil(() => Talk() != null, 30));
+                Assert.Equal("lin_hello", GameObject.Find("Voice").GetComponent<AudioSource>().clip.name);
+                Host.PressKey(KeyCode.Return);
+                Host.Step(2);
+                Assert.Contains("Hint: Herbalist Lin joins the party", Host.Screen());
+                Host.Step(90);
+                Assert.DoesNotContain("Hint:", Host.Screen());
+            }
+        }
+
+        [Fact]
+        public void TheStorytellersOptionsTellTheNewsOrARumourAndRestingWithHimSaves()
+        {
+            using (var folder = new GameFolder())
+            {
+                PlayerTests.NewGame(folder);
+                PlayerTests.StandBefore("n_teller", 1.5f);
+                Func<string, string> choose = option =>
+                {
+                    Host.Step(40);
+                    Host.PressKey(KeyCode.E);
+                    Assert.True(Host.StepUntil(() => Talk() == "dialogTxt: Sit a while, traveller. What would you hear?", 30));
+                    Assert.True(Host.Click(option));
+                    Host.Step(2);
+                    var said = Host.Screen();
+                    Host.PressKey(KeyCode.Return);
+                    Host.Step(2);
+                    return said;
+                };
+
+                // No hearsay is going round yet: the fallback talk.
+                Assert.Contains("dialogTxt: No news today. The roads are quiet.", choose("Option1"));
+                Assert.Contains("dialogTxt: They say the old bridge was built in a single night.", choose("Option2"));
+                var rest = choose("Option3");
+                Assert.Contains("dialogTxt: Rest, then. I will mind the road for you.", rest);
+                Assert.Contains("message: Save", rest);
+                Assert.True(Host.StepUntil(() => File.Exists(GameConfig.GetSaveFilePath(SaveType.Auto, 1)), 30));
+
+                // A quest event starts the hearsay of the bandit: the news is now that, told by him.
+                new GivenQuestAction { questId = "q_herbs", type = QuestEventType.Accept }.GetValue();
+                Host.Step(2);
+                while (Host.Click("buttonConfirm"))
+                {
+                    Host.Step(2);
+                }
+                var news = choose("Option1");
+                Assert.Contains("dialogTxt: I heard a bandit hides by the river, east of the village.", news);
+                Assert.Contains("dialogNameTxt: Storyteller Chen", news);
+            }
+        }
+
+        [Fact]
         public void QuestsAreAcceptedFinishedByTheirItemsGivenUpAndFailed()
         {
             using (var folder = new GameFolder())
@@ -207,6 +267,12 @@ namespace Fenratro.Tests
 
                 send("q_herbs", QuestEventType.Accept);
                 Assert.Equal(new[] { "q_herbs", "q_herbs_gather" }, quests.InProgressQuest.OrderBy(q => q));
+                // Two notices, one after the other: the side quest's (accepted inside the main one's
+                // accept action) waits for none, the main quest's waits for it to close.
+                Assert.Contains("message: Gather two river herbs", Host.Screen());
+                Assert.DoesNotContain("message: Herbs for Lin", Host.Screen());
+                Assert.True(Host.Click("buttonConfirm"));
+                Host.Step(2);
                 Assert.Contains("message: Herbs for Lin", Host.Screen());
 
                 Game.PlayData.PlayerInventory.Add(new InventoryEx { ItemId = "mat_river_herb" }, 1);

@@ -21,6 +21,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Random.Reset();
+            AI.NavMesh.Reset();
             GUI.Reset();
             SceneManagement.SceneManager.Reset();
             Application.isQuitting = false;

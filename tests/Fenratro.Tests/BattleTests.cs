@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Fenratro.Battle;
 using Fenratro.FSM.Battle;
 using Fenratro.FSM.Main;
@@ -57,6 +58,14 @@ namespace Fenratro.Tests
 
         private static BattleUnit Unit(BattleController controller, string id) => controller.Unit.Single(u => u.Id == id);
 
+        /// <summary>Steps until the player's unit waits for input in Idle; returns the battle machine.</summary>
+        private static BattleStateMachine PlayersTurn(BattleController controller)
+        {
+            var machine = Object.FindObjectOfType<BattleStateMachine>();
+            Assert.True(Host.StepUntil(() => machine.enabledState is Idle && controller.Current?.Id == GameConfig.PlayerTag, 300));
+            return machine;
+        }
+
         [Fact]
         public void BattleActionStartsTheBattleWithThePartyAndTheEnemyOnTheBattleScreen()
         {
@@ -73,6 +82,8 @@ namespace Fenratro.Tests
                 Assert.True(queue.IndexOf("textName: Player") < queue.IndexOf("textName: River Bandit"));
                 Assert.Contains("textTurn: 1", screen);
                 Assert.Contains(GameConfig.PlayerName + "(Player) acts.", screen);
+                // The battle's music (bt_bandit names none: the default track).
+                Assert.StartsWith("J2009", GameObject.Find("BGM").GetComponent<AudioSource>().clip.name);
             }
         }
 
@@ -132,6 +143,106 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void TheMoveButtonWithNoPathLeavesThePlayerInIdleAndTheOtherButtonsWork()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+                var machine = PlayersTurn(controller);
+
+                Host.Click("buttonMove");
+                Host.Step(10);
+                Assert.IsType<Idle>(machine.enabledState);
+                Host.Click("buttonRest");
+                Assert.True(Host.StepUntil(() => controller.Current?.Id == "n_bandit", 300));
+            }
+        }
+
+        [Fact]
+        public void TheOverlayButtonOpensTheSkillPanelWithTheUnitsSkillsByName()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+                var machine = PlayersTurn(controller);
+
+                Host.Click("buttonOverlay");
+                Host.Step(2);
+                Assert.IsType<ChangeSkill>(machine.enabledState);
+                Assert.Contains("skillTemplate(Clone)\n      label: Slash", Host.Screen());
+            }
+        }
+
+        [Fact]
+        public void KeyOneAimsWithTheSkillOfTheShortcutBarsFirstSlot()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+                var machine = PlayersTurn(controller);
+                Assert.Contains("textSkillName: Slash", Host.Screen());
+
+                Host.Step(5);
+                Host.PressKey(KeyCode.Alpha1);
+                Host.Step(2);
+                Assert.IsType<Attack>(machine.enabledState);
+            }
+        }
+
+        [Fact]
+        public void AClickOnTheBanditWalksThePlayerUpToHisSideAndNoFurther()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+                var machine = PlayersTurn(controller);
+                var player = Unit(controller, GameConfig.PlayerTag);
+                var bandit = Unit(controller, "n_bandit");
+                float Apart() => new Vector2(player.Position.x - bandit.Position.x, player.Position.z - bandit.Position.z).magnitude;
+                var start = Apart();
+
+                // The mouse on the bandit, a little to the player's side of his centre.
+                Assert.True(Host.PointAt("n_bandit", new Vector2(0.2f, 0f)));
+                Host.PressKey(KeyCode.Mouse0);
+                Host.Step(90);
+
+                Assert.InRange(Apart(), player.Radius + bandit.Radius, start - 0.1f);
+                Assert.IsType<Idle>(machine.enabledState);
+            }
+        }
+
+        [Fact]
+        public void SlashsWoundWithoutAScriptBleedsTheBanditOnHisTurnsAndEndsAfterItsTimes()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", true);
+                var bandit = Unit(controller, "n_bandit");
+                // The player's AI strikes first with Slash, whose buff_wound has no script.
+                Assert.True(Host.StepUntil(() => bandit.Buffer.ContainsKey("buff_wound"), 600));
+                Assert.Equal(60, bandit.Wounded);
+
+                typeof(BattleController).GetField("isPlayByAI", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, false);
+                var log = GameFolder.CaptureLog(() => Host.StepUntil(() =>
+                {
+                    var machine = Object.FindObjectOfType<BattleStateMachine>();
+                    if (machine && machine.enabledState is Idle && controller.Current?.Id == GameConfig.PlayerTag) Host.Click("buttonRest");
+                    return !bandit.Buffer.ContainsKey("buff_wound");
+                }, 3000));
+
+                // Three turns of the bandit (its Times) with a half wound, 3% of his 80 HP each;
+                // its end takes the 60 back (the debuff script took one off at each turn's end).
+                Assert.Equal(3, log.Split("River Bandit(n_bandit): HP -2 (Wounded)").Length - 1);
+                Assert.Equal(0, bandit.Wounded);
+            }
+        }
+
+        [Fact]
         public void AWholeBattleByAIEndsInAWinWithTheSummaryAndTheWorldResumesWithTheHPWrittenBack()
         {
             using (var folder = new GameFolder())
@@ -140,16 +251,44 @@ namespace Fenratro.Tests
                 var controller = StartBattle("bt_bandit", true);
                 var player = Unit(controller, GameConfig.PlayerTag);
                 var bandit = Unit(controller, "n_bandit");
+                var lin = Game.EntityManager.GetComponent<Data.CharacterData>("n_lin").Character;
+                var linExp = lin.Exp;
 
                 Assert.True(Host.StepUntil(() => Host.Screen().Contains("UIBattleSummary"), 3000));
                 Assert.Equal(0, bandit.HP);
+                // The herbalist's growth row: half of the 20 experience of a level 2 bandit, scaled
+                // by her experience factor.
+                Assert.Equal(linExp + 12, lin.Exp);
                 var hp = player.HP;
                 Assert.True(hp < player.MaxHP);
+                // The rows slide in and the experience bar runs up from 0; the bandit's ore drops.
+                Host.Step(150);
+                Assert.Matches("textValue: [1-9][0-9]*/56", Host.Screen());
+                Assert.Contains("label: Iron Ore", Host.Screen());
                 Host.PressKey(KeyCode.Return);
 
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 100));
                 Assert.Equal(hp, Game.EntityManager.GetPlayerEntity().GetComponent<Data.CharacterData>().Data[Data.CharacterProperty.HP].Base);
                 Assert.DoesNotContain("UIBattle", Host.Screen());
+            }
+        }
+
+        [Fact]
+        public void TheIronSwordsDamageKindAddsToSlashsBlow()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", true);
+                var bandit = Unit(controller, "n_bandit");
+                var log = GameFolder.CaptureLog(() => Host.StepUntil(() => bandit.HP <= 0, 3000));
+
+                // Slash's 10 and the player's ATK 15 (his 10, the sword's 5), and 6 more: the iron
+                // sword deals Sword damage 10, the bandit's rusty sword 4. A critical blow is half
+                // as much again.
+                var blows = Regex.Matches(log, @"River Bandit\(n_bandit\): HP -(\d+) \(Slash\)").Select(m => int.Parse(m.Groups[1].Value)).ToList();
+                Assert.Contains(31, blows);
+                Assert.All(blows, blow => Assert.Contains(blow, new[] { 31, 46 }));
             }
         }
 

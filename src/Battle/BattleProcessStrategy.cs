@@ -49,7 +49,7 @@ namespace Fenratro.Battle
 
         protected static bool IsPlayerSide(BattleUnit unit)
         {
-            return unit.UnitParty == Party.Player || unit.UnitParty == Party.Companion || unit.UnitParty == Party.PlayerAssistance;
+            return BattleUnit.IsPlayerSide(unit.UnitParty);
         }
 
         /// <summary>

@@ -379,7 +379,7 @@ namespace Fenratro.Battle
             return IsPlayerSide(UnitParty) != IsPlayerSide(other.UnitParty);
         }
 
-        private static bool IsPlayerSide(Party party)
+        internal static bool IsPlayerSide(Party party)
         {
             return party == Party.Player || party == Party.Companion || party == Party.PlayerAssistance;
         }

@@ -281,6 +281,9 @@ namespace Fenratro.FSM.Battle
 
             var fm = (accumulate == Accumulate.Half) ? halfThresholdFormula : fullThresholdFormula;
             var loss = fm.EvaluateToInt();
+            // The debug panel's HP lock keeps the player's side from bleeding, as from blows.
+            if (p == BattleProperty.HP && fsm.Controller.isLockHP && BattleUnit.IsPlayerSide(unit.UnitParty))
+                loss = 0;
 
             var debufferName = data.GetString($"CharacterProperty{(int)property}");
             fsm.Controller.PrintProp(unit, debufferName, p, -loss);

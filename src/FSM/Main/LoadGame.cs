@@ -12,11 +12,7 @@ namespace Fenratro.FSM.Main
     {
         protected override void OnEnable()
         {
-            var load = Game.UI.Open<UI.UILoad>();
-            if (load)
-            {
-                load.Show();
-            }
+            Game.UI.Open<UI.UILoad>();
         }
 
         private void Update()

@@ -323,6 +323,8 @@ namespace Fenratro
             {
                 EntityManager.DeleteEntities(type);
             }
+            // The area triggers go with the world, so the next world builds them again and is entered.
+            Destroy(GameObject.Find("AreaItem"));
             Data.Reset();
             foreach (var key in Blackboard.EntryList().Keys.ToArray())
             {

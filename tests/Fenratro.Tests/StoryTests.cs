@@ -134,6 +134,10 @@ namespace Fenratro.Tests
                 });
 
                 Assert.DoesNotContain("重複建立Entity", log);
+                // The new world builds its areas again, is entered and plays the area's music.
+                Assert.Contains("進入區域 ar00001", log);
+                Assert.Equal("ar00001", Game.PlayData.PlayerAreaId);
+                Assert.StartsWith("J200", GameObject.Find("BGM").GetComponent<AudioSource>().clip.name);
                 Assert.Equal(new[] { GameConfig.PlayerTag }, Game.Teammates.GetAllEntityId());
                 Assert.Equal(0, Game.EntityManager.GetEntity("n_guard").GetComponent<NpcObjectComponent>().Npc.Flag["f_Stolen"]);
                 Assert.Equal(0, Game.Blackboard.GetEntry<int>("guard_helped"));

@@ -138,6 +138,18 @@ namespace Fenratro
             EntityManager = Kernel.Get<IEntityManager>();
             Time = Kernel.Get<ITimeSystem>();
             Time.SetTimeProvider(new TimeProvider());
+            // The day's flags (robbed or ambushed today) go back to 0 for every NPC when the day changes.
+            Time.OnDay += () =>
+            {
+                foreach (var npc in Data.Get<NpcItem>().Values)
+                {
+                    foreach (var flag in new[] { "f_TodayDontSteal", "f_TodayDontAmbush" })
+                    {
+                        if (npc.Flag.ContainsKey(flag))
+                            npc.Flag[flag] = 0;
+                    }
+                }
+            };
             Culler = Kernel.Get<ICullingManager>();
             WorldPreLoader = Kernel.Get<IWorldPreLoader>();
             Character = Kernel.Get<CharacterManager>();

@@ -152,7 +152,7 @@ namespace Fenratro.Tests
         }
 
         [Fact]
-        public void StealingFromLinTakesHerHerbAndASecondTryTheSameDayIsCaught()
+        public void StealingFromLinTakesHerHerbAndASecondTryTheSameDayIsCaughtButNotTheNextDay()
         {
             using (var folder = new GameFolder())
             {
@@ -177,6 +177,12 @@ namespace Fenratro.Tests
                 Assert.True(Host.StepUntil(() => Host.Screen().Contains("dialogTxt: Your hand is in my herb bag! Keep away from me today."), 30));
                 Assert.Equal(1, herbs(GameConfig.PlayerTag));
                 Assert.Equal(moral - 1, Game.PlayData.Player.Data[Fenratro.Data.CharacterProperty.Moral].Value);
+
+                // The next day she is off guard again; that she was robbed stays.
+                Game.Time.SetTime(Game.Time.CurrentTime.AddDays(1));
+                Host.Step(2);
+                Assert.Equal(0, lin.Flag["f_TodayDontSteal"]);
+                Assert.Equal(1, lin.Flag["f_Stolen"]);
             }
         }
 

@@ -503,7 +503,7 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        private static void Each(string message)
+        internal static void Each(string message)
         {
             foreach (var mb in behaviours.ToArray())
                 if (mb.started && mb.isActiveAndEnabled && FindMethod(mb.GetType(), message) != null) Call(mb, message);

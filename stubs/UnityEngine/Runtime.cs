@@ -55,11 +55,12 @@ namespace UnityEngine
 
         public static event Action quitting;
 
-        /// <summary>Ends the host's frame loop after the current frame.</summary>
+        /// <summary>Sends OnApplicationQuit to the active behaviours and ends the host's frame loop after the current frame.</summary>
         public static void Quit()
         {
             if (isQuitting) return;
             isQuitting = true;
+            Engine.Each("OnApplicationQuit");
             quitting?.Invoke();
         }
     }

@@ -186,6 +186,21 @@ namespace Fenratro.Tests
             }
         }
 
+        [Fact]
+        public void QuittingTheGameClosesThePlayersTargetPanel()
+        {
+            using (var folder = new GameFolder())
+            {
+                NewGame(folder);
+                Assert.Contains("UITargetEntity", Host.Screen());
+
+                Application.Quit();
+                Host.Step();
+
+                Assert.DoesNotContain("UITargetEntity", Host.Screen());
+            }
+        }
+
         /// <summary>A clickable box twenty metres west of the start, written into the folder's table.</summary>
         internal static Vector3 AddBellBox(string condition = "")
         {

@@ -419,16 +419,28 @@ namespace Fenratro.Tests
             }
         }
 
+        /// <summary>The bandit battle with the debug tools on (OpenDebugTools in the folder's Config.json), off again after the body.</summary>
+        private static void WithTheDebugTools(GameFolder folder, System.Action<BattleController> body)
+        {
+            File.WriteAllText("Config.json", File.ReadAllText("Config.json").Replace("{", "{ \"OpenDebugTools\": true,"));
+            try
+            {
+                folder.Boot();
+                body(StartBattle("bt_bandit", false));
+            }
+            finally
+            {
+                GameConfig.OpenDebugTools = false;
+            }
+        }
+
         [Fact]
         public void WithTheDebugToolsOnTheBattlePanelsHPLockKeepsThePlayersHPUnderTheBanditsBlows()
         {
             using (var folder = new GameFolder())
             {
-                File.WriteAllText("Config.json", File.ReadAllText("Config.json").Replace("{", "{ \"OpenDebugTools\": true,"));
-                try
+                WithTheDebugTools(folder, controller =>
                 {
-                    folder.Boot();
-                    var controller = StartBattle("bt_bandit", false);
                     Assert.True(Host.StepUntil(() => Host.Screen().Contains("toggle: 鎖血 [ ]"), 60));
                     Assert.True(Host.Click("鎖血"));
                     Host.Step();
@@ -443,11 +455,35 @@ namespace Fenratro.Tests
                     }, 3000));
                     Assert.Contains(GameConfig.PlayerName + "(Player): HP -0 (Slash)", log);
                     Assert.Equal(player.MaxHP, player.HP);
-                }
-                finally
+                });
+            }
+        }
+
+        [Fact]
+        public void WithTheDebugPanelsCounterOnTheBanditAnswersABlowWithHisSlash()
+        {
+            using (var folder = new GameFolder())
+            {
+                WithTheDebugTools(folder, controller =>
                 {
-                    GameConfig.OpenDebugTools = false;
-                }
+                    PlayersTurn(controller);
+                    var player = Unit(controller, GameConfig.PlayerTag);
+                    var bandit = Unit(controller, "n_bandit");
+                    var hp = player.HP;
+                    Assert.True(Host.Click("反擊"));
+                    Assert.True(Host.PointAt("n_bandit", new Vector2(0.2f, 0f)));
+                    Host.PressKey(KeyCode.Mouse0);
+                    Host.Step(90);
+
+                    // Key 1 aims Slash; the click on him strikes, and his counter skill strikes back in the player's turn.
+                    Host.PressKey(KeyCode.Alpha1);
+                    Host.Step(5);
+                    Assert.True(Host.PointAt("n_bandit"));
+                    Host.PressKey(KeyCode.Mouse0);
+                    Assert.True(Host.StepUntil(() => bandit.HP < bandit.MaxHP, 60));
+                    Assert.True(Host.StepUntil(() => player.HP < hp, 60));
+                    Assert.Same(player, controller.Current);
+                });
             }
         }
 

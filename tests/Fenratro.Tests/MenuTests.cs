@@ -772,8 +772,6 @@ namespace Fenratro.Tests
                 folder.Boot();
                 SaveTests.EnterWorld();
                 var player = Game.PlayData.Player;
-                // No row of the game's table is a counter skill: the slash is made one here.
-                Game.Data.Get<SkillNodeItem>("sn_sword_slash").IsCounter = true;
                 Host.PressKey(KeyCode.K);
                 Host.Step(3);
 
@@ -792,8 +790,10 @@ namespace Fenratro.Tests
                 Host.Step(3);
                 Assert.Equal("bk_neigong_basic", player.CurrentNeiGongID);
 
+                // The shipped Slash is a counter skill.
                 Assert.True(Host.Click("btnCounterSkill"));
                 Host.Step(3);
+                Assert.Contains("text: Slash", Host.Screen());
                 Assert.True(Host.Click("cell0"));
                 Host.Step(3);
                 Assert.Equal("sn_sword_slash", Game.PlayData.SkillCounter[player.Id]);

@@ -55,8 +55,14 @@ namespace Fenratro.Events
 
                 var level = character.Level;
                 character.AddExp(exp);
-                Logger.Log("NPC 成長 " + row.Id + " +" + exp + " 經驗, " + character.Level + " 級");
-                var gained = Math.Min(character.Level, row.MaxLevel) - level;
+                if (character.Level > row.MaxLevel)
+                {
+                    // Growth stops at MaxLevel: the experience past it is taken back with its levels.
+                    var over = character.Character.Exp + Enumerable.Range(row.MaxLevel, character.Level - row.MaxLevel).Sum(l => character.Character.GetMaxExpByLevel(l));
+                    character.Character.AddExp(-over, false, true);
+                }
+                Logger.Log("NPC 成長 " + row.Id + " +" + exp + " 經驗, " + character.Level + " 級" + (character.Level >= row.MaxLevel ? "（最高 " + row.MaxLevel + " 級）" : ""));
+                var gained = character.Level - level;
                 if (gained <= 0)
                 {
                     continue;

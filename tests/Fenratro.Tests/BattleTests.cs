@@ -274,6 +274,27 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void ANpcGrowsNoFurtherThanTheMaxLevelOfItsGrowthRow()
+        {
+            using (var folder = new GameFolder())
+            {
+                var rows = Path.Combine("Config", "TextFiles", "NpcGrowingItem.txt");
+                File.WriteAllText(rows, File.ReadAllText(rows).Replace("n_lin\t50\t0\t10", "n_lin\t5000\t0\t3"));
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var lin = Game.EntityManager.GetComponent<Data.CharacterData>("n_lin").Character;
+                var maxHP = lin.Data[Data.CharacterProperty.MaxHP].Base;
+
+                var log = GameFolder.CaptureLog(() => Game.Event.Send(new Events.NpcExpEventArgs { Exp = 20 }));
+
+                Assert.Equal(3, lin.Level);
+                Assert.Contains("NPC 成長 n_lin +1000 經驗, 3 級（最高 3 級）", log);
+                // One level's growth: the row's MaxHP 10 and the level's own.
+                Assert.Equal(maxHP + 10 + lin.GetMaxHpByLevel(), lin.Data[Data.CharacterProperty.MaxHP].Base);
+            }
+        }
+
+        [Fact]
         public void TheIronSwordsDamageKindAddsToSlashsBlow()
         {
             using (var folder = new GameFolder())

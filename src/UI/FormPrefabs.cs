@@ -38,6 +38,12 @@ namespace Fenratro.UI
                 // The lock over the keys: hidden until a save is being written.
                 ((GameObject)typeof(UISave).GetField("Lock", Fields).GetValue(save)).SetActive(false);
             }
+            var load = saveLoad as UILoad;
+            if (load != null)
+            {
+                // The text of an empty list: hidden until the list turns out to have no saves.
+                ((Text)typeof(UILoad).GetField("NoFile", Fields).GetValue(load)).gameObject.SetActive(false);
+            }
             foreach (var file in form.GetComponentsInChildren<WgSaveLoadFile>(true))
             {
                 Fill(file, saveLoad);

@@ -125,6 +125,8 @@ namespace Fenratro.Tests
                 folder.Boot();
                 Assert.True(Host.StepUntil(() => Host.Click("LoadGame"), 200));
                 Host.Step(10);
+                // A list with saves has no empty-list text.
+                Assert.DoesNotContain("NoFile", Host.Screen());
                 Assert.True(Host.Click("Fast1"));
                 Host.Step(2);
                 Assert.True(Host.Click("buttonConfirm"));
@@ -171,6 +173,21 @@ namespace Fenratro.Tests
                 var time = Game.Time.CurrentTime;
                 Host.Step(30);
                 Assert.True(Game.Time.CurrentTime > time);
+            }
+        }
+
+        [Fact]
+        public void TheLoadListWithNoSavesSaysSo()
+        {
+            using (var folder = new GameFolder())
+            {
+                // The count of listed saves is kept for the process, as a fresh start has it.
+                typeof(UISaveLoad).Assembly.GetType("Fenratro.UI.UILoad").GetField("count", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);
+                folder.Boot();
+                Assert.True(Host.StepUntil(() => Host.Click("LoadGame"), 200));
+                Host.Step(10);
+
+                Assert.Contains("NoFile: No file", Host.Screen());
             }
         }
 

@@ -365,6 +365,8 @@ namespace Fenratro.Tests
                     return Game.FSM.enabledState is MainMenu;
                 }, 3000));
                 Assert.Contains("UIMainMenu", Host.Screen());
+                // The world's areas went with it: none is entered over the main menu.
+                Assert.DoesNotContain("進入區域", GameFolder.CaptureLog(() => Host.Step(60)));
             }
         }
 

@@ -34,7 +34,7 @@ namespace Fenratro.Animation
                     trans = Top;
                     break;
             }
-            return trans ?? transform;
+            return trans != null ? trans : transform;
         }
     }
 }

@@ -16,8 +16,8 @@ namespace Fenratro.Animation
         {
             if (!Game.Setting.IsFootstepOpen) return;
             if (!parent) return;
-            // parent.transform.parent must exist; a root object would throw here.
-            if (parent.transform.parent.tag != "Player") return;
+            // A root object has no parent and is skipped.
+            if (!parent.transform.parent || parent.transform.parent.tag != "Player") return;
 
             string audioName = "";
             if (!CheckGround(parent, out audioName)) return;
@@ -38,8 +38,9 @@ namespace Fenratro.Animation
         /// </summary>
         private bool CheckGround(GameObject player, out string audioName)
         {
-            if (Game.PlayerFSM.currentState is WaterMove ||
-                Game.PlayerFSM.FirstHit.transform.gameObject.layer == LayerMask.NameToLayer("Water"))
+            if (Game.PlayerFSM != null && (Game.PlayerFSM.currentState is WaterMove ||
+                (Game.PlayerFSM.FirstHit.transform != null &&
+                 Game.PlayerFSM.FirstHit.transform.gameObject.layer == LayerMask.NameToLayer("Water"))))
             {
                 // Random.Range with int arguments excludes the max, so this picks IsWater00.wav to
                 // IsWater09.wav.

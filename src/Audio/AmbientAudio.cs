@@ -10,7 +10,7 @@ namespace Fenratro.Audio
 	{
 		[SerializeField]
 		private List<AudioClip> clips;
-		private List<AudioSource> audios;
+		private List<AudioSource> audios = new List<AudioSource>();
 		private List<AudioEffectType> effects;
 
         private void OnEnable()

@@ -205,10 +205,10 @@ namespace Fenratro.Audio
             switch (audioType)
             {
                 case GameAudioType.Bgm:
-                    // If music is already playing, it fades out before the new clip starts. Any
-                    // fade or delay coroutine still running is cancelled first so two of them
-                    // never fight over BGM.
-                    if (BGM.isPlaying)
+                    // If other music is playing, or a fade is still under way, it fades out
+                    // before the new clip starts. Any fade or delay coroutine still running is
+                    // cancelled first so two of them never fight over BGM.
+                    if (BGM.isPlaying && (BGM.clip != clip || BGM.volume < bgmVoluem))
                     {
                         if (BGMCoroutine != null)
                         {

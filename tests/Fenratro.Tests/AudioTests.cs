@@ -24,6 +24,14 @@ namespace Fenratro.Tests
 
                 Assert.Same(clip, bgm.clip);
                 Assert.True(bgm.isPlaying);
+                // Asking again for the clip that plays leaves it as it is; asked during a fade, it plays on.
+                Game.Audio.Play(GameAudioType.Bgm, clip);
+                Host.Step(5);
+                Assert.Equal(1f, bgm.volume);
+                Game.Audio.FadeOutAllBGM(null);
+                Game.Audio.Play(GameAudioType.Bgm, clip);
+                Host.Step(60);
+                Assert.True(bgm.isPlaying);
                 var mixer = (UnityEngine.Audio.AudioMixer)typeof(AudioController)
                     .GetField("Mixer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                     .GetValue(Object.FindObjectOfType<AudioController>());

@@ -175,12 +175,12 @@ namespace Fenratro.Battle
         {
             // Tables are shared only through this pool, so any key not in the runtime's globals at
             // construction time is removed before reuse.
-            var keys = table.Keys.Select(x => x.String).ToArray();
+            var keys = table.Keys.ToArray();
             for (var i = 0; i < keys.Length; i++)
             {
-                // Keys are compared as strings; a non-string key maps to null, is not among the
-                // defaults, and is removed with the null key.
-                if (Array.IndexOf(defaultKeys, keys[i]) <= -1)
+                // Keys are compared as strings; a non-string key is not among the defaults and is
+                // removed by its own key.
+                if (keys[i].Type != DataType.String || Array.IndexOf(defaultKeys, keys[i].String) <= -1)
                 {
                     table.Remove(keys[i]);
                 }

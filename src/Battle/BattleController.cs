@@ -38,7 +38,9 @@ namespace Fenratro.Battle
         /// <param name="party"></param>
         public void ChangeParty(BattleUnit unit, Party party)
         {
+            dict[unit.UnitParty].Remove(unit);
             unit.UnitParty = party;
+            dict[party].Add(unit);
         }
 
         public void CreateAreaTrigger(String pointName, float radius)
@@ -732,6 +734,10 @@ namespace Fenratro.Battle
             }
 
             var tmp = UnprocessUnit[index];
+            // SortUnit ends with the same entries as UnprocessUnit, so a queue position maps to
+            // SortUnit past this offset.
+            var offset = SortUnit.Count - UnprocessUnit.Count;
+            SortUnit.RemoveAt(offset + index);
             // The unit is taken out before the shift, so the step is counted against the queue
             // without it.
             UnprocessUnit.Remove(tmp);
@@ -742,9 +748,8 @@ namespace Fenratro.Battle
             index = Mathf.Clamp(index, 0, UnprocessUnit.Count);
 
             UnprocessUnit.Insert(index, tmp);
-            // The unit is inserted into SortUnit without being removed from it first, so SortUnit
-            // can hold the same unit more than once after a reorder.
-            SortUnit.Insert(index, tmp);
+            // The unit is moved within SortUnit to the matching place in its unprocessed part.
+            SortUnit.Insert(offset + index, tmp);
             ChangeQueueIndex?.Invoke(tmp, step);
         }
 

@@ -91,6 +91,7 @@ namespace Fenratro.Battle
                         if (data == null)
                         {
                             Logger.LogError($"{playerSetting[i].NpcId} 身上找不到 CharacterData");
+                            teammateCharId.Add(string.Empty);
                             continue;
                         }
                         teammateCharId.Add(data.Id);

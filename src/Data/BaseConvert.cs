@@ -49,17 +49,17 @@ namespace Fenratro.Data
         }
 
         /// <summary>
-        /// 以 <see cref="float.ToString"/> 進行轉換，在部分地區可能會出現問題。
-        /// 若要避免此問題，請不要使用<see cref="FileHelperEngine"/>提供的 <see cref="FileHelperEngine.WriteFile(string)"/>方法。
+        /// 以 <see cref="float.ToString"/> 搭配 InvariantCulture 進行轉換，不受地區設定影響。
+        /// 因此可使用<see cref="FileHelperEngine"/>提供的 <see cref="FileHelperEngine.WriteFile(string)"/>方法。
         /// </summary>
         /// <param name="from"></param>
         /// <returns></returns>
         public override string FieldToString(object from)
         {
             var data = (Vector3)from;
-            // Parts use the current culture: where the decimal mark is a comma, 1.5 writes as
-            // "1,5" and reads back as two parts.
-            return data.x + ", " + data.y + ", " + data.z;
+            // Parts use the invariant culture so the decimal mark is always a dot and reads back
+            // as one part.
+            return data.x.ToString(CultureInfo.InvariantCulture) + ", " + data.y.ToString(CultureInfo.InvariantCulture) + ", " + data.z.ToString(CultureInfo.InvariantCulture);
         }
     }
 
@@ -338,8 +338,9 @@ namespace Fenratro.Data
             {
                 result += "(" + converter.FieldToString(v) + "),";
             }
-            // The list must hold at least one vector; this cuts the final comma.
-            result = result.Substring(0, result.Length - 1);
+            // An empty list writes an empty cell; otherwise this cuts the final comma.
+            if (result.Length > 0)
+                result = result.Substring(0, result.Length - 1);
             return result;
         }
     }
@@ -533,6 +534,10 @@ namespace Fenratro.Data
             // Expects "(k,v)(k,v)": outer parentheses are cut and each ")(" splits pairs, so
             // "(A,1)(B,2)" gives "A,1" and "B,2". Text after a second comma is lost, and a
             // repeated key throws in Add.
+            if (string.IsNullOrEmpty(from))
+            {
+                return dic;
+            }
             string[] pairs = from.Substring(1, from.Length - 2).Replace(")(", "*").Split('*');
             foreach (var s in pairs)
             {

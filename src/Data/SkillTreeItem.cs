@@ -43,6 +43,8 @@ namespace Fenratro.Data
                     return;
                 }
                 skillTreeId = value;
+                _tree = null;
+                _firstSkill = null;
                 // Dependent properties are notified as well, because FirstSkill and SkillTree are
                 // derived from this id.
                 OnPropertyChanged(nameof(FirstSkill));

@@ -167,7 +167,7 @@ namespace Fenratro.Data
 
             //有手持武器的狀態
             //一使用武器表演模式只會擺出一隻手的狀態
-            if (takeWeaponMode == TakeWeaponMode.OneHand)
+            if (takeWeaponMode == TakeWeaponMode.BothHands)
             {
                 //右手，武器的種類就是肩膀位置
                 if (type == EquipType.MajorWeapon)
@@ -183,7 +183,7 @@ namespace Fenratro.Data
                     {
                         return GetAttachPoint(type, modelID);
                     }
-                    return GetAttachPoint(minorWeaponType);
+                    return GetAttachPoint(type, minorWeaponType);
                 }
             }
 
@@ -346,6 +346,7 @@ namespace Fenratro.Data
             }
             bool IsSwordOrBlade(InventoryItem weapon)
             {
+                if (weapon == null) return false;
                 return weapon.Type == InventoryType.Sword_Weapon ||
                         weapon.Type == InventoryType.Blade_Weapon ||
                         weapon.Type == InventoryType.Dagger_Weapon ||

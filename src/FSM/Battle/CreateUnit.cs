@@ -32,8 +32,8 @@ namespace Fenratro.FSM.Battle
                 return;
             }
 
-            // Nothing to create: sends whatever nextState holds, empty unless set by an earlier
-            // run.
+            // Nothing to create: continues with the event the previous state would have taken.
+            nextState = fsm.lastEnabledState is BattleStateMachine.INextEvent next ? next.GetNextState() : "FINISHED";
             SendEvent(nextState);
         }
 
@@ -45,6 +45,7 @@ namespace Fenratro.FSM.Battle
 
             // The queue is cleared before awaiting so repeated entries don't create the same units
             // twice.
+            list = new List<BattleCreateInfo>(list);
             fsm.preCreateInfos.Clear();
             // Asks the state that was active before this one where to go next, so the creation
             // step is transparent.

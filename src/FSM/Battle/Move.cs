@@ -55,6 +55,7 @@ namespace Fenratro.FSM.Battle
 			if (path.Count < 2)
 			{
 				Fenratro.Logger.LogError("Move length must > 2 !!");
+				DOTween.Sequence().OnComplete(this.OnMoveFinish);
 				return;
 			}
 			var seq = DOTween.Sequence();

@@ -35,8 +35,8 @@ namespace Fenratro.FSM.Player {
 
 		protected override void OnDisable () {
 			base.OnDisable ();
-			// Stopping a null coroutine is not guarded, so this assumes one was started.
-			StopCoroutine (coroutine);
+			// Only a coroutine that was started is stopped.
+			if (coroutine != null) StopCoroutine (coroutine);
 			coroutine = null;
 		}
 

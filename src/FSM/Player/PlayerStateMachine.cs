@@ -366,19 +366,18 @@ namespace Fenratro.FSM.Player
 
         (AnimationClip,AnimationClip,AnimationClip) GetAnimation(string sprint, string turnRight, string turnLeft)
         {
-            // The tuple is built as (sprint, turnLeft, turnRight), but the caller unpacks it as
-            // (sprint, turnRight, turnLeft), so the turn clips come back swapped relative to the
-            // names passed in.
+            // The tuple is built as (sprint, turnRight, turnLeft), matching how the caller
+            // unpacks it.
             return (
                 Resource.Load<AnimationClip>(GameConfig.NpcAnimationPath + sprint + ".anim"),
-                Resource.Load<AnimationClip>(GameConfig.NpcAnimationPath + turnLeft + ".anim"),
-                Resource.Load<AnimationClip>(GameConfig.NpcAnimationPath + turnRight + ".anim")
+                Resource.Load<AnimationClip>(GameConfig.NpcAnimationPath + turnRight + ".anim"),
+                Resource.Load<AnimationClip>(GameConfig.NpcAnimationPath + turnLeft + ".anim")
                 );
         }
 
         internal PlayerAnimationComponent animation;
 
-        private void Start()
+        private IEnumerator Start()
         {
             NearEntities = new HashSet<Entity>();
             MainCamera = Game.CameraController.Camera.gameObject;
@@ -387,11 +386,11 @@ namespace Fenratro.FSM.Player
             var playerEntiy = Game.EntityManager.GetPlayerEntity();
             animation = playerEntiy.GetComponent<PlayerAnimationComponent>();
             positionComponent = playerEntiy.GetComponent<PositionComponent>();
-            // This spins until an object tagged Player exists; Start blocks the frame indefinitely
-            // if none ever appears.
+            // This waits one frame at a time until an object tagged Player exists.
             while (Player == null)
             {
                 Player = GameObject.FindGameObjectWithTag("Player");
+                if (Player == null) yield return null;
             }
             if (Player != null)
             {
@@ -992,7 +991,7 @@ namespace Fenratro.FSM.Player
         #region 碰撞用函式
         internal bool Check()
         {
-            return Physics.CheckSphere(Vector3.up * collider.radius, collider.radius, groundMask.value, 
+            return Physics.CheckSphere(target.position + Vector3.up * collider.radius, collider.radius, groundMask.value, 
                 QueryTriggerInteraction.Ignore);
         }
 

@@ -156,6 +156,9 @@ namespace Fenratro.FSM.Player {
 				// cannot flicker between Consume and Recovery.
 				if (currentTime > 1f) {
 					uiThrustBar.Show ();
+					if (changeGroundLayer) {
+						fsm.groundMask |= fsm.waterLayer;
+					}
 					if (motionBlur) {
 						motionBlur.active = true;
 					}

@@ -298,6 +298,11 @@ namespace Fenratro.Features
 
         public void StopTalkAnimation(bool useTween = true)
         {
+            if (_timer != null)
+            {
+                _timer.Stop();
+                _timer = null;
+            }
             control.Stop(useTween);
         }
     }

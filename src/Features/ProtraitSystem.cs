@@ -169,14 +169,26 @@ namespace Fenratro.Features
         public void OnEnabled(Entity e)
         {
             Owner = e;
+            if (renderCamera == null)
+            {
+                var rc = Game.Resource.Load<GameObject>("Protrait/Camera.prefab");
+                if (rc)
+                {
+                    renderCamera = rc.Instantiate().GetComponent<Camera>();
+                }
+                renderTexture = Game.Resource.Load<RenderTexture>("Protrait/FullShot.renderTexture");
+                renderCamera.targetTexture = renderTexture;
+            }
         }
 
         public void OnDisabled(Entity e)
         {
             // Destroying renderObject assumes SetRenderObject was called; the camera instance
-            // itself is left in place.
+            // is destroyed and recreated on the next OnEnabled.
             renderCamera.targetTexture = null;
             renderTexture = null;
+            renderCamera.gameObject.Destroy();
+            renderCamera = null;
             renderObject.Destroy();
         }
     }

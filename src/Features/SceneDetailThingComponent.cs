@@ -93,8 +93,8 @@ namespace Fenratro.Features
                 }
             };
 
-            // Every load level unloads at the SceneLoad256 threshold. Crossing out at SceneLoad64
-            // alone does not unload.
+            // Levels up to SceneLoad256 unload at the SceneLoad256 threshold; SceneLoad512 unloads
+            // at its own threshold. Crossing out at SceneLoad64 alone does not unload.
             switch (thing.LoadType)
             {
                 case CullingLevel.SceneLoad64:
@@ -106,7 +106,7 @@ namespace Fenratro.Features
                     _unload(CullingLevel.SceneLoad256);
                     break;
                 case CullingLevel.SceneLoad512:
-                    _unload(CullingLevel.SceneLoad256);
+                    _unload(CullingLevel.SceneLoad512);
                     break;
             }
         }

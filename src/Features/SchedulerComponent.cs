@@ -43,12 +43,16 @@ namespace Fenratro.Features
 
                 if (enumerator.MoveNext())
                 {
-                    // This loop tests Current, which MoveNext does not update. It ends either when
-                    // Current is already runnable or when the sequence runs out.
+                    Current = enumerator.Current as ActionNode;
+
+                    // This loop updates Current after each MoveNext. It ends either when
+                    // Current is runnable or when the sequence runs out.
                     while (!(Current is IRunnable))
                     {
                         if (!enumerator.MoveNext())
                             break;
+
+                        Current = enumerator.Current as ActionNode;
                     }
                 }
 

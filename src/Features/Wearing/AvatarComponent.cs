@@ -158,7 +158,10 @@ namespace Fenratro.Features.Wearing
                 }
 
                 if (meshRenderer.sharedMesh == null)
+                {
+                    extraBone.Add(key, new List<string>());
                     continue;
+                }
 
                 for (int j = 0; j < meshRenderer.sharedMesh.blendShapeCount; j++)
                 {
@@ -1324,13 +1327,14 @@ namespace Fenratro.Features.Wearing
             {
                 ObjectPoolManager.Instance.ReturnObjectToPool(quiver);
                 objectInstanceReference.Remove(quiver);
+                quiver = null;
             }
         }
 
         private void EquipQuiver()
         {
             // At most one quiver is equipped at a time.
-            if (quiver != null)
+            if (quiver != null && objectInstanceReference.Contains(quiver))
                 return;
 
             string path = "Character/All_Accessories/Prefab/" + GameConfig.DefaultQuiver + ".prefab";
@@ -1609,10 +1613,9 @@ namespace Fenratro.Features.Wearing
             // A negative layer, including the default int.MinValue, means no layer override.
             if (layer >= 0)
             {
-                // The first entry in transforms is taken as a skeleton bone, and its parent is
-                // used as the root whose children all get the layer.
-                var main = transforms.FirstOrDefault();
-                Transform[] children = main.Value.parent.gameObject.GetComponentsInChildren<Transform>();
+                // The avatar root is used as the root whose children all get the layer.
+                var main = rootObj.transform;
+                Transform[] children = main.gameObject.GetComponentsInChildren<Transform>();
                 foreach (var item in children)
                 {
                     item.gameObject.layer = layer;
@@ -1678,9 +1681,10 @@ namespace Fenratro.Features.Wearing
 
             //膚色
             string appearanceId = characterData.AppearanceID;
-            if (!string.IsNullOrEmpty(appearanceId))
+            var ownAppearance = string.IsNullOrEmpty(appearanceId) ? null : Game.Data.Get<AppearanceItem>(appearanceId);
+            if (ownAppearance != null)
             {
-                float skinColor = Game.Data.Get<AppearanceItem>(appearanceId).SkinColor;
+                float skinColor = ownAppearance.SkinColor;
                 foreach (RendererType type in Enum.GetValues(typeof(RendererType)))
                 {
                     ChangeSkinColor(type, skinColor);
@@ -1971,6 +1975,7 @@ namespace Fenratro.Features.Wearing
                 Transform go = this[part].GetChild(zeroChildIndex);
                 if (go != null)
                 {
+                    objectInstanceReference.Remove(go.gameObject);
                     GameObject.Destroy(go.gameObject);
                 }
                 return null;

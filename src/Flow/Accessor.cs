@@ -222,6 +222,12 @@ namespace Fenratro.Flow
 			this.dict = dict;
 			this.Index = index;
 		}
+
+		public override void SetParent(object obj)
+		{
+			this.dict = obj as IDictionary;
+			base.SetParent(obj);
+		}
 	}
 
 	/// <summary>
@@ -237,7 +243,7 @@ namespace Fenratro.Flow
 			if (type.IsEnum)
 				temp = Enum.GetValues(type).GetValue(0);
 			else if (IsNumberic(type))
-				temp = 0;
+				temp = Activator.CreateInstance(type);
 			else if (type == typeof(UnityEngine.Vector3))
 				temp = UnityEngine.Vector3.zero;
 		}

@@ -86,7 +86,8 @@ namespace Fenratro.Flow
 		{
 			foreach (var item in actionListNode)
 			{
-				item.GetValue();
+				if (item != null)
+					item.GetValue();
 			}
 			return base.GetValue();
 		}

@@ -57,7 +57,7 @@ namespace Fenratro.Tests
                 File.AppendAllText(Path.Combine("Config", "TextFiles", "NpcTalkItem.txt"),
                     "t_test\tDialog\t\t\tn_guard\tLeft\tTest.\t\t\t"
                     + "LogicalNode(type: And, inputListNode: [CheckFlagAction(flagName: \"guard_helped\", op: Equal, value: 1), CheckFlagAction(flagName: \"met\", op: LessThen, value: 0)])\t"
-                    + "MultiAction(actionListNode: [SetMoneyAction(value: 30, method: Sub), SetFlagAction(flagName: \"met\", method: Add, value: 2), "
+                    + "MultiAction(actionListNode: [null, SetMoneyAction(value: 30, method: Sub), SetFlagAction(flagName: \"met\", method: Add, value: 2), "
                     + "SetTimeBlackboardAction(flagName: \"rested\", hours: 3), InventoryAction(state: Add, inventoryId: \"mat_iron_ore\", count: 2), "
                     + "SetAreaFriendlyAction(area: 江湖散人, value: 4, method: Add), UnlockTeleporter(id: \"tp_village\")])\n");
                 NewGame(folder);

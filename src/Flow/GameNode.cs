@@ -163,14 +163,15 @@ namespace Fenratro.Flow
                 return;
             }
 
+            Vector3 position = this.position;
+            Vector3 eular = this.eular;
             Transform t = GetMoviePoint();
             if (t != null)
             {
                 // The offset is turned into the anchor's frame first, then added. With anchor
                 // rotation identity at (10,0,0) and offset (1,0,2), the result is (11,0,2).
                 Vector3 d = t.rotation * position;
-                // This overwrites the field itself, so a second run on the same node adds the
-                // anchor offset again.
+                // This overwrites a local copy, so the field keeps the offset for later runs.
                 position = t.position + d;
 
                 Vector3 a = t.rotation * eular;
@@ -248,8 +249,11 @@ namespace Fenratro.Flow
                 var objectComponent = GetObject() ?? entity.GetComponent<NpcObjectComponent>();
 
                 // Unregisters the NPC from the time system so its schedule stops driving it.
-                objectComponent.isRemove = true;
-                Game.Time.NpcUnregister(objectComponent.Npc?.Id);
+                if (objectComponent != null)
+                {
+                    objectComponent.isRemove = true;
+                    Game.Time.NpcUnregister(objectComponent.Npc?.Id);
+                }
                 if (objectComponent != null && objectComponent.Object != null)
                 {
                     GameObject gameObject = objectComponent.Object;
@@ -305,6 +309,8 @@ namespace Fenratro.Flow
                 return;
             }
 
+            Vector3 position = this.position;
+            Vector3 eular = this.eular;
             Transform t = GetMoviePoint();
             if (t != null)
             {
@@ -410,6 +416,7 @@ namespace Fenratro.Flow
                 r = t.localEulerAngles + t.rotation * rotation;
             }
             // The instance is kept in a field so that the timer or Dispose can destroy it later.
+            Dispose();
             gameObject = item.Instantiate();
             gameObject.transform.position = p;
             gameObject.transform.forward = Quaternion.Euler(r) * Vector3.forward;

@@ -52,10 +52,11 @@ namespace Fenratro.Flow
 
             for (var i = 0; i < npcs.Count; i++)
             {
+                var position = locations != null && i < locations.Count ? locations[i] : default(Vector3);
                 var action = new CreateRemoveNpcAction()
                 {
                     id = npcs[i].Id,
-                    position = locations[i],
+                    position = position,
                     eular = eular,
                     state = state
                 };
@@ -64,7 +65,7 @@ namespace Fenratro.Flow
                 Logger.Log("奇遇事件(傳言)：" +
                     npcs[i].Id + " " +
                     state.ToString() + "在" +
-                    locations[i] + ", 角度 = " +
+                    position + ", 角度 = " +
                     eular);
             }
             return true;

@@ -39,9 +39,17 @@ namespace Fenratro.GameInput
         public UIInputSelectable m_ParentInputSelectable ;
 
         /// <summary>
-        /// Creating a MonoBehaviour with new does not attach it to a GameObject.
+        /// A component cannot be made with new, so each read makes a new GameObject carrying one.
         /// </summary>
-        public static InputNavigation defaultNavigation => new InputNavigation { m_Mode = Mode.Automatic };
+        public static InputNavigation defaultNavigation
+        {
+            get
+            {
+                var navigation = new GameObject(nameof(InputNavigation)).AddComponent<InputNavigation>();
+                navigation.m_Mode = Mode.Automatic;
+                return navigation;
+            }
+        }
 
         /// <summary>
         /// Automatic equals Horizontal | Vertical; Explicit is a separate bit.

@@ -35,6 +35,7 @@ namespace Fenratro.Map
         Dictionary<string, UnityEngine.SceneManagement.Scene> loadedScene =
             new Dictionary<string, UnityEngine.SceneManagement.Scene>();
         Dictionary<string, GameObject> meshObject = new Dictionary<string, GameObject>();
+        Dictionary<string, TaskCompletionSource<bool>> unloadingScenes = new Dictionary<string, TaskCompletionSource<bool>>();
 
         List<string> backgroundScenes = new List<string>()
         {
@@ -166,6 +167,10 @@ namespace Fenratro.Map
             // Cancels any pending unload first, so a scene asked for again is not torn down after
             // this call returns it.
             RemoveUnload(sceneName);
+            while (unloadingScenes.TryGetValue(sceneName, out var pending))
+            {
+                await pending.Task;
+            }
             if (loadedScene.ContainsKey(sceneName))
             {
                 return (loadedScene[sceneName]);
@@ -240,10 +245,15 @@ namespace Fenratro.Map
             // removed only after the Unity unload finishes.
             if (loadedScene.TryGetValue(sceneName, out Scene scene))
             {
+                var unloading = new TaskCompletionSource<bool>();
+                unloadingScenes[sceneName] = unloading;
                 await SceneManager.UnloadSceneAsync(scene, UnloadSceneOptions.UnloadAllEmbeddedSceneObjects);
 
                 resource.Unload(sceneName);
                 loadedScene.Remove(sceneName);
+                if (unloadingScenes.TryGetValue(sceneName, out var current) && current == unloading)
+                    unloadingScenes.Remove(sceneName);
+                unloading.SetResult(true);
             }
         }
 

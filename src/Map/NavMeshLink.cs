@@ -149,8 +149,8 @@ namespace Fenratro.Map
                     if(manager.GetEntity(id) == null)
                         manager.CreateEntity(Features.EntityType.NAVMESH, id, navmeshCreateEventArgs);
 
-                    key.x = x;
-                    key.y = y;
+                    key.x = x * NavMeshSettings.BlockSize + NavMeshSettings.HalfBlockSize;
+                    key.y = y * NavMeshSettings.BlockSize + NavMeshSettings.HalfBlockSize;
                     if(!createdBlocks.ContainsKey(key))
                     {
                         var block = CreateTile(key);
@@ -302,6 +302,10 @@ namespace Fenratro.Map
             AddLink(key, block.links);
             
             var path = string.Format(GameConfig.NavMeshPathFormat, pos.x, pos.y);
+            if (resource == null)
+            {
+                resource = new NavMeshResourceProvider();
+            }
             var navmesh = resource.Load<NavMeshData>(path);
             // Uses Unity's object truthiness, so a missing asset leaves data null and Restore
             // skips the block.

@@ -80,7 +80,11 @@ namespace Fenratro.Mod
                     if (File.Exists(modConfigPath))
                     {
                         var modContent = File.ReadAllText(modConfigPath);
-                        var modInfo = JsonConvert.DeserializeObject<ModInfo>(modContent);
+                        ModInfo modInfo;
+                        try { modInfo = JsonConvert.DeserializeObject<ModInfo>(modContent); }
+                        catch (JsonException) { continue; }
+                        if (modInfo == null || modInfo.Id == null)
+                            continue;
                         var id = modInfo.Id;
                         modInfo.FolderPath = modFolderPath;
                         // On a duplicate id the first folder found wins and later ones are

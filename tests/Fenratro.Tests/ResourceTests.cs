@@ -36,6 +36,11 @@ namespace Fenratro.Tests
             {
                 Directory.CreateDirectory("Mod/Extra/Config");
                 File.WriteAllText("Mod/Extra/Mod.config", "{ \"Id\": \"EX\", \"Name\": \"Extra\" }");
+                // A broken Mod.config and one without an id are passed over, not the end of the boot.
+                Directory.CreateDirectory("Mod/Broken");
+                File.WriteAllText("Mod/Broken/Mod.config", "{ \"Id\": ");
+                Directory.CreateDirectory("Mod/NoId");
+                File.WriteAllText("Mod/NoId/Mod.config", "{ \"Name\": \"No id\" }");
                 File.WriteAllText("Mod/Extra/Config/Note.txt", "from the mod");
                 Directory.CreateDirectory("Config");
                 File.WriteAllText("Config/Note.txt", "from the game");

@@ -277,8 +277,10 @@ namespace Fenratro.Platform
         public void CopyFile(string oldFilename, string newFilename) {
             IRailStorageHelper helper = rail_api.RailFactory().RailStorageHelper();
             IRailFile oldFile = helper.OpenFile(oldFilename);
-            // An existing target is opened, not truncated, so a shorter source leaves old bytes
-            // past the copied length.
+            // An existing target is removed first, so no old bytes remain past the copied length.
+            if (helper.IsFileExist(newFilename)) {
+                helper.RemoveFile(newFilename);
+            }
             IRailFile newFile = helper.IsFileExist(newFilename) ? helper.OpenFile(newFilename) : helper.CreateFile(newFilename);
             // Copies in 64 KB chunks until Read returns zero.
             byte[] buffer = new byte[64 * 1024];
@@ -387,9 +389,8 @@ namespace Fenratro.Platform
             file.Write(compressed, (uint)compressed.Length, out r);
             file.Close();
             file.Release();
-            // Only an explicit kFailure counts as failure; any other non-success write result
-            // returns true.
-            return r != RailResult.kFailure;
+            // Any non-success write result returns false.
+            return r == RailResult.kSuccess;
         }
 
         public async Task<bool> SaveFileAsync(Data.GameData data, string filename) {
@@ -409,7 +410,7 @@ namespace Fenratro.Platform
             file.Write(compressed, (uint)compressed.Length, out r);
             file.Close();
             file.Release();
-            return r != RailResult.kFailure;
+            return r == RailResult.kSuccess;
         }
 
         /// <summary>
@@ -444,8 +445,8 @@ namespace Fenratro.Platform
         public bool IsSupportRemoteMod { get { return true; } }
 
         /// <summary>
-        /// The task only completes when the sync callback gets a SyncSpaceWorkResult or no
-        /// Mod.config exists; a failed StartSync leaves it pending. Its result is always true.
+        /// The task only completes when the sync callback gets a SyncSpaceWorkResult, StartSync
+        /// fails, or no Mod.config exists. Its result is always true.
         /// </summary>
         public Task<bool> UpdateModAsync(ModInfo info, bool create = false) {
             TaskCompletionSource<bool> t = new TaskCompletionSource<bool>();
@@ -521,6 +522,9 @@ namespace Fenratro.Platform
             });
             if (work.StartSync(string.Empty) != RailResult.kSuccess) {
                 Logger.LogError("StartSync error !!");
+                RailCallBackHelper.Instance.UnregisterCallback(RAILEventID.kRailEventUserSpaceSyncResult);
+                work.Close();
+                callback?.Invoke();
             }
         }
 
@@ -645,7 +649,13 @@ namespace Fenratro.Platform
                 // folder ends in a separator.
                 string filePath = path + "Mod.config";
                 if (File.Exists(filePath)) {
-                    ModInfo info = JsonConvert.DeserializeObject<ModInfo>(File.ReadAllText(filePath));
+                    ModInfo info = null;
+                    try { info = JsonConvert.DeserializeObject<ModInfo>(File.ReadAllText(filePath)); }
+                    catch (JsonException) { }
+                    if (info == null || info.Id == null) {
+                        work.Close();
+                        continue;
+                    }
                     // UID and folder come from the platform, not the file; the mod is marked
                     // Remote.
                     info.UID = work.GetSpaceWorkID().id_;

@@ -94,12 +94,18 @@ namespace Fenratro.Resource
             if (!bundleTask.Result.Contains(asset))
                 return default(T);
 
-            var request = bundleTask.Result.LoadAssetAsync(asset, typeof(T));
+            bool loadComponent = asset.EndsWith(".prefab") && typeof(MonoBehaviour).IsAssignableFrom(typeof(T));
+            var request = bundleTask.Result.LoadAssetAsync(asset, loadComponent ? typeof(GameObject) : typeof(T));
 
             if (request == null)
                 return default(T);
             await request;
 
+            if (loadComponent)
+            {
+                var go = request.asset as GameObject;
+                return go == null ? default(T) : go.GetComponent<T>();
+            }
             // The "as" cast yields null when the loaded asset is not a T.
             return request.asset as T;
         }
@@ -149,7 +155,7 @@ namespace Fenratro.Resource
         public override void Unload(string assetPath)
         {
             // Contains, not StartsWith, so any path holding "Assets/" anywhere is left as it is.
-            if (!(assetPath.Contains("Assets/")))
+            if (!(assetPath.Contains("Assets/")) && !assetPath.StartsWith("assets/"))
             {
                 assetPath = "Assets/" + assetPath;
             }

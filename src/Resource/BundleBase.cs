@@ -49,8 +49,12 @@ namespace Fenratro.Resource
             {
                 return Loaded[path] as T;
             }
-            // Unlike Load, the path is passed with any extension still attached.
-            var request = UnityEngine.Resources.LoadAsync<T>(path);
+            // As in Load, the extension is removed for Resources while the cache key keeps it.
+            int index = path.LastIndexOf('.');
+            string asset = path;
+            if (index != -1)
+                asset = path.Substring(0, index);
+            var request = UnityEngine.Resources.LoadAsync<T>(asset);
             if (request == null)
             {
                 Loaded.Add(path, null);
@@ -173,6 +177,7 @@ namespace Fenratro.Resource
                     // Each dependency gets one more reference for every bundle that needs it,
                     // matched by one release per dependency in UnloadBundle.
                     loaded[b].AddReference(bundleName);
+                    loaded[b].SetBundle();
                 }
                 else
                 {
@@ -201,6 +206,7 @@ namespace Fenratro.Resource
                 if (loaded.ContainsKey(bundleName))
                 {
                     loaded[bundleName].AddReference(bundleName);
+                    loaded[bundleName].SetBundle();
                 }
                 else
                 {
@@ -259,7 +265,8 @@ namespace Fenratro.Resource
             {
                 // Several callers may await the same request; SetBundle only copies the result
                 // once and clears the request.
-                await lb.BundleRequest;
+                if (lb.BundleRequest != null)
+                    await lb.BundleRequest;
                 lb.SetBundle();
             }
             return lb.Bundle;
@@ -274,7 +281,8 @@ namespace Fenratro.Resource
                 {
                     // Unloads bundles whose count is zero; with this class's counting a bundle at
                     // zero has usually already been removed.
-                    b.Value.Bundle.Unload(true);
+                    if (b.Value.Bundle != null)
+                        b.Value.Bundle.Unload(true);
                     u.Add(b.Key);
                 }
             }
@@ -288,7 +296,8 @@ namespace Fenratro.Resource
             // The bundle is unloaded and removed only when this release brings its count to zero.
             if (loaded.ContainsKey(bundleName) && loaded[bundleName].SubReference(bundleName))
             {
-                loaded[bundleName].Bundle.Unload(unloadAllLoadedObjects);
+                if (loaded[bundleName].Bundle != null)
+                    loaded[bundleName].Bundle.Unload(unloadAllLoadedObjects);
                 loaded.Remove(bundleName);
             }
         }
@@ -342,7 +351,8 @@ namespace Fenratro.Resource
         {
             foreach (var b in loaded)
             {
-                b.Value.Bundle.Unload(true);
+                if (b.Value.Bundle != null)
+                    b.Value.Bundle.Unload(true);
             }
             // Clearing the singleton makes the next Instance() build a fresh manager and read the
             // sheet again.

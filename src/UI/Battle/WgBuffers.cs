@@ -28,6 +28,8 @@ namespace Fenratro.UI.Battle
 
         private List<WgBufferCell> bufferList;
 
+        private int unitVersion;
+
         public List<Sprite> spriteList;
 
         [SerializeField]
@@ -69,6 +71,7 @@ namespace Fenratro.UI.Battle
         /// </summary>
         public async void SetUnit(BattleUnit unit)
         {
+            unitVersion++;
             foreach (WgBufferCell item in bufferList)
             {
                 item.DeselectEvent.RemoveAllListeners();
@@ -312,11 +315,12 @@ namespace Fenratro.UI.Battle
                 return;
             }
             WgBufferCell cell = null;
+            int version = unitVersion;
             // Waits for the next Initialization phase, so the duplicate check below must run after
             // the wait to catch cells added in between.
             await PlayerLoopTiming.Initialization; 
 
-            if(bufferList.FindIndex(wg => wg.name.Equals(id)) > -1)
+            if(version != unitVersion || bufferList.FindIndex(wg => wg.name.Equals(id)) > -1)
             {
                 return;
             }

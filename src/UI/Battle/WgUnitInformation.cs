@@ -37,6 +37,8 @@ namespace Fenratro.UI.Battle
         [SerializeField, DisplayName("血量")]
         private WgTipCell wgHP = null;
 
+        private Color hpColor = Color.white;
+
         [SerializeField, DisplayName("內力")]
         private WgTipCell wgMP = null;
 
@@ -150,6 +152,9 @@ namespace Fenratro.UI.Battle
 
             if (wgAP)
                 wgAP.Text_1 = data.GetString("BattleInfoApRecovery");
+
+            if (wgHP)
+                hpColor = wgHP.Color_1;
 
             none = data.Get<StringTableItem>("NoEquip")?.StringValue;
             minorWeapon = data.Get<StringTableItem>("MinorWeapon")?.StringValue;
@@ -336,9 +341,10 @@ namespace Fenratro.UI.Battle
                 EquipRemoveEvent(wgEquipJewelry);
             }
 
-            // These handlers are added on every SetUnit and never removed, so each call adds
-            // another subscription.
+            // These handlers are removed before being added, so only one subscription exists.
             if (wgBufferTip && wgBuffers) {
+                wgBuffers.UpdateTip -= wgBufferTip.ShowTip;
+                wgBuffers.HideTip -= wgBufferTip.Hide;
                 wgBuffers.UpdateTip += wgBufferTip.ShowTip;
                 wgBuffers.HideTip += wgBufferTip.Hide;
             }
@@ -373,10 +379,9 @@ namespace Fenratro.UI.Battle
                 wgHP.Text_1 = unit.HP.ToString();
                 wgHP.Text_2 = unit.MaxHP.ToString();
 
-                // HP below 10% of max turns red; with MaxHP 500 that is HP under 50. The colour is
-                // never reset to another value here.
-                if (unit.HP < unit.MaxHP * .1f)
-                    wgHP.Color_1 = Color.red;
+                // HP below 10% of max turns red; with MaxHP 500 that is HP under 50. Otherwise the
+                // original colour is restored.
+                wgHP.Color_1 = unit.HP < unit.MaxHP * .1f ? Color.red : hpColor;
             }
 
             if (wgMP) {

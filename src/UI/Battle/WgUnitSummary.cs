@@ -180,7 +180,7 @@ namespace Fenratro.UI.Battle
             // The book's target is the current book value plus a rounded-up share of the gain. For
             // example, with a rate of 0.3 and a gain of 12, the target is current + 4.
             var destBookExp = currentBookExp + Mathf.CeilToInt(addExp * Game.PlayData.SkillExpDistributionRate);
-            var skillLevelUp = addExp - destBookExp;
+            var skillLevelUp = addExp - (destBookExp - currentBookExp);
 
             // The experience bar and the book counter run side by side. The new-skill check runs
             // only after both finish, using the final book value.

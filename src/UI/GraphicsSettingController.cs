@@ -65,7 +65,7 @@ namespace Fenratro.UI
             base()
         {
             // Player-side components stay null when no object carries the player tag. ApplySetting
-            // then dereferences playerIK without a check.
+            // then skips them.
             GameObject playerObject = GameObject.FindGameObjectWithTag(GameConfig.PlayerTag);
             if (playerObject)
             {
@@ -122,9 +122,12 @@ namespace Fenratro.UI
         public void ApplySetting(GraphicsSetting setting)
         {
 
-            // playerIK, culling, enviroSky and vegetation are used without null checks, unlike the
+            // culling, enviroSky and vegetation are used without null checks, unlike playerIK and the
             // optional camera effects below.
-            playerIK.enabled = setting.PlayerIK;
+            if (playerIK)
+            {
+                playerIK.enabled = setting.PlayerIK;
+            }
             culling.distanceMultiplier = setting.CullingDistanceMultiplier;
 
             int gameLevel = QualitySettings.GetQualityLevel();

@@ -46,6 +46,7 @@ namespace Fenratro.UI
 
         public void UpdateTree()
         {
+            helpTreeNodes = new List<TreeNode>();
             // Parents must come before their children in enum order. Otherwise the parent lookup
             // fails and the child is silently dropped.
             foreach (HelpCatalogType type in Enum.GetValues(typeof(HelpCatalogType)))
@@ -62,8 +63,8 @@ namespace Fenratro.UI
                         Sprite = CatalogSprite1,
                         Name = catalogName,
                     };
-                    // Nodes are appended on every call, so calling UpdateTree twice duplicates the
-                    // tree.
+                    // The node list is rebuilt on every call, so calling UpdateTree twice does not
+                    // duplicate the tree.
                     helpTreeNodes.Add(nodeData);
                 }
                 else

@@ -689,6 +689,7 @@ namespace Fenratro.UI
     public class BookInventoryController : PlayerInventoryController
     {
         private InventoryEx equipSkillBook = null;
+        private InventoryEx addedEquipBook = null;
         private FilterInventory originalFilterInventory;
         public Action<SkillTreeItem> UpdateSkillTree;
         public InventoryEx EquipSkillBook => equipSkillBook;
@@ -861,10 +862,11 @@ namespace Fenratro.UI
                 return;
             }
             equipSkillBook = chr.Equip[EquipType.Book];
-            if (equipSkillBook == null)
+            if (equipSkillBook == null || equipSkillBook == addedEquipBook)
             {
                 return;
             }
+            addedEquipBook = equipSkillBook;
             Model.Add(equipSkillBook, 1);
         }
     }

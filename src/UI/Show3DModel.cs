@@ -68,8 +68,8 @@ namespace Fenratro.UI
                 }
                 var appearanceItem = Database.Get<AppearanceItem>(appearance);
                 string path = string.Empty;
-                // With no appearance row the default base model is used, but appearanceItem is
-                // still dereferenced below, so that path throws and ends in the catch block.
+                // With no appearance row the default base model is used and the appearance is not
+                // applied.
                 if (appearanceItem == null || appearanceItem.ModelName == string.Empty)
                 {
                     path = GameConfig.DefaultBaseModelPath;
@@ -86,7 +86,7 @@ namespace Fenratro.UI
                 avatar.Apply(appearanceItem);
                 avatar.SetCharacterData(data,LayerId);
                 avatar.SetDynaminBone(true);
-                string modelName = appearanceItem.ModelName;
+                string modelName = appearanceItem?.ModelName ?? string.Empty;
                 var animator = avatarObject.GetComponent<Animator>();
                 if (animator)
                 {

@@ -116,6 +116,9 @@ namespace Fenratro.UI.Skill
             useNeigong.Confrim.UpEvent.AddListener(UseNeigongButtonClick);
             useNeigong.SelectEvent.AddListener(() => UseNeigongButtonSelected(true));
             useNeigong.DeselectEvent.AddListener(() => UseNeigongButtonSelected(false));
+            confirm.Confrim.UpEvent.AddListener(ConfirmClick);
+            confirm.SelectEvent.AddListener(() => ConfirmButtonSelected(true));
+            confirm.DeselectEvent.AddListener(() => ConfirmButtonSelected(false));
             string transferSkillExpStr = Game.Data.GetString("UISkillTransfer");
             transferSkillExpText.text = transferSkillExpStr;
             transferSkillExp.Confrim.DownEvent.AddListener(TransferExp);

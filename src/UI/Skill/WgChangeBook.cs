@@ -167,7 +167,15 @@ namespace Fenratro.UI.Skill
         public void UpdateView()
         {
             EquipType type = EquipType.Book;
-            Equip_ValueChanged(type, Model.Equip[type]);
+            Equip_ValueChanged(type, Model?.Equip[type]);
+            if (Model == null)
+            {
+                SetNeigong(null, StringTable.GetValue("CharacterProperty309"), Color.clear);
+                SetCounterSkill(null, StringTable.GetValue("CharacterProperty199"), Color.clear);
+                sliderDistribute.gameObject.SetActive(false);
+                InputSelectable.ResetInputNavations();
+                return;
+            }
             // Maps the stored rate back to a slider step: rate = stored / 0.25 - 1, so 0.25 gives
             // 0, 0.5 gives 1 and 0.75 gives 2. This is the inverse of the mapping in
             // OnDistributeValueChanged.

@@ -24,7 +24,7 @@ namespace Fenratro.Data
 
         // The ten public properties that WgCharacterProperty lists from 301 (the same as
         // BattleProperty ATK to ATK+9). Only the names BattleProperty uses are known; the rest are
-        // placeholders. Nothing may sit at 311: the panel would index past its last cell.
+        // placeholders.
         ATK = 301,
         Reserved302 = 302,
         Reserved303 = 303,

@@ -101,9 +101,9 @@ namespace Fenratro.UI.Skill
             // cells[4].
             int listIndex = 301;
             int lastIndex = objectCount + 301;
-            // The upper bound includes objectCount + 301, one id past the last cell, which is
+            // The upper bound excludes objectCount + 301, one id past the last cell, which is
             // index 301 + objectCount - 1.
-            if ((int)type >= listIndex && (int)type <= lastIndex)
+            if ((int)type >= listIndex && (int)type < lastIndex)
             {
                 int buffIndex = (int)type - listIndex;
                 cells[buffIndex].Text_2 = model[type].Value.ToString();

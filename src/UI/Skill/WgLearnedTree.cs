@@ -46,7 +46,7 @@ namespace Fenratro.UI.Skill
                     extraCount++;
                 }
             }
-            scroll.OnePageCount = 9 - count;
+            scroll.OnePageCount = 9 - extraCount;
             // The height is 878 minus 100 per extra row. For example, two rows give 678. The
             // scrollbar keeps the same height.
             scroll.gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(500, 878 - 100 * extraCount);

@@ -104,10 +104,10 @@ namespace Fenratro.UI
         private StringTableController stringTableController = default;
         private QuestController questController = default;
         /// <summary>
-        /// Field initializer, so it reads the screen height once when the component is created. For
+        /// Set in Awake, so it reads the screen height once when the component wakes. For
         /// example, a 720-pixel-high screen gives 0.667, and a 1080-pixel-high screen gives 1.
         /// </summary>
-        private float screenRatio = Screen.height / 1080f;
+        private float screenRatio = 1f;
 
         [DisplayName("任務列表ScrollRect")]
         [SerializeField] private ScrollRect scrollRect = default;
@@ -150,6 +150,7 @@ namespace Fenratro.UI
             base.Awake();
             mapController = new MapController();
             stringTableController = new StringTableController();
+            screenRatio = Screen.height / 1080f;
             // At 720 pixels high this is 950 * 0.667 ≈ 633 for maxHeight and 120 * 0.667 = 80 for
             // minHeight.
             maxHeight = 950 * screenRatio;

@@ -161,12 +161,12 @@ namespace Fenratro.UI {
 			BGM.onValueChanged -= (vol) => SetVolume(GameAudioType.Bgm, vol);
 			SoundEffect.onValueChanged -= (vol) => SetVolume(GameAudioType.SoundEffect, vol);
 			Voice.onValueChanged -= (vol) => SetVolume(GameAudioType.Voice, vol);
-			toggleTalk.onValueChanged -= (on) => {
+			if (toggleTalk != null) toggleTalk.onValueChanged -= (on) => {
 				toggleTalk.IsOn = on;
 				tempTalk = on;
 			};
 			wgFootstep.onValueChanged -= (vol) => SetVolume(GameAudioType.Footstep, vol);
-			wgFootstepToggle.onValueChanged -= (on) => {
+			if (wgFootstepToggle != null) wgFootstepToggle.onValueChanged -= (on) => {
 				wgFootstepToggle.IsOn = on;
 				isFootstepOn = on;
 			};
@@ -211,9 +211,9 @@ namespace Fenratro.UI {
 			Ambient.Value = tempAmbient;
 			BGM.Value = tempBGM;
 			SoundEffect.Value = tempSoundEffect;
-			toggleTalk.IsOn = tempTalk;
+			if (toggleTalk != null) toggleTalk.IsOn = tempTalk;
 			Voice.Value = tempVoice;
-			wgFootstepToggle.IsOn = isFootstepOn;
+			if (wgFootstepToggle != null) wgFootstepToggle.IsOn = isFootstepOn;
 			wgFootstep.Value = footstepVolumn;
 
 			Game.Audio.SetVolume(GameAudioType.Ambient, tempAmbient);

@@ -20,10 +20,9 @@ namespace Fenratro.UI {
                 if (controller != null) {
                     //--- View => controller ---
                     controller.UpdateView -= UpdateView;
-                    // Each lambda here is a new delegate instance, so this removal does not match
-                    // the one added and the old handler stays bound.
-                    controller.OnePageCount -= () => inventory.OnePageCount;
-                    controller.OneLineCount -= () => inventory.OneLineCount;
+                    // Method groups compare equal to the delegates added, so these removals match.
+                    controller.OnePageCount -= GetOnePageCount;
+                    controller.OneLineCount -= GetOneLineCount;
                     controller.ResetScroll -= ResetScroll;
                     controller.RenameCells -= RenameCells;
 
@@ -46,8 +45,8 @@ namespace Fenratro.UI {
                 inventoryController = controller;
                 //--- View => controller ---
                 controller.UpdateView += UpdateView;
-                controller.OnePageCount += () => inventory.OnePageCount;
-                controller.OneLineCount += () => inventory.OneLineCount;
+                controller.OnePageCount += GetOnePageCount;
+                controller.OneLineCount += GetOneLineCount;
                 controller.ResetScroll += ResetScroll;
                 controller.RenameCells += RenameCells;
 
@@ -71,8 +70,8 @@ namespace Fenratro.UI {
             if (controller != null) {
                 //--- View => controller ---
                 controller.UpdateView -= UpdateView;
-                controller.OnePageCount -= () => inventory.OnePageCount;
-                controller.OneLineCount -= () => inventory.OneLineCount;
+                controller.OnePageCount -= GetOnePageCount;
+                controller.OneLineCount -= GetOneLineCount;
                 controller.ResetScroll -= ResetScroll;
                 controller.RenameCells -= RenameCells;
 
@@ -87,6 +86,14 @@ namespace Fenratro.UI {
                 inventory.OnDragCell -= controller.DragItem;
                 inventory.OnEndDragCell -= controller.EndDragItem;
             }
+        }
+
+        private int GetOnePageCount() {
+            return inventory.OnePageCount;
+        }
+
+        private int GetOneLineCount() {
+            return inventory.OneLineCount;
         }
 
         /// <summary>
@@ -109,10 +116,10 @@ namespace Fenratro.UI {
         public void ReverseSelect(int index,int count) {
             Debug.Log("Reverse");
             Debug.Log("Count : " + count +" index : "+ index);
-            // GameObject.Find searches the whole scene by name and skips inactive objects, so
-            // another object with the same numeric name may be found first.
-            if(count > index) 
-                GameObject.Find(index.ToString()).GetComponent<WgDecomposeInventoryCell>().ReverseSelect();
+            // Cells are looked up under Content in the same order RenameCells uses, inactive included.
+            var cells = Content.transform.GetComponentsInChildren<WgDecomposeInventoryCell>(true);
+            if(count > index && index < cells.Length) 
+                cells[index].ReverseSelect();
         }
     }
 }

@@ -29,10 +29,10 @@ namespace Fenratro.UI
                 if (inventoryController != null)
                 {
                     inventoryController.UpdateView -= UpdateView;
-                    // Each lambda here is a new delegate instance, so these removals match nothing
-                    // and the old page and line count callbacks stay attached.
-                    inventoryController.OnePageCount -= () => { return inventory.OnePageCount; };
-                    inventoryController.OneLineCount -= () => { return inventory.OneLineCount; };
+                    // The page and line count callbacks are method groups, so these removals match
+                    // the delegates attached below.
+                    inventoryController.OnePageCount -= GetOnePageCount;
+                    inventoryController.OneLineCount -= GetOneLineCount;
                     inventoryController.ResetScroll -= ResetScroll;
                     inventory.OnUpdateCell -= inventoryController.UpdateCell;
                     inventory.OnSelectCell -= inventoryController.SelectCell;
@@ -56,8 +56,8 @@ namespace Fenratro.UI
                 inventoryController.UpdateView += UpdateView;
                 // The controller reads these counts lazily, so it always gets the scroll rect's
                 // current layout rather than a snapshot.
-                inventoryController.OnePageCount += () => { return inventory.OnePageCount; };
-                inventoryController.OneLineCount += () => { return inventory.OneLineCount; };
+                inventoryController.OnePageCount += GetOnePageCount;
+                inventoryController.OneLineCount += GetOneLineCount;
                 inventoryController.ResetScroll += ResetScroll;
                 inventory.OnUpdateCell += inventoryController.UpdateCell;
                 inventory.OnSelectCell += inventoryController.SelectCell;
@@ -75,16 +75,16 @@ namespace Fenratro.UI
         }
 
         /// <summary>
-        /// Mirrors the detach in the Controller setter; the page and line count lambdas are again
-        /// not removed.
+        /// Mirrors the detach in the Controller setter, including the page and line count
+        /// callbacks.
         /// </summary>
         protected override void OnDestroy()
         {
             if (inventoryController != null)
             {
                 inventoryController.UpdateView -= UpdateView;
-                inventoryController.OnePageCount -= () => { return inventory.OnePageCount; };
-                inventoryController.OneLineCount -= () => { return inventory.OneLineCount; };
+                inventoryController.OnePageCount -= GetOnePageCount;
+                inventoryController.OneLineCount -= GetOneLineCount;
                 inventoryController.ResetScroll -= ResetScroll;
                 inventory.OnUpdateCell -= inventoryController.UpdateCell;
                 inventory.OnSelectCell -= inventoryController.SelectCell;
@@ -127,6 +127,16 @@ namespace Fenratro.UI
 
         protected void ResetScroll()
         {
+        }
+
+        private int GetOnePageCount()
+        {
+            return inventory.OnePageCount;
+        }
+
+        private int GetOneLineCount()
+        {
+            return inventory.OneLineCount;
         }
 
         protected void OnUpdateCell(UIScrollCellBase cell, int index)

@@ -281,7 +281,7 @@ namespace Fenratro.UI
                         else
                         {
                             var character = Game.EntityManager.GetComponent<CharacterData>(id);
-                            name = character?.Name;
+                            name = character?.Name ?? string.Empty;
                         }
                         // Skips a name that already occurs as a substring of the text built so
                         // far.
@@ -368,7 +368,7 @@ namespace Fenratro.UI
                 if (i == 6)
                     effectBlock.transform.GetChild(2).gameObject.SetActive(false);
             }
-            idx = 8;
+            idx = Math.Max(idx, 8);
         }
 
         void DisableEffectCell()
@@ -380,7 +380,7 @@ namespace Fenratro.UI
             {
                 SetCell(null, string.Empty, string.Empty);
             }
-            idx = 13;
+            idx = Math.Max(idx, 13);
         }
 
         void DisableWarning()

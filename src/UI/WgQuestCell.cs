@@ -152,7 +152,7 @@ namespace Fenratro.UI
             SetTextColor(textColor);
 
             MainQuestImage.gameObject.SetActive(isMain);
-            SideQuestImage.gameObject.SetActive(false);
+            SideQuestImage.gameObject.SetActive(!isMain);
 
             // The stored flag is only set here; MarkQuest itself does not update it.
             this.isTracked = isTracked;

@@ -158,7 +158,7 @@ namespace Fenratro.UI {
                 numberText.text=number.ToString("000");
                 
             }
-            else{
+            else if(numberText!=null){
                 numberText.text=string.Empty;
             }
             

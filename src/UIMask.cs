@@ -31,7 +31,7 @@ public class UIMask : UIForm
     private Text loadingText;
 
     /// <summary>
-    /// Passed to UniTask.Delay as an int, which reads it as milliseconds.
+    /// Given in seconds; converted to milliseconds before it is passed to UniTask.Delay.
     /// </summary>
     [DisplayName("提示文字更換秒數")]
     [SerializeField]
@@ -190,7 +190,7 @@ public class UIMask : UIForm
         }
 
         //定時換一次文字
-        await UniTask.Delay(hintChangeTime);
+        await UniTask.Delay(hintChangeTime * 1000);
 
         
         if (Game.UI.Get<UIMask>())

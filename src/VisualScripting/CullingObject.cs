@@ -80,7 +80,8 @@ namespace Fenratro.VisualScripting
             // hasChanged keeps this to one update per move.
             if (transform.hasChanged)
             {
-                Game.Culler.Update(component, transform.position);
+                if (Game.Culler != null)
+                    Game.Culler.Update(component, transform.position);
                 // Only the center follows the object; the size stays as measured in Awake.
                 bounds.center = transform.position;
                 transform.hasChanged = false;

@@ -43,7 +43,7 @@ namespace Fenratro.VisualScripting
                     targets[i]?.SetActive(isActive);
                     // Turning on a target whose name contains "room_in" marks that visible NPCs
                     // must be placed again.
-                    if (isActive && targets[i].name.Trim().ToLower().Contains("room_in"))
+                    if (isActive && targets[i] != null && targets[i].name.Trim().ToLower().Contains("room_in"))
                     {
                         isRoomIn = true;
                     }
@@ -62,7 +62,7 @@ namespace Fenratro.VisualScripting
             // the terrain.
             yield return new WaitForFixedUpdate();
             // Only entries at the NpcVisible level are repositioned.
-            var objs = Game.Culler.Query(CullingLevel.NpcVisible);
+            var objs = Game.Culler?.Query(CullingLevel.NpcVisible) ?? new CullingComponent[0];
             foreach (var o in objs)
             {
                 var owner = o.Owner;

@@ -88,14 +88,6 @@ namespace Fenratro.UI {
             }
         }
 
-        private int GetOnePageCount() {
-            return inventory.OnePageCount;
-        }
-
-        private int GetOneLineCount() {
-            return inventory.OneLineCount;
-        }
-
         /// <summary>
         /// Names cells "0", "1", ... in hierarchy order, inactive cells included, so ReverseSelect
         /// can find a cell by index.

@@ -129,12 +129,12 @@ namespace Fenratro.UI
         {
         }
 
-        private int GetOnePageCount()
+        protected int GetOnePageCount()
         {
             return inventory.OnePageCount;
         }
 
-        private int GetOneLineCount()
+        protected int GetOneLineCount()
         {
             return inventory.OneLineCount;
         }

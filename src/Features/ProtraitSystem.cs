@@ -76,6 +76,14 @@ namespace Fenratro.Features
 
         public ProtraitComponent()
         {
+            CreateCamera();
+        }
+
+        /// <summary>
+        /// Makes the portrait camera from its prefab and points it at the full-shot texture.
+        /// </summary>
+        private void CreateCamera()
+        {
             // If the camera prefab fails to load, renderCamera stays null and the targetTexture
             // assignment below throws.
             var rc = Game.Resource.Load<GameObject>("Protrait/Camera.prefab");
@@ -171,13 +179,7 @@ namespace Fenratro.Features
             Owner = e;
             if (renderCamera == null)
             {
-                var rc = Game.Resource.Load<GameObject>("Protrait/Camera.prefab");
-                if (rc)
-                {
-                    renderCamera = rc.Instantiate().GetComponent<Camera>();
-                }
-                renderTexture = Game.Resource.Load<RenderTexture>("Protrait/FullShot.renderTexture");
-                renderCamera.targetTexture = renderTexture;
+                CreateCamera();
             }
         }
 

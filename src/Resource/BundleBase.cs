@@ -27,12 +27,7 @@ namespace Fenratro.Resource
 
         public override T Load<T>(string path)
         {
-            // Resources.Load wants the path without extension, so "ui/icon.png" is loaded as
-            // "ui/icon" while the cache key keeps ".png".
-            int index = path.LastIndexOf('.');
-            string asset = path;
-            if (index != -1)
-                asset = path.Substring(0, index);
+            string asset = WithoutExtension(path);
 
             if (Loaded.ContainsKey(path))
             {
@@ -49,12 +44,7 @@ namespace Fenratro.Resource
             {
                 return Loaded[path] as T;
             }
-            // As in Load, the extension is removed for Resources while the cache key keeps it.
-            int index = path.LastIndexOf('.');
-            string asset = path;
-            if (index != -1)
-                asset = path.Substring(0, index);
-            var request = UnityEngine.Resources.LoadAsync<T>(asset);
+            var request = UnityEngine.Resources.LoadAsync<T>(WithoutExtension(path));
             if (request == null)
             {
                 Loaded.Add(path, null);
@@ -69,6 +59,19 @@ namespace Fenratro.Resource
                 Loaded.Add(path, request.asset);
 
             return request.asset as T;
+        }
+
+        /// <summary>
+        /// Resources wants the path without extension, so "ui/icon.png" is loaded as "ui/icon"
+        /// while the cache key keeps ".png".
+        /// </summary>
+        private static string WithoutExtension(string path)
+        {
+            int index = path.LastIndexOf('.');
+            string asset = path;
+            if (index != -1)
+                asset = path.Substring(0, index);
+            return asset;
         }
     }
 

@@ -1614,8 +1614,7 @@ namespace Fenratro.Features.Wearing
             if (layer >= 0)
             {
                 // The avatar root is used as the root whose children all get the layer.
-                var main = rootObj.transform;
-                Transform[] children = main.gameObject.GetComponentsInChildren<Transform>();
+                Transform[] children = rootObj.GetComponentsInChildren<Transform>();
                 foreach (var item in children)
                 {
                     item.gameObject.layer = layer;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -11,6 +12,9 @@ namespace Fenratro.Resource
     public class ExternalResourceProvider : ObjectResourceProvider
     {
         private Mod.IModManager modManager;
+
+        /// <summary>One clip per file, as the engine hands back one asset per path.</summary>
+        private readonly Dictionary<string, AudioClip> clips = new Dictionary<string, AudioClip>();
 
         public ExternalResourceProvider(ICoroutineRunner runner, Mod.IModManager modManager) : base(runner)
         {
@@ -31,7 +35,12 @@ namespace Fenratro.Resource
             if (file == null)
                 return null;
             if (typeof(T) == typeof(AudioClip))
-                return LoadWave(file) as T;
+            {
+                AudioClip clip;
+                if (!clips.TryGetValue(file, out clip) || clip == null)
+                    clips[file] = clip = LoadWave(file);
+                return clip as T;
+            }
             if (!typeof(T).IsAssignableFrom(typeof(TextAsset)))
                 return null;
             return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) } as T;

@@ -117,6 +117,11 @@ namespace Fenratro.UI
             {
                 Fill(talent);
             }
+            var mask = form.GetComponent<UIMask>();
+            if (mask != null)
+            {
+                typeof(UIMask).GetField("hintChangeTime", Fields).SetValue(mask, HintChangeSeconds);
+            }
             var battle = form.GetComponent<Battle.UIBattle>();
             if (battle != null)
             {
@@ -216,6 +221,9 @@ namespace Fenratro.UI
             typeof(Battle.WgUnitProfile).GetField("curve", Fields).SetValue(profile, new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)));
         }
 
+        /// <summary>The loading screen's seconds between two hints.</summary>
+        private const int HintChangeSeconds = 3;
+
         /// <summary>The rows of the talent tip: name, points, three conditions, effect.</summary>
         private const int TalentTipRows = 6;
 
@@ -231,10 +239,16 @@ namespace Fenratro.UI
             Child(node.transform, "label").gameObject.AddComponent<Text>();
             var tip = (WgTreeTip)Get(typeof(UITalent), form, "tip");
             tip.gameObject.AddComponent<VerticalLayoutGroup>();
+            Rows<WgTipCell>(tip, TalentTipRows);
+        }
+
+        /// <summary>Gives a tip the rows, one under another, that its code writes into.</summary>
+        private static void Rows<T>(WgTip tip, int count) where T : WgTipCell
+        {
             var cells = (List<WgTipCell>)Get(typeof(WgTip), tip, "cells");
-            while (cells.Count < TalentTipRows)
+            while (cells.Count < count)
             {
-                var cell = Child(tip.transform, "cell" + cells.Count).gameObject.AddComponent<WgTipCell>();
+                var cell = Child(tip.transform, "row" + cells.Count).gameObject.AddComponent<T>();
                 FillChildren(cell);
                 cells.Add(cell);
             }
@@ -334,13 +348,7 @@ namespace Fenratro.UI
         /// <summary>The rows of a skill tip's block: four, the most a block writes (the condition rows 0–3).</summary>
         private static void Fill(Skill.WgSkillTip block)
         {
-            var cells = (List<WgTipCell>)typeof(WgTip).GetField("cells", Fields).GetValue(block);
-            while (cells.Count < 4)
-            {
-                var cell = Child(block.transform, "cell" + cells.Count).gameObject.AddComponent<Skill.WgSkillTipCell>();
-                FillChildren(cell);
-                cells.Add(cell);
-            }
+            Rows<Skill.WgSkillTipCell>(block, 4);
         }
 
         /// <summary>The most action points a skill costs that its tip row shows as icons.</summary>
@@ -377,9 +385,13 @@ namespace Fenratro.UI
             }
         }
 
-        /// <summary>The item tip's effect block: the three row dividers it shows after rows 2, 4 and 6.</summary>
+        /// <summary>The rows the item tip writes: the base rows 0–7, the effect rows 8–12 and the warning row 13.</summary>
+        private const int InventoryTipRows = 14;
+
+        /// <summary>The item tip: its rows, and its effect block's three row dividers it shows after rows 2, 4 and 6.</summary>
         private static void Fill(WgInventoryTip tip)
         {
+            Rows<WgTipCell>(tip, InventoryTipRows);
             var block = (GameObject)typeof(WgInventoryTip).GetField("effectBlock", Fields).GetValue(tip);
             if (block == null)
             {

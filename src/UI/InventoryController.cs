@@ -88,6 +88,7 @@ namespace Fenratro.UI
             Model.ItemAdded -= Model_OmModelChange;
             Model.ItemRemoved -= Model_OmModelChange;
             Model.ItemCountChanged -= UpdateInventoryView;
+            Model.PropertyChanged -= OnModelChanged;
             filterInventory.Filter -= Filter;
         }
 

@@ -174,6 +174,7 @@ namespace Fenratro.UI {
                 //反選
                 controller.ReverseSelect -= wgInventory.ReverseSelect;
                 controller.RemoveView(wgInventory);
+                controller.OnClose();
                 controller = null;
             }
         }

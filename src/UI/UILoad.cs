@@ -25,10 +25,9 @@ namespace Fenratro.UI
 		private List<WgSaveLoadFile> fileObjects = new List<WgSaveLoadFile>();
 
 		/// <summary>
-		/// Static, so the total is kept across instances and never reset here; a second load menu
-		/// starts counting from the previous value and may not show the empty-list text.
+		/// The saves this menu lists; with none, it shows the empty-list text.
 		/// </summary>
-		private static int count;
+		private int count;
 
 		private string modPath;
 

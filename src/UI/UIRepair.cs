@@ -131,6 +131,7 @@ namespace Fenratro.UI
                 repairInventoryController.ShowRepairSelectedButton -= wgRepair.ShowRepairSelectedButton;
                 repairInventoryController.RemoveEquipItems();
                 repairInventoryController.RemoveView(wgInventory);
+                repairInventoryController.OnClose();
                 repairInventoryController = null;
             }
         }

@@ -23,6 +23,7 @@ namespace UnityEngine
             Random.Reset();
             AI.NavMesh.Reset();
             GUI.Reset();
+            pointed = null;
             SceneManagement.SceneManager.Reset();
             Application.isQuitting = false;
             Debug.ErrorCount = 0;
@@ -59,7 +60,22 @@ namespace UnityEngine
             if (go == null || (!(go.transform is RectTransform) && Camera.main == null)) return false;
             SetMousePosition(go.transform is RectTransform ? go.transform.position
                 : Camera.main.WorldToScreenPoint(go.transform.position + new Vector3(groundOffset.x, 0f, groundOffset.y)));
+            Enter(go.transform is RectTransform ? go : null);
             return true;
+        }
+
+        /// <summary>The UI object the mouse is over.</summary>
+        private static GameObject pointed;
+
+        /// <summary>As the event system does when the mouse moves onto a UI object (or off the UI): the one it left is told first.</summary>
+        private static void Enter(GameObject go)
+        {
+            if (pointed == go) return;
+            if (pointed != null)
+                foreach (var h in pointed.GetComponents<IPointerExitHandler>()) h.OnPointerExit(new PointerEventData());
+            pointed = go;
+            if (go != null)
+                foreach (var h in go.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(new PointerEventData());
         }
 
         /// <summary>

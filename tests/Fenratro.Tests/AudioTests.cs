@@ -17,6 +17,13 @@ namespace Fenratro.Tests
                 // The title plays its music (GameConfig.TitleBGM).
                 Assert.Equal("J2010", bgm.clip.name);
                 Assert.True(bgm.isPlaying);
+                // Back from the load list, the title asks for its music again: the same clip plays on, unfaded.
+                var title = bgm.clip;
+                Assert.True(Host.Click("LoadGame"));
+                Host.Step(10);
+                Host.PressKey(KeyCode.Escape);
+                Assert.False(Host.StepUntil(() => bgm.volume < 1f, 60));
+                Assert.Same(title, bgm.clip);
                 Game.Audio.StopAllBGM();
                 var clip = AudioClip.Create("theme", 44100, 1, 44100, false);
 

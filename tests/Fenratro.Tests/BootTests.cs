@@ -32,6 +32,22 @@ namespace Fenratro.Tests
         }
 
         [Fact]
+        public void ANewGamesLoadingScreenShowsAHintThatStaysForItsSeconds()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                Assert.True(Host.StepUntil(() => Host.Click("NewGame"), 200));
+                Assert.True(Host.StepUntil(() => Host.Screen().Contains("hintText: "), 60));
+                string hint = HintLine();
+                Host.Step(30);
+                Assert.Equal(hint, HintLine());
+            }
+        }
+
+        private static string HintLine() => Array.Find(Host.Screen().Split('\n'), line => line.Contains("hintText"));
+
+        [Fact]
         public void DefaultOfAGroupResetsOnlyThatGroup()
         {
             var setting = SystemSetting.Default();

@@ -82,6 +82,11 @@ namespace Fenratro.Tests
                 int hp = player.Data[CharacterProperty.HP].Value;
                 Assert.True(Host.Click("Tab2"));
                 Host.Step(3);
+                // The pill's tip lists it: name, grade, value and when it can be used.
+                Assert.True(Host.PointAt("cell0"));
+                Host.Step(2);
+                Assert.Contains("text_1: Healing Pill", Host.Screen());
+                Assert.Contains("text_2: Usable in battle", Host.Screen());
                 Assert.True(Host.Click("cell0"));
                 Host.Step(3);
                 Assert.DoesNotContain("UIDialog", Host.Screen());
@@ -125,21 +130,25 @@ namespace Fenratro.Tests
                 var tree = player.SkillTree["bk_sword_basic"];
                 var thrust = GameObject.Find("UISkill").transform.Find("wgSkillTree/nodeLayer/1");
 
-                // Thrust needs 40 experience: at 0 the click shows its tip and refuses.
+                // Thrust needs 40 experience: at 0 the click shows its tip and no confirm button.
                 Press(thrust);
                 Host.Step(3);
-                Assert.DoesNotContain("sn_sword_thrust", tree.ClickedNodes);
+                Assert.False(Host.Click("confirm"));
 
-                // With the experience but Physique 12, it still refuses: its tip shows the bound unmet.
+                // With the experience but Physique 12, still none: its tip shows the bound unmet.
                 tree.CurrentExp = 40;
                 player.Data[CharacterProperty.Physique].Base -= player.Data[CharacterProperty.Physique].Value - 12;
                 Press(thrust);
                 Host.Step(3);
-                Assert.DoesNotContain("sn_sword_thrust", tree.ClickedNodes);
+                Assert.False(Host.Click("confirm"));
                 Assert.Contains("text_1: Physique\n          text_2: ≧15", Host.Screen());
 
+                // Learnable, the click selects it and the confirm button learns it.
                 player.Data[CharacterProperty.Physique].Base += 3;
                 Press(thrust);
+                Host.Step(3);
+                Assert.DoesNotContain("sn_sword_thrust", tree.ClickedNodes);
+                Assert.True(Host.Click("confirm"));
                 Host.Step(3);
                 Assert.Contains("sn_sword_thrust", tree.ClickedNodes);
             }
@@ -472,6 +481,42 @@ namespace Fenratro.Tests
                 Assert.Equal(ore + 1, bag.FindAll(e => e.ItemId == "mat_iron_ore").Sum(e => e.Count));
                 // fm_decompose: (level White + 1) times one material.
                 Assert.Equal(99, player.Data[CharacterProperty.Money].Value);
+            }
+        }
+
+        [Fact]
+        public void ClosedDecomposeRepairAndBookFormsLetGoOfTheBagSoItKeepsItsItems()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                var bag = Game.PlayData.PlayerInventory;
+                var held = bag.Select(e => e.ItemId + " x" + e.Count).OrderBy(s => s).ToList();
+                int errors = Debug.ErrorCount;
+
+                foreach (var option in new[] { "Option2", "Option2", "Option1", "Option1" })
+                {
+                    TalkToTheSmith();
+                    Assert.True(Host.Click(option));
+                    Host.Step(3);
+                    Host.PressKey(KeyCode.Escape);
+                    Host.Step(3);
+                }
+                Host.PressKey(KeyCode.K);
+                Host.Step(3);
+                Assert.True(Host.Click("btnBook"));
+                Host.Step(3);
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(3);
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(3);
+                // The team form orders the bag, emptying and refilling it.
+                Host.PressKey(KeyCode.Tab);
+                Host.Step(3);
+
+                Assert.Equal(held, bag.Select(e => e.ItemId + " x" + e.Count).OrderBy(s => s).ToList());
+                Assert.Equal(errors, Debug.ErrorCount);
             }
         }
 

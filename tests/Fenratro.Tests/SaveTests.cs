@@ -181,8 +181,6 @@ namespace Fenratro.Tests
         {
             using (var folder = new GameFolder())
             {
-                // The count of listed saves is kept for the process, as a fresh start has it.
-                typeof(UISaveLoad).Assembly.GetType("Fenratro.UI.UILoad").GetField("count", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);
                 folder.Boot();
                 Assert.True(Host.StepUntil(() => Host.Click("LoadGame"), 200));
                 Host.Step(10);
@@ -237,6 +235,13 @@ namespace Fenratro.Tests
 
                 Assert.False(File.Exists("SaveData/Manual001.save"));
                 Assert.DoesNotContain("Manual1", Host.Screen());
+
+                // Opened again, the list counts its own saves: none, so it says so.
+                Host.PressKey(KeyCode.Escape);
+                Host.Step(2);
+                Assert.True(Host.Click("Load"));
+                Host.Step(10);
+                Assert.Contains("NoFile: No file", Host.Screen());
             }
         }
 

@@ -336,6 +336,8 @@ namespace Fenratro.UI.Skill
             overlay.OnClose += () =>
             {
                 learnedSkillController.UpdateModelView();
+                bookController.RemoveView(inventory);
+                bookController.OnClose();
                 bookController = null;
             };
 

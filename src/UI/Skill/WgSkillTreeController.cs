@@ -70,11 +70,13 @@ namespace Fenratro.UI.Skill
             Draw();
         }
 
-        /// <summary>A click on a node learns it when it can be learned.</summary>
+        /// <summary>A click on a node selects it; the confirm button shows while it can be learned.</summary>
         public void NodeClick(SkillNode node)
         {
             selected = node;
-            Learn(node);
+            var learn = LearnOf(tree);
+            var graph = tree?.SkillTree;
+            ShowConfirmButton?.Invoke(Model != null && learn != null && graph != null && CanLearn(graph, node, learn));
         }
 
         /// <summary>Learns the node clicked last.</summary>
@@ -219,6 +221,7 @@ namespace Fenratro.UI.Skill
             {
                 return;
             }
+            ShowConfirmButton?.Invoke(false);
             NodeClicked?.Invoke(node.Id, eSkillNodeType.Clicked);
             ShowLearnedEffect?.Invoke();
             foreach (var edge in graph.OutEdges(node))

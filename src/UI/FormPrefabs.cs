@@ -133,6 +133,10 @@ namespace Fenratro.UI
             {
                 Fill(profile);
             }
+            foreach (var info in form.GetComponentsInChildren<Battle.WgUnitInformation>(true))
+            {
+                Fill(info);
+            }
             foreach (var row in form.GetComponentsInChildren<Battle.WgUnitSummary>(true))
             {
                 // The row's blocks fade in as groups.
@@ -223,6 +227,39 @@ namespace Fenratro.UI
 
         /// <summary>The loading screen's seconds between two hints.</summary>
         private const int HintChangeSeconds = 3;
+
+        /// <summary>
+        /// The unit panel's talents, a name and an "on" mark per talent type, which its Awake (already
+        /// run) found none of: named and hidden as it does, and its marks by type; its buff bar's
+        /// layout, an icon slot per debuff (Injured to 410), and the skill cell's name label.
+        /// </summary>
+        private static void Fill(Battle.WgUnitInformation info)
+        {
+            Label((Component)Get(typeof(Battle.WgUnitInformation), info, "scroll"), "cellPrefab");
+            var buffers = (Component)Get(typeof(Battle.WgUnitInformation), info, "wgBuffers");
+            if (buffers != null && buffers.GetComponent<HorizontalLayoutGroup>() == null)
+            {
+                buffers.gameObject.AddComponent<HorizontalLayoutGroup>();
+            }
+            var icons = (List<Sprite>)Get(typeof(Battle.WgUnitInformation), info, "debufferIcons");
+            while (icons.Count <= Fenratro.Battle.BattleProperty.Reserved410 - Fenratro.Battle.BattleProperty.Injured)
+            {
+                icons.Add(null);
+            }
+            var names = (List<Text>)Get(typeof(Battle.WgUnitInformation), info, "talentName");
+            var marks = (List<GameObject>)Get(typeof(Battle.WgUnitInformation), info, "talentOn");
+            var ons = (Utility.EnumArray<TalentType, GameObject>)Get(typeof(Battle.WgUnitInformation), info, "talentOns");
+            for (var type = (TalentType)names.Count; type <= TalentType.AllAround; type++)
+            {
+                var name = Child(info.transform, "talentName" + (int)type).gameObject.AddComponent<Text>();
+                name.text = Game.Data.GetString("TalentType" + (int)type);
+                var on = Child(info.transform, "talentOn" + (int)type).gameObject;
+                on.SetActive(false);
+                names.Add(name);
+                marks.Add(on);
+                ons.Add(type, on);
+            }
+        }
 
         /// <summary>The rows of the talent tip: name, points, three conditions, effect.</summary>
         private const int TalentTipRows = 6;

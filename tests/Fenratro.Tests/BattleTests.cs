@@ -30,7 +30,12 @@ namespace Fenratro.Tests
             var ground = new GameObject("Ground");
             ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
             ground.transform.position = Game.PlayerFSM.Player.transform.position + Vector3.down * 0.5f;
+            return Begin(configId, byAI);
+        }
 
+        /// <summary>From the world, the graph node that a talk or an event box runs; returns the battle's controller once the battle machine has started.</summary>
+        private static BattleController Begin(string configId, bool byAI)
+        {
             new BattleAction { battleConfigId = configId }.GetValue();
 
             var field = typeof(BattleStateMachine).GetField("controller", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -58,12 +63,85 @@ namespace Fenratro.Tests
 
         private static BattleUnit Unit(BattleController controller, string id) => controller.Unit.Single(u => u.Id == id);
 
-        /// <summary>Steps until the player's unit waits for input in Idle; returns the battle machine.</summary>
-        private static BattleStateMachine PlayersTurn(BattleController controller)
+        /// <summary>Steps until the player's unit (or the party's unit of that id) waits for input in Idle; returns the battle machine.</summary>
+        private static BattleStateMachine PlayersTurn(BattleController controller, string id = null)
         {
             var machine = Object.FindObjectOfType<BattleStateMachine>();
-            Assert.True(Host.StepUntil(() => machine.enabledState is Idle && controller.Current?.Id == GameConfig.PlayerTag, 300));
+            Assert.True(Host.StepUntil(() => machine.enabledState is Idle && controller.Current?.Id == (id ?? GameConfig.PlayerTag), 300));
             return machine;
+        }
+
+        /// <summary>The part of the battle screen from that widget up to the next one.</summary>
+        private static string Block(string widget, string next)
+        {
+            var screen = Host.Screen();
+            return screen.Substring(screen.IndexOf(widget), screen.IndexOf(next) - screen.IndexOf(widget));
+        }
+
+        /// <summary>The names in the turn queue on the battle screen, in order.</summary>
+        private static string Queue() => string.Join(", ", Regex.Matches(Block("wgUnitQueue", "wgUnitProfile"), "textName: (.*)").Select(m => m.Groups[1].Value));
+
+        [Fact]
+        public void WithTheHerbalistInThePartyTheQueueFollowsHerWaitAndAStepBesideHerAndTheBanditIsTaken()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                SaveTests.EnterWorld();
+                MenuTests.JoinTheHerbalist();
+                var controller = Begin("bt_bandit", false);
+                PlayersTurn(controller, "n_lin");
+                Assert.Equal("Herbalist Lin, " + GameConfig.PlayerName + ", River Bandit", Queue());
+
+                // She, beside the bandit, waits: the player acts, she comes last.
+                Assert.True(Host.Click("buttonWaiting"));
+                PlayersTurn(controller);
+                Assert.Equal(GameConfig.PlayerName + ", River Bandit, Herbalist Lin", Queue());
+
+                // With the player a little way off, a click just between the two of them, inside the
+                // ground they both hold: he walks to the nearest free point, where their edges meet.
+                var player = controller.Current;
+                var lin = Unit(controller, "n_lin").Position;
+                var bandit = Unit(controller, "n_bandit").Position;
+                var side = Vector3.Cross(bandit - lin, Vector3.up).normalized;
+                player.Object.transform.position = (lin + bandit) / 2 + side * 3f;
+                var start = player.Position;
+                var aim = (lin + bandit) / 2 + side * 0.3f - bandit;
+                var log = GameFolder.CaptureLog(() =>
+                {
+                    Assert.True(Host.PointAt("n_bandit", new Vector2(aim.x, aim.z)));
+                    Host.PressKey(KeyCode.Mouse0);
+                    Host.Step(90);
+                });
+                Assert.DoesNotContain("找不到路徑", log);
+                Assert.True(Vector3.Distance(start, player.Position) > 1f);
+            }
+        }
+
+        [Fact]
+        public void TheUnitPanelShowsThePlayersAndTheBanditsValuesSkillsAndBuffs()
+        {
+            using (var folder = new GameFolder())
+            {
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+                PlayersTurn(controller);
+                int errors = Debug.ErrorCount;
+
+                // A click on a cell of the turn queue: the player's, then the bandit's.
+                var cells = GameObject.Find("wgUnitQueue").GetComponentsInChildren<UI.Battle.WgUnit>();
+                foreach (var (cell, unit) in new[] { (cells[0], Unit(controller, GameConfig.PlayerTag)), (cells[1], Unit(controller, "n_bandit")) })
+                {
+                    MenuTests.Press(cell.transform);
+                    Host.Step(3);
+                    var panel = Block("wgUnitInformation", "wgSkillShortcutBar");
+                    Assert.Contains("textName: " + unit.Name, panel);
+                    Assert.Contains("text_1: Attack\n          text_2: " + unit[BattleProperty.ATK], panel);
+                    Assert.Contains("label: Slash", panel);
+                    Assert.Contains("UnusualValueEx", panel);
+                }
+                Assert.Equal(errors, Debug.ErrorCount);
+            }
         }
 
         [Fact]
@@ -253,8 +331,13 @@ namespace Fenratro.Tests
                 var bandit = Unit(controller, "n_bandit");
                 var lin = Game.EntityManager.GetComponent<Data.CharacterData>("n_lin").Character;
                 var linExp = lin.Exp;
+                // The book being studied, at 20 experience: the summary counts on from there.
+                var skills = Game.PlayData.Player.SkillTree;
+                skills.CurrentSkillTreeId = "bk_sword_basic";
+                skills["bk_sword_basic"].CurrentExp = 20;
 
                 Assert.True(Host.StepUntil(() => Host.Screen().Contains("UIBattleSummary"), 3000));
+                Assert.Contains("bookExp: 20", Host.Screen());
                 Assert.Equal(0, bandit.HP);
                 // The herbalist's growth row: half of the 20 experience of a level 2 bandit, scaled
                 // by her experience factor.
@@ -265,9 +348,13 @@ namespace Fenratro.Tests
                 Host.Step(150);
                 Assert.Matches("textValue: [1-9][0-9]*/56", Host.Screen());
                 Assert.Contains("label: Iron Ore", Host.Screen());
+                var summary = Host.Screen();
                 Host.PressKey(KeyCode.Return);
 
                 Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 100));
+                // The book's share, taken once the summary ends, is where its counter stopped.
+                Assert.True(skills["bk_sword_basic"].CurrentExp > 20);
+                Assert.Contains("bookExp: " + skills["bk_sword_basic"].CurrentExp, summary);
                 Assert.Equal(hp, Game.EntityManager.GetPlayerEntity().GetComponent<Data.CharacterData>().Data[Data.CharacterProperty.HP].Base);
                 Assert.DoesNotContain("UIBattle", Host.Screen());
             }

@@ -101,7 +101,7 @@ namespace Fenratro.Tests
         }
 
         /// <summary>A click on a button of a form, where another open form has one of the same name.</summary>
-        private static void Press(Transform button)
+        internal static void Press(Transform button)
         {
             foreach (var handler in button.GetComponents<UnityEngine.EventSystems.IPointerClickHandler>())
             {

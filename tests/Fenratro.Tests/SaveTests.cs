@@ -28,7 +28,7 @@ namespace Fenratro.Tests
             Host.Step(40);
         }
 
-        private static void QuickSave()
+        internal static void QuickSave()
         {
             Host.PressKey(KeyCode.F5);
             Assert.True(Host.StepUntil(() => File.Exists("SaveData/Fast001.save"), 30));
@@ -36,7 +36,7 @@ namespace Fenratro.Tests
         }
 
         /// <summary>Opens the load menu from the world's system menu and clicks the slot.</summary>
-        private static void ClickInTheLoadMenu(string slot)
+        internal static void ClickInTheLoadMenu(string slot)
         {
             Host.PressKey(KeyCode.Escape);
             Host.Step(2);

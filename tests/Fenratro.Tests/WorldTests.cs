@@ -121,7 +121,18 @@ namespace Fenratro.Tests
                 Host.Step(30);
                 var npc = guard.GetComponent<NpcObjectComponent>();
                 Assert.Equal(NpcStatus.Sleeping, npc.Npc.CurrentStatus);
-                Assert.Equal(new Vector3(1.31f, 150.119f, -1315.702f), guard.GetComponent<PositionComponent>().Position);
+                var gate = new Vector3(1.31f, 150.119f, -1315.702f);
+                Assert.Equal(gate, guard.GetComponent<PositionComponent>().Position);
+
+                // Saved beside him and loaded, he sleeps on at the gate.
+                Game.PlayerFSM.Player.transform.position = gate + new Vector3(0f, 0f, -2f);
+                SaveTests.QuickSave();
+                SaveTests.ClickInTheLoadMenu("Fast1");
+                Assert.True(Host.Click("buttonConfirm"));
+                Assert.True(Host.StepUntil(() => Game.FSM.enabledState is InGame, 600));
+                Host.Step(90);
+                Assert.Equal(NpcStatus.Sleeping, Game.EntityManager.GetComponent<NpcObjectComponent>("n_guard").Npc.CurrentStatus);
+                Assert.InRange(Vector3.Distance(gate, Shown("n_guard")), 0f, 0.5f);
             }
         }
 

@@ -166,7 +166,7 @@ namespace Fenratro.UI.Battle
                 {
                     buttonEscape.gameObject.SetActive(controller.Config.CanEscape);
                 }
-                Safe(RefreshQueue);
+                Safe(() => RefreshQueue(Current));
             }
         }
 
@@ -315,13 +315,7 @@ namespace Fenratro.UI.Battle
             {
                 return;
             }
-            Safe(() =>
-            {
-                if (wgUnitQueue)
-                {
-                    wgUnitQueue.SetCurrentUnit(unit);
-                }
-            });
+            Safe(() => RefreshQueue(unit));
             Safe(() => UpdateShortcuts(unit));
         }
 
@@ -346,12 +340,13 @@ namespace Fenratro.UI.Battle
             {
                 textTurn.text = turn.ToString();
             }
-            Safe(RefreshQueue);
+            // Nobody acts yet: Current is still the last turn's unit.
+            Safe(() => RefreshQueue(null));
         }
 
         private void OnUnitAdd(BattleUnit unit)
         {
-            Safe(RefreshQueue);
+            Safe(() => RefreshQueue(Current));
         }
 
         private void OnUnitRemove(BattleUnit unit)
@@ -367,22 +362,22 @@ namespace Fenratro.UI.Battle
 
         private void OnChangeQueueIndex(BattleUnit unit, int step)
         {
-            Safe(RefreshQueue);
+            Safe(() => RefreshQueue(Current));
         }
 
         /// <summary>
-        /// Lays the queue out again from the turn order and marks the acting unit.
+        /// Lays the queue out again from the turn order, the acting unit first and marked.
         /// </summary>
-        private void RefreshQueue()
+        private void RefreshQueue(BattleUnit acting)
         {
             if (!wgUnitQueue || controller == null)
             {
                 return;
             }
             var order = new List<BattleUnit>();
-            if (Current != null && Current.HP > 0)
+            if (acting != null && acting.HP > 0)
             {
-                order.Add(Current);
+                order.Add(acting);
             }
             foreach (var unit in controller.UnprocessUnit)
             {
@@ -397,9 +392,9 @@ namespace Fenratro.UI.Battle
                 order.AddRange(controller.Unit);
             }
             wgUnitQueue.Units = order;
-            if (Current != null)
+            if (acting != null)
             {
-                wgUnitQueue.SetCurrentUnit(Current);
+                wgUnitQueue.SetCurrentUnit(acting);
             }
         }
 

@@ -111,6 +111,8 @@ namespace Fenratro.UI.Battle
             exp.SetValue(character.Exp, character.MaxExp);
             bookName.text = unit[EquipType.Book]?.Item?.Name;
 
+            // The book's experience before this fight's share, which is added when the summary ends.
+            currentExp = character.LearningSkillNode?.CurrentExp ?? 0;
             bookExp.text = currentExp.ToString();
             injured.gameObject.SetActive(unit.Injured > 0);
             wounded.gameObject.SetActive(unit.Wounded > 0);

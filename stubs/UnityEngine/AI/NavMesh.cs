@@ -1,9 +1,9 @@
 // Stand-in for the Unity engine's navigation: the whole world is walkable, so a path is the straight
 // line, a point samples to itself and nothing blocks a ray, but for the holes of the navmesh data
 // added: each source of the Not Walkable area (1) given to NavMeshBuilder cuts a disc out of the
-// world, its horizontal size widened by the agent's radius. A point in a hole samples to its edge, a
-// target in one has no path, and a path or ray from outside stops at the edge of the first hole it
-// meets (a partial path). Links added only get a handle.
+// world, its horizontal size widened by the agent's radius. A point in a hole samples to the nearest
+// point outside every hole, a target in one has no path, and a path or ray from outside stops at the
+// edge of the first hole it meets (a partial path). Links added only get a handle.
 
 using System.Collections.Generic;
 
@@ -118,30 +118,70 @@ namespace UnityEngine.AI
             return true;
         }
 
-        /// <summary>The point itself, or for a point in a hole the nearest point of its edge within maxDistance.</summary>
+        /// <summary>
+        /// The point itself, or for a point in a hole the nearest point outside every hole within maxDistance: on
+        /// the edge of one hole, or where the edges of two meet.
+        /// </summary>
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            if (!InHole(sourcePosition, out var hole))
+            if (!InHole(sourcePosition, out _))
             {
                 hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, hit = true };
                 return true;
             }
-            var away = sourcePosition - hole.center;
-            away.y = 0;
-            if (away.sqrMagnitude < 1e-6f)
+            var holes = new List<(Vector3 center, float radius)>();
+            foreach (var data in added.Values)
             {
-                away = Vector3.forward;
+                holes.AddRange(data.holes);
             }
-            var edge = hole.center + away.normalized * (hole.radius + EdgeMargin);
-            edge.y = sourcePosition.y;
-            var distance = Vector3.Distance(sourcePosition, edge);
-            if (distance > maxDistance || InHole(edge, out _))
+            var candidates = new List<Vector3>();
+            for (int i = 0; i < holes.Count; i++)
             {
-                hit = new NavMeshHit();
-                return false;
+                var away = sourcePosition - holes[i].center;
+                away.y = 0;
+                if (away.sqrMagnitude < 1e-6f)
+                {
+                    away = Vector3.forward;
+                }
+                candidates.Add(holes[i].center + away.normalized * (holes[i].radius + EdgeMargin));
+                for (int j = i + 1; j < holes.Count; j++)
+                {
+                    EdgesMeet(holes[i], holes[j], candidates);
+                }
             }
-            hit = new NavMeshHit { position = edge, normal = Vector3.up, distance = distance, hit = true };
-            return true;
+            hit = new NavMeshHit();
+            var best = float.MaxValue;
+            foreach (var candidate in candidates)
+            {
+                var point = new Vector3(candidate.x, sourcePosition.y, candidate.z);
+                var distance = Vector3.Distance(sourcePosition, point);
+                if (distance <= maxDistance && distance < best && !InHole(point, out _))
+                {
+                    best = distance;
+                    hit = new NavMeshHit { position = point, normal = Vector3.up, distance = distance, hit = true };
+                }
+            }
+            return hit.hit;
+        }
+
+        /// <summary>Adds the points (none, or two) where the edges of two holes, each less the margin, meet.</summary>
+        private static void EdgesMeet((Vector3 center, float radius) a, (Vector3 center, float radius) b, List<Vector3> points)
+        {
+            var ra = a.radius + EdgeMargin;
+            var rb = b.radius + EdgeMargin;
+            var d = b.center - a.center;
+            d.y = 0;
+            var length = d.magnitude;
+            if (length < 1e-6f || length > ra + rb || length < Mathf.Abs(ra - rb))
+            {
+                return;
+            }
+            var along = (ra * ra - rb * rb + length * length) / (2 * length);
+            var across = Mathf.Sqrt(Mathf.Max(0f, ra * ra - along * along));
+            var middle = a.center + d * (along / length);
+            var side = new Vector3(-d.z, 0f, d.x) * (across / length);
+            points.Add(middle + side);
+            points.Add(middle - side);
         }
 
         /// <summary>Blocked by the first hole in the way: true, with the hit at its edge; else false, with the hit at the target.</summary>

@@ -156,7 +156,7 @@ namespace Fenratro.Tests
                 Assert.IsType<FSM.Main.Battle>(Game.FSM.enabledState);
                 Assert.Equal(new[] { GameConfig.PlayerTag, "n_bandit" }, controller.Unit.Select(u => u.Id));
                 var screen = Host.Screen();
-                var queue = screen.Substring(screen.IndexOf("wgUnitQueue"), screen.IndexOf("wgUnitProfile") - screen.IndexOf("wgUnitQueue"));
+                var queue = Block("wgUnitQueue", "wgUnitProfile");
                 Assert.True(queue.IndexOf("textName: Player") < queue.IndexOf("textName: River Bandit"));
                 Assert.Contains("textTurn: 1", screen);
                 Assert.Contains(GameConfig.PlayerName + "(Player) acts.", screen);

@@ -74,9 +74,7 @@ namespace Fenratro.UI.Skill
         public void NodeClick(SkillNode node)
         {
             selected = node;
-            var learn = LearnOf(tree);
-            var graph = tree?.SkillTree;
-            ShowConfirmButton?.Invoke(Model != null && learn != null && graph != null && CanLearn(graph, node, learn));
+            ShowConfirmButton?.Invoke(CanLearn(node));
         }
 
         /// <summary>Learns the node clicked last.</summary>
@@ -211,16 +209,12 @@ namespace Fenratro.UI.Skill
 
         private void Learn(SkillNode node)
         {
+            if (!CanLearn(node) || !Model.LearnSkillNode(tree.Id, node.Item.Id))
+            {
+                return;
+            }
             var learn = LearnOf(tree);
-            var graph = tree?.SkillTree;
-            if (Model == null || learn == null || graph == null || !CanLearn(graph, node, learn))
-            {
-                return;
-            }
-            if (!Model.LearnSkillNode(tree.Id, node.Item.Id))
-            {
-                return;
-            }
+            var graph = tree.SkillTree;
             ShowConfirmButton?.Invoke(false);
             NodeClicked?.Invoke(node.Id, eSkillNodeType.Clicked);
             ShowLearnedEffect?.Invoke();
@@ -248,9 +242,12 @@ namespace Fenratro.UI.Skill
             }
         }
 
-        private bool CanLearn(GameBidirectionalTree<SkillNode> graph, SkillNode node, LearnSkill learn)
+        private bool CanLearn(SkillNode node)
         {
-            if (node?.Item == null || learn.ClickedNodes.Contains(node.Item.Id) || node.Item.NeedExp > learn.CurrentExp
+            var learn = LearnOf(tree);
+            var graph = tree?.SkillTree;
+            if (Model == null || learn == null || graph == null || node?.Item == null
+                || learn.ClickedNodes.Contains(node.Item.Id) || node.Item.NeedExp > learn.CurrentExp
                 || !node.Item.LearningCondition.CheckAll(Model))
             {
                 return false;

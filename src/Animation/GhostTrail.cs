@@ -126,5 +126,21 @@ namespace Fenratro.Animation
                 }
             }
         }
+
+        /// <summary>
+        /// The snapshots still held and the trail's own material copy go with the trail.
+        /// </summary>
+        private void OnDestroy()
+        {
+            foreach (GhostItem item in list)
+            {
+                if (item.IsSkinnedMeshRenderer)
+                {
+                    Destroy(item.Mesh);
+                }
+                Destroy(item.Material);
+            }
+            Destroy(Material);
+        }
     }
 }

@@ -59,7 +59,7 @@ namespace Fenratro.Animation
             ghostTrail.FadeTime = fadeTime;
             ghostTrail.ShowGhostTrail = true;
             // Removes the trail component after the duration; snapshots it still holds are then no
-            // longer drawn.
+            // longer drawn and are destroyed with it.
             Object.Destroy(ghostTrail, duration);
         }
     }

@@ -91,11 +91,10 @@ namespace Fenratro.Audio
             bool isGeneralScene = (areaID == publicArea);
             if (isGeneralScene)
             {
+                PlaySystemAmbient(true); // 播放環境音
                 // In the public area, music that is already playing is left alone whatever it is.
                 if (_controller.IsBGMPlaying())
                     return;
-
-                PlaySystemAmbient(true); // 播放環境音
             }
             else
             {

@@ -396,9 +396,6 @@ namespace Fenratro.Features
 
         public IEnumerable<Entity> GetActiveEntities<T>() where T : EntitySystem
         {
-            // The world is updated first so the system's active list reflects entities added or
-            // removed since the last update.
-            _world.Update();
             return _world.SystemManager.GetSystem<T>().ActiveEntities;
         }
 

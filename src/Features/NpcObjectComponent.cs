@@ -517,7 +517,7 @@ namespace Fenratro.Features
             if (prevDistance > CullValue(CullingLevel.Mid) && CullValue(CullingLevel.Mid) >= currDistance && Object != null)
             {
                 // Dynamic bones switch on at Mid range, for models that are not animals.
-                if (!Npc.Appearance.ModelName.StartsWith("al"))
+                if (Npc.Appearance?.ModelName.StartsWith("al") != true)
                 {
                     AvatarComponent avatar = Owner.GetComponent<AvatarComponent>();
                     if (avatar != null)
@@ -639,7 +639,7 @@ namespace Fenratro.Features
             }
 
 
-            if (Npc.AppearTimes != null && Npc.AppearTimes.Count >= 0)
+            if (Npc.AppearTimes != null && Npc.AppearTimes.Count > 0)
             {
                 int now = Game.Time.CurrentTime.Hour;
                 // The NPC may appear if the current hour lies in any begin-to-end range, with both
@@ -784,7 +784,7 @@ namespace Fenratro.Features
                 isUnisex = true;
             }
 
-            if (Npc.Appearance.ModelName.StartsWith("al"))
+            if (Npc.Appearance?.ModelName.StartsWith("al") == true)
             {
                 // Animal colliders are made as tall as the highest child transform. This is
                 // measured before the model is moved to the origin, so it takes the position at
@@ -846,7 +846,7 @@ namespace Fenratro.Features
                 }
                 var data = Game.Data;
                 AnimationMappingItem mapping;
-                mapping = data.Get<AnimationMappingItem>(Npc.Appearance.ModelName);
+                mapping = data.Get<AnimationMappingItem>(Npc.Appearance?.ModelName);
                 if (mapping != null)
                 {
                     OverrideAnimation(mapping, animList);
@@ -883,7 +883,7 @@ namespace Fenratro.Features
             go.AddComponentIfNotExist<AnimatorEventPlayer>();
 
             // load avatar
-            if (!Npc.Appearance.ModelName.StartsWith("al"))
+            if (Npc.Appearance?.ModelName.StartsWith("al") != true)
             {
                 AvatarComponent avatar = Owner.GetComponent<AvatarComponent>();
                 if (avatar == null)
@@ -1031,9 +1031,9 @@ namespace Fenratro.Features
 
         private async void OnLoadDefault(string name)
         {
-            // Runs only if no load is in progress. objLoading is cleared after the fallback
-            // attempt, whether it worked or not.
-            if (objLoading)
+            // Runs only while this load is still in progress. objLoading is cleared after the
+            // fallback attempt, whether it worked or not.
+            if (!objLoading)
                 return;
 
             Logger.LogWarning(name + " load failed, Try to load default character !!");

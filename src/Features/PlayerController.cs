@@ -28,6 +28,7 @@ namespace Fenratro.Features
             _playerEntity = playerEntity;
             _playerGameObject = playerGameObject;
             _mainCameraTransform = mainCameraTransform;
+            _playerStateMachine = Game.PlayerFSM;
         }
 
         public bool IsActive
@@ -35,8 +36,8 @@ namespace Fenratro.Features
             get => _isActive;
             set
             {
-                // Requires a state machine to have been assigned; the state machine is toggled
-                // before the object is made movable, and the flag is stored last.
+                // Requires Initialize, which takes the player's state machine; the state machine is
+                // toggled before the object is made movable, and the flag is stored last.
                 if (value)
                     _playerStateMachine.Resume();
                 else

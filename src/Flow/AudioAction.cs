@@ -122,19 +122,19 @@ namespace Fenratro.Flow
                 audioObj.transform.SetParent(target.transform, false);
             }
             AudioSource audioSource = audioObj.GetComponent<AudioSource>();
-            // Settings are applied only when the source is created. An existing source keeps its
-            // first clip and loop flag, so a later call replays that clip.
+            // Settings are applied only when the source is created. The clip and loop flag are
+            // set on every call, so a later call plays its own clip.
             if (audioSource == null)
             {
                 audioSource = audioObj.AddComponent<AudioSource>();
-                audioSource.clip = clip;
                 audioSource.playOnAwake = false;
-                audioSource.loop = repeat;
                 // Fully 3D sound, audible up to 30 units away.
                 audioSource.spatialBlend = 1;
                 audioSource.maxDistance = 30f;
                 Game.Audio.SetOutput(audioSource, Fenratro.Audio.GameAudioType.SoundEffect);
             }
+            audioSource.clip = clip;
+            audioSource.loop = repeat;
             if (!repeat)
             {
                 // Cleanup one second after the clip ends, e.g. a 2.5 s clip is removed after 3.5

@@ -878,7 +878,8 @@ namespace Fenratro.Flow
 
             string name = "Rumor";
             // Empty speaker ids and the "Rumor" placeholder are changed to the chosen speaker.
-            // This writes into the shared talk data.
+            // This writes into the shared talk data, so the talk's end puts the ids back.
+            var speakers = item.GetAllTalkItem().Select(sentence => (sentence, sentence.TalkID)).ToList();
             foreach (NpcTalkItem sentence in item.GetAllTalkItem())
             {
                 if (sentence.TalkID.IsNullOrEmpty())
@@ -893,6 +894,7 @@ namespace Fenratro.Flow
             Game.Event.Send(new TalkEventArgs
             {
                 TalkItem = item,
+                CallBack = () => speakers.ForEach(s => s.sentence.TalkID = s.TalkID),
                 TargetEntity = entity,
                 FaceTo = false
             }, true);

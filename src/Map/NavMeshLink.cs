@@ -358,7 +358,8 @@ namespace Fenratro.Map
         }
 
         /// <summary>
-        /// Only loaded tiles are removed and destroyed; cached unloaded tiles keep their data.
+        /// Only loaded tiles are removed and destroyed; cached unloaded tiles keep their data. The
+        /// navmesh bundle this manager opened is unloaded.
         /// </summary>
         public void Dispose()
         {
@@ -368,6 +369,7 @@ namespace Fenratro.Map
                 item.Value.data.Destroy();
             }
             loaded.Clear();
+            (resource as NavMeshResourceProvider)?.Unload();
         }
     }
 

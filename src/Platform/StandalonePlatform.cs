@@ -125,20 +125,20 @@ namespace Fenratro.Platform {
         }
 
         /// <summary>
-        /// The missing folder is created so the first save into a new slot path succeeds. The old
-        /// file is removed before the new one is created. The result is always true, and failures
-        /// surface as exceptions.
+        /// The missing folder is created so the first save into a new slot path succeeds. The data
+        /// is serialized before the old file is removed and the new one created, so a failure
+        /// leaves the old save. The result is always true, and failures surface as exceptions.
         /// </summary>
         public bool SaveFile(GameData data, string filename) {
             string path = Path.GetDirectoryName(filename);
             if (!Directory.Exists(path))
                 Directory.CreateDirectory(path);
 
+            var bytes = GameDataHepler.SaveFile(data, Kernel);
             if (File.Exists(filename))
                 File.Delete(filename);
 
             using (var sw = File.Create(filename)) {
-                var bytes = GameDataHepler.SaveFile(data, Kernel);
                 sw.Write(bytes, 0, bytes.Length);
             }
             return true;
@@ -149,14 +149,14 @@ namespace Fenratro.Platform {
             if (!Directory.Exists(path))
                 Directory.CreateDirectory(path);
 
+            // Serialization finishes before the old file is removed, so a failure leaves it.
+            var task = GameDataHepler.SaveFileAsync(data, Kernel);
+            await task;
+            var bytes = task.Result;
             if (File.Exists(filename))
                 File.Delete(filename);
 
-            // Serialization finishes before any bytes are written to the newly created file.
             using (var sw = File.Create(filename)) {
-                var task = GameDataHepler.SaveFileAsync(data, Kernel);
-                await task;
-                var bytes = task.Result;
                 await sw.WriteAsync(bytes, 0, bytes.Length);
             }
             return true;

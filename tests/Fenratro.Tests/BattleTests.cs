@@ -139,6 +139,8 @@ namespace Fenratro.Tests
                     Assert.Contains("text_1: Attack\n          text_2: " + unit[BattleProperty.ATK], panel);
                     Assert.Contains("label: Slash", panel);
                     Assert.Contains("UnusualValueEx", panel);
+                    // The bandit's Slash is his counter skill; the player has none chosen.
+                    Assert.Equal(unit.Id == "n_bandit", panel.Contains("wgCAButton"));
                 }
                 Assert.Equal(errors, Debug.ErrorCount);
             }
@@ -162,6 +164,22 @@ namespace Fenratro.Tests
                 Assert.Contains(GameConfig.PlayerName + "(Player) acts.", screen);
                 // The battle's music (bt_bandit names none: the default track).
                 Assert.StartsWith("J2009", GameObject.Find("BGM").GetComponent<AudioSource>().clip.name);
+            }
+        }
+
+        [Fact]
+        public void ASecondBanditWhoseIdIsPartOfTheFirstsJoinsTheBattle()
+        {
+            using (var folder = new GameFolder())
+            {
+                var rows = Path.Combine("Config", "TextFiles", "NpcItem.txt");
+                File.AppendAllText(rows, "n_band" + File.ReadAllLines(rows).First(l => l.StartsWith("n_bandit\t")).Substring("n_bandit".Length) + "\n");
+                var config = Path.Combine("Config", "BattleConfig", "bt_bandit.json");
+                File.WriteAllText(config, File.ReadAllText(config).Replace("\n  ],", ", { \"NpcId\": \"n_band\", \"UnitParty\": \"Enemy\" }\n  ],"));
+                folder.Boot();
+                var controller = StartBattle("bt_bandit", false);
+
+                Assert.Equal(new[] { GameConfig.PlayerTag, "n_bandit", "n_band" }, controller.Unit.Select(u => u.Id));
             }
         }
 

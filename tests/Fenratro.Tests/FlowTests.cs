@@ -327,6 +327,10 @@ namespace Fenratro.Tests
                 Assert.Equal(1, log.Talks.Count(t => t.Id == "t_rumor_herbs"));
                 Assert.Equal("n_guard", Game.Data.Get<NpcTalkItem>("t_rumor_herbs").TalkID);
                 Assert.Contains("rm_herbs", Game.PlayData.RumorDontRepearing);
+                // The talks' ends put the placeholder back: a later rumour from the teller is his.
+                Assert.True(Host.StepUntil(() => { Host.PressKey(KeyCode.Return); return Game.UI.Get<UI.UITalk>() == null; }, 600));
+                new RumorAction { entityId = "n_teller", GroupId = "village" }.GetValue();
+                Assert.Equal("n_teller", log.Talks.Last().TalkID);
 
                 var hearsay = Game.PlayData.Hearsay;
                 Func<CheckHearsayAction.HearsaySatus, bool> check = status => new CheckHearsayAction { hearsayId = "hs_bandit", status = status }.GetValue();

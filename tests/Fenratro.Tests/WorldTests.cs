@@ -97,6 +97,19 @@ namespace Fenratro.Tests
             }
         }
 
+
+        [Fact]
+        public void AnNpcWhoseAppearanceRowIsMissingShowsInTheBaseModel()
+        {
+            using (var folder = new GameFolder())
+            {
+                var rows = System.IO.Path.Combine("Config", "TextFiles", "NpcItem.txt");
+                System.IO.File.WriteAllText(rows, System.IO.File.ReadAllText(rows).Replace("\tap_lin\t", "\tap_gone\t"));
+                PlayerTests.NewGame(folder);
+
+                Assert.NotEqual(Vector3.zero, Shown("n_lin"));
+            }
+        }
         [Fact]
         public void NpcFollowsItsScheduleInOrderAndMovesToItsNightPlaceAtTheHour()
         {

@@ -360,9 +360,7 @@ namespace Fenratro.FSM.Battle
             for (int i = 0; i < list.Count; i++)
             {
                 BattleCreateInfo createInfo = list[i];
-                // Contains is a substring test, so an id that is part of an existing unit's id is
-                // also rejected as a duplicate.
-                if (controller.Unit.FindIndex(u => u.Id.Contains(createInfo.Id)) > -1)
+                if (controller.Unit.FindIndex(u => u.Id == createInfo.Id) > -1)
                 {
                     Logger.LogError("有重複的戰鬥人員 :  " + createInfo.Id);
                     continue;

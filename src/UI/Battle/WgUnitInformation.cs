@@ -177,8 +177,8 @@ namespace Fenratro.UI.Battle
 
             if (wgCAButton)
             {
-                // The counter button starts hidden; SetUnit only changes its image and listener
-                // and never activates it.
+                // The counter button starts hidden; SetUnit shows it for a unit with a counter
+                // skill.
                 wgCAButton.GetComponentInChildren<Text>().text = data.GetString("BattleInfoCountAttackSkill");
                 wgCAButton.gameObject.SetActive(false);
             }
@@ -398,6 +398,7 @@ namespace Fenratro.UI.Battle
             EquipInfo(EquipType.Jewelry, wgEquipJewelry);
 
             if (wgCAButton) {
+                wgCAButton.gameObject.SetActive(unit.CounterAttackSkill != null);
                 if (unit.CounterAttackSkill != null) {
 
                     wgCAButton.SetImage(unit.CounterAttackSkill.Icon);

@@ -140,6 +140,7 @@ namespace Fenratro.UI.Skill
         public override void Close()
         {
             learnedSkillController.UpdataTreeAction = null;
+            learnedSkillController.ChangeModel(null);
             skillTreeController.ShowSkillTip -= skillTip.ShowTip;
             skillTreeController.HideTip -= skillTip.Hide;
             teammateTabController.OnClose();
@@ -274,9 +275,11 @@ namespace Fenratro.UI.Skill
                 });
                 learned.OnCellCountChange = null;
             };
-            // The learned tree is hidden while the overlay is open and shown again when it closes.
+            // The learned tree is hidden while the overlay is open and shown again when it closes,
+            // and the overlay's controller lets go of the character.
             wgLearnTree.Hide();
             ui.OnClose += wgLearnTree.Show;
+            ui.OnClose += () => controller.ChangeModel(null);
 
             controller.AddView(learned);
             learned.ChangeCharacter(currentCharacter, type);

@@ -21,7 +21,7 @@ namespace Fenratro.Features
                 return prevDistance <= value && value < currDistance;
             }
 
-            if (Crossed(CullingLevel.Mid) && Object != null && Npc.Appearance != null && !Npc.Appearance.ModelName.StartsWith("al"))
+            if (Crossed(CullingLevel.Mid) && Object != null && Npc.Appearance?.ModelName.StartsWith("al") != true)
             {
                 Owner.GetComponent<AvatarComponent>()?.SetDynaminBone(false);
             }

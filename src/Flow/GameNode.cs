@@ -880,7 +880,7 @@ namespace Fenratro.Flow
             // Empty speaker ids and the "Rumor" placeholder are changed to the chosen speaker.
             // This writes into the shared talk data, so the talk's end puts the ids back.
             var speakers = item.GetAllTalkItem().Select(sentence => (sentence, sentence.TalkID)).ToList();
-            foreach (NpcTalkItem sentence in item.GetAllTalkItem())
+            foreach (var (sentence, _) in speakers)
             {
                 if (sentence.TalkID.IsNullOrEmpty())
                 {
